@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using TextEditorPlus;
+using TextEditorPlus.Actions;
+
+/// <summary>
+/// Moves the caret one step right.
+/// </summary>
+public class CommandBase : EditAction {
+   public override void Execute(EditorContext context) {
+      TextBlock line;
+      CellPosition position;
+      TextRange match;
+      line = context.jyv().hvb(context.jyq().foy());
+      position = context.jyq().kfx();
+      List<TextRange> ranges = context.jyv().kut().ghy(position.Row());
+      match = null;
+      // If a range from ghy for this row starts at the caret column, the caret jumps to the
+      // range's end line and column.
+      foreach (TextRange range in ranges) {
+         if (range.GetStartColumn() == position.Column()) {
+            match = range;
+            break;
+         }
+      }
+      if (match != null) {
+         position.Row(match.GetEndLine());
+         position.Column(match.GetEndColumn());
+      } else if (position.Column() < line.PageSize() || EditorSettings.GetProperties().AllowCaretBeyondEOL) {
+         position.Column(position.Column() + 1);
+      } else if (position.Row() + 1 < context.jyv().hvb()) {
+         position.Row(position.Row() + 1);
+         position.Column(0);
+      }
+      context.jyq().fox(position);
+      context.jza();
+   }
+}

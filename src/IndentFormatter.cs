@@ -1,0 +1,21 @@
+public sealed class IndentFormatter : LineTransform
+{
+    public IndentFormatter()
+    {
+    }
+
+    protected override void __na7f78eddedcc769a54615e93(TextBuffer buffer, int firstLine, int lastLine)
+    {
+        for (int line = lastLine; line >= firstLine; line--)
+        {
+            TextBlock block = buffer.hvb(line);
+            if (block.PageSize() > 0)
+            {
+                // Lines are processed from last to first, so each replacement leaves the offsets
+                // of earlier lines valid.
+                string text = SourceTextHelper.IndentToTabs(buffer.kva(block.CurrentPage(), block.PageSize()), EditorSettings.dnt().TabIndent);
+                buffer.hva(block.CurrentPage(), block.PageSize(), text);
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+public sealed class IconImage2
+{
+    public byte[] Data;
+    public ushort Planes;
+    public ushort Flags;
+
+    /// <summary>
+    /// Width, height and depth are decoded from Data on every call, not cached.
+    /// </summary>
+    public int GetWidth() => IconCodec.GetImageSize(Data).Width;
+    public int GetHeight() => IconCodec.GetImageSize(Data).Height;
+    public int GetBitDepth() => IconCodec.GetBitsPerPixel(Data);
+    #region Others
+
+    public override string ToString()
+    {
+        // The extra suffix is added only for PNG-encoded image data.
+        return String.Format(StringTable.LookupString(2071043473), GetWidth(), GetHeight(),
+            GetBitDepth(), IconCodec.IsPngData(Data) ? StringTable.LookupString(2071043467) : String.Empty);
+    }
+
+    #endregion
+}

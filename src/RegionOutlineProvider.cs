@@ -1,0 +1,64 @@
+public sealed partial class RegionOutlineProvider : IOutlineSource
+{
+    public RegionOutlineProvider()
+    {
+    }
+
+    /// <summary>
+    /// Returns brace blocks and region marker blocks together, sorted by the cached comparison.
+    /// </summary>
+    public System.Collections.Generic.List<TextRange> GetOutlineItems(TextBuffer buffer)
+    {
+        BraceOutlineProvider braces = new BraceOutlineProvider();
+        System.Collections.Generic.List<TextRange> items = braces.GetOutlineItems(buffer);
+        items.AddRange(FindRegionMarkers(buffer));
+        items.Sort(ComparisonHolder.SortComparison ?? (ComparisonHolder.SortComparison = new System.Comparison<TextRange>(ComparisonHolder.Instance.jcg)));
+        return items;
+    }
+
+    /// <summary>
+    /// Matches opening and closing markers with a stack, so nested regions pair innermost first. A
+    /// closing marker with no open marker is ignored.
+    /// </summary>
+    public System.Collections.Generic.List<TextRange> FindRegionMarkers(TextBuffer buffer)
+    {
+        System.Collections.Generic.List<TextRange> regions = new System.Collections.Generic.List<TextRange>();
+        System.Collections.Generic.Stack<int> openLines = new System.Collections.Generic.Stack<int>();
+        for (int line = 0; line < buffer.hvb(); line++)
+        {
+            TextBlock block = buffer.hvb(line);
+            int length = buffer.kuv();
+            int position = block.CurrentPage();
+            while (position < length)
+            {
+                char c = buffer.hva(position);
+                if (c == ' ' || c == '\t') position++;
+                else break;
+            }
+            // Stops the scan entirely once whitespace runs to the end of the buffer.
+            if (position == length) break;
+
+            int indent = position - block.CurrentPage();
+            if (buffer.hva(position) == '#')
+            {
+                string text = buffer.kva(position, block.PageSize() - indent);
+                if (text.StartsWith(StringTable.epw(2070971132))) openLines.Push(line);
+                if (text.StartsWith(StringTable.epw(2070971106)) && openLines.Count > 0)
+                {
+                    int startLine = openLines.Pop();
+                    // The region runs from the end of the opening line to the closing line, at
+                    // indent + 10 characters.
+                    regions.Add(new TextRange(buffer, startLine, buffer.hvb(startLine).PageSize(), line, indent + 10));
+                }
+            }
+        }
+        return regions;
+    }
+
+    [System.Serializable]
+    private sealed partial class ComparisonHolder
+    {
+        public static System.Comparison<TextRange> SortComparison;
+        public static readonly ComparisonHolder Instance = new ComparisonHolder();
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using TextEditorPlus.Actions;
+
+/// <summary>
+/// Toggles a pair of markers: it removes a pair around the caret or selection if one is found,
+/// otherwise it wraps the selection.
+/// </summary>
+public sealed class ReplaceTextAction : EditAction
+{
+	public override void Execute(EditorContext context)
+	{
+		bool flag = context.jyl();
+		if (flag)
+		{
+			return;
+		}
+		string startText = null;
+		if (context.jyv().kuu().juw().ContainsKey(StringTable.epw(2070970589)))
+		{
+			startText = context.jyv().kuu().juw()[StringTable.epw(2070970589)].ToString();
+		}
+		string endText = null;
+		if (context.jyv().kuu().juw().ContainsKey(StringTable.epw(2070970613)))
+		{
+			endText = context.jyv().kuu().juw()[StringTable.epw(2070970613)].ToString();
+		}
+		// Both markers must be set and non-empty, or the action does nothing.
+		if (startText == null || startText.Length == 0 || endText == null || endText.Length == 0)
+		{
+			return;
+		}
+		int num;
+		int num2;
+		if (context.jyp().jkh())
+		{
+			num = Math.Min(context.jyp().jjz(), context.jyp().jke());
+			num2 = Math.Max(context.jyp().jjz(), context.jyp().jke());
+		}
+		else
+		{
+			num = context.jyq().fpa();
+			num2 = num;
+		}
+		VersionKey match = ReplaceTextAction.FindMatch(context.jyv(), startText, endText, num, num2);
+		context.jyv().kuo().kro();
+		if (match != null)
+		{
+			this.RemoveMatch(context.jyv(), match);
+		}
+		else if (context.jyp().jkh())
+		{
+			this.WrapRange(context.jyv(), num, num2, startText, endText);
+		}
+		context.jyv().kuo().krq();
+		context.jyv().kuz();
+		context.eks(false);
+	}
+
+	/// <summary>
+	/// Looks for the start marker inside the range, then backward before it, and the end marker
+	/// inside the range, then forward from it. Returns null unless both are found.
+	/// </summary>
+	public static VersionKey FindMatch(TextBuffer buffer, string startText, string endText, int start, int end)
+	{
+		if (buffer.kuv() == 0)
+		{
+			return null;
+		}
+		int num = -1;
+		int num2 = -1;
+		string text = buffer.kva(start, end - start);
+		if ((num = text.IndexOf(startText)) >= 0)
+		{
+			num += start;
+		}
+		if (num >= 0)
+		{
+			num2 = text.IndexOf(endText, num + startText.Length - start);
+		}
+		else
+		{
+			num2 = text.IndexOf(endText);
+		}
+		if (num2 >= 0)
+		{
+			num2 += start;
+		}
+		if (num == -1)
+		{
+			int num3 = end + startText.Length - 1;
+			if (num3 > buffer.kuv())
+			{
+				num3 = buffer.kuv();
+			}
+			string text2 = buffer.kva(0, num3);
+			num = text2.LastIndexOf(startText);
+			// A start marker before the range is ignored if an end marker closes it before the
+			// range begins.
+			if (num >= 0 && text2.IndexOf(endText, num, start - num) > num)
+			{
+				num = -1;
+			}
+		}
+		if (num2 == -1)
+		{
+			int num4 = start + 1 - endText.Length;
+			if (num4 < 0)
+			{
+				num4 = start;
+			}
+			num2 = buffer.kva(num4, buffer.kuv() - num4).IndexOf(endText);
+			if (num2 >= 0)
+			{
+				num2 += num4;
+			}
+		}
+		if (num != -1 && num2 != -1)
+		{
+			return new VersionKey(startText, endText, num, num2);
+		}
+		return null;
+	}
+
+	private void WrapRange(TextBuffer buffer, int start, int end, string startText, string endText)
+	{
+		// The end marker is inserted first so that the start offset is still valid; inserting at
+		// start first would shift end.
+		buffer.hva(end, endText);
+		buffer.hva(start, startText);
+	}
+
+	private void RemoveMatch(TextBuffer buffer, VersionKey match)
+	{
+		// The later (end) marker is removed first so that the start offset stays valid.
+		buffer.hva(match.GetMinor(), match.GetCategory().Length);
+		buffer.hva(match.GetMajor(), match.GetTitle().Length);
+	}
+}

@@ -1,0 +1,43 @@
+using System;
+using TextEditorPlus.Base;
+
+/// <summary>
+/// Undo entry for replacing oldText with newText at offset.
+/// </summary>
+public sealed class ReplaceTextUndoable : IHistory {
+   private TextBuffer buffer;
+   private int offset;
+   private string newText;
+   private string oldText;
+
+   public ReplaceTextUndoable(TextBuffer buffer, int offset, string oldText, string newText) {
+      if (buffer == null) {
+         throw new ArgumentNullException(StringTable.LookupString(2070975902));
+      }
+
+      // offset may equal the length, which means an insert at the end.
+      if (offset < 0 || offset > buffer.kuv()) {
+         throw new ArgumentOutOfRangeException(StringTable.LookupString(2070975873));
+      }
+
+      this.buffer = buffer;
+      this.offset = offset;
+      this.newText = newText;
+      this.oldText = oldText;
+   }
+
+   public void Undo() {
+      // hns is cleared for the replace and set again afterwards.
+      buffer.kuo().hns = false;
+      // Removes exactly newText.Length characters, so the buffer must hold newText at offset, as
+      // it does after Redo.
+      buffer.hva(offset, newText.Length, oldText);
+      buffer.kuo().hns = true;
+   }
+
+   public void Redo() {
+      buffer.kuo().hns = false;
+      buffer.hva(offset, oldText.Length, newText);
+      buffer.kuo().hns = true;
+   }
+}

@@ -1,0 +1,149 @@
+using System;
+using TextEditorPlus.Actions;
+
+/// <summary>
+/// Prepends a line prefix to each line in the selection, or removes it when
+/// every line already begins with it.
+/// </summary>
+public sealed class TrimLinePrefixAction : EditAction
+{
+    private int m_iSelectionStart;
+    private int m_iSelectionEnd;
+
+    public TrimLinePrefixAction()
+    {
+    }
+
+    /// <summary>
+    /// Removes the prefix from each line in the range that begins with it after trimming.
+    /// </summary>
+    /// <param name="iLineStart">The first line to modify.</param>
+    /// <param name="iLineEnd">The last line to modify.</param>
+    private void RemovePrefix(TextBuffer owner, string prefix, Selection selection, int iLineStart, int iLineEnd)
+    {
+        m_iSelectionStart = iLineStart;
+        m_iSelectionEnd = iLineEnd;
+        for (int i = iLineEnd; i >= iLineStart; --i)
+        {
+            TextBlock line = owner.hvb(i);
+            if (selection != null && i == iLineEnd && line.CurrentPage() == selection.GetStartIndex() + selection.GetLength())
+            {
+                // the last line starts right after the selection, so it is left alone
+                m_iSelectionEnd--;
+                continue;
+            }
+            string sLine = owner.kva(line.CurrentPage(), line.PageSize());
+            if (sLine.Trim().StartsWith(prefix))
+            {
+                owner.hva(line.CurrentPage() + sLine.IndexOf(prefix), prefix.Length);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Inserts the prefix at the start of each line in the range.
+    /// </summary>
+    /// <param name="iLineStart">The first line to modify.</param>
+    /// <param name="iLineEnd">The last line to modify.</param>
+    private void AddPrefix(TextBuffer owner, string prefix, Selection selection, int iLineStart, int iLineEnd)
+    {
+        m_iSelectionStart = iLineStart;
+        m_iSelectionEnd = iLineEnd;
+        for (int i = iLineEnd; i >= iLineStart; --i)
+        {
+            TextBlock line = owner.hvb(i);
+
+            if (selection != null && i == iLineEnd && line.CurrentPage() == selection.GetStartIndex() + selection.GetLength())
+            {
+                // the last line starts right after the selection, so it is left alone
+                m_iSelectionEnd--;
+                continue;
+            }
+
+            owner.kva(line.CurrentPage(), line.PageSize());
+            owner.hva(line.CurrentPage(), prefix);
+        }
+    }
+
+    /// <summary>
+    /// True if some line within the range does not begin with the prefix.
+    /// </summary>
+    /// <param name="iLineStart">The first line to check.</param>
+    /// <param name="iLineEnd">The last line to check.</param>
+    /// <returns>whether a line in the range lacks the prefix</returns>
+    private bool HasLineWithoutPrefix(TextBuffer owner, string prefix, Selection selection, int iLineStart, int iLineEnd)
+    {
+        for (int i = iLineEnd; i >= iLineStart; --i)
+        {
+            TextBlock line = owner.hvb(i);
+            if (selection != null && i == iLineEnd && line.CurrentPage() == selection.GetStartIndex() + selection.GetLength())
+            {
+                m_iSelectionEnd--;
+                continue;
+            }
+            if (!owner.kva(line.CurrentPage(), line.PageSize()).Trim().StartsWith(prefix))
+            {
+                return true;
+            }
+        }
+        return false;
+    }
+
+    public override void Execute(EditorContext controller)
+    {
+        if (controller.jyl())
+        {
+            return;
+        }
+        string prefix = null;
+        if (controller.jyv().kuu().juw().ContainsKey(StringTable.epw(2070970595)))
+        {
+            prefix = controller.jyv().kuu().juw()[StringTable.epw(2070970595)].ToString();
+        }
+        if (prefix == null || prefix.Length == 0)
+        {
+            return;
+        }
+        controller.jyv().kuo().kro();
+
+        if (controller.jyp().HasSelection())
+        {
+            bool bAddPrefix = true;
+            if (!HasLineWithoutPrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().caf(), controller.jyp().GetEnd().caf()))
+            {
+                bAddPrefix = false;
+            }
+            controller.jzj();
+            if (bAddPrefix)
+            {
+                AddPrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().caf(), controller.jyp().GetEnd().caf());
+            }
+            else
+            {
+                RemovePrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().caf(), controller.jyp().GetEnd().caf());
+            }
+            controller.jyv().kux().Clear();
+            controller.jyv().hva(new EditRequest(RangeKind.LinesBetween, m_iSelectionStart, m_iSelectionEnd));
+            controller.jzk();
+            controller.jyv().kuz();
+            controller.eks(false);
+        }
+        else
+        {
+            controller.jzj();
+            int caretLine = controller.jyq().foy();
+            if (HasLineWithoutPrefix(controller.jyv(), prefix, null, caretLine, caretLine))
+            {
+                AddPrefix(controller.jyv(), prefix, null, caretLine, caretLine);
+            }
+            else
+            {
+                RemovePrefix(controller.jyv(), prefix, null, caretLine, caretLine);
+            }
+            controller.jyv().kux().Clear();
+            controller.jyv().hva(new EditRequest(RangeKind.SingleLine, caretLine));
+            controller.jzk();
+        }
+        controller.jyv().kuo().krq();
+    }
+}

@@ -1,0 +1,21 @@
+using System.Windows.Forms;
+
+public sealed partial class UndoCommand : di
+{
+    /// <summary>
+    /// Initializes a new instance of the <see cref="UndoCommand"/> class.
+    /// </summary>
+    public UndoCommand()
+        : base()
+    { }
+
+    public override void Execute(EditorContext context)
+    {
+        // Captures the value before the base command runs so the before and after values can both
+        // be passed to ang below.
+        CellPosition oldClientSize = context.jyq().kfx();
+        base.Execute(context);
+        context.eks(false);
+        context.jyp().ang(oldClientSize, context.jyq().kfx(), false);
+    }
+}
