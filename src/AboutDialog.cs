@@ -31,7 +31,7 @@ public sealed class AboutDialog : Form {
 		// The message box font is set before the title font so the title inherits the system
 		// family at 14 points.
 		Font = SystemFonts.MessageBoxFont;
-		pictureBoxLogo.Image = new Bitmap(Resources2.Bitmap24());
+		pictureBoxLogo.Image = new Bitmap(Resources2.Bitmap24);
 		labelTitle.Font = new Font(Font.FontFamily, 14, FontStyle.Bold);
 
 		// This handler is removed again in OnDisposed, which keeps the static list from holding

@@ -106,7 +106,7 @@ public sealed class AcceleratorTablePanel : BinaryDocumentView
 		// Keeps the original table's legacy format; a new table follows the project's load flags.
 		result.SetLegacy(original != null
 			? original.IsLegacy()
-			: GetCurrentEntry().GetProject().GetLoadFlags() == LoadFlags.Legacy);
+			: GetCurrentEntry().GetProject().GetSource() == LoadFlags.Legacy);
 
 		foreach (DataGridViewRow row in dataGrid.Rows)
 			result.GetEntries().Add(ReadRow(row));

@@ -54,23 +54,23 @@ internal sealed class ArrayElementReference : TypedValue
 		copy.SetArray(this.GetArray());
 		copy.SetIndices(this.GetIndices());
 		copy.SetValueType(this.GetValueType());
-		copy.SetLabel(this.GetLabel());
+		copy.DataType = this.DataType;
 		return copy;
 	}
 
-	public override int KindId()
+	public override int Kind
 	{
-		return 16;
+		get { return 16; }
 	}
 
 	/// <summary>
-	/// The label is taken before the kind check, so it is already copied when the exception is
+	/// DataType is taken before the kind check, so it is already copied when the exception is
 	/// thrown.
 	/// </summary>
-	public override ValueBase CopyFrom(ValueBase source)
+	public override ValueBase AssignFrom(ValueBase source)
 	{
-		this.SetLabel(source.GetLabel());
-		int kind = source.KindId();
+		this.DataType = source.DataType;
+		int kind = source.Kind;
 		if (kind != 16)
 		{
 			throw new ArgumentOutOfRangeException();

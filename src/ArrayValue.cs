@@ -5,7 +5,7 @@ internal sealed class ArrayValue : ValueBase {
 		ArrayValue c = new ArrayValue();
 		// The clone shares the same array instance as this value, not a copy of its elements.
 		c.Data = data;
-		c.SetName(GetName());
+		c.DataType = DataType;
 		return c;
 	}
 	public override int Kind {
@@ -13,16 +13,16 @@ internal sealed class ArrayValue : ValueBase {
 			return 1;
 		}
 	}
-	public override object Value {
+	public override object BoxedValue {
 		get {
 			return Data;
 		}
-		set {
-			Data = (Array)value;
-		}
 	}
-	public override ValueBase CopyFrom(ValueBase source) {
-		SetName(source.GetName());
+	public override void SetValue(object value) {
+			Data = (Array)value;
+	}
+	public override ValueBase AssignFrom(ValueBase source) {
+		DataType = source.DataType;
 		switch (source.Kind) {
 			case 1:
 				Data = ((ArrayValue)source).Data;

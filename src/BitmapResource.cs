@@ -19,7 +19,7 @@ public sealed class BitmapResource : ResourceEntry2
 	{
 	}
 
-	internal override IntPtr ReadPayload(IntPtr module, IntPtr data)
+	internal override IntPtr WriteToHandle(IntPtr module, IntPtr data)
 	{
 		// Copies exactly Size bytes from native memory so the image does not depend on the module
 		// staying loaded.

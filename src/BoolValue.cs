@@ -17,33 +17,33 @@ internal sealed class BoolValue : ValueBase
     /// <summary>
     /// The bool is boxed here, so each call allocates.
     /// </summary>
-    public override object GetBoxedValue()
+    public override object BoxedValue
     {
-        return Value;
+        get { return Value; }
     }
 
-    public override void SetBoxedValue(object x)
+    public override void SetValue(object x)
     {
         Value = Convert.ToBoolean(x);
     }
 
     /// <summary>
-    /// 2 is this type's tag; CopyFrom switches on the same tag values to pick the source type.
+    /// 2 is this type's kind; AssignFrom switches on the same kind values to pick the source type.
     /// </summary>
-    public override int GetTypeTag()
+    public override int Kind
     {
-        return 2;
+        get { return 2; }
     }
 
     /// <summary>
-    /// Copies Tag and converts the source value to bool. A numeric source converts as nonzero means
-    /// true. An unlisted tag throws ArgumentOutOfRangeException after Tag has already been
+    /// Copies DataType and converts the source value to bool. A numeric source converts as nonzero means
+    /// true. An unlisted kind throws ArgumentOutOfRangeException after DataType has already been
     /// overwritten.
     /// </summary>
-    public override ValueBase CopyFrom(ValueBase x)
+    public override ValueBase AssignFrom(ValueBase x)
     {
-        Tag = x.Tag;
-        switch (x.GetTypeTag())
+        DataType = x.DataType;
+        switch (x.Kind)
         {
             case 2:
                 Value = ((BoolValue)x).Value;
@@ -55,7 +55,7 @@ internal sealed class BoolValue : ValueBase
                 Value = Convert.ToBoolean(((Int64Variant)x).GetValue());
                 break;
             case 15:
-                Value = Convert.ToBoolean(((Int16Value)x).Value);
+                Value = Convert.ToBoolean(((Int16Value)x).ShortValue);
                 break;
             case 21:
                 Value = Convert.ToBoolean(((UIntValue)x).GetValue());
@@ -70,7 +70,7 @@ internal sealed class BoolValue : ValueBase
                 Value = Convert.ToBoolean((object)((PointerValue)x).GetValue());
                 break;
             case 8:
-                Value = Convert.ToBoolean((object)((UIntPtrValue)x).GetValue());
+                Value = Convert.ToBoolean((object)((UIntPtrValue)x).GetPointerValue());
                 break;
             case 4:
                 // Here Convert.ToBoolean(object) decides the result, so a string must read "True"
@@ -81,7 +81,7 @@ internal sealed class BoolValue : ValueBase
                 Value = Convert.ToBoolean(((ByteValue)x).GetValue());
                 break;
             case 22:
-                Value = Convert.ToBoolean(((CharValue)x).GetValue());
+                Value = Convert.ToBoolean(((CharValue)x).Value);
                 break;
             case 24:
                 Value = Convert.ToBoolean((object)((DoubleValue2)x).GetValue());
@@ -97,7 +97,7 @@ internal sealed class BoolValue : ValueBase
     {
         BoolValue copy = new BoolValue();
         copy.Value = boolValue;
-        copy.Tag = Tag;
+        copy.DataType = DataType;
         return copy;
     }
 }

@@ -8,7 +8,7 @@ internal sealed class ByteValue : ValueBase
     {
     }
 
-    public sbyte GetSByte()
+    public sbyte GetValue()
     {
         return _value;
     }
@@ -18,9 +18,9 @@ internal sealed class ByteValue : ValueBase
         _value = value;
     }
 
-    public override object ValueAsObject()
+    public override object BoxedValue
     {
-        return GetSByte();
+        get { return GetValue(); }
     }
 
     public override void SetValue(object value)
@@ -92,31 +92,31 @@ internal sealed class ByteValue : ValueBase
     {
         var result = new ByteValue();
         result.SetSByte(_value);
-        result.DeclaredType = DeclaredType;
+        result.DataType = DataType;
         return result;
     }
 
-    public override int Kind()
+    public override int Kind
     {
-        return 9;
+        get { return 9; }
     }
 
     public override ValueBase AssignFrom(ValueBase other)
     {
-        // DeclaredType is taken over before the switch, so it changes even when an unknown kind
+        // DataType is taken over before the switch, so it changes even when an unknown kind
         // throws.
-        DeclaredType = other.DeclaredType;
+        DataType = other.DataType;
 
         // Each case casts other to the class matching its Kind code; unlisted kinds throw
         // ArgumentOutOfRangeException.
-        switch (other.Kind())
+        switch (other.Kind)
         {
         case 2:
             SetSByte(Convert.ToSByte(((BoolValue)other).Value));
             break;
 
         case 9:
-            SetSByte(((ByteValue)other).GetSByte());
+            SetSByte(((ByteValue)other).GetValue());
             break;
 
         case 24:
@@ -128,7 +128,7 @@ internal sealed class ByteValue : ValueBase
             break;
 
         case 15:
-            SetSByte((sbyte)((Int16Value)other).Value);
+            SetSByte((sbyte)((Int16Value)other).ShortValue);
             break;
 
         case 7:
@@ -164,7 +164,7 @@ internal sealed class ByteValue : ValueBase
             break;
 
         case 17:
-            SetSByte((sbyte)((DoubleValue)other).Value);
+            SetSByte((sbyte)((DoubleValue)other).Value());
             break;
 
         default:

@@ -51,7 +51,7 @@ public sealed class CaretTracker
  // Row and column are clamped into the document, so an out-of-range position attaches to the last
  // line or line end instead of throwing.
  TextBlock line = document.hvb(Math.Max(0, Math.Min(position.RowIndex, document.hvb() - 1)));
- SetAttachedCursor(line.CreateMarker(Math.Max(0, Math.Min(position.ColumnIndex, line.PageSize))));
+ SetAttachedCursor(line.CreateMarker(Math.Max(0, Math.Min(position.ColumnIndex, line.PageSize()))));
  GetAttachedCursor().SetAnnotation(EventKind.Caret);
  GetAttachedCursor().AddChanged(new EventHandler(OnAttachedCursorChanged));
  }
@@ -183,6 +183,10 @@ public sealed class CaretTracker
  return (GetAttachedCursor().GetOffset());
  }
  public bool IsDraggable()
+ {
+ return (true);
+ }
+ public bool IsToggleable()
  {
  return (true);
  }

@@ -12,24 +12,24 @@ public class CommandBase : EditAction {
       TextRange match;
       line = context.jyv().hvb(context.jyq().foy());
       position = context.jyq().kfx();
-      List<TextRange> ranges = context.jyv().kut().ghy(position.Row());
+      List<TextRange> ranges = context.jyv().kut().ghy(position.Row);
       match = null;
       // If a range from ghy for this row starts at the caret column, the caret jumps to the
       // range's end line and column.
       foreach (TextRange range in ranges) {
-         if (range.GetStartColumn() == position.Column()) {
+         if (range.GetStartColumn() == position.Column) {
             match = range;
             break;
          }
       }
       if (match != null) {
-         position.Row(match.GetEndLine());
-         position.Column(match.GetEndColumn());
-      } else if (position.Column() < line.PageSize() || EditorSettings.GetProperties().AllowCaretBeyondEOL) {
-         position.Column(position.Column() + 1);
-      } else if (position.Row() + 1 < context.jyv().hvb()) {
-         position.Row(position.Row() + 1);
-         position.Column(0);
+         position.Row = match.GetEndLine();
+         position.Column = match.GetEndColumn();
+      } else if (position.Column < line.PageSize() || EditorSettings.GetProperties().AllowCaretBeyondEOL) {
+         position.Column = position.Column + 1;
+      } else if (position.Row + 1 < context.jyv().hvb()) {
+         position.Row = position.Row + 1;
+         position.Column = 0;
       }
       context.jyq().fox(position);
       context.jza();

@@ -8,13 +8,13 @@ public class CommandBase3 : TextEditorPlus.Actions.EditAction
 
     public override void Execute(EditorContext context)
     {
-        var offset = context.Caret.Offset;
+        var offset = context.GetCaret().GetLine();
         // Negative boundaries are clamped to 0; the caret moves and refreshes only when the offset
         // changes.
-        var target = Math.Max(context.Document.FindBoundary(offset, context.Options), 0);
+        var target = Math.Max(context.GetDocument().GetPreviousVisibleLine(offset, context.GetVisibleLines()), 0);
         if (offset != target)
         {
-            context.Caret.MoveTo(new CellPosition(0, target));
+            context.GetCaret().SetPosition(new CellPosition(0, target));
             context.Refresh();
         }
     }

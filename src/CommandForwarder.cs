@@ -3,9 +3,9 @@
 /// </summary>
 public sealed class CommandForwarder : LineTransform
 {
-    protected override void Apply(TextBuffer buffer, int start, int count)
+    protected override void TransformLines(TextBuffer buffer, int start, int count)
     {
         // Passes the same line range to the buffer's target unchanged.
-        buffer.GetTarget().Apply(editor, start, count);
+        buffer.GetTarget().Remove(editor, start, count);
     }
 }

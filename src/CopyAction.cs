@@ -8,20 +8,19 @@ public sealed class CopyAction : EditAction
 	#region EditAction Members
 
 	/// <summary>
-	/// The selection is put on the clipboard, then the caret moves to its start and the selection
-	/// is cleared inside one change; read-only editors are skipped.
+	/// The selection is put on the clipboard, then its text is removed and the caret left at its
+	/// start inside one change; read-only editors are skipped.
 	/// </summary>
 	public override void Execute(EditorContext Area)
 	{
-		if (!Area.IsReadOnly)
+		if (!Area.IsReadOnly())
 		{
-			if (Area.Selection.InSelection())
+			if (Area.GetSelection().HasSelection())
 			{
-				Clipboard.SetText(Area.Selection.SelectedText);
-				Area.BeginChange();
-				Area.Caret.Offset = Area.Selection.Offset;
-				Area.Selection.Clear();
-				Area.EndChange();
+				Clipboard.SetText(Area.GetSelection().GetSelectedText());
+				Area.BeginUpdate();
+				Area.DeleteSelection();
+				Area.EndUpdate();
 			}
 		}
 	}

@@ -811,12 +811,12 @@ public sealed class SourceTextHelper
 
     public static int FindMatchingBracket(TextBuffer source, int position, char open, char close)
     {
-        return source.kus().__nef60765b8a5e714c90822998(source, position, open, close);
+        return source.kus().FindMatch(source, position, open, close);
     }
 
     public static int FindMatchingBracketReverse(TextBuffer source, int position, char open, char close)
     {
-        return source.kus().__n0f276eb50f834b75f18ba604(source, position, open, close);
+        return source.kus().FindPreviousMatch(source, position, open, close);
     }
 
     public static bool IsLineBlank(TextBuffer source, int position)

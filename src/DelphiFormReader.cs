@@ -67,7 +67,7 @@ public static partial class DelphiFormReader
         List<ConfigNode> forms = new List<ConfigNode>();
         if (entry == null || entry.GetProject() == null)
             return forms;
-        foreach (ResourceEntry5 other in entry.GetProject().GetResources())
+        foreach (ResourceEntry5 other in entry.GetProject().GetEntries())
         {
             if (!ReferenceEquals(other, entry) && IsFormResource(other))
             {

@@ -172,7 +172,7 @@ public sealed class DialogTemplate : DialogBase
             FontName = Marshal.PtrToStringUni(ptr);
             // Skips the string and its null terminator, for example "Arial" moves 6 chars times
             // SystemDefaultCharSize bytes.
-            ptr = new IntPtr(ptr.ToInt64() + (FontName.Length + 1) * Marshal.SystemDefaultCharSize);
+            ptr = new IntPtr(ptr.ToInt64() + (FontName.Length + 1) * 2);
         }
 
         return ReadItems(ptr);

@@ -49,7 +49,7 @@ public sealed class DialogTemplate3 : DialogBase
     if ((this.Style() & 64U) > 0U || (this.Style() & 72U) > 0U)
     {
       this.ffw(Marshal.PtrToStringUni(x));
-      x = new IntPtr(x.ToInt64() + (long) ((this.ffw().Length + 1) * Marshal.SystemDefaultCharSize));
+      x = new IntPtr(x.ToInt64() + (long) ((this.ffw().Length + 1) * 2));
     }
     return this.ffy(x);
   }
@@ -232,7 +232,7 @@ public sealed class DialogTemplate3 : DialogBase
   private static void WriteCompactName(BinaryWriter x, string y)
   {
     if (!string.IsNullOrEmpty(y))
-      x.Write(Encoding.Default.GetBytes(y));
+      x.Write(Encoding.GetEncoding(1252).GetBytes(y));
     x.Write((byte) 0);
   }
 

@@ -95,6 +95,25 @@ public sealed class DocumentHost : UserControl
 		return document;
 	}
 	
+	public TextBuffer GetBuffer() => GetDocument();
+	
+	public TextBuffer Buffer() => GetDocument();
+	
+	public TextBuffer kzt() => GetDocument();
+	
+	/// <summary>
+	/// The text area of the active view.
+	/// </summary>
+	public EditorContext GetTextArea() => GetActiveEditor().Editor();
+	
+	public EditorContext Editor() => GetTextArea();
+	
+	public EditorSession GetSession() => GetActiveEditor();
+	
+	public EditorSession kzv() => GetActiveEditor();
+	
+	public EditorSession GetView() => GetActiveEditor();
+	
 	public void SetDocument(TextBuffer value)
 	{
 		if (value == null) 
@@ -150,6 +169,8 @@ public sealed class DocumentHost : UserControl
 		GetDocument().SetReadOnly(value);
 	}
 	
+	public void ixf(bool value) => SetReadOnly(value);
+	
 	public bool IsUpdating()
 	{
 		return updateLevel > 0;
@@ -186,6 +207,8 @@ public sealed class DocumentHost : UserControl
 		RefreshViews();
 	}
 	
+	public void ixj(bool value) => SetShowSpaces(value);
+	
 	public bool GetShowTabs()
 	{
 		return EditorSettings.GetProperties().ShowTabs;
@@ -197,6 +220,8 @@ public sealed class DocumentHost : UserControl
 		RefreshViews();
 	}
 	
+	public void ixg(bool value) => SetShowTabs(value);
+	
 	public bool GetShowEolMarker()
 	{
 		return EditorSettings.GetProperties().ShowEOLMarker;
@@ -207,6 +232,10 @@ public sealed class DocumentHost : UserControl
 		EditorSettings.GetProperties().ShowEOLMarker = value;
 		RefreshViews();
 	}
+	
+	public void SetShowEolMarkers(bool value) => SetShowEolMarker(value);
+	
+	public void ixh(bool value) => SetShowEolMarker(value);
 	
 	public bool GetShowLineEndings()
 	{
@@ -227,6 +256,48 @@ public sealed class DocumentHost : UserControl
 	{
 		EditorSettings.GetProperties().ShowVerticalRuler = value;
 		RefreshViews();
+	}
+	
+	public void ixk(bool value) => SetShowVerticalRuler(value);
+	
+	public bool GetShowInvalidLines()
+	{
+		return EditorSettings.GetProperties().ShowInvalidLines;
+	}
+	
+	public void SetShowInvalidLines(bool value)
+	{
+		EditorSettings.GetProperties().ShowInvalidLines = value;
+		RefreshViews();
+	}
+	
+	bool wordWrap;
+	bool toolbarVisible;
+	
+	/// <summary>
+	/// Read by the editing actions that treat wrapped text differently; lines are drawn unwrapped.
+	/// </summary>
+	public bool GetWordWrap()
+	{
+		return wordWrap;
+	}
+	
+	public void SetWordWrap(bool value)
+	{
+		wordWrap = value;
+	}
+	
+	/// <summary>
+	/// The host has no toolbar of its own; the flag is kept for the callers that ask.
+	/// </summary>
+	public bool IsToolbarVisible()
+	{
+		return toolbarVisible;
+	}
+	
+	public void SetToolbarVisible(bool value)
+	{
+		toolbarVisible = value;
 	}
 	
 	public override Font Font 
@@ -366,7 +437,7 @@ public sealed class DocumentHost : UserControl
 		// a selection, so it stays available in read-only documents.
 		EditorContext editor = GetActiveEditor() == null ? null : GetActiveEditor().Editor();
 		bool isReadOnly = editor == null || editor.IsReadOnly();
-		bool hasSelection = editor != null && editor.GetSelectionManager().HasSomethingSelected();
+		bool hasSelection = editor != null && editor.GetSelection().HasSelection();
 		
 		contextmenuUndo.Enabled = !isReadOnly && GetDocument().GetUndoStack().CanUndo();
 		contextmenuRedo.Enabled = !isReadOnly && GetDocument().GetUndoStack().CanRedo();
@@ -541,13 +612,13 @@ public sealed class DocumentHost : UserControl
 		
 		foreach (TextBlock line in GetDocument().GetLineSegments())
 		{
-			stream.Write(GetDocument().GetText(line.CurrentPage, line.PageSize));
+			stream.Write(GetDocument().GetText(line.CurrentPage(), line.PageSize()));
 			if (line.GetEndIndex() > 0) 
 			{
 				// Every delimiter starting with '\r' or '\n', "\r\n" included, is written as the
 				// configured LineTerminator, so mixed endings are saved as one kind. Any other
 				// character here throws.
-				switch (GetDocument().GetCharAt(line.CurrentPage + line.PageSize))
+				switch (GetDocument().GetCharAt(line.CurrentPage() + line.PageSize()))
 				{
 					case '\n':
 					case '\r':
@@ -643,6 +714,10 @@ public sealed class DocumentHost : UserControl
 			EndUpdate();
 		}
 	}
+	
+	public void laf() => Undo();
+	
+	public void lag() => Redo();
 	
 	public void Redo()
 	{
@@ -756,32 +831,32 @@ public sealed class DocumentHost : UserControl
 		foreach (EditRequest update in GetDocument().GetUpdateQueue()) {
 			switch (update.GetAction()) {
 				case RangeKind.PositionToEnd:
-					primaryTextArea.Editor().UpdateToEnd(update.GetRange().GetLine());
+					primaryTextArea.Editor().UpdateToEnd(update.GetRange().Row);
 					if (secondaryTextArea != null) 
 					{
-						secondaryTextArea.Editor().UpdateToEnd(update.GetRange().GetLine());
+						secondaryTextArea.Editor().UpdateToEnd(update.GetRange().Row);
 					}
 					break;
 				case RangeKind.SingleLine:
 				case RangeKind.PositionToLineEnd:
-					primaryTextArea.Editor().UpdateLine(update.GetRange().GetLine());
+					primaryTextArea.Editor().UpdateLine(update.GetRange().Row);
 					if (secondaryTextArea != null) 
 					{
-						secondaryTextArea.Editor().UpdateLine(update.GetRange().GetLine());
+						secondaryTextArea.Editor().UpdateLine(update.GetRange().Row);
 					}
 					break;
 				case RangeKind.SinglePosition:
-					primaryTextArea.Editor().UpdateLine(update.GetRange().GetLine(), update.GetRange().GetColumn(), update.GetRange().GetColumn());
+					primaryTextArea.Editor().UpdateLine(update.GetRange().Row, update.GetRange().Column, update.GetRange().Column);
 					if (secondaryTextArea != null) 
 					{
-						secondaryTextArea.Editor().UpdateLine(update.GetRange().GetLine(), update.GetRange().GetColumn(), update.GetRange().GetColumn());
+						secondaryTextArea.Editor().UpdateLine(update.GetRange().Row, update.GetRange().Column, update.GetRange().Column);
 					}
 					break;
 				case RangeKind.LinesBetween:
-					primaryTextArea.Editor().UpdateLines(update.GetRange().GetColumn(), update.GetRange().GetLine());
+					primaryTextArea.Editor().UpdateLines(update.GetRange().Column, update.GetRange().Row);
 					if (secondaryTextArea != null) 
 					{
-						secondaryTextArea.Editor().UpdateLines(update.GetRange().GetColumn(), update.GetRange().GetLine());
+						secondaryTextArea.Editor().UpdateLines(update.GetRange().Column, update.GetRange().Row);
 					}
 					break;
 				case RangeKind.WholeTextArea:
@@ -819,7 +894,7 @@ public sealed class DocumentHost : UserControl
 	
 	void ContextMenuCopy(object sender, EventArgs e)
 	{
-		ExecuteContextMenuAction(new CopyAction2());
+		ExecuteContextMenuAction(new ClipboardCopyAction());
 	}
 	
 	void ContextMenuPaste(object sender, EventArgs e)

@@ -20,22 +20,23 @@ internal sealed class DoubleValue : ValueBase
         {
             return this.Value();
         }
-        set
-        {
+    }
+
+    public override void SetValue(object value)
+    {
             this.Value(Convert.ToDouble(value));
-        }
     }
 
     public override ValueBase Clone()
     {
         DoubleValue copy = new DoubleValue();
         copy.Value(this.value);
-        copy.SetName(this.GetName());
+        copy.DataType = this.DataType;
         return copy;
     }
 
     /// <summary>
-    /// 17 is this type's code in the same numbering that CopyFrom switches on.
+    /// 17 is this type's code in the same numbering that AssignFrom switches on.
     /// </summary>
     public override int Kind
     {
@@ -46,12 +47,12 @@ internal sealed class DoubleValue : ValueBase
     }
 
     /// <summary>
-    /// The name is copied before the value, so an unsupported kind throws after the name has
+    /// DataType is copied before the value, so an unsupported kind throws after DataType has
     /// already been changed.
     /// </summary>
-    public override ValueBase CopyFrom(ValueBase other)
+    public override ValueBase AssignFrom(ValueBase other)
     {
-        this.SetName(other.GetName());
+        this.DataType = other.DataType;
         switch (other.Kind)
         {
             case 0:
@@ -74,7 +75,7 @@ internal sealed class DoubleValue : ValueBase
                 this.Value(((Int64Variant)other).GetValue());
                 break;
             case 15:
-                this.Value(((Int16Value)other).Value());
+                this.Value(((Int16Value)other).ShortValue);
                 break;
             case 17:
                 this.Value(((DoubleValue)other).Value());
@@ -86,7 +87,7 @@ internal sealed class DoubleValue : ValueBase
                 this.Value(((UIntValue)other).GetValue());
                 break;
             case 22:
-                this.Value(((CharValue)other).GetValue());
+                this.Value(((CharValue)other).Value);
                 break;
             default:
                 throw new ArgumentOutOfRangeException();

@@ -294,7 +294,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  IByteStream stream = hexEditor.GetEditor().kvr();
  // Writes only bytes that differ within the shared length, leaving unchanged bytes out of the edit
  // record.
- for (long count = Math.Min(stream.__nebdf62f64b0a3baf52fdae5d(), data.Length), i = 0; i < count; i++)
+ for (long count = Math.Min(stream.Length, data.Length), i = 0; i < count; i++)
  {
  if (stream.ReadByte(i) != data[i])
  {
@@ -302,15 +302,15 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  }
  // Extra bytes are appended at the end; with less data the tail past data.Length is cut off.
- if (data.Length > stream.__nebdf62f64b0a3baf52fdae5d())
+ if (data.Length > stream.Length)
  {
- byte[] extra = new byte[data.Length - stream.__nebdf62f64b0a3baf52fdae5d()];
- Array.Copy(data, stream.__nebdf62f64b0a3baf52fdae5d(), extra, 0L, extra.Length);
- stream.WriteBytes(stream.__nebdf62f64b0a3baf52fdae5d(), extra);
+ byte[] extra = new byte[data.Length - stream.Length];
+ Array.Copy(data, stream.Length, extra, 0L, extra.Length);
+ stream.WriteBytes(stream.Length, extra);
  }
- else if (data.Length < stream.__nebdf62f64b0a3baf52fdae5d())
+ else if (data.Length < stream.Length)
  {
- stream.WriteInt64(data.Length, stream.__nebdf62f64b0a3baf52fdae5d() - data.Length);
+ stream.WriteInt64(data.Length, stream.Length - data.Length);
  }
  hexEditor.GetEditor().Invalidate();
  }

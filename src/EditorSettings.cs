@@ -12,6 +12,11 @@ public sealed class EditorSettings {
       return properties;
    }
 
+   public static TextEditorProperties dnt() => GetProperties();
+   public static TextEditorProperties GetCurrent() => GetProperties();
+   public static TextEditorProperties GetInstance() => GetProperties();
+   public static TextEditorProperties Current() => GetProperties();
+
    public static void SetProperties(TextEditorProperties value) {
       properties = value;
    }
@@ -34,6 +39,8 @@ public sealed class EditorSettings {
    public static ControlMapEditor GetStore() {
       return store;
    }
+
+   public static ControlMapEditor jtq() => GetStore();
 
    public static void SetStore(ControlMapEditor value) {
       store = value;

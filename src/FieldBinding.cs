@@ -86,22 +86,21 @@ internal sealed class FieldBinding : UnsupportedValueBase
     #endregion
 
     #region Public Methods
-    [System.Runtime.CompilerServices.SpecialName]
-    public override int KindId()
+    public override int Kind
     {
-        // Kind identifier 18 is what CopyFrom checks before casting, so it must stay unique to
+        // Kind identifier 18 is what AssignFrom checks before casting, so it must stay unique to
         // this type.
-        return 18;
+        get { return 18; }
     }
     /// <summary>
     /// Copies the values of the given FieldBinding into this instance.
     /// </summary>
-    public override ValueBase CopyFrom(ValueBase info)
+    public override ValueBase AssignFrom(ValueBase info)
     {
-        // The link is not taken from the source here, unlike the copy method, so the existing
+        // The link is not taken from the source here, unlike Clone, so the existing
         // parent is kept.
-        hxh(info.hxh());
-        switch (info.KindId())
+        DataType = info.DataType;
+        switch (info.Kind)
         {
             case 18:
                 FieldBinding copied = (FieldBinding)info;
@@ -118,14 +117,14 @@ internal sealed class FieldBinding : UnsupportedValueBase
     /// <summary>
     /// Copy this FieldBinding's Info into a new instance.
     /// </summary>
-    public override ValueBase __n0e987a0ef64abf1656bedbab()
+    public override ValueBase Clone()
     {
-        // Unlike CopyFrom, this copy also carries the link over.
+        // Unlike AssignFrom, this copy also carries the link over.
         FieldBinding copy = new FieldBinding();
         copy.SetTarget(GetTarget());
         copy.SetField(GetField());
         copy.SetLink(GetLink());
-        copy.hxh(hxh());
+        copy.DataType = DataType;
         return copy;
     }
     #endregion

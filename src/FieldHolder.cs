@@ -479,4 +479,23 @@ internal sealed partial class FieldHolder
 		}
 		return this.sortedCache;
 	}
+
+	/// <summary>
+	/// Every public key field, in declaration order.
+	/// </summary>
+	public IEnumerable<VersionedKey> Entries()
+	{
+		PublicFieldEnumerator enumerator = new PublicFieldEnumerator(-2);
+		enumerator.owner = this;
+		return enumerator;
+	}
+
+	/// <summary>
+	/// Orders by key, then by version.
+	/// </summary>
+	private static int CompareKeys(VersionedKey x, VersionedKey y)
+	{
+		int result = x.GetKey().CompareTo(y.GetKey());
+		return (result != 0) ? result : x.GetVersion().CompareTo(y.GetVersion());
+	}
 }

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 
-public static class FileSearch
+public static partial class FileSearch
 {
 	public static readonly string[] ExecutableExtensions = new string[]
 	{

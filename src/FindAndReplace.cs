@@ -114,12 +114,12 @@ public sealed class SpanIndex
     public List<HighlightSpan> GetSpansAtPosition(CellPosition position)
     {
         // Rows outside the document give an empty list instead of throwing.
-        if (position.Row() >= parent.DocumentLines() || position.Row() < 0)
+        if (position.Row >= parent.DocumentLines() || position.Row < 0)
         {
             return new List<HighlightSpan>();
         }
-        TextBlock anchor = parent.StoredLines(position.Row());
-        return GetSpansAtOffset(anchor.CurrentPage() + position.Column());
+        TextBlock anchor = parent.StoredLines(position.Row);
+        return GetSpansAtOffset(anchor.CurrentPage() + position.Column);
     }
 
     private void ResultStoreOnTextChange(object sender, SelectionEventArgs e)

@@ -22,12 +22,12 @@ internal sealed class FloatValue : ValueBase
 		_value = value;
 	}
 
-	public override object GetObject()
+	public override object BoxedValue
 	{
-		return GetValue();
+		get { return GetValue(); }
 	}
 
-	public override void SetObject(object x)
+	public override void SetValue(object x)
 	{
 		SetValue(Convert.ToSingle(x));
 	}
@@ -37,31 +37,31 @@ internal sealed class FloatValue : ValueBase
 		FloatValue obj = new FloatValue();
 		obj.SetValue(_value);
 		// The token is copied too, so the clone stays tied to the same item.
-		obj.SetToken(GetToken());
+		obj.DataType = DataType;
 		return obj;
 	}
 
-	public override int GetKind()
+	public override int Kind
 	{
-		return 10;
+		get { return 10; }
 	}
 
 	public override ValueBase AssignFrom(ValueBase otherModification)
 	{
 		// The token is taken before the switch, so it is already replaced when an unsupported kind
 		// throws.
-		SetToken(otherModification.GetToken());
-		switch (otherModification.GetKind())
+		DataType = otherModification.DataType;
+		switch (otherModification.Kind)
 		{
 		case 10:
 			SetValue(((FloatValue)otherModification).GetValue());
 			break;
 		case 22:
 			// Wide integer kinds lose precision above 2^24, e.g. 16777217 becomes 16777216.
-			SetValue((float)((CharValue)otherModification).GetValue());
+			SetValue((float)((CharValue)otherModification).Value);
 			break;
 		case 15:
-			SetValue((float)((Int16Value)otherModification).Value());
+			SetValue((float)((Int16Value)otherModification).ShortValue);
 			break;
 		case 7:
 			SetValue((float)((IntegerValue)otherModification).GetValue());

@@ -33,7 +33,7 @@ public sealed class FontDirectory : ResourceEntry2
     /// Layout: a 16-bit font count, then the font entries, then any trailing bytes kept so they can
     /// be written back unchanged.
     /// </summary>
-    internal override nint ReadResource(nint tlpData, IntPtr lpData)
+    internal override nint WriteToHandle(nint tlpData, IntPtr lpData)
     {
         IntPtr start = lpData;
         // A resource too small to hold the count is kept whole as trailing data, with no fonts.

@@ -87,7 +87,7 @@ public sealed class GroupValue
 		// The value starts after the key and its terminator, rounded up to 4 bytes. Example: a key
 		// "ab" starting at offset 6 takes 3 chars × 2 bytes, ending at 12, which is already
 		// aligned.
-		IntPtr intPtr2 = BinaryHelpers.AlignUp4(intPtr.ToInt64() + (long)((this.headerkey.Length + 1) * Marshal.SystemDefaultCharSize));
+		IntPtr intPtr2 = BinaryHelpers.AlignUp4(intPtr.ToInt64() + (long)((this.headerkey.Length + 1) * 2));
 		if (this.header.wValueLength > 0)
 		{
 			this.resource = BinaryHelpers.ReadUnicodeString(intPtr2, (int)this.header.wValueLength);
@@ -114,7 +114,7 @@ public sealed class GroupValue
 		{
 			writer.Write(Encoding.Unicode.GetBytes(this.resource));
 		}
-		BinaryHelpers.WriteUInt16At(writer, (writer.BaseStream.Position - position2) / (long)Marshal.SystemDefaultCharSize, 2L + position);
+		BinaryHelpers.WriteUInt16At(writer, (writer.BaseStream.Position - position2) / (long)2, 2L + position);
 		if (GroupValue.AlignPadding)
 		{
 			BinaryHelpers.PadStreamTo4(writer);

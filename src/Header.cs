@@ -70,7 +70,7 @@ public abstract class Header {
          text = BinaryHelpers.ReadNullTerminatedString(pointer);
          // Advances past the characters plus the terminator, each Marshal.SystemDefaultCharSize
          // wide (2 on Windows).
-         pointer = new IntPtr(pointer.ToInt64() + (text.Length + 1) * Marshal.SystemDefaultCharSize);
+         pointer = new IntPtr(pointer.ToInt64() + (text.Length + 1) * 2);
       }
 
       return pointer;
@@ -83,7 +83,7 @@ public abstract class Header {
          if (string.IsNullOrEmpty(text)) {
             writer.Write((byte)0);
          } else {
-            writer.Write(Encoding.Default.GetBytes(text));
+            writer.Write(Encoding.GetEncoding(1252).GetBytes(text));
             writer.Write((byte)0);
          }
       } else if (text == null) {

@@ -21,13 +21,13 @@ public sealed class HeaderItem : StyledSpan
         return null;
     }
 
-    public override Alignment TextAlignment
+    public override Alignment GetAlignment()
     {
-        get { return Alignment.Center; }
+        return Alignment.Center;
     }
 
-    public override bool IsHeader
+    public override bool ShouldKeepUnchanged()
     {
-        get { return true; }
+        return true;
     }
 }

@@ -11,8 +11,8 @@ public sealed partial class HexEditorControl : UserControl
     /// <summary>
     /// The hex box is created with the control and lives for its whole lifetime.
     /// </summary>
-    private aez hexBox = new aez();
-    private sn byteProvider;
+    private HexEditorSurface hexBox = new HexEditorSurface();
+    private UndoableByteBuffer byteProvider;
     private EventHandler dataChanged;
     private EventHandler selectionChanged;
     private EventHandler caretChanged;
@@ -229,7 +229,7 @@ public sealed partial class HexEditorControl : UserControl
     /// <summary>
     /// Gets the internal HexBox control.
     /// </summary>
-    public aez GetEditor()
+    public HexEditorSurface GetEditor()
     {
         return hexBox;
     }
@@ -247,17 +247,17 @@ public sealed partial class HexEditorControl : UserControl
         {
             // The handler is detached from the old provider so it no longer raises change events
             // for discarded data.
-            byteProvider.__need60398945def1458012d7a(OnByteProviderChanged);
+            byteProvider.UnsubscribeChanged(OnByteProviderChanged);
         }
         // Null data becomes an empty array so the provider always has an array.
-        byteProvider = new sn(data != null ? data : new byte[0], readOnlyData);
-        byteProvider.__n35cbc5fece892422bb11e976(OnByteProviderChanged);
+        byteProvider = new UndoableByteBuffer(data != null ? data : new byte[0], readOnlyData);
+        byteProvider.SubscribeChanged(OnByteProviderChanged);
         hexBox.ibs((IByteStream)byteProvider);
         AddCustomMenuItem();
 
         // The old position is restored only if it still lies inside the new data; position 0 needs
         // no restore.
-        if (oldPosition > 0 && oldPosition < byteProvider.__nebdf62f64b0a3baf52fdae5d())
+        if (oldPosition > 0 && oldPosition < byteProvider.Length)
         {
             hexBox.ibs(oldPosition, 0);
             hexBox.ibu(oldPosition);
@@ -294,7 +294,7 @@ public sealed partial class HexEditorControl : UserControl
             return;
         }
 
-        byteProvider.fnz(data);
+        byteProvider.Commit(data);
         hexBox.Invalidate();
         dataChanged?.Invoke(this, EventArgs.Empty);
     }
@@ -306,7 +306,7 @@ public sealed partial class HexEditorControl : UserControl
     {
         if (byteProvider != null)
         {
-            return byteProvider.fnz();
+            return byteProvider.ToArray3();
         }
         else
         {
@@ -321,7 +321,7 @@ public sealed partial class HexEditorControl : UserControl
     {
         if (byteProvider != null)
         {
-            return byteProvider.__nebdf62f64b0a3baf52fdae5d();
+            return byteProvider.Length;
         }
         else
         {
@@ -335,24 +335,24 @@ public sealed partial class HexEditorControl : UserControl
     /// <returns></returns>
     public bool HasChanges()
     {
-        return byteProvider != null && byteProvider.kft();
+        return byteProvider != null && byteProvider.IsModified();
     }
 
     public bool CanEditSelection()
     {
-        return byteProvider != null && byteProvider.foa();
+        return byteProvider != null && byteProvider.CanUndo();
     }
 
     public bool CanCopy()
     {
-        return byteProvider != null && byteProvider.fob();
+        return byteProvider != null && byteProvider.CanRedo();
     }
 
     public void Undo()
     {
         if (byteProvider != null)
         {
-            byteProvider.kfu();
+            byteProvider.Undo();
             hexBox.Invalidate();
         }
     }
@@ -361,7 +361,7 @@ public sealed partial class HexEditorControl : UserControl
     {
         if (byteProvider != null)
         {
-            byteProvider.kfv();
+            byteProvider.Redo();
             hexBox.Invalidate();
         }
     }
@@ -512,7 +512,7 @@ public sealed partial class HexEditorControl : UserControl
             result += StringTable.epw(2071033446) + string.Format(LocalizedStrings.ayo(), hexBox.kwm());
         }
         result += StringTable.epw(2071033446) + string.Format(LocalizedStrings.ayq(), GetDataLength());
-        if (byteProvider != null && byteProvider.kft())
+        if (byteProvider != null && byteProvider.IsModified())
         {
             result += StringTable.epw(2071033446) + LocalizedStrings.ayp();
         }
@@ -527,15 +527,15 @@ public sealed partial class HexEditorControl : UserControl
     public void SetSelection(long byteIndex, long length)
     {
         // Empty or missing data has no valid index, so nothing is selected.
-        if (byteProvider == null || byteProvider.__nebdf62f64b0a3baf52fdae5d() == 0)
+        if (byteProvider == null || byteProvider.Length == 0)
         {
             return;
         }
 
         // Clamps the start to 0..length-1 and the length to what remains; for example with 10
         // bytes, index 12 and length 5 gives index 9 and length 1.
-        byteIndex = System.Math.Max(0, System.Math.Min(byteProvider.__nebdf62f64b0a3baf52fdae5d() - 1, byteIndex));
-        hexBox.ibs(byteIndex, System.Math.Max(0, System.Math.Min(length, byteProvider.__nebdf62f64b0a3baf52fdae5d() - byteIndex)));
+        byteIndex = System.Math.Max(0, System.Math.Min(byteProvider.Length - 1, byteIndex));
+        hexBox.ibs(byteIndex, System.Math.Max(0, System.Math.Min(length, byteProvider.Length - byteIndex)));
         // The caret is first moved to the selection end so the whole range scrolls into view, then
         // back to the start.
         hexBox.ibu(byteIndex + System.Math.Max(0, length - 1));
@@ -625,6 +625,22 @@ public sealed partial class HexEditorControl : UserControl
 
         public ContextMenuState()
         {
+        }
+
+        /// <summary>
+        /// The custom item asks the owner's listeners to save the selection.
+        /// </summary>
+        public void eib(object sender, EventArgs e)
+        {
+            Owner.resized?.Invoke(Owner, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// The custom item is enabled only while bytes are selected.
+        /// </summary>
+        public void eib(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            CustomItem.Enabled = Owner.GetSelectionLength() > 0;
         }
     }
 }

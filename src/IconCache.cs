@@ -165,7 +165,7 @@ public static partial class IconCache {
         => GetImageN();
 
     public static Image GetFallbackIcon()
-        => LoadFormImage("Plus") ?? Resources2.Bitmap15();
+        => LoadFormImage("Plus") ?? Resources2.Bitmap15;
 
     public static Image GetRefreshIcon()
         => Create(StringTable.GetString(2071033337), IconDelegates.Instance.PaintRefresh);

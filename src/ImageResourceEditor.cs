@@ -163,7 +163,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
 
     public override void Save(ToolStripBar bar)
     {
-        findButton = bar.AddButton(LocalizedStrings.Find(), IconCache.GetWarningIcon(), FindButton_Click, LocalizedStrings.FindTooltip());
+        findButton = bar.AddButton(LocalizedStrings.Find(), IconCache.GetWarningIcon(), FindButton_Click, LocalizedStrings.FindToolTip());
         findButton.Visible = false;
 
         isEditModeButton = bar.AddButton(LocalizedStrings.EditImage(), IconCache.GetDeleteIcon(), EditButton_Click, LocalizedStrings.EditImageTooltip());

@@ -4,7 +4,7 @@ public sealed class IndentFormatter : LineTransform
     {
     }
 
-    protected override void __na7f78eddedcc769a54615e93(TextBuffer buffer, int firstLine, int lastLine)
+    protected override void TransformLines(TextBuffer buffer, int firstLine, int lastLine)
     {
         for (int line = lastLine; line >= firstLine; line--)
         {

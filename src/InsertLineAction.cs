@@ -22,11 +22,11 @@ public sealed class InsertLineAction : EditAction
 			{
 				// insert new line at caret
 				editor.InsertText(Environment.NewLine);
-				// Offset after the newline is inserted, so it marks the start of the new line.
-				int startPos = editor.GetCaret().GetOffset();
+				// Caret line after the newline is inserted: the new line.
+				int startPos = editor.GetCaret().GetLine();
 
 				// check for smart indent
-				editor.GetBuffer().GetIndenter().ApplySmartIndent(editor, startPos, editor.GetCaret().GetColumn(), '\n');
+				editor.GetBuffer().GetIndenter().Replace(editor, startPos, editor.GetCaret().GetColumn(), '\n');
 
 				editor.ScrollToCaret();
 				// Line measurements are stale after a line is inserted.

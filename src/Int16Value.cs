@@ -4,7 +4,7 @@ internal sealed class Int16Value : ValueBase {
 	public override ValueBase Clone() {
 		Int16Value c = new Int16Value();
 		c.ShortValue = number;
-		c.SetName(GetName());
+		c.DataType = DataType;
 		return c;
 	}
 	public override int Kind {
@@ -12,11 +12,12 @@ internal sealed class Int16Value : ValueBase {
 			return 15;
 		}
 	}
-	public override object Value {
+	public override object BoxedValue {
 		get {
 			return ShortValue;
 		}
-		set {
+	}
+	public override void SetValue(object value) {
 			// Explicit casts truncate and wrap silently, so 70000 becomes 4464. Only types not
 			// listed here go through Convert, which throws on overflow.
 			if (value is int)
@@ -35,17 +36,16 @@ internal sealed class Int16Value : ValueBase {
 				ShortValue = (short)(Double) value;
 			else
 				ShortValue = Convert.ToInt16(value);
-		}
 	}
-	public override ValueBase CopyFrom(ValueBase source) {
-		SetName(source.GetName());
+	public override ValueBase AssignFrom(ValueBase source) {
+		DataType = source.DataType;
 		switch (source.Kind) {
 			case 2:
 				// A true value becomes 1 and a false value becomes 0.
 				ShortValue = Convert.ToByte(((BoolValue)source).Value);
 				break;
 			case 22:
-				ShortValue = (short)((CharValue)source).GetValue();
+				ShortValue = (short)((CharValue)source).Value;
 				break;
 			case 9:
 				ShortValue = (short)((ByteValue)source).GetValue();
@@ -75,7 +75,7 @@ internal sealed class Int16Value : ValueBase {
 				break;
 			case 17:
 				// Casting a floating value truncates toward zero, so 3.9 becomes 3.
-				ShortValue = (short)((DoubleValue)source).Value;
+				ShortValue = (short)((DoubleValue)source).Value();
 				break;
 			case 10:
 				ShortValue = (short)((FloatValue)source).GetValue();

@@ -27,8 +27,10 @@ internal sealed class IntegerValue : ValueBase
         {
             return GetValue();
         }
-        set
-        {
+    }
+
+    public override void SetValue(object value)
+    {
             // Wider or unsigned integers are cast unchecked, so out-of-range values wrap, e.g.
             // 4294967295u becomes -1.
             if (value is long)
@@ -71,7 +73,6 @@ internal sealed class IntegerValue : ValueBase
             // Any other type goes through Convert.ToInt32, which may throw for unsupported or
             // out-of-range values.
             SetValue(Convert.ToInt32(value));
-        }
     }
 
     public override int Kind
@@ -86,7 +87,7 @@ internal sealed class IntegerValue : ValueBase
     {
         IntegerValue copy = new IntegerValue();
         copy.SetValue(_value);
-        copy.hxh(hxh());
+        copy.DataType = DataType;
         return copy;
     }
 
@@ -94,9 +95,9 @@ internal sealed class IntegerValue : ValueBase
     /// Converts from another value by its Kind and returns this; an unlisted Kind throws
     /// ArgumentOutOfRangeException.
     /// </summary>
-    public override ValueBase CopyFrom(ValueBase source)
+    public override ValueBase AssignFrom(ValueBase source)
     {
-        hxh(source.hxh());
+        DataType = source.DataType;
 
         switch (source.Kind)
         {
@@ -105,16 +106,16 @@ internal sealed class IntegerValue : ValueBase
                 SetValue(Convert.ToByte(((BoolValue)source).Value));
                 break;
             case 22:
-                SetValue((int)((CharValue)source).hxj());
+                SetValue((int)((CharValue)source).Value);
                 break;
             case 15:
-                SetValue(((Int16Value)source).Value);
+                SetValue(((Int16Value)source).ShortValue);
                 break;
             case 7:
                 SetValue(((IntegerValue)source).GetValue());
                 break;
             case 9:
-                SetValue((int)((ByteValue)source).gjh());
+                SetValue((int)((ByteValue)source).GetValue());
                 break;
             case 0:
                 SetValue(((UInt16Variant)source).GetValue());
@@ -134,13 +135,13 @@ internal sealed class IntegerValue : ValueBase
                 SetValue((int)((PointerValue)source).GetValue());
                 break;
             case 8:
-                SetValue((int)(uint)((UIntPtrValue)source).dyw());
+                SetValue((int)(uint)((UIntPtrValue)source).GetPointerValue());
                 break;
             case 10:
                 SetValue((int)((FloatValue)source).GetValue());
                 break;
             case 17:
-                SetValue((int)((DoubleValue)source).Value);
+                SetValue((int)((DoubleValue)source).Value());
                 break;
             case 19:
                 SetValue((int)((UnsignedLongValue)source).GetValue());

@@ -837,7 +837,7 @@ internal sealed class CharValue : ValueBase
 			Value = ((CharValue)source).Value;
 			break;
 		case 15:
-			Value = (byte)((Int16Value)source).Value;
+			Value = (byte)((Int16Value)source).ShortValue;
 			break;
 		case 7:
 			Value = (byte)((IntegerValue)source).GetValue();
@@ -847,13 +847,13 @@ internal sealed class CharValue : ValueBase
 			break;
 		case 9:
 			// The byte is read as signed and then cast back, so -1 becomes 255.
-			Value = (byte)((ByteValue)source).GetSByte();
+			Value = (byte)((ByteValue)source).GetValue();
 			break;
 		case 24:
 			Value = Convert.ToByte(((DoubleValue2)source).GetValue());
 			break;
 		case 17:
-			Value = (byte)((DoubleValue)source).Value;
+			Value = (byte)((DoubleValue)source).Value();
 			break;
 		case 10:
 			Value = (byte)((FloatValue)source).GetValue();

@@ -168,7 +168,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
     // is drawn.
     EditorPaintHandler handler = this.paintHandler;
     if (handler != null)
-      handler((object) this, graphics, clip);
+      handler(this, graphics, clip);
     if (clip.Width <= 0 || clip.Height <= 0)
       return;
     CellStyle style = EditorSettings.dnt().LineNumbersColor;
@@ -203,8 +203,8 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
     // the last line.
     EditorMouseHandler handler = this.mouseDownHandler;
     if (handler != null)
-      handler((object) this, location, buttons);
-    this.GetContext().jyp().anf(EditorCommand.etf);
+      handler(this, location, buttons);
+    this.GetContext().jyp().anf(EditorCommand.Lines);
     CellPosition anchor;
     int row = this.GetContext().jzg(location.Y);
     bool altPressed = (Control.ModifierKeys & Keys.Alt) != 0;
@@ -217,9 +217,9 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
     {
       // When jkh() is true or the click is on the caret's row, the click is passed on as an
       // ordinary mouse event instead.
-      if (!this.GetContext().jyp().jkh() && row != this.GetContext().jyq().kfx().Row())
+      if (!this.GetContext().jyp().jkh() && row != this.GetContext().jyq().kfx().Row)
       {
-        if (row >= this.GetContext().jyq().kfx().Row())
+        if (row >= this.GetContext().jyq().kfx().Row)
         {
           anchor = this.GetContext().jyq().kfx();
           // A whole line ends at column 0 of the next line. The last line has no next line, so it
@@ -231,8 +231,8 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
           }
           else
           {
-            this.GetContext().jyp().anf(anchor, new CellPosition(this.GetContext().jyv().hvb(row).__n2d3eee828b3a2a02fea2a981() + 1, row), altPressed);
-            this.GetContext().jyq().fox(new CellPosition(this.GetContext().jyv().hvb(row).__n2d3eee828b3a2a02fea2a981() + 1, row));
+            this.GetContext().jyp().anf(anchor, new CellPosition(this.GetContext().jyv().hvb(row).PageSize() + 1, row), altPressed);
+            this.GetContext().jyq().fox(new CellPosition(this.GetContext().jyv().hvb(row).PageSize() + 1, row));
           }
         }
         else
@@ -259,13 +259,13 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       anchor = new CellPosition(0, row);
       if (row < this.GetContext().jyv().hvb() - 1)
       {
-        this.GetContext().jyp().anf(anchor, new CellPosition(anchor.Column(), anchor.Row() + 1), altPressed);
-        this.GetContext().jyq().fox(new CellPosition(anchor.Column(), anchor.Row() + 1));
+        this.GetContext().jyp().anf(anchor, new CellPosition(anchor.Column, anchor.Row + 1), altPressed);
+        this.GetContext().jyq().fox(new CellPosition(anchor.Column, anchor.Row + 1));
       }
       else
       {
-        this.GetContext().jyp().anf(new CellPosition(0, row), new CellPosition(this.GetContext().jyv().hvb(row).__n2d3eee828b3a2a02fea2a981() + 1, anchor.Row()), altPressed);
-        this.GetContext().jyq().fox(new CellPosition(this.GetContext().jyv().hvb(row).__n2d3eee828b3a2a02fea2a981() + 1, anchor.Row()));
+        this.GetContext().jyp().anf(new CellPosition(0, row), new CellPosition(this.GetContext().jyv().hvb(row).PageSize() + 1, anchor.Row), altPressed);
+        this.GetContext().jyq().fox(new CellPosition(this.GetContext().jyv().hvb(row).PageSize() + 1, anchor.Row));
       }
     }
   }
@@ -278,7 +278,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
     EditorMouseHandler handler = this.mouseUpHandler;
     if (handler == null)
       return;
-    handler((object) this, location, buttons);
+    handler(this, location, buttons);
   }
 
   public void HandleEvent(EventArgs args)

@@ -15,7 +15,7 @@ public abstract class LineTransform : EditAction {
       // With a selection, only its start row through its end row are transformed. Otherwise every
       // line is transformed.
       if (context.jyp().jkh()) {
-         TransformLines(context.jyv(), context.jyp().jjy().Row(), context.jyp().ang().Row());
+         TransformLines(context.jyv(), context.jyp().jjy().Row, context.jyp().ang().Row);
       } else {
          TransformLines(context.jyv(), 0, context.jyv().hvb() - 1);
       }

@@ -20,6 +20,66 @@ public static partial class LocalizationHelper
         {
         }
 
+        public string GetCultureName()
+        {
+            return cultureName;
+        }
+
+        public void SetCultureName(string value)
+        {
+            cultureName = value;
+        }
+
+        public string GetDisplayName()
+        {
+            return displayName;
+        }
+
+        public void SetDisplayName(string value)
+        {
+            displayName = value;
+        }
+
+        public string GetEnglishName()
+        {
+            return englishName;
+        }
+
+        public void SetEnglishName(string value)
+        {
+            englishName = value;
+        }
+
+        public string GetText()
+        {
+            return text;
+        }
+
+        public void SetText(string value)
+        {
+            text = value;
+        }
+
+        public bool IsSystem()
+        {
+            return isSystem;
+        }
+
+        public void SetIsSystem(bool value)
+        {
+            isSystem = value;
+        }
+
+        public System.Globalization.CultureInfo GetCulture()
+        {
+            return culture;
+        }
+
+        public void SetCulture(System.Globalization.CultureInfo value)
+        {
+            culture = value;
+        }
+
         public override string ToString()
         {
             return GetText() ?? string.Empty;

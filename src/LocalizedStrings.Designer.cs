@@ -1,6 +1,6 @@
 [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
 [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
-internal sealed class LocalizedStrings {
+internal sealed partial class LocalizedStrings {
 
     private static global::System.Resources.ResourceManager resourceMan;
 

@@ -81,14 +81,40 @@ public sealed partial class CaretController : IDisposable
     public CellPosition GetCaretPosition() => new CellPosition(column, line);
     public void SetCaretPosition(CellPosition position)
     {
-        line = position.Row();
-        column = position.Column();
+        line = position.Row;
+        column = position.Column;
         ClampCaret();
         UpdateCaret();
         OnPositionChanged(EventArgs.Empty);
     }
 
-    public int GetOffset() => editor.GetDocument().PositionToOffset(GetCaretPosition());
+    public CellPosition GetPosition() => GetCaretPosition();
+    public void SetPosition(CellPosition position) => SetCaretPosition(position);
+    public void MoveTo(CellPosition position) => SetCaretPosition(position);
+    public void SetLocation(CellPosition position) => SetCaretPosition(position);
+    public CellPosition kfx() => GetCaretPosition();
+    public void fox(CellPosition position) => SetCaretPosition(position);
+    public int foy() => GetLine();
+    public int fpa() => GetOffset();
+    public IndentMode GetMode() => GetCaretStyle();
+
+    /// <summary>
+    /// Changes the style without rebuilding the caret, for a style held only during one edit.
+    /// </summary>
+    public void SetCaretStyleQuietly(IndentMode style) => caretStyle = style;
+
+    /// <summary>
+    /// Brings the caret back inside the text after an edit and moves it there.
+    /// </summary>
+    public void ValidateCaret()
+    {
+        ClampCaret();
+        UpdateCaret();
+    }
+
+    public void kfy() => ValidateCaret();
+
+    public int GetOffset() => editor.GetDocument().GetOffset(GetCaretPosition());
 
     public void Dispose()
     {
@@ -103,8 +129,8 @@ public sealed partial class CaretController : IDisposable
         // Rows are clamped to the range 0 to last line, and a document with no lines still gives
         // row 0. int.MaxValue columns are always capped at the line's PageSize(). Other columns
         // are capped only when the caret may not go past the end of line.
-        int row = Math.Max(0, Math.Min(editor.GetDocument().GetTotalLines() - 1, position.Row()));
-        int col = Math.Max(0, position.Column());
+        int row = Math.Max(0, Math.Min(editor.GetDocument().GetLineCount() - 1, position.Row));
+        int col = Math.Max(0, position.Column);
         if (col == int.MaxValue || !EditorSettings.GetProperties().AllowCaretBeyondEOL)
         {
             TextBlock block = editor.GetDocument().GetLine(row);
@@ -115,7 +141,7 @@ public sealed partial class CaretController : IDisposable
 
     public void ClampCaret()
     {
-        line = Math.Max(0, Math.Min(editor.GetDocument().GetTotalLines() - 1, line));
+        line = Math.Max(0, Math.Min(editor.GetDocument().GetLineCount() - 1, line));
         column = Math.Max(0, column);
         if (column == int.MaxValue || !EditorSettings.GetProperties().AllowCaretBeyondEOL)
         {
@@ -179,7 +205,7 @@ public sealed partial class CaretController : IDisposable
     {
         hidden = false;
         // During a batched update the caret is created later, when the update is flushed.
-        if (!editor.GetHost().IsInUpdate())
+        if (!editor.GetHost().IsUpdating())
         {
             EnsureCaretCreated();
             UpdateCaret();
@@ -200,7 +226,7 @@ public sealed partial class CaretController : IDisposable
     {
         int x = editor.GetColumnX(line, column);
         return new Point(editor.GetTextOrigin().X + x,
-            editor.GetTextOrigin().Y + editor.GetDocument().GetVisibleLine(line) * editor.GetFontHeight() - editor.GetScrollOffset().Y);
+            editor.GetTextOrigin().Y + editor.GetDocument().GetVisibleLine(line) * editor.GetFontHeight() - editor.GetScrollPosition().Y);
     }
 
     internal void FlushPendingRedraw()
@@ -246,7 +272,7 @@ public sealed partial class CaretController : IDisposable
         oldLine = line;
 
         // The move is recorded and applied later by FlushPendingRedraw.
-        if (hidden || editor.GetHost().IsInUpdate())
+        if (hidden || editor.GetHost().IsUpdating())
         {
             pendingRedraw = true;
             return;
@@ -289,7 +315,7 @@ public sealed partial class CaretController : IDisposable
     {
         // Inside an update, notification waits until the update commits. The flag makes sure the
         // handler is attached only once.
-        if (editor.GetHost().IsInUpdate())
+        if (editor.GetHost().IsUpdating())
         {
             if (!firePositionChangedAfterUpdate)
             {
@@ -384,6 +410,67 @@ public sealed partial class CaretController : IDisposable
             base.Dispose();
             timer.Dispose();
         }
+
+        public override bool Create(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+            blink = true;
+            timer.Start();
+            return true;
+        }
+
+        public override void Hide()
+        {
+            visible = false;
+            Repaint();
+        }
+
+        public override void Show()
+        {
+            visible = true;
+            blink = true;
+            Repaint();
+        }
+
+        public override bool SetPosition(int x, int y)
+        {
+            Repaint();
+            this.x = x;
+            this.y = y;
+            blink = true;
+            Repaint();
+            return true;
+        }
+
+        public override void Paint(Graphics g)
+        {
+            if (visible && blink)
+            {
+                g.FillRectangle(GraphicsCache.GetBrush(EditorSettings.GetProperties().DefaultColor.Color), x, y, width, height);
+            }
+        }
+
+        public override void Destroy()
+        {
+            timer.Stop();
+            visible = false;
+            Repaint();
+        }
+
+        private void OnBlinkTick(object sender, EventArgs e)
+        {
+            blink = !blink;
+            Repaint();
+        }
+
+        private void Repaint()
+        {
+            if (editor != null && !editor.IsDisposed)
+            {
+                editor.Invalidate(new Rectangle(x, y, Math.Max(1, width), Math.Max(1, height)));
+            }
+        }
     }
 
     private sealed partial class NativeCaretRenderer : CaretRenderer
@@ -409,5 +496,22 @@ public sealed partial class CaretController : IDisposable
         {
             editor = owner.editor;
         }
+
+        public override bool Create(int width, int height) => CreateCaret(editor.Handle, 0, width, height);
+
+        public override void Hide() => HideCaret(editor.Handle);
+
+        public override void Show() => ShowCaret(editor.Handle);
+
+        public override bool SetPosition(int x, int y) => SetCaretPos(x, y);
+
+        /// <summary>
+        /// The system draws this caret itself.
+        /// </summary>
+        public override void Paint(Graphics g)
+        {
+        }
+
+        public override void Destroy() => DestroyCaret();
     }
 }

@@ -56,7 +56,7 @@ public sealed class UndoableByteBuffer : IByteStream, IOffsetValidator
     public bool CanUndo() => undoStack.Count > 0;
     public bool CanRedo() => redoStack.Count > 0;
 
-    public long GetLength() => bytes.Count;
+    public long Length => bytes.Count;
 
     /// <summary>
     /// True only for in-range offsets whose byte is flagged as changed.

@@ -1157,7 +1157,9 @@ public sealed class MainForm : Form
 
     private static Control GetFocusedControl()
     {
-        return Control.FromChildHandle(GetFocus());
+        Control focused = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.ContainsFocus);
+        for (Control child = focused; child != null; child = child.Controls.Cast<Control>().FirstOrDefault(c => c.ContainsFocus)) focused = child;
+        return focused;
     }
 
     private static T FindAncestor<T>(Control control) where T : class
@@ -1664,7 +1666,7 @@ public sealed class MainForm : Form
         base.OnShown(e);
     }
 
-    protected override void OnDpiChanged(DpiChangedEventArgs e)
+    protected void OnDpiChanged(DpiChangedEventArgs e)
     {
         base.OnDpiChanged(e);
         ApplyStatusImageScaling();
@@ -2452,7 +2454,7 @@ public sealed class MainForm : Form
 
         private static void DrawLogo(Graphics graphics, Rectangle bounds)
         {
-            Image logo = Resources2.Bitmap24();
+            Image logo = Resources2.Bitmap24;
             if (logo == null)
                 return;
 

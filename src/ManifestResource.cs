@@ -56,7 +56,7 @@ public sealed class ManifestResource : ResourceEntry2
         ResourceName = new ResourceId((IntPtr)(Int32)id);
     }
 
-    internal override IntPtr ReadData(IntPtr hModule, IntPtr lpRes)
+    internal override IntPtr WriteToHandle(IntPtr hModule, IntPtr lpRes)
     {
         if (Size > 0)
         {

@@ -95,7 +95,7 @@ public sealed class MarkerCollection
 			// The marker's GetColumn is compared with the row index. Only the first toggleable
 			// marker of the same runtime type is removed; if none matches, the new marker is
 			// added.
-			if (existing.GetColumn() == e.RowIndex() && existing.IsToggleable() && existing.GetType() == type)
+			if (existing.GetColumn() == e.RowIndex && existing.IsToggleable() && existing.GetType() == type)
 			{
 				items.RemoveAt(i);
 				OnRemoved(new DiagnosticArgs(existing));
@@ -117,6 +117,8 @@ public sealed class MarkerCollection
 		items.Remove(e);
 		OnRemoved(new DiagnosticArgs(e));
 	}
+
+	public void eqs(CaretTracker e) { RemoveItem(e); }
 
 	public void RemoveWhere(Predicate<CaretTracker> match)
 	{

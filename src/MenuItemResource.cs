@@ -93,7 +93,7 @@ public abstract class MenuItemResource
             ItemText = BinaryHelpers.ReadNullTerminatedString(x);
             // Skips the characters plus one terminator. Five characters with a char size of 2
             // advance the pointer by 12 bytes.
-            x = new IntPtr(x.ToInt64() + (ItemText.Length + 1) * Marshal.SystemDefaultCharSize);
+            x = new IntPtr(x.ToInt64() + (ItemText.Length + 1) * 2);
         }
         return x;
     }

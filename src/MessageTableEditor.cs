@@ -42,43 +42,43 @@ internal sealed class MessageTableEditor : TextEditorPanel {
    }
 
    protected override byte[] ReadOriginalBytes() {
-      return GetCurrentEntry() != null ? GetCurrentEntry().kjs() : null;
+      return GetCurrentEntry() != null ? GetCurrentEntry().GetData() : null;
    }
 
    // Build the raw payload written back from the editor's text.
    protected override byte[] EncodeContent(string text) {
       // Message tables are encoded straight from their text. Other types go through
       // ResourceTextWriter with the current id.
-      if (GetCurrentEntry().kjx() == Win32Resources.ResourceTypes.RT_MESSAGETABLE) {
+      if (GetCurrentEntry().GetResourceType() == Win32Resources.ResourceTypes.RT_MESSAGETABLE) {
          return aee.huf(text);
       }
 
-      bool legacy = GetCurrentEntry().glw().jvo() == LoadFlags.Legacy;
+      bool legacy = GetCurrentEntry().GetProject().GetSource() == LoadFlags.Legacy;
       string directory = null;
-      // directory stays null when the path from dzt() is empty.
-      if (GetCurrentEntry().glw() != null && !string.IsNullOrEmpty(GetCurrentEntry().glw().dzt())) {
-         directory = System.IO.Path.GetDirectoryName(GetCurrentEntry().glw().dzt());
+      // directory stays null when the path from GetFilePath() is empty.
+      if (GetCurrentEntry().GetProject() != null && !string.IsNullOrEmpty(GetCurrentEntry().GetProject().GetFilePath())) {
+         directory = System.IO.Path.GetDirectoryName(GetCurrentEntry().GetProject().GetFilePath());
       }
 
-      return ResourceTextWriter.BuildResourceData(GetCurrentEntry().kjx(), text, legacy, GetCurrentEntry().glx(), directory);
+      return ResourceTextWriter.BuildResourceData(GetCurrentEntry().GetResourceType(), text, legacy, GetCurrentEntry().GetResourceName(), directory);
    }
 
    // Text shown for a payload. `data` is the payload that was actually loaded, used
    // to pick the cached text; `original` selects the original id and language.
    private string BuildText(bool original, byte[] data) {
       // A reference comparison: the cached text is used only when data is the same array that
-      // kjs() returns.
-      if (GetCurrentEntry() != null && data == GetCurrentEntry().kjs() && ResourceInfoCache.HasCachedInfo(GetCurrentEntry())) {
+      // GetData() returns.
+      if (GetCurrentEntry() != null && data == GetCurrentEntry().GetData() && ResourceInfoCache.HasCachedInfo(GetCurrentEntry())) {
          string first, second;
          return ResourceInfoCache.GetInfo(GetCurrentEntry(), out first, out second);
       }
 
-      if (GetCurrentEntry().kjx() == Win32Resources.ResourceTypes.RT_MESSAGETABLE) {
+      if (GetCurrentEntry().GetResourceType() == Win32Resources.ResourceTypes.RT_MESSAGETABLE) {
          return ResourceInfoCache.ParseMessageTable(data);
       }
 
-      ResourceId id = original ? GetCurrentEntry().gly() : GetCurrentEntry().glx();
-      ushort language = original ? GetCurrentEntry().kkb() : GetCurrentEntry().kjr();
-      return ResourceTextWriter.DescribeResource(ResourceFactory.CreateResourceFromData(GetCurrentEntry().kjq(), id, language, data, GetCurrentEntry().glw().jvu()));
+      ResourceId id = original ? GetCurrentEntry().GetName() : GetCurrentEntry().GetResourceName();
+      ushort language = original ? GetCurrentEntry().GetLanguageId() : GetCurrentEntry().GetResourceId();
+      return ResourceTextWriter.DescribeResource(ResourceFactory.CreateResourceFromData(GetCurrentEntry().GetModule(), id, language, data, GetCurrentEntry().GetProject().GetEntryAdder()));
    }
 }

@@ -10,22 +10,23 @@ internal sealed class MethodTarget : ValueBase
 
 	public IntPtr GetFunctionPointer() { return GetMethod().MethodHandle.GetFunctionPointer(); }
 
-	public override object Value
+	public override object BoxedValue
 	{
 		get { return this.GetMethod(); }
-		set { this.SetMethod((MethodBase)value); }
 	}
+
+	public override void SetValue(object value) { this.SetMethod((MethodBase)value); }
 
 	public override int Kind
 	{
-		// 23 is the kind code this type reports; CopyFrom only accepts sources with the same code.
+		// 23 is the kind code this type reports; AssignFrom only accepts sources with the same code.
 		get { return 23; }
 	}
 
-	public override ValueBase CopyFrom(ValueBase other)
+	public override ValueBase AssignFrom(ValueBase other)
 	{
-		// Tag is copied before the kind check, so a rejected source still overwrites the tag.
-		this.SetTag(other.GetTag());
+		// DataType is copied before the kind check, so a rejected source still overwrites it.
+		this.DataType = other.DataType;
 		int num = other.Kind;
 		if (num != 23)
 			throw new ArgumentOutOfRangeException();
@@ -37,7 +38,7 @@ internal sealed class MethodTarget : ValueBase
 	{
 		MethodTarget methodInfo = new MethodTarget();
 		methodInfo.SetMethod(this.method);
-		methodInfo.SetTag(this.GetTag());
+		methodInfo.DataType = this.DataType;
 		return methodInfo;
 	}
 }

@@ -11,11 +11,11 @@ public sealed class RestoreSelectionCommand : SelectNextMatchAction
     public override void Execute(EditorContext param)
     {
         // Captured before the base step runs, because that step moves the caret.
-        CellPosition origCaret = param.GetSelection().GetCaret();
+        CellPosition origCaret = param.GetCaret().GetPosition();
         base.Execute(param);
         // Invalidates before selecting so the view repaints with the new range.
         param.Invalidate(false);
-        param.GetView().Select(origCaret, param.GetSelection().GetCaret(), false);
+        param.GetSelection().SetRange(origCaret, param.GetCaret().GetPosition(), false);
     }
 }
 /// <summary>
@@ -73,6 +73,16 @@ public sealed class QualifiedName
             tableId = value;
         }
     }
+
+    public int GetLine() => TableId;
+
+    public int GetColumn() => Ids;
+
+    public string GetName() => DisplayString;
+
+    public string GetCollapsedText() => IdentString;
+
+    public void SetCollapsedText(string value) => IdentString = value;
 
     public string DisplayString
     {

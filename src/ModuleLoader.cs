@@ -13,7 +13,7 @@ internal static class ModuleLoader
 			DialogTemplate3 template;
 			template = new DialogTemplate3();
 			template.Load(c);
-			target.Add(template);
+			target.SetData(template);
 			return true;
 		}
 		catch (SearchException)

@@ -85,7 +85,7 @@ public sealed partial class ModuleLoader2
                 {
                     try
                     {
-                        if (ResourceTableReader.TryParse(buffer, out records))
+                        if (ResourceTableReader.TryRead(buffer, out records))
                         {
                             EnsurePayloads(records);
                             loader.entries.AddRange(records);
@@ -443,15 +443,41 @@ public sealed partial class ModuleLoader2
         public nint handle;
         public long counter;
         public byte[][] results;
+
+        // Ids are copied at once: a string id's pointer is valid only during the callback.
+        public bool OnResourceType(nint module, nint type, nint param)
+        {
+            methods.Add(new ResourceId(type));
+            return true;
+        }
+
+        public void LoadEntry(int index)
+        {
+            RecordBlock record = records[index];
+            results[index] = ReadResourceData(handle, record.GetSource(), record.GetTarget(), record.GetKind());
+            System.Threading.Interlocked.Increment(ref counter);
+        }
     }
 
     private sealed partial class MethodScan
     {
         public List<ResourceId> fieldList;
+
+        public bool OnResourceName(nint module, nint type, nint name, nint param)
+        {
+            fieldList.Add(new ResourceId(name));
+            return true;
+        }
     }
 
     private sealed partial class ProcScan
     {
         public List<ushort> ordinals;
+
+        public bool OnResourceLanguage(nint module, nint type, nint name, ushort language, nint param)
+        {
+            ordinals.Add(language);
+            return true;
+        }
     }
 }

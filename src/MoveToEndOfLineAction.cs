@@ -12,31 +12,32 @@ public sealed class MoveToEndOfLineAction : EditAction2
 
 	public override void Execute(EditorContext textBoxEdit)
 	{
-		if (textBoxEdit.GetState().IsReadOnly())
+		if (textBoxEdit.IsReadOnly())
 		{
 			EditAction2.TryJumpLeft(textBoxEdit);
 			return;
 		}
 		// Everything up to EndCombineUndoOperations undoes as a single step.
-		textBoxEdit.BeginCombineUndoOperations();
-		TextBlock block = textBoxEdit.GetBlocks().GetBlockAtLineNumber(textBoxEdit.GetSelection().GetStart());
+		textBoxEdit.GetDocument().GetUndoStack().BeginBatch();
+		int caretOffset = textBoxEdit.GetCaret().GetOffset();
+		TextBlock block = textBoxEdit.GetDocument().GetLineAtOffset(caretOffset);
 		// At the block's end the base action runs instead of deleting.
-		if (textBoxEdit.GetSelection().GetStart() == block.CurrentPage() + block.PageSize())
+		if (caretOffset == block.CurrentPage() + block.PageSize())
 		{
 			base.Execute(textBoxEdit);
 		}
 		else
 		{
-			int num2 = SourceTextHelper.SkipRunForward(textBoxEdit.GetBlocks(), textBoxEdit.GetSelection().GetStart());
+			int num2 = SourceTextHelper.SkipRunForward(textBoxEdit.GetDocument(), caretOffset);
 			// Nothing is deleted when word wrap is on or the run is empty.
-			if (num2 > textBoxEdit.GetSelection().GetStart() && !textBoxEdit.IsWordWrap())
+			if (num2 > caretOffset && !textBoxEdit.IsWordWrap())
 			{
-				textBoxEdit.GetBlocks().DeleteText(textBoxEdit.GetSelection().GetStart(), num2 - textBoxEdit.GetSelection().GetStart());
+				textBoxEdit.GetDocument().Remove(caretOffset, num2 - caretOffset);
 			}
 		}
-		textBoxEdit.EndCombineUndoOperations();
-		textBoxEdit.RefreshCaret();
-		textBoxEdit.GetBlocks().DeleteText(new EditRequest(RangeKind.PositionToEnd, new CellPosition(0, textBoxEdit.GetBlocks().GetLineLength(textBoxEdit.GetSelection().GetStart()))));
-		textBoxEdit.GetBlocks().UpdateLines();
+		textBoxEdit.GetDocument().GetUndoStack().EndBatch();
+		textBoxEdit.UpdateCaret();
+		textBoxEdit.GetDocument().RequestUpdate(new EditRequest(RangeKind.PositionToEnd, new CellPosition(0, textBoxEdit.GetDocument().GetLineIndex(caretOffset))));
+		textBoxEdit.GetDocument().CommitUpdate();
 	}
 }

@@ -17,7 +17,7 @@ public static partial class NeSegmentRewriter
             if (resource.GetCategory() != ItemFlags.jgl) throw new ImageFormatException(ImageErrorCode.jpz);
         }
 
-        if (!ResourceTableReader.hrx(image, out System.Collections.Generic.List<RecordBlock> existing)) throw new ImageFormatException(ImageErrorCode.jpx);
+        if (!ResourceTableReader.TryRead(image, out System.Collections.Generic.List<RecordBlock> existing)) throw new ImageFormatException(ImageErrorCode.jpx);
 
         // The resource table offset is stored at NE header +36, relative to the start of the NE
         // header and not to the file.
@@ -251,7 +251,7 @@ public static partial class NeSegmentRewriter
         string name = id.GetStringName() ?? string.Empty;
         if (!nameOffsets.TryGetValue(name, out int nameOffset))
         {
-            byte[] bytes = System.Text.Encoding.Default.GetBytes(name);
+            byte[] bytes = System.Text.Encoding.GetEncoding(1252).GetBytes(name);
             if (bytes.Length > 255) throw new ImageFormatException(ImageErrorCode.jpt);
             nameOffset = names.Count;
             names.Add((byte)bytes.Length);
@@ -539,6 +539,6 @@ public static partial class NeSegmentRewriter
     private static void WriteUInt32(byte[] buffer, int offset, uint value) { buffer[offset] = (byte)value; buffer[offset + 1] = (byte)(value >> 8); buffer[offset + 2] = (byte)(value >> 16); buffer[offset + 3] = (byte)(value >> 24); }
 
     private sealed class IndexedResource { public RecordBlock Resource; public int Index; }
-    private partial struct Interval { public int Start; public int End; public Interval(int start, int end) { Start = start; End = end; } }
+    private partial struct Interval { public int Start; public int End; public Interval(int start, int end) { Start = start; End = end; } public bool jcc() { return End <= Start; } }
     private struct RelocationEntry { public int DataOffset; public int DataLength; public int ItemIndex; }
 }

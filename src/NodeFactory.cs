@@ -57,7 +57,7 @@ internal static class NodeFactory
             if (value != null &&
                 value.GetType() != KnownTypes.ObjectType)
             {
-                result.DeclaredType = value.GetType();
+                result.DataType = value.GetType();
             }
         }
         else if (type.Validity<Array>())
@@ -127,7 +127,7 @@ internal static class NodeFactory
         else if (KnownTypes.IsNullableType(type))
         {
             var result2 = new ObjectValue();
-            result2.DeclaredType = type;
+            result2.DataType = type;
 
             result = result2;
         }

@@ -10,15 +10,14 @@ internal sealed class ObjectValue : ValueBase
         return _value;
     }
 
-    public void SetValue(object value)
+    public override void SetValue(object value)
     {
         _value = value;
     }
 
-    public override object Value
+    public override object BoxedValue
     {
         get { return GetValue(); }
-        set { SetValue(value); }
     }
 
     public override int Kind
@@ -29,10 +28,10 @@ internal sealed class ObjectValue : ValueBase
     /// <summary>
     /// Copies by reference: both values share the same object afterwards, as Clone does too.
     /// </summary>
-    public override ValueBase CopyFrom(ValueBase other)
+    public override ValueBase AssignFrom(ValueBase other)
     {
-        Name = other.Name;
-        SetValue(other.Value);
+        DataType = other.DataType;
+        SetValue(other.BoxedValue);
         return this;
     }
 
@@ -40,7 +39,7 @@ internal sealed class ObjectValue : ValueBase
     {
         ObjectValue copy = new ObjectValue();
         copy.SetValue(_value);
-        copy.Name = Name;
+        copy.DataType = DataType;
         return copy;
     }
 }

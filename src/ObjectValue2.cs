@@ -32,9 +32,9 @@ internal sealed class ObjectValue2 : ValueBase
     value = newValue;
   }
 
-  public override object GetValue()
+  public override object BoxedValue
   {
-    return ReadValue();
+    get { return ReadValue(); }
   }
 
   public override void SetValue(object newValue)
@@ -42,20 +42,20 @@ internal sealed class ObjectValue2 : ValueBase
     WriteValue(newValue);
   }
 
-  public override int GetKind()
+  public override int Kind
   {
-    return 20;
+    get { return 20; }
   }
 
   /// <summary>
-  /// The tag is always copied first. For kind 20, when both values are non-null and the current
+  /// DataType is always copied first. For kind 20, when both values are non-null and the current
   /// type is a non-primitive, non-enum type the source can be assigned to, fields are copied by
   /// reflection into the existing box. Otherwise the value is replaced.
   /// </summary>
   public override ValueBase AssignFrom(ValueBase source)
   {
-    SetTag(source.GetTag());
-    switch (source.GetKind())
+    DataType = source.DataType;
+    switch (source.Kind)
     {
       case 20:
         if (ReadValue() != null)
@@ -81,7 +81,7 @@ internal sealed class ObjectValue2 : ValueBase
         }
         break;
       default:
-        WriteValue(source.GetValue());
+        WriteValue(source.BoxedValue);
         break;
       case 4:
         WriteValue(((ObjectValue)source).GetValue());
@@ -93,7 +93,7 @@ internal sealed class ObjectValue2 : ValueBase
   public override ValueBase Clone()
   {
     ObjectValue2 copy = new ObjectValue2(value);
-    copy.SetTag(GetTag());
+    copy.DataType = DataType;
     return copy;
   }
 }

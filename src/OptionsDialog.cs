@@ -399,31 +399,31 @@ public sealed partial class OptionsDialog : Form
             {
                 {
                     StringTable.epw(2071031867),
-                    (Image)Resources2.Bitmap20()
+                    (Image)Resources2.Bitmap20
                 },
                 {
                     StringTable.epw(2071031849),
-                    (Image)Resources2.Bitmap21()
+                    (Image)Resources2.Bitmap21
                 },
                 {
                     StringTable.epw(2071031901),
-                    (Image)Resources2.Bitmap19()
+                    (Image)Resources2.Bitmap19
                 },
                 {
                     StringTable.epw(2071031875),
-                    (Image)Resources2.Bitmap15()
+                    (Image)Resources2.Bitmap15
                 },
                 {
                     StringTable.epw(2071031925),
-                    (Image)Resources2.Bitmap22()
+                    (Image)Resources2.Bitmap22
                 },
                 {
                     StringTable.epw(2071055486),
-                    (Image)Resources2.Bitmap23()
+                    (Image)Resources2.Bitmap23
                 },
                 {
                     StringTable.epw(2071031931),
-                    (Image)Resources2.Bitmap25()
+                    (Image)Resources2.Bitmap25
                 }
             }
         };
@@ -503,7 +503,7 @@ public sealed partial class OptionsDialog : Form
         {
             // The drop-down is widened to fit the native name in its culture font, plus the detail
             // text, plus 48 pixels of padding and gap. The result is capped at 560.
-            width = Math.Max(width, TextRenderer.MeasureText(item.dji(), GetCultureFont(item.jtd())).Width + TextRenderer.MeasureText(item.djj(), Font).Width + 48);
+            width = Math.Max(width, TextRenderer.MeasureText(item.GetDisplayName(), GetCultureFont(item.GetCulture())).Width + TextRenderer.MeasureText(item.GetEnglishName(), Font).Width + 48);
         }
         generalPanel.ItemComboBox.DropDownWidth = Math.Min(560, width);
         int selectedIndex = -1;
@@ -511,7 +511,7 @@ public sealed partial class OptionsDialog : Form
         {
             // A null language compares as empty. If several items match, the last one wins. With
             // no match, the first item is selected.
-            if (string.Equals(((LocalizationHelper.CultureItem)generalPanel.ItemComboBox.Items[i]).djg(), settings.Language ?? string.Empty, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(((LocalizationHelper.CultureItem)generalPanel.ItemComboBox.Items[i]).GetCultureName(), settings.Language ?? string.Empty, StringComparison.OrdinalIgnoreCase))
             {
                 selectedIndex = i;
             }
@@ -963,23 +963,23 @@ public sealed partial class OptionsDialog : Form
         textBounds.Inflate(-8, 0);
         if (isEditPart)
         {
-            string text = (cultureItem.jtc() ? cultureItem.djh() : cultureItem.dji());
-            Font font = (cultureItem.jtc() ? Font : GetCultureFont(cultureItem.jtd()));
+            string text = (cultureItem.IsSystem() ? cultureItem.GetText() : cultureItem.GetDisplayName());
+            Font font = (cultureItem.IsSystem() ? Font : GetCultureFont(cultureItem.GetCulture()));
             TextRenderer.DrawText(e.Graphics, text, font, textBounds, color, textFormatFlags | TextFormatFlags.EndEllipsis);
         }
         else
         {
-            string nameText = (cultureItem.jtc() ? LocalizedStrings.jkw() : cultureItem.dji());
-            Font nameFont = (cultureItem.jtc() ? Font : GetCultureFont(cultureItem.jtd()));
-            Size size = TextRenderer.MeasureText(e.Graphics, cultureItem.djj(), Font, new Size(int.MaxValue, textBounds.Height), textFormatFlags);
+            string nameText = (cultureItem.IsSystem() ? LocalizedStrings.jkw() : cultureItem.GetDisplayName());
+            Font nameFont = (cultureItem.IsSystem() ? Font : GetCultureFont(cultureItem.GetCulture()));
+            Size size = TextRenderer.MeasureText(e.Graphics, cultureItem.GetEnglishName(), Font, new Size(int.MaxValue, textBounds.Height), textFormatFlags);
             Rectangle detailBounds = new Rectangle(textBounds.Right - size.Width, textBounds.Y, size.Width, textBounds.Height);
             // The name area stops 16 pixels before the detail text and never gets a negative
             // width.
             Rectangle nameBounds = new Rectangle(textBounds.X, textBounds.Y, Math.Max(0, detailBounds.X - textBounds.X - 16), textBounds.Height);
             TextRenderer.DrawText(e.Graphics, nameText, nameFont, nameBounds, color, textFormatFlags | TextFormatFlags.EndEllipsis);
-            TextRenderer.DrawText(e.Graphics, cultureItem.djj(), Font, detailBounds, secondaryColor, textFormatFlags | TextFormatFlags.Right);
-            // Items flagged by jtc get a separator line under the row.
-            if (cultureItem.jtc())
+            TextRenderer.DrawText(e.Graphics, cultureItem.GetEnglishName(), Font, detailBounds, secondaryColor, textFormatFlags | TextFormatFlags.Right);
+            // The system item gets a separator line under its row.
+            if (cultureItem.IsSystem())
             {
                 pen = new Pen(selected ? ThemeManager.GetSelectionTextColor() : ThemeManager.GetBorderColor());
                 try
@@ -1141,7 +1141,7 @@ public sealed partial class OptionsDialog : Form
             LocalizationHelper.CultureItem cultureItem = generalPanel.ItemComboBox.SelectedItem as LocalizationHelper.CultureItem;
             if (cultureItem != null)
             {
-                settings.Language = cultureItem.djg();
+                settings.Language = cultureItem.GetCultureName();
                 MarkDirty();
             }
         }
@@ -1434,16 +1434,47 @@ public sealed partial class OptionsDialog : Form
         /// The cached delegates are created once and reused across reloads.
         /// </summary>
         public static readonly DelegateCache Shared = new DelegateCache();
+
+        /// <summary>
+        /// False is the small toolbar icon size and true the large one.
+        /// </summary>
+        internal string Format(bool value)
+        {
+            return value ? LocalizedStrings.atz() : LocalizedStrings.aty();
+        }
+
+        internal string Format(int value)
+        {
+            return value.ToString(System.Globalization.CultureInfo.CurrentCulture);
+        }
+
+        internal string Format(string value)
+        {
+            return value;
+        }
     }
 
     private sealed partial class SectionFilter
     {
         public string sectionKey;
+
+        internal bool Matches(TreeNode node)
+        {
+            return (string)node.Tag == sectionKey;
+        }
     }
 
     private sealed partial class ThreadCountState
     {
         public int processorCount;
+
+        /// <summary>
+        /// 0 is the automatic choice, which uses one thread per processor.
+        /// </summary>
+        internal string FormatThreadCount(int count)
+        {
+            return (count == 0) ? string.Format(LocalizedStrings.avm(), processorCount) : count.ToString(System.Globalization.CultureInfo.CurrentCulture);
+        }
     }
 
     private sealed partial class TabModeEditState
@@ -1452,6 +1483,45 @@ public sealed partial class OptionsDialog : Form
         public OptionsDialog owner;
         public EditorTabCatalog.EditorTabInfo tab;
         public ListViewItem item;
+
+        /// <summary>
+        /// The chosen mode is stored for the tab's type key and shown in the row at once.
+        /// </summary>
+        internal void OnModeCommitted(object sender, EventArgs e)
+        {
+            TabModeItem selected = modeCombo.SelectedItem as TabModeItem;
+            if (selected == null)
+            {
+                return;
+            }
+            owner.settings.SetDefaultEditorMode(tab.ddw(), selected.Mode);
+            item.SubItems[2].Text = selected.Text;
+            owner.MarkDirty();
+        }
+
+        /// <summary>
+        /// The editor is removed after the combo box's own event has finished, never inside it.
+        /// </summary>
+        internal void OnModeDropDownClosed(object sender, EventArgs e)
+        {
+            owner.BeginInvoke(new Action(EndEdit));
+        }
+
+        internal void OnModeLeave(object sender, EventArgs e)
+        {
+            owner.BeginInvoke(new Action(EndEdit));
+        }
+
+        /// <summary>
+        /// Only this state's own combo box is closed; a newer editor opened meanwhile stays.
+        /// </summary>
+        private void EndEdit()
+        {
+            if (owner.modeEditor == modeCombo)
+            {
+                owner.EndModeEdit();
+            }
+        }
     }
 
     private sealed partial class SwatchState
@@ -1459,6 +1529,25 @@ public sealed partial class OptionsDialog : Form
         public Button button;
         public int tileSize;
         public OptionsDialog host;
+
+        /// <summary>
+        /// Fills the button face, inside a margin, with the checker colour it edits: 1 is the
+        /// first colour and any other value the second, as in ChooseCheckerColor.
+        /// </summary>
+        internal void OnPaint(object sender, PaintEventArgs e)
+        {
+            int argb = (tileSize == 1) ? host.settings.CheckerColor1 : host.settings.CheckerColor2;
+            Rectangle bounds = button.ClientRectangle;
+            bounds.Inflate(-6, -6);
+            using (SolidBrush brush = new SolidBrush(Color.FromArgb(argb)))
+            {
+                e.Graphics.FillRectangle(brush, bounds);
+            }
+            using (Pen pen = new Pen(ThemeManager.GetBorderColor()))
+            {
+                e.Graphics.DrawRectangle(pen, bounds.X, bounds.Y, bounds.Width - 1, bounds.Height - 1);
+            }
+        }
     }
 
     /// <summary>

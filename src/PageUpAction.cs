@@ -5,9 +5,9 @@ public sealed class PageUpAction : EditAction
 {
     public override void Execute(EditorContext textEditor)
     {
-        textEditor.ResetSelection(false);
-        // Moves up by one screen of lines, clamped so the value never drops below the scroll bar
+        textEditor.SetAutoScroll(false);
+        // Scrolls up by one line, clamped so the value never drops below the scroll bar
         // minimum.
-        textEditor.ScrollBars.Vertical.Value = Math.Max(textEditor.ScrollBars.Vertical.Minimum, textEditor.ScrollPosition.Y - textEditor.GetVisibleLines());
+        textEditor.GetEditor().GetVerticalScrollBar().Value = Math.Max(textEditor.GetEditor().GetVerticalScrollBar().Minimum, textEditor.GetScrollPosition().Y - textEditor.GetLineHeight());
     }
 }

@@ -19,7 +19,7 @@ internal static class PartialTrustCheck {
         return false;
       }
 
-      var assembly = typeof(AssemblyMarker).Assembly;
+      var assembly = typeof(PartialTrustCheck).Assembly;
       Type attributeType;
       var securityAssembly = typeof(SecurityCriticalAttribute).Assembly;
       var allowsPartialTrust = false;

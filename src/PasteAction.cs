@@ -6,19 +6,18 @@ public sealed class PasteAction : EditAction
 {
     public override void Execute(EditorContext textEditor)
     {
-        if (!textEditor.IsReadOnly && textEditor.CanPaste)
+        if (!textEditor.IsReadOnly() && Clipboard.ContainsText())
         {
             // Grouping the remove and insert in one undo update lets a single undo reverse the
             // whole paste.
-            textEditor.TextArea.UndoStack.BeginUpdate();
+            textEditor.GetDocument().GetUndoStack().BeginBatch();
             string text = Clipboard.GetText();
 
-            if (textEditor.Selection.HasSelection)
+            if (textEditor.GetSelection().HasSelection())
             {
-                // A selection is replaced: its sorted range is removed first so the pasted text
-                // lands at the start of it.
-                textEditor.Document.Remove(textEditor.Selection.GetSortedRange());
-                textEditor.Selection.Clear(); // Make sure we clear the selection state.
+                // A selection is replaced: it is removed first so the pasted text lands at the start
+                // of it.
+                textEditor.DeleteSelection();
                 textEditor.InsertText(text);
             }
             else
@@ -26,7 +25,7 @@ public sealed class PasteAction : EditAction
                 textEditor.InsertText(text);
             }
 
-            textEditor.TextArea.UndoStack.EndUpdate();
+            textEditor.GetDocument().GetUndoStack().EndBatch();
         }
     }
 }

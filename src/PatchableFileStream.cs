@@ -193,17 +193,17 @@ public sealed partial class PatchableFileStream : IByteStream, IDisposable
 		throw new NotSupportedException(StringTable.LookupString(2071038607));
 	}
 
-	public bool CanWrite()
+	public bool SupportsWriteByte()
 	{
 		return !this.readOnly;
 	}
 
-	public bool CanInsert()
+	public bool SupportsInsertBytes()
 	{
 		return false;
 	}
 
-	public bool CanDelete()
+	public bool SupportsDeleteBytes()
 	{
 		return false;
 	}
@@ -237,5 +237,26 @@ public sealed partial class PatchableFileStream : IByteStream, IDisposable
 
 	private sealed partial class PendingWrites : DictionaryBase
 	{
+		public byte this[long pos]
+		{
+			get
+			{
+				return (byte)this.Dictionary[pos];
+			}
+			set
+			{
+				this.Dictionary[pos] = value;
+			}
+		}
+
+		public void Add(long pos, byte value)
+		{
+			this.Dictionary.Add(pos, value);
+		}
+
+		public bool Contains(long pos)
+		{
+			return this.Dictionary.Contains(pos);
+		}
 	}
 }

@@ -149,20 +149,20 @@ internal static class PeImageRewriter
     {
         // Three-level tree: type, then name, then items; names sort before IDs, as the directory
         // format needs.
-        var types = resources.GroupBy(resource => resource.GetKind()).OrderBy(group => group.Key, KeyComparer.Instance)
+        var types = resources.GroupBy(resource => resource.GetSource()).OrderBy(group => group.Key, KeyComparer.Instance)
             .Select(group => new Pair<ResourceId, List<Pair2<ResourceId, List<RecordBlock>>>>(group.Key, group
-                .GroupBy(resource => resource.kii().kih()).OrderBy(subgroup => subgroup.Key, KeyComparer.Instance)
-                .Select(subgroup => new Pair2<ResourceId, List<RecordBlock>>(subgroup.Key, subgroup.OrderBy(resource => resource.kij()).ToList()))
+                .GroupBy(resource => resource.GetTarget()).OrderBy(subgroup => subgroup.Key, KeyComparer.Instance)
+                .Select(subgroup => new Pair2<ResourceId, List<RecordBlock>>(subgroup.Key, subgroup.OrderBy(resource => resource.GetKind()).ToList()))
                 .ToList()))
             .ToList();
 
         // Track the needed sizes
         var typeDirectorySize = 16 + (8 * types.Count);
         var nameDirectoriesSize = types.Sum(type => 16 + (8 * type.GetSecond().Count));
-        var languageDirectoriesSize = types.Sum(type => type.GetSecond().Sum(child => 16 + (8 * child.Second().Count)));
+        var languageDirectoriesSize = types.Sum(type => type.GetSecond().Sum(child => 16 + (8 * child.Second.Count)));
         var stringsStart = typeDirectorySize + nameDirectoriesSize + languageDirectoriesSize;
         var stringNames = types.Select(type => type.GetFirst())
-            .Concat(types.SelectMany(type => type.GetSecond().Select(child => child.First())))
+            .Concat(types.SelectMany(type => type.GetSecond().Select(child => child.First)))
             .Where(id => !id.IsOrdinal()).Select(id => id.GetStringName().ToUpperInvariant())
             .Distinct().ToList();
         var nameOffsets = new Dictionary<string, int>();
@@ -175,7 +175,7 @@ internal static class PeImageRewriter
             offset += 2 + (name.Length * 2);
         }
         var dataEntriesStart = (int)AlignUp((uint)offset, 4);
-        var itemCount = types.Sum(type => type.GetSecond().Sum(child => child.Second().Count));
+        var itemCount = types.Sum(type => type.GetSecond().Sum(child => child.Second.Count));
         // Data entries take 16 bytes each, and the data after them starts on an 8-byte boundary.
         var dataStart = (int)AlignUp((uint)(dataEntriesStart + (16 * itemCount)), 8);
         using var stream = new MemoryStream();
@@ -196,20 +196,20 @@ internal static class PeImageRewriter
         }
         foreach (var type in types)
         {
-            WriteDirectoryHeader(writer, type.GetSecond().Count(child => !child.First().IsOrdinal()), type.GetSecond().Count(child => child.First().IsOrdinal()));
+            WriteDirectoryHeader(writer, type.GetSecond().Count(child => !child.First.IsOrdinal()), type.GetSecond().Count(child => child.First.IsOrdinal()));
             foreach (var entry in type.GetSecond())
             {
-                WriteId(writer, entry.First(), nameOffsets);
+                WriteId(writer, entry.First, nameOffsets);
                 writer.Write((uint)languageDirectoryOffset | SubdirectoryFlag);
-                languageDirectoryOffset += 16 + (8 * entry.Second().Count);
+                languageDirectoryOffset += 16 + (8 * entry.Second.Count);
             }
         }
         var items = new List<RecordBlock>();
         foreach (var type in types)
             foreach (var entry in type.GetSecond())
             {
-                WriteDirectoryHeader(writer, 0, entry.Second().Count);
-                foreach (var item in entry.Second())
+                WriteDirectoryHeader(writer, 0, entry.Second.Count);
+                foreach (var item in entry.Second)
                 {
                     writer.Write((uint)item.GetKind());
                     writer.Write((uint)dataEntryOffset);

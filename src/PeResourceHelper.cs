@@ -96,9 +96,9 @@ public static class PeResourceHelper
     /// Yürütülebilir dosyadaki gömülü kaynakları okur.
     /// </summary>
     /// <param name="fileName"></param>
-    public static wy ReadEmbeddedResources(string fileName)
+    public static EmbeddedResourceSet ReadEmbeddedResources(string fileName)
     {
-        wy restoreData = new wy();
+        EmbeddedResourceSet restoreData = new EmbeddedResourceSet();
         dnlib.DotNet.ModuleDefMD module;
         try
         {
@@ -112,23 +112,23 @@ public static class PeResourceHelper
 
         using (module)
         {
-            restoreData.gpq(true);
-            restoreData.gpr(module.Assembly != null && module.Assembly.HasPublicKey && module.Assembly.PublicKey.IsNullOrEmpty == false);
+            restoreData.SetHasResources(true);
+            restoreData.SetLocked(module.Assembly != null && module.Assembly.HasPublicKey && module.Assembly.PublicKey.IsNullOrEmpty == false);
             // Mixed-mode and native-header assemblies are flagged with a message.
             if (module.IsILOnly == false)
             {
-                restoreData.gpq(StringTable.epw(2071027468));
+                restoreData.SetBlockReason(StringTable.epw(2071027468));
             }
             else if (module.Metadata != null && module.Metadata.ImageCor20Header != null && module.Metadata.ImageCor20Header.HasNativeHeader)
             {
-                restoreData.gpq(StringTable.epw(2071027502));
+                restoreData.SetBlockReason(StringTable.epw(2071027502));
             }
 
             foreach (dnlib.DotNet.Resource resource in module.Resources)
             {
                 if (resource is dnlib.DotNet.EmbeddedResource embedded)
                 {
-                    restoreData.klr().Add(new ResourceEntry4(embedded.Name.String, embedded.CreateReader().ToArray()));
+                    restoreData.GetResources().Add(new ResourceEntry4(embedded.Name.String, embedded.CreateReader().ToArray()));
                 }
             }
         }
@@ -194,7 +194,7 @@ public static class PeResourceHelper
 
         try
         {
-            abr.hha(tempFileName, fileName);
+            FileHelper.ReplaceFile(tempFileName, fileName);
         }
         finally
         {

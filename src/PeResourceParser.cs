@@ -165,7 +165,7 @@ internal static class PeResourceParser {
                     // RVA inside it is mapped through the section table.
                     long dataEntryOffset = resourceBase + dataField;
                     if (dataEntryOffset + 16 > buffer.GetLength()) {
-                        limiter.AddSize(0);
+                        limiter.Consume(0);
                         resources.Add(new RecordBlock(typeId, nameId, language, new byte[0], ItemFlags.InvalidAddress));
                     } else {
                         uint dataRva = buffer.ReadUInt32((int)dataEntryOffset);
@@ -188,7 +188,7 @@ internal static class PeResourceParser {
 
                         // The limiter sees every listed resource, counting zero bytes for entries
                         // whose data is not copied.
-                        limiter.AddSize(flags == ItemFlags.None ? (int)dataSize : 0);
+                        limiter.Consume(flags == ItemFlags.None ? (int)dataSize : 0);
                         if (flags == ItemFlags.None && dataSize > 0) {
                             resources.Add(RecordBlock.Create(typeId, nameId, language, buffer, (int)dataOffset, (int)dataSize, flags, 0, 0, 0, 0, 0, 0, 0, -1, 0));
                         } else {

@@ -108,6 +108,10 @@ public sealed class PieceTableStream : IByteStream, IDisposable
         remove { EventHandler original, current; do { original = this.lengthChanged; EventHandler value2 = (EventHandler)Delegate.Remove(original, value); current = Interlocked.CompareExchange(ref this.lengthChanged, value2, original); } while (current != original); }
     }
 
+    public void Subscribe(EventHandler handler) { this.LengthChanged += handler; }
+
+    public void Unsubscribe(EventHandler handler) { this.LengthChanged -= handler; }
+
     /// <summary>
     /// Es desencadenado cuando el contenido de la carga ha cambiado.
     /// </summary>
@@ -162,14 +166,13 @@ public sealed class PieceTableStream : IByteStream, IDisposable
 
             var virtBlock = (OffsetRange)block;
 
-            // Previous() walks forward in list order (see BlockAt), so Next() is the block before
-            // this one. Overwriting the first byte of a file range that follows a memory block
+            // Overwriting the first byte of a file range that follows a memory block
             // appends the byte there and drops that byte from the range, with no split.
-            if (bOffset == pos && block.Next() != null)
+            if (bOffset == pos && block.Previous != null)
             {
-                if (block.Next() is ByteBufferValue) // Simplemente expandir el bloque anterior
+                if (block.Previous is ByteBufferValue) // Simplemente expandir el bloque anterior
                 {
-                    ((ByteBufferValue)block.Next()).Append(val);
+                    ((ByteBufferValue)block.Previous).Append(val);
                     virtBlock.Advance(1);
 
                     // A one-byte range is left empty here and is unlinked.
@@ -184,11 +187,11 @@ public sealed class PieceTableStream : IByteStream, IDisposable
 
             // Mirror case: the last byte of a range moves to the front of the following memory
             // block.
-            if (bOffset + virtBlock.Extent() - 1 == pos && block.Previous() != null)
+            if (bOffset + virtBlock.Extent() - 1 == pos && block.Next != null)
             {
-                if (block.Previous() is ByteBufferValue) // Simplemente expandir el bloque siguiente
+                if (block.Next is ByteBufferValue) // Simplemente expandir el bloque siguiente
                 {
-                    ((ByteBufferValue)block.Previous()).Prepend(val);
+                    ((ByteBufferValue)block.Next).Prepend(val);
                     virtBlock.TrimEnd(1);
 
                     if (virtBlock.Extent() == 0)
@@ -260,11 +263,11 @@ public sealed class PieceTableStream : IByteStream, IDisposable
 
             // Inserting at the start of a file range that follows a memory block appends to that
             // block and keeps the range whole.
-            if (bOffset == pos && block.Next() != null)
+            if (bOffset == pos && block.Previous != null)
             {
-                if (block.Next() is ByteBufferValue) // Simplemente expandir el bloque anterior
+                if (block.Previous is ByteBufferValue) // Simplemente expandir el bloque anterior
                 {
-                    var left = (ByteBufferValue)block.Next();
+                    var left = (ByteBufferValue)block.Previous;
                     left.InsertBytes(left.Extent(), val);
                     return;
                 }
@@ -319,7 +322,7 @@ public sealed class PieceTableStream : IByteStream, IDisposable
                 var bSize = block.Extent(); // Tamaño del bloque
                 // The following block is captured before removal, because removal may unlink the
                 // current one.
-                var succ = block.Previous(); // Bloque siguiente
+                var succ = block.Next; // Bloque siguiente
 
                 // Each block loses at most the bytes from pos to its end.
                 removed = Math.Min(length, bSize - (pos - bOffset));
@@ -394,7 +397,7 @@ public sealed class PieceTableStream : IByteStream, IDisposable
 
             totalLength += block.Extent();
 
-            block = block.Previous();
+            block = block.Next;
         }
 
         // Si la longitud total es diferente al
@@ -430,7 +433,7 @@ public sealed class PieceTableStream : IByteStream, IDisposable
             if ((vb = blocks as OffsetRange) != null && vb.GetOffset() != pos)
                 MoveVirtualDataBlock(vb, pos);
             pos += blocks.Extent();
-            blocks = blocks.Previous();
+            blocks = blocks.Next;
         }
 
         // Sobreescribir desde pos=0 el stream con cada bloque
@@ -453,7 +456,7 @@ public sealed class PieceTableStream : IByteStream, IDisposable
             }
 
             pos += blocks.Extent();
-            blocks = blocks.Previous();
+            blocks = blocks.Next;
         }
 
         // Eliminar si se hubiera disminuido el tamaño
@@ -467,7 +470,7 @@ public sealed class PieceTableStream : IByteStream, IDisposable
     /// <summary>
     /// Indica si se pueden sobrescribir bytes.
     /// </summary>
-    public bool CanWrite()
+    public bool SupportsWriteByte()
     {
         return !this.isReadOnly;
     }
@@ -475,7 +478,7 @@ public sealed class PieceTableStream : IByteStream, IDisposable
     /// <summary>
     /// Indica si se pueden insertar bytes.
     /// </summary>
-    public bool CanInsert()
+    public bool SupportsInsertBytes()
     {
         return !this.isReadOnly;
     }
@@ -483,7 +486,7 @@ public sealed class PieceTableStream : IByteStream, IDisposable
     /// <summary>
     /// Indica si se pueden eliminar bytes.
     /// </summary>
-    public bool CanDelete()
+    public bool SupportsDeleteBytes()
     {
         return !this.isReadOnly;
     }
@@ -563,13 +566,13 @@ public sealed class PieceTableStream : IByteStream, IDisposable
         while (block != null)
         {
             // Dada la posición que estamos buscando, entonces:
-            if ((baseOffset <= pos && baseOffset + block.Extent() > pos) || block.Previous() == null)
+            if ((baseOffset <= pos && baseOffset + block.Extent() > pos) || block.Next == null)
             {
                 return block;
             }
 
             baseOffset += block.Extent();
-            block = block.Previous();
+            block = block.Next;
         }
 
         // Reached only when the list has no blocks.
@@ -588,7 +591,7 @@ public sealed class PieceTableStream : IByteStream, IDisposable
         // curOffset is the logical start of block. skipOffset ends as the logical start of the
         // returned file range, after adding the extents of the memory blocks skipped on the way.
         skipOffset = curOffset + block.Extent();
-        block = block.Previous();
+        block = block.Next;
 
         while (block != null)
         {
@@ -598,7 +601,7 @@ public sealed class PieceTableStream : IByteStream, IDisposable
             }
 
             skipOffset += block.Extent();
-            block = block.Previous();
+            block = block.Next;
         }
 
         return null;

@@ -9,18 +9,18 @@ using System.Threading;
 /// </summary>
 internal sealed class ResourceEntry3 : ByteStatusBase
 {
-	private ScanState state;
+	private ByteStatusBase state;
 
 	private string name;
 
 	private bool flag;
 
-	public ScanState GetData()
+	public ByteStatusBase GetData()
 	{
 		return this.state;
 	}
 
-	public void SetData(ScanState value)
+	public void SetData(ByteStatusBase value)
 	{
 		this.state = value;
 	}
@@ -173,7 +173,7 @@ internal sealed partial class MappedBuffer : IDisposable
 
 	public string ReadAnsiString(int offset, int count)
 	{
-		return Encoding.Default.GetString(this.ReadBytes(offset, count));
+		return Encoding.GetEncoding(1252).GetString(this.ReadBytes(offset, count));
 	}
 
 	public byte[] ReadBytes(int offset, int count)
@@ -285,6 +285,29 @@ internal sealed partial class MappedBuffer : IDisposable
 		~BufferSlice()
 		{
 			this.jto();
+		}
+
+		/// <summary>
+		/// Copies the bytes out and gives the slice's reference back, so the mapping can close.
+		/// </summary>
+		public byte[] ToArray()
+		{
+			byte[] result = this.owner.ReadBytes(this.offset, this.length);
+			this.jto();
+			return result;
+		}
+
+		/// <summary>
+		/// Releases the reference at most once, whether from ToArray or from the finalizer.
+		/// </summary>
+		private void jto()
+		{
+			MappedBuffer buffer = Interlocked.Exchange(ref this.owner, null);
+			if (buffer != null)
+			{
+				buffer.ReleaseReference();
+				GC.SuppressFinalize(this);
+			}
 		}
 	}
 }

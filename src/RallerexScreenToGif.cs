@@ -21,14 +21,14 @@ public sealed class DefaultTextStyle : StyledSpan
         return default(Font);
     }
 
-    public override Alignment TextAlignment
+    public override Alignment GetAlignment()
     {
-        get { return Alignment.Left; }
+        return Alignment.Left;
     }
 
-    public override bool IsDefault
+    public override bool ShouldKeepUnchanged()
     {
-        get { return true; }
+        return true;
     }
 }
 

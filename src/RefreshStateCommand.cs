@@ -5,13 +5,13 @@ public sealed class RefreshStateCommand : SelectNextCommand
     }
 
     /// <summary>
-    /// The cursor is taken before moving so the navigator gets both the old and the new position.
+    /// The caret is taken before moving so the selection spans the old and the new position.
     /// </summary>
     public override void Execute(EditorContext project)
     {
-        CellPosition selectedResourceInfo = project.GetCursor().GetPosition();
+        CellPosition selectedResourceInfo = project.GetCaret().GetPosition();
         base.Execute(project);
-        project.RefreshState(false);
-        project.GetNavigator().Navigate(selectedResourceInfo, project.GetCursor().GetPosition(), false);
+        project.SetExtending(false);
+        project.GetSelection().SetRange(selectedResourceInfo, project.GetCaret().GetPosition(), false);
     }
 }

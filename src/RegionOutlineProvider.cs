@@ -60,5 +60,10 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
     {
         public static System.Comparison<TextRange> SortComparison;
         public static readonly ComparisonHolder Instance = new ComparisonHolder();
+
+        public int jcg(TextRange x, TextRange y)
+        {
+            return x.CompareTo(y);
+        }
     }
 }

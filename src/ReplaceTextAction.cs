@@ -15,14 +15,14 @@ public sealed class ReplaceTextAction : EditAction
 			return;
 		}
 		string startText = null;
-		if (context.jyv().kuu().juw().ContainsKey(StringTable.epw(2070970589)))
+		if (context.jyv().kuu().GetAttributes().ContainsKey(StringTable.epw(2070970589)))
 		{
-			startText = context.jyv().kuu().juw()[StringTable.epw(2070970589)].ToString();
+			startText = context.jyv().kuu().GetAttributes()[StringTable.epw(2070970589)].ToString();
 		}
 		string endText = null;
-		if (context.jyv().kuu().juw().ContainsKey(StringTable.epw(2070970613)))
+		if (context.jyv().kuu().GetAttributes().ContainsKey(StringTable.epw(2070970613)))
 		{
-			endText = context.jyv().kuu().juw()[StringTable.epw(2070970613)].ToString();
+			endText = context.jyv().kuu().GetAttributes()[StringTable.epw(2070970613)].ToString();
 		}
 		// Both markers must be set and non-empty, or the action does nothing.
 		if (startText == null || startText.Length == 0 || endText == null || endText.Length == 0)

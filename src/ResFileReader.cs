@@ -65,13 +65,13 @@ internal static class ResFileReader
             if (dataStart > buffer.GetLength() || dataSize > int.MaxValue || dataSize > 268435456 || dataSize > (uint)(buffer.GetLength() - dataStart))
             {
                 if (isHeader) break;
-                limiter.jdn(0);
+                limiter.Consume(0);
                 resources.Add(new RecordBlock(type, name, language, new byte[0], memoryFlags, dataVersion, version, characteristics, ItemFlags.jgn));
                 break;
             }
             if (!isHeader)
             {
-                limiter.jdn((int)dataSize);
+                limiter.Consume((int)dataSize);
                 if (dataSize == 0) resources.Add(new RecordBlock(type, name, language, new byte[0], memoryFlags, dataVersion, version, characteristics));
                 else resources.Add(RecordBlock.Create(type, name, language, buffer, dataStart, (int)dataSize, ItemFlags.jgl, memoryFlags, dataVersion, version, characteristics, 0, 0, 0, -1, 0));
             }

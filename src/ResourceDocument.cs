@@ -240,11 +240,11 @@ public sealed partial class ResourceDocument
     {
         // The loader may report a different source than the requested flags, so the document takes
         // its format from the loader.
-        ResourceLoader loader = ResourceLoader.Load(fileName, flags, AppSettings.Current.ThreadCount);
-        ResourceDocument document = new ResourceDocument(fileName, loader.GetSource());
+        ModuleLoader2 loader = ModuleLoader2.Load(fileName, flags, AppSettings.Current.ThreadCount);
+        ResourceDocument document = new ResourceDocument(fileName, loader.GetKind());
         bool hasPrimary = false;
         bool hasSecondary = false;
-        foreach (RecordBlock record in loader.GetRecords())
+        foreach (RecordBlock record in loader.GetEntries())
         {
             document._entries.Add(new ResourceEntry5(document, record.GetSource(), record.GetTarget(), record.GetKind(), record.GetPayload(), false, false, record.GetSequence(), record.GetTimestamp(), record.GetOffset(), record.GetIdentifier(), record.GetCategory(), record.GetGroup(), record.GetFlagsLow(), record.GetFlagsHigh(), record.GetLevel()));
             if (record.GetCategory() == ItemFlags.None)
@@ -281,7 +281,7 @@ public sealed partial class ResourceDocument
                 // Embedded resources go in under the fixed expected key with language 0, marked
                 // external by the seventh argument, so later saves route them through the
                 // embedded-resource path.
-                document._entries.Add(new ResourceEntry5(document, PeResourceHelper.ExpectedKey, new ResourceId(resource.GetName()), 0, resource.Data(), false, true, 0, 0u, 0u, 0u, ItemFlags.None, 0, 0, 0, -1));
+                document._entries.Add(new ResourceEntry5(document, PeResourceHelper.ExpectedKey, new ResourceId(resource.Name()), 0, resource.Data(), false, true, 0, 0u, 0u, 0u, ItemFlags.None, 0, 0, 0, -1));
             }
         }
         return document;
@@ -826,7 +826,7 @@ public sealed partial class ResourceDocument
         List<RecordBlock> records;
         // After writing, the layout of each entry (level, group, flags) is re-read from the new
         // image so later saves start from where records actually landed.
-        if (ResourceTableReader.TryReadTable(rewritten, out records))
+        if (ResourceTableReader.TryRead(rewritten, out records))
         {
             bool[] used = new bool[records.Count];
             lock (_syncLock)
@@ -1157,6 +1157,102 @@ public sealed partial class ResourceDocument
         public static Predicate<List<ResourceEntry5>> EmptyRedoGroup;
         public static Func<ResourceEntry5, bool> IconCursorFilter;
         public static readonly DelegateCache Shared = new DelegateCache();
+
+        internal bool IsLive(ResourceEntry5 entry)
+        {
+            return !entry.IsMarked();
+        }
+
+        internal bool HasChanges(ResourceEntry5 entry)
+        {
+            return entry.IsChanged();
+        }
+
+        // A group counts only while one of its entries can still be undone, as PopUndoGroup
+        // requires.
+        internal bool IsLive(List<ResourceEntry5> group)
+        {
+            return System.Linq.Enumerable.Any(group, SpareEntryPredicate ?? (SpareEntryPredicate = new Func<ResourceEntry5, bool>(Shared.CheckCanUndo)));
+        }
+
+        internal bool HasChanges(List<ResourceEntry5> group)
+        {
+            return System.Linq.Enumerable.Any(group, SpareFilter ?? (SpareFilter = new Func<ResourceEntry5, bool>(Shared.CheckCanRedo)));
+        }
+
+        internal void Prepare(ResourceEntry5 entry)
+        {
+            string category;
+            string subtype;
+            ResourceInfoCache.GetInfo(entry, out category, out subtype);
+        }
+
+        internal int SelectId(ResourceEntry5 entry)
+        {
+            return entry.GetResourceName().GetOrdinal();
+        }
+
+        internal bool CheckCanUndo(ResourceEntry5 entry)
+        {
+            return entry.CanUndo();
+        }
+
+        internal bool CheckCanRedo(ResourceEntry5 entry)
+        {
+            return entry.CanRedo();
+        }
+
+        // Embedded entries are involved in a save only when one of them was changed.
+        internal bool CheckIsExternal(ResourceEntry5 entry)
+        {
+            return entry.IsLocked2() && entry.IsChanged();
+        }
+
+        internal bool CheckNeedsWrite(ResourceEntry5 entry)
+        {
+            return !entry.IsLocked2() && entry.IsChanged();
+        }
+
+        internal bool MatchesIconEntry(ResourceEntry5 entry)
+        {
+            return !entry.IsMarked() && !entry.IsLocked2();
+        }
+
+        internal bool MatchesPersisted(ResourceEntry5 entry)
+        {
+            return !entry.IsLocked2() && entry.IsChanged();
+        }
+
+        // A removed or renamed entry deletes the resource under its original name and language.
+        internal bool MatchesMetadata(ResourceEntry5 entry)
+        {
+            return entry.IsMarked() || entry.IsRenamed();
+        }
+
+        internal bool MatchesData(ResourceEntry5 entry)
+        {
+            return !entry.IsMarked();
+        }
+
+        internal bool CheckDisposed(ResourceEntry5 entry)
+        {
+            return entry.IsMarked();
+        }
+
+        internal bool CheckEmptyUndo(List<ResourceEntry5> group)
+        {
+            return group.Count == 0;
+        }
+
+        internal bool CheckEmptyRedo(List<ResourceEntry5> group)
+        {
+            return group.Count == 0;
+        }
+
+        internal bool MatchesIconCursor(ResourceEntry5 entry)
+        {
+            return entry.GetResourceType() == Win32Resources.ResourceTypes.RT_GROUP_ICON || entry.GetResourceType() == Win32Resources.ResourceTypes.RT_GROUP_CURSOR;
+        }
     }
 
     private sealed partial class SaveRequest
@@ -1164,21 +1260,50 @@ public sealed partial class ResourceDocument
         public List<ResourceEntry5> Entries;
         public int ThreadCount;
         public IDisposable Releaser;
+
+        // Fills the info cache for every entry in the background; the busy state ends with it.
+        internal void Run()
+        {
+            try
+            {
+                Parallel.ForEach(Entries, new ParallelOptions { MaxDegreeOfParallelism = ThreadCount }, DelegateCache.EntryAction ?? (DelegateCache.EntryAction = new Action<ResourceEntry5>(DelegateCache.Shared.Prepare)));
+            }
+            finally
+            {
+                Releaser.Dispose();
+            }
+        }
     }
 
     private sealed partial class LanguageIdFilter
     {
         public ResourceId target;
+
+        // Only ordinal names of the target type take part in the next free id.
+        internal bool Matches(ResourceEntry5 entry)
+        {
+            return entry.GetModule().Equals(target) && entry.GetResourceName().IsOrdinal();
+        }
     }
 
     private sealed partial class RedoMatcher
     {
         public ResourceEntry5 entry;
+
+        internal bool ContainsEntry(List<ResourceEntry5> group)
+        {
+            return group.Contains(entry);
+        }
     }
 
     private sealed partial class UndoMatcher
     {
         public ResourceEntry5 entry;
+
+        internal bool ContainsEntry(List<ResourceEntry5> group)
+        {
+            return group.Contains(entry);
+        }
     }
 
     private struct ResourceKey : IEquatable<ResourceKey>

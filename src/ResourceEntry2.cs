@@ -170,7 +170,7 @@ public abstract class ResourceEntry2
 	public byte[] SerializeToBytes()
 	{
 		MemoryStream memoryStream = new MemoryStream();
-		BinaryWriter binaryWriter = new BinaryWriter(memoryStream, Encoding.Default);
+		BinaryWriter binaryWriter = new BinaryWriter(memoryStream, Encoding.GetEncoding(1252));
 		this.WriteToStream(binaryWriter);
 		binaryWriter.Close();
 

@@ -81,6 +81,12 @@ public sealed class ResourceEntry5 {
 	public byte[] GetCachedBytes() {
 		return cachedBytes;
 	}
+	public byte[] GetOriginalData() {
+		return GetCachedBytes();
+	}
+	public byte[] kka() {
+		return GetCachedBytes();
+	}
 	private void SetCachedBytes(byte[] x) {
 		cachedBytes = x;
 	}

@@ -570,7 +570,7 @@ public static class ResourceExporter
                 {
                     var block = new RecordBlock(entry.GetModule(), entry.GetResourceName(), entry.GetResourceId(),
                                          entry.GetData());
-                    ResourceWriter.cqu(dialog.FileName, new[] { block });
+                    ResourceWriter.WriteFile(dialog.FileName, new[] { block });
                 }
                 catch (Exception ex)
                 {

@@ -488,13 +488,13 @@ public static class ResourceImageHelper
                  {
                      CommandDescriptor mainTask = FindExportAction(value, formatName);
 
-                     string folder = Path.Combine(workingPath, ResourceNames.GetTypeName(value.Type));
+                     string folder = Path.Combine(workingPath, ResourceNames.GetTypeName(value.GetModule()));
                      Directory.CreateDirectory(folder);
 
                      // File names come from the type folder, the formatted name and id, and the
                      // chosen command's extension. Entries that map to the same name overwrite
                      // each other.
-                     fileName = Path.Combine(folder, ResourceNames.FormatResourceId(value.Name, value.GetResourceId()) + mainTask.Extension);
+                     fileName = Path.Combine(folder, ResourceNames.FormatResourceId(value.GetResourceName(), value.GetResourceId()) + mainTask.Extension);
 
                      mainTask.Execute(value, fileName);
                      Interlocked.Increment(ref handled);

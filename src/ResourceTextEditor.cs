@@ -30,7 +30,7 @@ public sealed class ResourceTextEditor : BinaryDocumentView
 
     public override void Save(ToolStripBar bar)
     {
-        bar.AddButton(LocalizedStrings.Find, IconCache.GetWarningIcon(), FindClick, LocalizedStrings.FindToolTip);
+        bar.AddButton(LocalizedStrings.Find(), IconCache.GetWarningIcon(), FindClick, LocalizedStrings.FindToolTip());
         CreateWordWrapButton(bar);
     }
 

@@ -149,7 +149,7 @@ public static partial class ResourceTextWriter
         symbols.Add(StringTable.GetResourceString(2071046773), 0x40L);
         symbols.Add(StringTable.GetResourceString(2071046757), 0x4000L);
         ResourceTextWriter.SymbolValues = symbols;
-        ResourceTextWriter.FlagTypes = new Type[]{typeof(NativeStructs.WindowStyles), typeof(NativeStructs.DialogStyles), typeof(NativeStructs.ExtendedDialogStyles), typeof(NativeStructs.ButtonControlStyles), typeof(NativeStructs.EditControlStyles), typeof(NativeStructs.StaticControlStyles), typeof(NativeStructs.MenuFlags), typeof(NativeStructs.AcceleratorVirtualKey), typeof(NativeStructs.VirtualKeys), typeof(Meta.FileFlags), typeof(Meta.FileOs), typeof(Meta.FileType), typeof(Meta.FileSubType)};
+        ResourceTextWriter.FlagTypes = new Type[]{typeof(NativeStructs.WindowStyles), typeof(NativeStructs.DialogStyles), typeof(NativeStructs.ExtendedDialogStyles), typeof(NativeStructs.ButtonControlStyles), typeof(NativeStructs.EditControlStyles), typeof(NativeStructs.StaticControlStyles), typeof(NativeStructs.MenuFlags), typeof(NativeStructs.AcceleratorVirtualKey), typeof(NativeStructs.VirtualKeys), typeof(VersionEnums.FileFlags), typeof(VersionEnums.FileOs), typeof(VersionEnums.FileType), typeof(VersionEnums.FileSubType)};
     }
 
     private static string DescribeDialog(DialogTemplate2 instance)
@@ -449,7 +449,7 @@ public static partial class ResourceTextWriter
             stringBuilder.AppendLine(StringTable.GetResourceString(2071049649) + fixedInfo.FileVersion().Replace('.', ','));
             stringBuilder.AppendLine(StringTable.GetResourceString(2071049644) + fixedInfo.ProductVersion().Replace('.', ','));
             stringBuilder.AppendLine(StringTable.GetResourceString(2071049690) + fixedInfo.FileFlagsMask().ToString(StringTable.GetResourceString(2071038718), CultureInfo.InvariantCulture));
-            stringBuilder.AppendLine(StringTable.GetResourceString(2071049713) + ResourceTextWriter.FormatFlags(fixedInfo.FileFlags(), new Type[]{typeof(Meta.FileFlags)}));
+            stringBuilder.AppendLine(StringTable.GetResourceString(2071049713) + ResourceTextWriter.FormatFlags(fixedInfo.FileFlags(), new Type[]{typeof(VersionEnums.FileFlags)}));
             stringBuilder.AppendLine(StringTable.GetResourceString(2071049698) + fixedInfo.FileOs().ToString(StringTable.GetResourceString(2071038718), CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(StringTable.GetResourceString(2071049490) + fixedInfo.FileType().ToString(StringTable.GetResourceString(2071038718), CultureInfo.InvariantCulture));
             stringBuilder.AppendLine(StringTable.GetResourceString(2071049484) + fixedInfo.FileSubtype().ToString(StringTable.GetResourceString(2071038718), CultureInfo.InvariantCulture));

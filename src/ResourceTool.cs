@@ -262,7 +262,7 @@ public static class ResourceTool
 
         string directory = Path.GetDirectoryName(Path.GetFullPath(outputPath));
         if (!string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
-        ResourceWriter.cqu(outputPath, blocks);
+        ResourceWriter.WriteFile(outputPath, blocks);
         log.WriteLine(StringTable.epw(2071023898) + outputPath);
     }
 
@@ -302,7 +302,7 @@ public static class ResourceTool
         // The script is compiled to a temporary resource file and reopened, so script and binary
         // sources go through the same path.
         string tempPath = Path.Combine(Path.GetTempPath(), StringTable.epw(2071024268) + Guid.NewGuid().ToString(StringTable.epw(2071048722)) + StringTable.epw(2071048408));
-        try { ResourceWriter.cqu(tempPath, blocks); return ResourceDocument.OpenDocument(tempPath, default(LoadFlags)); }
+        try { ResourceWriter.WriteFile(tempPath, blocks); return ResourceDocument.OpenDocument(tempPath, default(LoadFlags)); }
         finally { if (File.Exists(tempPath)) File.Delete(tempPath); }
     }
 
@@ -418,7 +418,7 @@ public static class ResourceTool
         bool isDirectory = Directory.Exists(fullPath) || string.IsNullOrEmpty(Path.GetExtension(fullPath));
 
         if (fullPath.EndsWith(StringTable.epw(2071003387), StringComparison.OrdinalIgnoreCase)) { WriteResourceScript(entries, fullPath, log); return; }
-        if (fullPath.EndsWith(StringTable.epw(2071048408), StringComparison.OrdinalIgnoreCase)) { ResourceWriter.cqu(fullPath, entries.Select(u => new RecordBlock(u.GetModule(), u.GetResourceName(), u.GetResourceId(), u.GetData()))); log.WriteLine(StringTable.epw(2071023898) + fullPath); return; }
+        if (fullPath.EndsWith(StringTable.epw(2071048408), StringComparison.OrdinalIgnoreCase)) { ResourceWriter.WriteFile(fullPath, entries.Select(u => new RecordBlock(u.GetModule(), u.GetResourceName(), u.GetResourceId(), u.GetData()))); log.WriteLine(StringTable.epw(2071023898) + fullPath); return; }
         if (isDirectory)
         {
             Directory.CreateDirectory(fullPath);

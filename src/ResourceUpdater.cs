@@ -112,13 +112,13 @@ public sealed class ResourceUpdater
 
     private void RewriteImage(string x)
     {
-        PeImage image = PeImage.Load(x, LoadFlags.None, 0);
-        if ((int)image.GetStatus() != 0)
+        ModuleLoader2 image = ModuleLoader2.Load(x, LoadFlags.None, 0);
+        if ((int)image.GetKind() != 0)
         {
             throw new NotSupportedException(StringTable.Get(2071048573));
         }
 
-        List<RecordBlock> list = image.GetResources().ToList<RecordBlock>();
+        List<RecordBlock> list = image.GetEntries().ToList<RecordBlock>();
         foreach (ResourceUpdater.PendingEntry entry in this.pending)
         {
             // Entries match on type, name and language; only the first match is replaced or
@@ -205,7 +205,7 @@ public sealed class ResourceUpdater
         try
         {
             this.UpdateFile(text);
-            FileHelpers.ReplaceFile(text, y);
+            FileHelper.ReplaceFile(text, y);
         }
         finally
         {

@@ -928,7 +928,7 @@ public sealed class ResourceViewer : UserControl {
 	}
 	/// <summary>
 	/// On the active tab the matching editor's Undo runs when available; otherwise the project's
-	/// dzt is called for the resource.
+	/// UndoEntry is called for the resource.
 	/// </summary>
 	public void CopySelected() {
 		if (CanUndoActive()) {
@@ -936,12 +936,12 @@ public sealed class ResourceViewer : UserControl {
 			else if (GetActiveTabKind() == 3) scriptEditor.Undo();
 			else if (GetActiveTabKind() == 0) textEditor.Undo();
 			else hexEditor.Undo();
-		} else if (resource != null) resource.GetProject().dzt(resource);
+		} else if (resource != null) resource.GetProject().UndoEntry(resource);
 		ContentChanged?.Invoke(this, EventArgs.Empty);
 	}
 	/// <summary>
 	/// On the active tab the matching editor's Redo runs when available; otherwise the project's
-	/// dzu is called for the resource.
+	/// RedoEntry is called for the resource.
 	/// </summary>
 	public void PasteSelected() {
 		if (CanRedoActive()) {
@@ -950,7 +950,7 @@ public sealed class ResourceViewer : UserControl {
 			else if (GetActiveTabKind() == 0) textEditor.Redo();
 			else hexEditor.Redo();
 		} else if (resource != null) {
-			resource.GetProject().dzu(resource);
+			resource.GetProject().RedoEntry(resource);
 		}
 		ContentChanged?.Invoke(this, EventArgs.Empty);
 	}

@@ -68,7 +68,7 @@ public sealed class IndentSelectionAction : TextEditorPlus.Actions.EditAction
 
             // When the selection ends at column 0 of its last row, that row holds none of the
             // selected text and is left unindented.
-            if (u == w && u == y.GetEnd().Row() && y.GetEnd().Column() == 0)
+            if (u == w && u == y.GetEnd().Row && y.GetEnd().Column == 0)
             {
                 // Do Nothing --> Because at Position 0 of Line w
             }
@@ -116,8 +116,8 @@ public sealed class IndentSelectionAction : TextEditorPlus.Actions.EditAction
 
             if (x.GetSelection().HasSelection())
             {
-                int y = x.GetSelection().GetStart().Row();
-                int z = x.GetSelection().GetEnd().Row();
+                int y = x.GetSelection().GetStart().Row;
+                int z = x.GetSelection().GetEnd().Row;
 
                 // A selection that stays on one row is indented like a caret rather than line by
                 // line.

@@ -361,6 +361,10 @@ public sealed partial class HighlightEngine
     /// returns it.
     /// </summary>
     private ElementRules rootContext;
+    /// <summary>
+    /// Rules opened and not yet closed at the current position, innermost on top.
+    /// </summary>
+    private ItemStack dwu;
     protected TextBlock currentLine;
     protected int currentLineIndex;
     protected bool inRange;
@@ -400,6 +404,10 @@ public sealed partial class HighlightEngine
     public Dictionary<string, string> GetAttributes()
     {
         return attributes;
+    }
+    public Dictionary<string, string> juw()
+    {
+        return GetAttributes();
     }
     private void SetAttributes(Dictionary<string, string> value)
     {
@@ -441,7 +449,7 @@ public sealed partial class HighlightEngine
     {
         foreach (ElementRules item in GetSegments())
         {
-            if (item.Text() == text)
+            if (item.Text == text)
             {
                 return item;
             }
@@ -454,7 +462,7 @@ public sealed partial class HighlightEngine
     /// </summary>
     public void AddSegment(ElementRules segment)
     {
-        ElementRules existing = FindSegment(segment.Text());
+        ElementRules existing = FindSegment(segment.Text);
         if (existing != null)
         {
             existing.Merge(segment);
@@ -476,18 +484,18 @@ public sealed partial class HighlightEngine
         foreach (ElementRules segment in GetSegments())
         {
             segment.owner = this;
-            if (segment.Text() == null)
+            if (segment.Text == null)
             {
                 rootContext = segment;
             }
-            foreach (XmlPatternRule rule in segment.Entries())
+            foreach (XmlPatternRule rule in segment.Entries)
             {
                 if (rule.GetAlias() != null)
                 {
                     found = false;
                     foreach (ElementRules target in GetSegments())
                     {
-                        if (target.Text() == rule.GetAlias())
+                        if (target.Text == rule.GetAlias())
                         {
                             found = true;
                             rule.SetHandler(target);
@@ -523,7 +531,7 @@ public sealed partial class HighlightEngine
         }
         if (rule.GetHandler() != null)
         {
-            if (rule.GetHandler().Name() != null)
+            if (rule.GetHandler().Name != null)
             {
                 // A handler with a Name belongs to another engine, so the context switches to that
                 // owner's root segment.
@@ -848,7 +856,7 @@ public sealed partial class HighlightEngine
             {
                 if (currentContext != null)
                 {
-                    separator = currentContext.Separator();
+                    separator = currentContext.Separator;
                 }
             }
             // A separator character escapes the next character. When the separator is also the
@@ -993,7 +1001,7 @@ public sealed partial class HighlightEngine
             bool matched = false;
             if (currentContext != null)
             {
-                foreach (XmlPatternRule rule in currentContext.Entries())
+                foreach (XmlPatternRule rule in currentContext.Entries)
                 {
                     // Rules marked with the start flag only match when no token is pending.
                     if (rule.ReadStartFlag() && tokenLength != 0)
@@ -1011,7 +1019,7 @@ public sealed partial class HighlightEngine
                             continue;
                         }
                     }
-                    if (IsMatch(currentLine, rule.GetStartChars(), i, buffer, currentContext.IsCaseSensitive()))
+                    if (IsMatch(currentLine, rule.GetStartChars(), i, buffer, currentContext.IsCaseSensitive))
                     {
                         this.dxh(buffer, ref pendingStyle, list);
                         string text2 = MatchText(currentLine, rule.GetStartChars(), i, buffer);
@@ -1029,7 +1037,7 @@ public sealed partial class HighlightEngine
                             dwu.Push(rule);
                             // The rule records whether the context is case sensitive; that flag is
                             // later passed as ignoreCase when the end pattern is tested.
-                            rule.SetActive(currentContext.IsCaseSensitive());
+                            rule.SetActive(currentContext.IsCaseSensitive);
                             UpdateContext();
                         }
                         matched = true;
@@ -1042,7 +1050,7 @@ public sealed partial class HighlightEngine
                 continue;
             }
             // Chars of U+0100 and above skip the AllowedChars table lookup.
-            if (currentContext != null && c < '\u0100' && currentContext.AllowedChars()[c])
+            if (currentContext != null && c < '\u0100' && currentContext.AllowedChars[c])
             {
                 this.dxh(buffer, ref pendingStyle, list);
                 if (outputOffset + tokenLength + 1 < currentLine.PageSize())
@@ -1057,6 +1065,74 @@ public sealed partial class HighlightEngine
         this.dxh(buffer, ref pendingStyle, list);
         this.FinishLine(buffer, currentLine, list);
         return list;
+    }
+    /// <summary>
+    /// Returns the keyword style of the text at start/length of the line in the context, from the
+    /// context's own engine when it was taken from another one; null when it is no keyword.
+    /// </summary>
+    private CellStyle dxh(ElementRules context, TextBuffer buffer, TextBlock line, int start, int length)
+    {
+        if (context == null)
+        {
+            return null;
+        }
+        if (context.Name != null && context.owner != this)
+        {
+            return context.owner.RenderLineStyle(buffer, line, start, length);
+        }
+        return context.ElementsByName[buffer.GetText(line.CurrentPage() + start, length)] as CellStyle;
+    }
+    /// <summary>
+    /// Emits the pending token as a span. Its style is the one a preceding "next" marker left in
+    /// pendingStyle, else its keyword style, else the open rule's style, else the base style; a
+    /// span without a style of its own is marked. A "previous" marker restyles the last marked word
+    /// span before it; a "next" marker sets pendingStyle for the following token.
+    /// </summary>
+    private void dxh(TextBuffer buffer, ref CellStyle pendingStyle, List<StyledSpan> list)
+    {
+        if (tokenLength == 0)
+        {
+            return;
+        }
+        string word = buffer.GetText(currentLine.CurrentPage() + outputOffset, tokenLength);
+        XmlEntry previousMarker = currentContext != null ? currentContext.ReferencesById[word] as XmlEntry : null;
+        if (previousMarker != null)
+        {
+            for (int i = list.Count - 1; i >= 0; i--)
+            {
+                if (!list[i].ShouldKeepUnchanged())
+                {
+                    if (list[i].IsMarked())
+                    {
+                        list[i].SetStyle(previousMarker.GetElement());
+                    }
+                    break;
+                }
+            }
+        }
+        CellStyle style = pendingStyle ?? dxh(currentContext, buffer, currentLine, outputOffset, tokenLength);
+        bool marked = style == null;
+        if (style == null)
+        {
+            style = (inRange && currentRule.GetRoot() != null && currentRule.GetRoot().HasForeground) ? currentRule.GetRoot() : GetBaseStyle();
+        }
+        list.Add(new StyledSpan(buffer, currentLine, outputOffset, tokenLength, style, marked));
+        XmlEntry nextMarker = currentContext != null ? currentContext.ReferencesByName[word] as XmlEntry : null;
+        if (nextMarker != null)
+        {
+            // An enabled marker is drawn in the style it gives the next word.
+            if (nextMarker.IsEnabled())
+            {
+                list[list.Count - 1].SetStyle(nextMarker.GetElement());
+            }
+            pendingStyle = nextMarker.GetElement();
+        }
+        else
+        {
+            pendingStyle = null;
+        }
+        outputOffset += tokenLength;
+        tokenLength = 0;
     }
     protected void FinishLine(TextBuffer buffer, TextBlock line, List<StyledSpan> spans)
     {
@@ -1249,6 +1325,14 @@ public sealed partial class HighlightEngine
     {
         public static Predicate<StyledSpan> PlainTokenTest;
         public static readonly PredicateHolder Instance = new PredicateHolder();
+
+        /// <summary>
+        /// True for a blank (space or tab) span.
+        /// </summary>
+        public bool dxl(StyledSpan span)
+        {
+            return span.ShouldKeepUnchanged();
+        }
     }
 }
 internal sealed class Int64Variant : ValueBase
@@ -1265,15 +1349,15 @@ internal sealed class Int64Variant : ValueBase
     {
         value = newValue;
     }
-    public override object GetBoxedValue()
+    public override object BoxedValue
     {
-        return GetValue();
+        get { return GetValue(); }
     }
     /// <summary>
     /// ulong, float and double are cast unchecked, so out-of-range values wrap or truncate instead
     /// of throwing. Every other type goes through Convert.ToInt64, which throws on overflow.
     /// </summary>
-    public override void AssignBoxed(object boxed)
+    public override void SetValue(object boxed)
     {
         if (boxed is ulong)
         {
@@ -1302,39 +1386,39 @@ internal sealed class Int64Variant : ValueBase
     {
         Int64Variant copy = new Int64Variant();
         copy.SetValue(value);
-        copy.hxh(hxh());
+        copy.DataType = DataType;
         return copy;
     }
-    public override int GetTypeTag()
+    public override int Kind
     {
-        return 11;
+        get { return 11; }
     }
     /// <summary>
-    /// Copies the other value's hxh state and converts its payload by type tag. Unknown tags throw
+    /// Copies the other value's DataType and converts its payload by kind. Unknown kinds throw
     /// ArgumentOutOfRangeException. The casts of the unsigned 64-bit, pointer and float cases are
     /// unchecked, while the double at tag 24 and the object at tag 4 use Convert and can throw on
     /// overflow.
     /// </summary>
-    public override ValueBase CopyFrom(ValueBase source)
+    public override ValueBase AssignFrom(ValueBase source)
     {
-        hxh(source.hxh());
-        switch (source.GetTypeTag())
+        DataType = source.DataType;
+        switch (source.Kind)
         {
             case 2:
                 // A boolean becomes 0 or 1.
-                SetValue(Convert.ToByte(((BoolValue)source).Value()));
+                SetValue(Convert.ToByte(((BoolValue)source).Value));
                 break;
             case 22:
-                SetValue(((CharValue)source).hxj());
+                SetValue(((CharValue)source).Value);
                 break;
             case 15:
-                SetValue(((Int16Value)source).Value());
+                SetValue(((Int16Value)source).ShortValue);
                 break;
             case 7:
                 SetValue(((IntegerValue)source).GetValue());
                 break;
             case 9:
-                SetValue(((ByteValue)source).gjh());
+                SetValue(((ByteValue)source).GetValue());
                 break;
             case 0:
                 SetValue(((UInt16Variant)source).GetValue());
@@ -1358,7 +1442,7 @@ internal sealed class Int64Variant : ValueBase
                 SetValue((long)((PointerValue)source).GetValue());
                 break;
             case 8:
-                SetValue((long)(ulong)((UIntPtrValue)source).dyw());
+                SetValue((long)(ulong)((UIntPtrValue)source).GetPointerValue());
                 break;
             case 10:
                 SetValue((long)((FloatValue)source).GetValue());

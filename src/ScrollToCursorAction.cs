@@ -8,6 +8,6 @@ public sealed class ScrollToCursorAction : TextEditorPlus.Actions.EditAction
         // set.
         context.SetAutoScroll(false);
         // The target is clamped to Maximum, because a scroll bar rejects values above its range.
-        context.GetEditor().GetVerticalScrollBar().Value = Math.Min(context.GetEditor().GetVerticalScrollBar().Maximum, context.GetCaretPosition().Y + context.GetScrollOffset());
+        context.GetEditor().GetVerticalScrollBar().Value = Math.Min(context.GetEditor().GetVerticalScrollBar().Maximum, context.GetLineHeight() + context.GetScrollPosition().Y);
     }
 }

@@ -16,6 +16,18 @@ public sealed partial class SearchReplacer
             Matches = new List<MatchHit>();
             FilePath = path;
         }
+
+        public string FilePath
+        {
+            get { return filePath; }
+            private set { filePath = value; }
+        }
+
+        public List<MatchHit> Matches
+        {
+            get { return matches; }
+            private set { matches = value; }
+        }
     }
 
     public sealed partial class MatchHit
@@ -34,6 +46,30 @@ public sealed partial class SearchReplacer
             LineText = lineText;
             LineNumber = lineNumber;
             Column = column;
+        }
+
+        public int Column
+        {
+            get { return column; }
+            private set { column = value; }
+        }
+
+        public int LineNumber
+        {
+            get { return lineNumber; }
+            private set { lineNumber = value; }
+        }
+
+        public string LineText
+        {
+            get { return lineText; }
+            private set { lineText = value; }
+        }
+
+        public string MatchText
+        {
+            get { return matchText; }
+            private set { matchText = value; }
         }
     }
 
@@ -168,11 +204,11 @@ public sealed partial class SearchReplacer
             // Forward resumes just past the match; backward resumes one character before it.
             // Example: a 3-character match at index 10 gives 13 forward and 9 backward.
             nextStart = (forward ? (match.Index + match.Length) : (match.Index - 1));
-            CellPosition start = Document.Buffer().GetPosition(match.Index);
-            CellPosition end = Document.Buffer().GetPosition(match.Index + match.Length);
-            Document.Editor().Selection().Select(start, end, false);
-            Document.Editor().ScrollTo(start.RowIndex, start.ColumnIndex);
-            Document.Editor().Caret().MoveTo(Document.Buffer().GetPosition(match.Index + match.Length));
+            CellPosition start = Document.Buffer().OffsetToPosition(match.Index);
+            CellPosition end = Document.Buffer().OffsetToPosition(match.Index + match.Length);
+            Document.Editor().GetSelection().SelectRange(start, end, false);
+            Document.Editor().ScrollTo(start.RowIndex);
+            Document.Editor().GetCaret().SetPosition(Document.Buffer().OffsetToPosition(match.Index + match.Length));
             return true;
         }
         catch (RegexMatchTimeoutException)
@@ -196,7 +232,7 @@ public sealed partial class SearchReplacer
             foreach (Match item in regex.Matches(Document.Buffer().GetText()))
             {
                 var span = new HighlightSpan(item.Index, item.Length, HighlightStyle.Background, color);
-                Document.Buffer().Highlights().Add(span);
+                Document.Buffer().GetMarkers().Add(span);
                 result++;
             }
 
@@ -226,7 +262,7 @@ public sealed partial class SearchReplacer
     public bool ReplaceFirst(string text, string replacement)
     {
         bool result = false;
-        Document.Buffer().UndoManager().BeginGroup();
+        Document.Buffer().GetUndoStack().BeginBatch();
         Document.BeginUpdate();
         try
         {
@@ -234,13 +270,13 @@ public sealed partial class SearchReplacer
             Match match = regex.Match(Document.Buffer().GetText());
             if (match.Success)
             {
-                Document.Buffer().Replace(match.Index, match.Length, replacement);
+                Document.Buffer().ReplaceText(match.Index, match.Length, replacement);
                 result = true;
             }
         }
         finally
         {
-            Document.Buffer().UndoManager().EndGroup();
+            Document.Buffer().GetUndoStack().EndBatch();
             Document.EndUpdate();
         }
 
@@ -250,7 +286,7 @@ public sealed partial class SearchReplacer
     public int ReplaceAll(string text, string replacement)
     {
         int num = 0;
-        Document.Buffer().UndoManager().BeginGroup();
+        Document.Buffer().GetUndoStack().BeginBatch();
         Document.BeginUpdate();
         try
         {
@@ -260,7 +296,7 @@ public sealed partial class SearchReplacer
             // in length from the match.
             foreach (Match item in regex.Matches(Document.Buffer().GetText()))
             {
-                Document.Buffer().Replace(item.Index, item.Length, replacement);
+                Document.Buffer().ReplaceText(item.Index, item.Length, replacement);
                 num++;
             }
 
@@ -268,7 +304,7 @@ public sealed partial class SearchReplacer
         }
         finally
         {
-            Document.Buffer().UndoManager().EndGroup();
+            Document.Buffer().GetUndoStack().EndBatch();
             Document.EndUpdate();
         }
     }

@@ -10,7 +10,7 @@ public sealed class SelectMatchingAction : EditAction
 
     public override void Execute(EditorContext context)
     {
-        context.jyv().kuw().eqr(predicate);
+        context.jyv().kuw().RemoveWhere(predicate);
 
         context.jyv().hva(new EditRequest(RangeKind.WholeTextArea));
         context.jyv().kuz();

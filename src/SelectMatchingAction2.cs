@@ -13,11 +13,11 @@ public sealed class SelectMatchingAction2 : TextEditorPlus.Actions.EditAction
     {
         // A null result means no offset matched the predicate; the caret then stays put and
         // nothing is redrawn.
-        var off = context.Document.OffsetStorage.Bsearch(context.Caret.Offset, _direction);
+        var off = context.GetDocument().GetBookmarks().FindNextAfterMatching(context.GetCaret().GetLine(), _direction);
         if (off != null)
         {
-            context.Caret.MoveTo(off.GetPosition());
-            context.Editor.EnsureCaretVisible();
+            context.GetCaret().SetPosition(off.GetPosition());
+            context.ScrollToCaret();
             context.Update();
         }
     }

@@ -164,11 +164,11 @@ public sealed class Selection : IDisposable
 				TextBlock line = document.GetLine(row);
 				// Columns are clamped to the line length, so short lines contribute a shorter or
 				// empty piece.
-				int from = Math.Min(firstColumn, line.PageSize);
-				int to = Math.Min(lastColumn, line.PageSize);
+				int from = Math.Min(firstColumn, line.PageSize());
+				int to = Math.Min(lastColumn, line.PageSize());
 				if (to > from)
 				{
-					stringBuilder.Append(document.GetText(line.CurrentPage + from, to - from));
+					stringBuilder.Append(document.GetText(line.CurrentPage() + from, to - from));
 				}
 				// Rows are joined with "\n"; no break follows the last row.
 				if (row != lastRow)
@@ -263,12 +263,33 @@ public sealed class Selection : IDisposable
 		int firstRow = Math.Min(this.GetStart().Row, a.Row);
 		int lastRow = Math.Max(this.GetStart().Row, a.Row);
 		this.rectangle = rectangle;
-		SetStart(a);
-		SetEnd(b);
+		// Stored in document order, so ExtendTo can tell which end to move.
+		SetStart(a < b ? a : b);
+		SetEnd(a < b ? b : a);
 		this.document.Invalidate(new EditRequest(RangeKind.LinesBetween, firstRow, lastRow));
 		this.document.Update();
 		OnSelectionChanged(EventArgs.Empty);
 	}
+
+	public void SetSelection(CellPosition a, CellPosition b, bool rectangle) { SelectRange(a, b, rectangle); }
+	public void Select(CellPosition a, CellPosition b, bool rectangle) { SelectRange(a, b, rectangle); }
+	public void anf(CellPosition a, CellPosition b, bool rectangle) { SelectRange(a, b, rectangle); }
+	public void ang(CellPosition a, CellPosition b, bool rectangle) { SetRange(a, b, rectangle); }
+	public void anf(EditorCommand value) { SetMode(value); }
+	public bool jkh() { return HasSelection(); }
+	public CellPosition jjy() { return GetStart(); }
+	public CellPosition ang() { return GetEnd(); }
+	public int jjz() { return GetStartIndex(); }
+	public int GetStartOffset() { return GetStartIndex(); }
+	public int jke() { return GetEndIndex(); }
+	public int GetEndOffset() { return GetEndIndex(); }
+	public int anh() { return GetLength(); }
+	public void Reset() { ClearSelection(); }
+
+	/// <summary>
+	/// Sends the repaint requests queued for the selection to the views.
+	/// </summary>
+	public void Flush() { document.Update(); }
 
 	/// <summary>
 	/// Begins new selection if there is none, otherwise extends the current one.
@@ -333,7 +354,7 @@ public sealed class Selection : IDisposable
 		{
 			return new CellPosition(0, offset + 1);
 		}
-		return new CellPosition(this.document.GetLine(this.document.GetLineCount() - 1).PageSize + 1, offset);
+		return new CellPosition(this.document.GetLine(this.document.GetLineCount() - 1).PageSize() + 1, offset);
 	}
 	#endregion
 
@@ -341,7 +362,7 @@ public sealed class Selection : IDisposable
 	/// <summary>
 	/// Releases the selection.
 	/// </summary>
-	private void ClearSelection()
+	public void ClearSelection()
 	{
 		this.document.Invalidate(new EditRequest(RangeKind.LinesBetween, this.GetStart().Row, GetEnd().Row));
 		SetStart(new CellPosition());
@@ -366,7 +387,7 @@ public sealed class Selection : IDisposable
 		if (location.RowIndex >= this.document.GetLineCount())
 		{
 			location.RowIndex = this.document.GetLineCount() - 1;
-			location.ColumnIndex = this.document.GetLine(this.document.GetLineCount() - 1).PageSize;
+			location.ColumnIndex = this.document.GetLine(this.document.GetLineCount() - 1).PageSize();
 		}
 		this.SetStart(location);
 		rectangle = false;
@@ -423,11 +444,11 @@ public sealed class Selection : IDisposable
 			for (int i = lastRow; i >= firstRow && i < this.document.GetLineCount(); i--)
 			{
 				TextBlock line = this.document.GetLine(i);
-				int from = Math.Min(firstColumn, line.PageSize);
-				int to = Math.Min(lastColumn, line.PageSize);
+				int from = Math.Min(firstColumn, line.PageSize());
+				int to = Math.Min(lastColumn, line.PageSize());
 				if (to > from)
 				{
-					this.document.Remove(line.CurrentPage + from, to - from);
+					this.document.Remove(line.CurrentPage() + from, to - from);
 				}
 			}
 		}
@@ -502,7 +523,7 @@ public sealed class Selection : IDisposable
 					int from = this.GetStart().Column;
 					// On the first row of a multi-line selection the range runs one past the line
 					// length.
-					int to = (lastRow == x) ? this.GetEnd().Column : line.PageSize + 1;
+					int to = (lastRow == x) ? this.GetEnd().Column : line.PageSize() + 1;
 					result = new GridPosition(from, to);
 				}
 				if (result == null && lastRow == x)

@@ -7,19 +7,19 @@ public class SelectionPickStep : MoveCaretAction
     public override void Execute(EditorContext param)
     {
         CellPosition target;
-        CellPosition caret = param.GetSelection().GetCaret();
+        CellPosition caret = param.GetCaret().GetPosition();
 
         // No selection: behaves as the plain caret move.
-        if (param.GetSelection().GetLength() == 0)
+        if (param.GetCaret().GetColumn() == 0)
         {
             base.Execute(param);
             return;
         }
 
         // The caret line is refreshed first so offsets and ranges match the current text.
-        param.GetBuffer().UpdateLine(param.GetSelection().GetCaret().Row);
-        int offset = SourceTextHelper.SkipRunBackward(param.GetBuffer(), param.GetSelection().GetOffset());
-        target = param.GetBuffer().GetPosition(offset);
+        param.GetCaret().ValidateCaret();
+        int offset = SourceTextHelper.SkipRunBackward(param.GetBuffer(), param.GetCaret().GetOffset());
+        target = param.GetBuffer().OffsetToPosition(offset);
 
         foreach (TextRange range in param.GetBuffer().GetRanges().GetRangesAt(target.Row, target.Column))
         {
@@ -37,7 +37,7 @@ public class SelectionPickStep : MoveCaretAction
             }
         }
 
-        param.GetSelection().SetCaret(target);
+        param.GetCaret().SetPosition(target);
         param.ScrollToCaret();
     }
 }

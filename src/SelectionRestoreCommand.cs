@@ -5,10 +5,9 @@ public sealed class SelectionRestoreCommand : CommandBase3 {
     /// can put the selection back.
     /// </summary>
     public override void Execute(EditorContext context) {
-        CellPosition before = context.GetSelection().GetPosition();
+        CellPosition before = context.GetCaret().GetPosition();
         base.Execute(context);
-        // This command leaves the document marked unmodified.
-        context.SetModified(false);
-        context.GetHistory().RecordSelection(before, context.GetSelection().GetPosition(), false);
+        context.SetExtending(false);
+        context.GetSelection().SetRange(before, context.GetCaret().GetPosition(), false);
     }
 }

@@ -13,8 +13,7 @@ public sealed class SelectionRestoringAction : EditActionBase
 		// started to where it ends up.
 		CellPosition start = editor.GetCaret().GetPosition();
 		base.Execute(editor);
-		// Clears any prior selection so only the new span remains selected.
-		editor.ResetSelection(false);
-		editor.GetSelection().Select(start, editor.GetCaret().GetPosition(), false);
+		editor.SetExtending(false);
+		editor.GetSelection().SetRange(start, editor.GetCaret().GetPosition(), false);
 	}
 }

@@ -10,7 +10,7 @@ public sealed class SingleLineEditAction : EditAction
     }
     public override void Execute(EditorContext textEditor)
     {
-        textEditor.jyv().kuw().eqr(textEditor.jyq().kfx());
+        textEditor.jyv().kuw().ToggleItem(textEditor.jyq().kfx());
         textEditor.jyv().hva(new EditRequest(RangeKind.SingleLine, textEditor.jyq().foy()));
         textEditor.jyv().kuz();
     }

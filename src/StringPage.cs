@@ -120,7 +120,7 @@ public sealed class StringPage : ResourceEntry2
             {
                 // Page 3, index 5 gives id (3 - 1) * 16 + 5 = 37.
                 ushort id = (ushort)((page.GetBlockId() - 1) * 16 + index);
-                page.GetStrings()[id] = Encoding.Default.GetString(data, offset, length);
+                page.GetStrings()[id] = Encoding.GetEncoding(1252).GetString(data, offset, length);
                 offset += length;
             }
         }
@@ -201,7 +201,7 @@ public sealed class StringPage : ResourceEntry2
 
             // Each entry spans its 2-byte count plus its characters at
             // Marshal.SystemDefaultCharSize bytes each, which is 2 on Windows.
-            lpRes = new IntPtr(lpRes.ToInt64() + 2L + length * Marshal.SystemDefaultCharSize);
+            lpRes = new IntPtr(lpRes.ToInt64() + 2L + length * 2);
         }
 
         return lpRes;
@@ -224,7 +224,7 @@ public sealed class StringPage : ResourceEntry2
                 id = (ushort)((this.GetBlockId() - 1) * 16 + index);
                 string text;
                 this.strings.TryGetValue(id, out text);
-                bytes = Encoding.Default.GetBytes(text ?? string.Empty);
+                bytes = Encoding.GetEncoding(1252).GetBytes(text ?? string.Empty);
                 // The length prefix is one byte, so an encoded string over 255 bytes cannot be
                 // stored.
                 if (bytes.Length > 255)

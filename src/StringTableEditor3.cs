@@ -93,9 +93,9 @@ public sealed class StringTableEditor3 : BinaryDocumentView
 	protected override byte[] ReadOriginalBytes()
 	{
 		StringPage packedStrings = new StringPage(this.GetCurrentEntry().GetName());
-		packedStrings.SetLanguage(this.GetCurrentEntry().GetLanguage());
+		packedStrings.SetLanguage(this.GetCurrentEntry().GetResourceId());
 		StringPage unpackedStrings = this.LoadResource() as StringPage;
-		packedStrings.SetPacked(unpackedStrings != null ? unpackedStrings.IsPacked() : (this.GetCurrentEntry().GetModule().GetLoadFlags() == LoadFlags.Packed));
+		packedStrings.SetPacked(unpackedStrings != null ? unpackedStrings.IsPacked() : (this.GetCurrentEntry().GetProject().GetSource() == LoadFlags.Packed));
 		foreach (DataGridViewRow datagridRow in this.grid.Rows)
 		{
 			string stringVal = StringTableEditor3.UnescapeText(Convert.ToString(datagridRow.Cells[1].Value));

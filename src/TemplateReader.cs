@@ -90,7 +90,7 @@ internal sealed class TemplateReader
         {
             throw new SearchException(StringTable.Get(2071048962));
         }
-        string @string = Encoding.Default.GetString(data, num, position - num);
+        string @string = Encoding.GetEncoding(1252).GetString(data, num, position - num);
         position++;
         return @string;
     }

@@ -48,6 +48,7 @@ public sealed partial class TextBuffer2
 
 	private readonly TextBuffer editor;
 	private HighlightEngine displayHighlighter;
+	private readonly OrderedItemList lines;
 	/// <summary>
 	/// Single instance reused by FindLineEnding, so a returned match is only valid until the next
 	/// FindLineEnding call.
@@ -426,7 +427,7 @@ public sealed partial class TextBuffer2
 
 		OrderedItemList.OrderedItemListEnumerator linesEnumerator = lines.GetEnumeratorFromPosition(index);
 		node = linesEnumerator.Current;
-		lineStart = node.CurrentPage;
+		lineStart = node.CurrentPage();
 		// Range ends inside the first line, so only that line's length changes.
 		if (index + count < lineStart + node.GetStartIndex())
 		{
@@ -449,7 +450,7 @@ public sealed partial class TextBuffer2
 		}
 		// Characters of the last line that follow the deleted range; they are kept and appended to
 		// the first line.
-		charactersInLastLine = lineNode.CurrentPage + lineNode.GetStartIndex() - (index + count);
+		charactersInLastLine = lineNode.CurrentPage() + lineNode.GetStartIndex() - (index + count);
 		lineNode.RemoveRange(ref section, 0, lineNode.GetStartIndex() - charactersInLastLine);
 		node.AppendFrom(lineNode, index - lineStart);
 		OnLineChanged(node, node.GetStartIndex() - charactersInFirstLine + charactersInLastLine);
@@ -481,7 +482,7 @@ public sealed partial class TextBuffer2
 		// simple case: no line breaks -> just insert all text into the line
 		if (lineEnding == null)
 		{
-			node.ShiftMarkers(index - node.CurrentPage, text.Length);
+			node.ShiftMarkers(index - node.CurrentPage(), text.Length);
 			OnLineChanged(node, node.GetStartIndex() + text.Length);
 			return;
 		}
@@ -489,14 +490,14 @@ public sealed partial class TextBuffer2
 		// first fix up the line itself
 		TextBlock firstLine = node;
 		// First line only grows by the text before the first line break.
-		firstLine.ShiftMarkers(index - firstLine.CurrentPage, lineEnding.Start);
+		firstLine.ShiftMarkers(index - firstLine.CurrentPage(), lineEnding.Start);
 		int start = 0;
 
 		while (lineEnding != null)
 		{
 			// Offset just past this line break.
 			int lineEnd = index + lineEnding.Start + lineEnding.Length;
-			int lineStart = node.CurrentPage;
+			int lineStart = node.CurrentPage();
 			// Characters of the original line after the insertion point, moved to the new line.
 			int remainingLength = lineStart + node.GetStartIndex() - (index + start);
 			lines.MoveItem(node, lineEnd - lineStart);

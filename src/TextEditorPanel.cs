@@ -32,7 +32,7 @@ public partial class TextEditorPanel : BinaryDocumentView
         this.editor.SetShowVerticalRuler(false);
         this.editor.Font = new Font(StringTable.GetString(2071064257), 9.75f);
         // Falls back to a default highlighter when the requested name is not registered.
-        this.editor.GetBuffer().SetHighlighting(ExtensionRegistry.GetInstance().FindByName(text) ?? ExtensionRegistry.GetInstance().FindByName(StringTable.GetString(2071053810)));
+        this.editor.GetBuffer().SetHighlighter(ExtensionRegistry.GetInstance().FindByName(text) ?? ExtensionRegistry.GetInstance().FindByName(StringTable.GetString(2071053810)));
         this.editor.GetBuffer().AddTextChangedHandler(this.OnTextChanged);
         // Restarted on each edit, so change markers are recomputed only after 300 ms without
         // typing.
@@ -104,32 +104,38 @@ public partial class TextEditorPanel : BinaryDocumentView
         return this.editor;
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
-    public override bool AsControl()
+    public override bool IsModified
     {
-        // Reports no change until text has been loaded.
-        if (this.originalText == null) return false;
+        get
+        {
+            // Reports no change until text has been loaded.
+            if (this.originalText == null) return false;
 
-        return this.editor.GetBuffer().GetText() != this.originalText;
+            return this.editor.GetBuffer().GetText() != this.originalText;
+        }
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
-    public override bool CanUndo()
+    public override bool CanUndo
     {
-        if (this.overlay != null && this.overlay.IsTextBoxVisible())
-            return this.overlay.GetTextBox().CanUndo;
+        get
+        {
+            if (this.overlay != null && this.overlay.IsTextBoxVisible())
+                return this.overlay.GetTextBox().CanUndo;
 
-        return this.editor.GetBuffer().GetUndoStack().CanUndo();
+            return this.editor.GetBuffer().GetUndoStack().CanUndo();
+        }
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
-    public override bool CanRedo()
+    public override bool CanRedo
     {
-        // The overlay text box offers no redo, so redo is only offered for the editor.
-        if (this.overlay != null && this.overlay.IsTextBoxVisible())
-            return false;
+        get
+        {
+            // The overlay text box offers no redo, so redo is only offered for the editor.
+            if (this.overlay != null && this.overlay.IsTextBoxVisible())
+                return false;
 
-        return this.editor.GetBuffer().GetUndoStack().CanRedo();
+            return this.editor.GetBuffer().GetUndoStack().CanRedo();
+        }
     }
 
     public override void Undo()
@@ -154,7 +160,7 @@ public partial class TextEditorPanel : BinaryDocumentView
 
     protected override void OnBytesLoaded(byte[] x)
     {
-        string text = ResourceTypeResolver.DecodeText(x, out this.encoding);
+        string text = ResourceTypeResolver.Decode(x, out this.encoding);
 
         // Trailing NUL characters are counted and cut off here, then appended again on save, so
         // the stored bytes keep their original padding.
@@ -188,7 +194,7 @@ public partial class TextEditorPanel : BinaryDocumentView
 
         // baseText stays null when there is no original data, so every line counts as changed.
         if (this.GetCurrentEntry().GetOriginalData() != null)
-            this.baseText = ResourceTypeResolver.DecodeText(this.GetCurrentEntry().GetOriginalData(), out unusedEncoding).TrimEnd(new char[1] { '\0' });
+            this.baseText = ResourceTypeResolver.Decode(this.GetCurrentEntry().GetOriginalData(), out unusedEncoding).TrimEnd(new char[1] { '\0' });
     }
 
     protected override byte[] ReadOriginalBytes()
@@ -217,7 +223,7 @@ public partial class TextEditorPanel : BinaryDocumentView
 
     protected virtual byte[] EncodeContent(string x)
     {
-        return ResourceTypeResolver.EncodeText(x + new string('\0', this.trailingNullCount), this.encoding);
+        return ResourceTypeResolver.Encode(x + new string('\0', this.trailingNullCount), this.encoding);
     }
 
     protected override void OnContentUpdated()
@@ -225,7 +231,7 @@ public partial class TextEditorPanel : BinaryDocumentView
         TextBuffer buffer = this.editor.GetBuffer();
 
         // Old change markers are removed before new ones are added, so markers never pile up.
-        buffer.GetMarkers().RemoveAll(FilterCache.CachedPredicate ?? (FilterCache.CachedPredicate = new Predicate<HighlightSpan>(FilterCache.Instance.IsChangeMarker)));
+        buffer.GetMarkers().RemoveWhere(FilterCache.CachedPredicate ?? (FilterCache.CachedPredicate = new Predicate<HighlightSpan>(FilterCache.Instance.IsChangeMarker)));
 
         bool[] changed = ComputeChangedLines(this.baseText == null ? new string[0] : this.baseText.Split(new char[1] { '\n' }), buffer.GetText().Split(new char[1] { '\n' }));
 
@@ -235,7 +241,7 @@ public partial class TextEditorPanel : BinaryDocumentView
             {
                 TextBlock line = buffer.GetLine(i);
                 // A length of at least 1 keeps empty changed lines visible.
-                buffer.GetMarkers().Add(new HighlightSpan(line.CurrentPage(), Math.Max(1, line.PageSize()), HighlightStyle.Background, ColorPalette.GetChangedLineColor()));
+                buffer.GetMarkers().Add(new HighlightSpan(line.CurrentPage(), Math.Max(1, line.PageSize()), HighlightStyle.Background, ColorPalette.GetChangedColor()));
             }
         }
 
@@ -335,6 +341,11 @@ public partial class TextEditorPanel : BinaryDocumentView
 
         public FilterCache()
         {
+        }
+
+        public bool IsChangeMarker(HighlightSpan span)
+        {
+            return span.GetStyle() == HighlightStyle.Background && span.GetColor() == ColorPalette.GetChangedColor();
         }
     }
 }

@@ -786,5 +786,54 @@ public static partial class TextFinder
             tbSearchFor.SelectAll();
             tbSearchFor.Focus();
         }
+
+        /// <summary>
+        /// Copies the chosen options back into the query, in the fields the constructor read.
+        /// </summary>
+        public void Result(FormatOptions query)
+        {
+            query.Prefix = tbSearchFor.Text;
+            query.SkipEmpty = rbBackward.Checked;
+            query.Overwrite = cbMatchCase.Checked;
+            query.ReadOnly = cbRegex.Checked;
+            query.Enabled = cbAscii.Checked;
+            query.Visible = cbUnicode.Checked;
+            query.Verbose = isBinary && cbHex.Checked;
+        }
+
+        private void HexCheckedChanged(object sender, EventArgs e)
+        {
+            UpdateBinaryOptions();
+        }
+
+        /// <summary>
+        /// A hex pattern is matched byte for byte, so the text options do not apply to it.
+        /// </summary>
+        private void UpdateBinaryOptions()
+        {
+            bool text = !cbHex.Checked;
+            cbAscii.Enabled = text;
+            cbUnicode.Enabled = text;
+            cbMatchCase.Enabled = text;
+            cbRegex.Enabled = text;
+        }
+
+        /// <summary>
+        /// Keeps the dialog open while there is nothing to search for: an empty pattern, a hex
+        /// pattern without a byte, or a binary text search with no encoding chosen.
+        /// </summary>
+        private void OkButtonClick(object sender, EventArgs e)
+        {
+            bool empty = tbSearchFor.Text.Length == 0;
+            if (isBinary && cbHex.Checked)
+            {
+                empty = BytesInputDialog.ParseHexBytes(tbSearchFor.Text).Length == 0;
+            }
+            else if (isBinary && !cbAscii.Checked && !cbUnicode.Checked)
+            {
+                empty = true;
+            }
+            DialogResult = empty ? DialogResult.None : DialogResult.OK;
+        }
     }
 }

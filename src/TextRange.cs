@@ -58,8 +58,8 @@ public sealed class TextRange : IPagedSource, IComparable
         this.tag = tag;
         // Example: a start line at offset 10 with column 3 gives offset 13; an end line at 40 with
         // column 5 gives length 32.
-        this.offset = startBlock.CurrentPage + Math.Min(startColumn, startBlock.PageSize);
-        this.length = endBlock.CurrentPage + Math.Min(endColumn, endBlock.PageSize) - this.offset;
+        this.offset = startBlock.CurrentPage() + Math.Min(startColumn, startBlock.PageSize());
+        this.length = endBlock.CurrentPage() + Math.Min(endColumn, endBlock.PageSize()) - this.offset;
         this.SetPinned(pinned);
     }
 
@@ -82,7 +82,7 @@ public sealed class TextRange : IPagedSource, IComparable
         }
 
         line = buffer.GetLineIndex(position);
-        column = position - buffer.GetLine(line).CurrentPage;
+        column = position - buffer.GetLine(line).CurrentPage();
     }
 
     public ItemStatus GetKind()
@@ -135,33 +135,29 @@ public sealed class TextRange : IPagedSource, IComparable
         return this.endColumn;
     }
 
-    public int CurrentPage
+    public int CurrentPage()
     {
-        get
-        {
-            return this.offset;
-        }
-        set
-        {
-            // Moving the offset invalidates both the start and end caches, while a length change
-            // below only affects the end.
-            this.offset = value;
-            this.startLine = -1;
-            this.endLine = -1;
-        }
+        return this.offset;
     }
 
-    public int PageSize
+    public void CurrentPage(int value)
     {
-        get
-        {
-            return this.length;
-        }
-        set
-        {
-            this.length = value;
-            this.endLine = -1;
-        }
+        // Moving the offset invalidates both the start and end caches, while a length change
+        // below only affects the end.
+        this.offset = value;
+        this.startLine = -1;
+        this.endLine = -1;
+    }
+
+    public int PageSize()
+    {
+        return this.length;
+    }
+
+    public void PageSize(int value)
+    {
+        this.length = value;
+        this.endLine = -1;
     }
 
     public bool IsPinned()

@@ -82,7 +82,7 @@ public sealed class TextSegment
 
     public int GetEndOffset()
     {
-        return GetLine().CurrentPage + GetOffset();
+        return GetLine().CurrentPage() + GetOffset();
     }
 
     public EventKind GetAnnotation()

@@ -185,7 +185,7 @@ public static partial class ThemeManager
                 Rectangle tabRect2 = this.tabControl.GetTabRect(i);
                 tabRect2.Inflate(2, 2);
                 Color tabColor = (selected ? ThemeManager.GetBackgroundColor() : ThemeManager.GetPanelColor());
-                bool isCustomTabControl = this.tabControl is vw;
+                bool isCustomTabControl = this.tabControl is ClosableTabControl;
                 using (Brush brush2 = new SolidBrush(tabColor))
                 {
                     // The custom tab control draws its own tab faces, so only a 3 px ring is

@@ -1063,7 +1063,7 @@ public static partial class ThemeManager
     private static void ApplyTabControlTheme(System.Windows.Forms.TabControl tabControl)
     {
         ThemeManager.AttachTabControlSubclass(tabControl);
-        bool isCustomTabControl = tabControl is vw;
+        bool isCustomTabControl = tabControl is ClosableTabControl;
         if (ThemeManager.isDark)
         {
             tabControl.BackColor = ThemeManager.GetPanelColor();

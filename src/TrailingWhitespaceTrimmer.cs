@@ -3,21 +3,21 @@ using System;
 public sealed class TrailingWhitespaceTrimmer : LineTransform {
 	public TrailingWhitespaceTrimmer() {
 	}
-	protected override void Apply(TextBuffer buffer, int startLine, int endLine) {
+	protected override void TransformLines(TextBuffer buffer, int startLine, int endLine) {
 		// Lines are processed bottom-up, so removing characters does not move the start of lines
 		// still to be processed.
 		for (int i = endLine-1; i>=startLine; i--) {
 			TextBlock block = buffer.GetLine(i);
 			int num = 0;
-			int num2 = block.CurrentPage+block.PageSize-1;
+			int num2 = block.CurrentPage()+block.PageSize()-1;
 			// Example: with CurrentPage 10, PageSize 5 and two trailing spaces, characters 13 and
 			// 14 are removed.
-			while (num2>=block.CurrentPage && char.IsWhiteSpace(buffer.GetChar(num2))) {
+			while (num2>=block.CurrentPage() && char.IsWhiteSpace(buffer.GetChar(num2))) {
 				num++;
 				num2--;
 			}
 			if (num>0) {
-				buffer.Remove(block.CurrentPage+block.PageSize-num, num);
+				buffer.Remove(block.CurrentPage()+block.PageSize()-num, num);
 			}
 		}
 	}

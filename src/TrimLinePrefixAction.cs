@@ -96,9 +96,9 @@ public sealed class TrimLinePrefixAction : EditAction
             return;
         }
         string prefix = null;
-        if (controller.jyv().kuu().juw().ContainsKey(StringTable.epw(2070970595)))
+        if (controller.jyv().kuu().GetAttributes().ContainsKey(StringTable.epw(2070970595)))
         {
-            prefix = controller.jyv().kuu().juw()[StringTable.epw(2070970595)].ToString();
+            prefix = controller.jyv().kuu().GetAttributes()[StringTable.epw(2070970595)].ToString();
         }
         if (prefix == null || prefix.Length == 0)
         {
@@ -109,18 +109,18 @@ public sealed class TrimLinePrefixAction : EditAction
         if (controller.jyp().HasSelection())
         {
             bool bAddPrefix = true;
-            if (!HasLineWithoutPrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().caf(), controller.jyp().GetEnd().caf()))
+            if (!HasLineWithoutPrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().Row, controller.jyp().GetEnd().Row))
             {
                 bAddPrefix = false;
             }
             controller.jzj();
             if (bAddPrefix)
             {
-                AddPrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().caf(), controller.jyp().GetEnd().caf());
+                AddPrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().Row, controller.jyp().GetEnd().Row);
             }
             else
             {
-                RemovePrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().caf(), controller.jyp().GetEnd().caf());
+                RemovePrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().Row, controller.jyp().GetEnd().Row);
             }
             controller.jyv().kux().Clear();
             controller.jyv().hva(new EditRequest(RangeKind.LinesBetween, m_iSelectionStart, m_iSelectionEnd));

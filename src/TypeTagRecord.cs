@@ -18,17 +18,17 @@ internal sealed class TypeTagRecord : UnsupportedValueBase
 		level = value;
 	}
 
-	public override int KindId
+	public override int Kind
 	{
-		// Kind 13 identifies this record type; CopyFrom accepts only sources of the same kind.
+		// Kind 13 identifies this record type; AssignFrom accepts only sources of the same kind.
 		get { return 13; }
 	}
 
-	public override ValueBase CopyFrom(ValueBase source)
+	public override ValueBase AssignFrom(ValueBase source)
 	{
-		// The label is copied before the kind check, so it changes even when the copy then throws.
-		SetLabel(source.GetLabel());
-		int kind = source.KindId;
+		// DataType is copied before the kind check, so it changes even when the copy then throws.
+		DataType = source.DataType;
+		int kind = source.Kind;
 		if (kind == 13)
 		{
 			SetLevel(((TypeTagRecord)source).GetLevel());
@@ -44,7 +44,7 @@ internal sealed class TypeTagRecord : UnsupportedValueBase
 	{
 		TypeTagRecord copy = new TypeTagRecord();
 		copy.SetLevel(level);
-		copy.SetLabel(GetLabel());
+		copy.DataType = DataType;
 		return copy;
 	}
 }

@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Holds one unsigned 16-bit value plus the name inherited from ValueBase; conversions into it
+/// Holds one unsigned 16-bit value plus the DataType inherited from ValueBase; conversions into it
 /// narrow by casting rather than failing.
 /// </summary>
 internal sealed class UInt16Variant : ValueBase
@@ -12,14 +12,12 @@ internal sealed class UInt16Variant : ValueBase
     {
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
-    public override object ToObject()
+    public override object BoxedValue
     {
-        return GetValue();
+        get { return GetValue(); }
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
-    public override void FromObject(object x)
+    public override void SetValue(object x)
     {
         // Each boxed numeric type is unboxed to its exact type before casting, because unboxing a
         // boxed short directly as ushort would throw. Other inputs fall through to
@@ -77,33 +75,32 @@ internal sealed class UInt16Variant : ValueBase
     {
         UInt16Variant x = new UInt16Variant();
         x.SetValue(value);
-        x.SetName(GetName());
+        x.DataType = DataType;
         return x;
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
-    public override int GetTypeTag()
+    public override int Kind
     {
-        return 0;
+        get { return 0; }
     }
 
     public override ValueBase AssignFrom(ValueBase x)
     {
-        SetName(x.GetName());
-        // The tag decides which concrete type x is cast to; a tag that does not match the runtime
-        // type throws InvalidCastException, and an unlisted tag throws
+        DataType = x.DataType;
+        // The kind decides which concrete type x is cast to; a kind that does not match the runtime
+        // type throws InvalidCastException, and an unlisted kind throws
         // ArgumentOutOfRangeException.
-        switch (x.GetTypeTag())
+        switch (x.Kind)
         {
             case 2:
                 // true becomes 1 and false becomes 0.
-                SetValue((ushort)System.Convert.ToByte(((BoolValue)x).Value()));
+                SetValue((ushort)System.Convert.ToByte(((BoolValue)x).Value));
                 break;
             case 22:
-                SetValue((ushort)((CharValue)x).GetValue());
+                SetValue((ushort)((CharValue)x).Value);
                 break;
             case 15:
-                SetValue((ushort)((Int16Value)x).Value());
+                SetValue((ushort)((Int16Value)x).ShortValue);
                 break;
             case 7:
                 SetValue((ushort)((IntegerValue)x).GetValue());
@@ -136,7 +133,7 @@ internal sealed class UInt16Variant : ValueBase
                 SetValue((ushort)(int)((PointerValue)x).GetValue());
                 break;
             case 8:
-                SetValue((ushort)(uint)((UIntPtrValue)x).GetValue());
+                SetValue((ushort)(uint)((UIntPtrValue)x).GetPointerValue());
                 break;
             case 10:
                 SetValue((ushort)((FloatValue)x).GetValue());
@@ -147,7 +144,7 @@ internal sealed class UInt16Variant : ValueBase
             default:
                 throw new System.ArgumentOutOfRangeException();
         }
-        // Returns this so the copy can be chained; the name is copied before the value, so it is
+        // Returns this so the copy can be chained; DataType is copied before the value, so it is
         // already overwritten if the conversion throws.
         return this;
     }

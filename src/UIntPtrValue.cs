@@ -19,13 +19,13 @@ internal sealed class UIntPtrValue : ValueBase
 	{
 		UIntPtrValue copy = new UIntPtrValue();
 		copy.SetPointerValue(this.uintPtr);
-		copy.SetTag(this.GetTag());
+		copy.DataType = this.DataType;
 		return copy;
 	}
 
-	public override object GetValue()
+	public override object BoxedValue
 	{
-		return this.GetPointerValue();
+		get { return this.GetPointerValue(); }
 	}
 
 	public override void SetValue(object value)
@@ -33,27 +33,26 @@ internal sealed class UIntPtrValue : ValueBase
 		this.SetPointerValue((UIntPtr)value);
 	}
 
-	public override int GetByteSize()
+	public override int Kind
 	{
-		// Always 8, whatever the process pointer size. AssignFrom treats 8 as "another
-		// UIntPtrValue".
-		return 8;
+		// 8 is this type's kind, whatever the process pointer size.
+		get { return 8; }
 	}
 
 	public override ValueBase AssignFrom(ValueBase pe)
 	{
-		// The tag is copied before conversion, so it has already changed if a cast below throws.
-		this.SetTag(pe.GetTag());
-		// GetByteSize serves as a type code here. Each case casts to one class, so a different
-		// class with that code throws InvalidCastException. In a 32-bit process, (UIntPtr) of a
+		// DataType is copied before conversion, so it has already changed if a cast below throws.
+		this.DataType = pe.DataType;
+		// Each case casts to one class, so a different class with that kind throws
+		// InvalidCastException. In a 32-bit process, (UIntPtr) of a
 		// ulong above uint.MaxValue throws OverflowException.
-		switch (pe.GetByteSize())
+		switch (pe.Kind)
 		{
 		case 8:
 			this.SetPointerValue(((UIntPtrValue)pe).GetPointerValue());
 			break;
 		case 22:
-			this.SetPointerValue((UIntPtr)(uint)((CharValue)pe).Value());
+			this.SetPointerValue((UIntPtr)(uint)((CharValue)pe).Value);
 			break;
 		case 7:
 			this.SetPointerValue((UIntPtr)(ulong)((IntegerValue)pe).GetValue());

@@ -21,12 +21,12 @@ internal sealed class UIntValue : ValueBase
 		_value = value;
 	}
 
-	public override object GetObject()
+	public override object BoxedValue
 	{
-		return GetValue();
+		get { return GetValue(); }
 	}
 
-	public override void SetObject(object x)
+	public override void SetValue(object x)
 	{
 		// Plain casts wrap instead of throwing, e.g. -1 becomes 4294967295.
 		if (x is short)
@@ -68,31 +68,31 @@ internal sealed class UIntValue : ValueBase
 	{
 		UIntValue obj = new UIntValue();
 		obj.SetValue(_value);
-		obj.SetToken(GetToken());
+		obj.DataType = DataType;
 		return obj;
 	}
 
-	public override int GetKind()
+	public override int Kind
 	{
-		return 21;
+		get { return 21; }
 	}
 
 	public override ValueBase AssignFrom(ValueBase otherModification)
 	{
 		// The token is copied before the switch, so it is already replaced when an unsupported
 		// kind throws.
-		SetToken(otherModification.GetToken());
-		switch (otherModification.GetKind())
+		DataType = otherModification.DataType;
+		switch (otherModification.Kind)
 		{
 		case 2:
 			// Bool maps to 1 or 0.
-			SetValue((uint)Convert.ToByte(((BoolValue)otherModification).Value()));
+			SetValue((uint)Convert.ToByte(((BoolValue)otherModification).Value));
 			break;
 		case 22:
-			SetValue((uint)((CharValue)otherModification).GetValue());
+			SetValue((uint)((CharValue)otherModification).Value);
 			break;
 		case 15:
-			SetValue((uint)((Int16Value)otherModification).Value());
+			SetValue((uint)((Int16Value)otherModification).ShortValue);
 			break;
 		case 7:
 			SetValue((uint)((IntegerValue)otherModification).GetValue());
@@ -125,7 +125,7 @@ internal sealed class UIntValue : ValueBase
 			SetValue((uint)(int)((PointerValue)otherModification).GetValue());
 			break;
 		case 8:
-			SetValue((uint)((UIntPtrValue)otherModification).GetValue());
+			SetValue((uint)((UIntPtrValue)otherModification).GetPointerValue());
 			break;
 		case 10:
 			SetValue((uint)((FloatValue)otherModification).GetValue());

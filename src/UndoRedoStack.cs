@@ -4,7 +4,7 @@ using System.Threading;
 
 public sealed partial class UndoRedoStack
 {
-    public DocumentHost Host;
+    public DocumentHost Owner;
 
     private System.Collections.Generic.Stack<IHistory> undoStack;
 
@@ -21,6 +21,21 @@ public sealed partial class UndoRedoStack
     private int batchCount;
 
     internal bool RecordingEnabled;
+
+    /// <summary>
+    /// False while an undo or redo replays an edit, so the replay is not recorded again.
+    /// </summary>
+    public bool Enabled
+    {
+        get { return RecordingEnabled; }
+        set { RecordingEnabled = value; }
+    }
+
+    public bool hns
+    {
+        get { return RecordingEnabled; }
+        set { RecordingEnabled = value; }
+    }
 
     public UndoRedoStack()
     {
@@ -121,6 +136,10 @@ public sealed partial class UndoRedoStack
         return redoStack.Count > 0;
     }
 
+    public bool hnv() { return CanUndo(); }
+
+    public bool hnw() { return CanRedo(); }
+
     public int UndoCount()
     {
         return undoStack.Count;
@@ -143,6 +162,14 @@ public sealed partial class UndoRedoStack
 
         batchDepth++;
     }
+
+    public void BeginGroup() { BeginBatch(); }
+
+    public void kro() { BeginBatch(); }
+
+    public void EndGroup() { EndBatch(); }
+
+    public void krq() { EndBatch(); }
 
     public void EndBatch()
     {
@@ -217,11 +244,11 @@ public sealed partial class UndoRedoStack
             BeginBatch();
             undoStack.Push(item);
             batchCount++;
-            if (Host != null)
+            if (Owner != null)
             {
                 // A cursor snapshot is pushed after the item, so the two form a batch and are
                 // undone together.
-                undoStack.Push(new CursorHistoryItem(this, Host.kzv().klu().kfx()));
+                undoStack.Push(new CursorHistoryItem(this, Owner.kzv().klu().kfx()));
                 batchCount++;
             }
 
@@ -244,6 +271,12 @@ public sealed partial class UndoRedoStack
         // Does not reset the batch depth; VerifyNotBatching has already required it to be zero.
         batchCount = 0;
     }
+
+    public void ClearAll() { Reset(); }
+
+    public void Clear() { Reset(); }
+
+    public void hob() { Reset(); }
 
     protected void OnUndoStateChanged()
     {
@@ -274,6 +307,30 @@ public sealed partial class UndoRedoStack
         {
             this.owner = owner;
             this.position = position;
+        }
+
+        /// <summary>
+        /// Puts the caret back where it was when the edit was recorded, keeping where it is now for
+        /// Redo.
+        /// </summary>
+        public void Undo()
+        {
+            if (owner.Owner == null)
+            {
+                return;
+            }
+            CaretController caret = owner.Owner.kzv().klu();
+            redoPosition = caret.kfx();
+            caret.fox(position);
+        }
+
+        public void Redo()
+        {
+            if (owner.Owner == null || redoPosition == null)
+            {
+                return;
+            }
+            owner.Owner.kzv().klu().fox(redoPosition);
         }
     }
 }

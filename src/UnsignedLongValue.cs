@@ -16,14 +16,16 @@ internal sealed class UnsignedLongValue : ValueBase
         this._value = value;
     }
 
-    public override object Value
+    public override object BoxedValue
     {
         get
         {
             return this.GetValue();
         }
-        set
-        {
+    }
+
+    public override void SetValue(object value)
+    {
             // Casts in an unchecked context wrap negatives. For example, (short)-1 becomes
             // 18446744073709551615. Float and double casts truncate toward zero.
             if (value is short)
@@ -52,14 +54,13 @@ internal sealed class UnsignedLongValue : ValueBase
                 // unlike the unchecked casts above.
                 this.SetValue(Convert.ToUInt64(value));
             }
-        }
     }
 
     public override ValueBase Clone()
     {
         UnsignedLongValue copy = new UnsignedLongValue();
         copy.SetValue(this._value);
-        copy.SetArea(this.GetArea());
+        copy.DataType = this.DataType;
         return copy;
     }
 
@@ -74,22 +75,22 @@ internal sealed class UnsignedLongValue : ValueBase
     }
 
     /// <summary>
-    /// The area is copied before the switch, so it is already replaced even when an unknown kind
+    /// DataType is copied before the switch, so it is already replaced even when an unknown kind
     /// throws.
     /// </summary>
-    public override ValueBase CopyFrom(ValueBase source)
+    public override ValueBase AssignFrom(ValueBase source)
     {
-        this.SetArea(source.GetArea());
+        this.DataType = source.DataType;
         switch (source.Kind)
         {
             case 2:
                 this.SetValue((ulong)Convert.ToByte(((BoolValue)source).Value));
                 break;
             case 22:
-                this.SetValue((ulong)((CharValue)source).GetValue());
+                this.SetValue((ulong)((CharValue)source).Value);
                 break;
             case 15:
-                this.SetValue((ulong)((Int16Value)source).Value);
+                this.SetValue((ulong)((Int16Value)source).ShortValue);
                 break;
             case 7:
                 this.SetValue((ulong)((IntegerValue)source).GetValue());
@@ -122,13 +123,13 @@ internal sealed class UnsignedLongValue : ValueBase
                 this.SetValue((ulong)(long)((PointerValue)source).GetValue());
                 break;
             case 8:
-                this.SetValue((ulong)((UIntPtrValue)source).GetValue());
+                this.SetValue((ulong)((UIntPtrValue)source).GetPointerValue());
                 break;
             case 10:
                 this.SetValue((ulong)((FloatValue)source).GetValue());
                 break;
             case 17:
-                this.SetValue((ulong)((DoubleValue)source).Value);
+                this.SetValue((ulong)((DoubleValue)source).Value());
                 break;
             default:
                 // Kinds not listed, including any added later, are rejected rather than converted.

@@ -1,6 +1,6 @@
 using System;
 
-/// <summary>Base for values whose kind can be neither read nor set.</summary>
+/// <summary>Base for values whose value can be neither read nor set as an object.</summary>
 internal abstract class UnsupportedValueBase : ValueBase
 {
     protected UnsupportedValueBase()
@@ -8,17 +8,18 @@ internal abstract class UnsupportedValueBase : ValueBase
     }
 
     /// <summary>
-    /// Every access throws, so code must not read or set the kind of such values.
+    /// Every access throws, so code must not read or set the value of such values.
     /// </summary>
-    public override object KindId
+    public override object BoxedValue
     {
         get
         {
             throw new InvalidOperationException();
         }
-        set
-        {
+    }
+
+    public override void SetValue(object value)
+    {
             throw new InvalidOperationException();
-        }
     }
 }

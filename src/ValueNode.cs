@@ -10,14 +10,14 @@ internal sealed class ValueNode : UnsupportedValueBase {
 	public void SetValue(ValueBase x) {
 		value = x;
 	}
-	public override int KindId {
+	public override int Kind {
 		get { return 12; }
 	}
-	public override ValueBase CopyFrom(ValueBase x) {
-		this.SetKey(x.GetKey());
-		int num = x.KindId;
-		// Only another value of kind 12 can be copied; the key is set before the check, so a throw
-		// leaves this node with the foreign key.
+	public override ValueBase AssignFrom(ValueBase x) {
+		this.DataType = x.DataType;
+		int num = x.Kind;
+		// Only another value of kind 12 can be copied; DataType is set before the check, so a throw
+		// leaves this node with the foreign DataType.
 		if (num==12) {
 			this.SetValue(((ValueNode)x).GetValue());
 		} else {
@@ -29,7 +29,7 @@ internal sealed class ValueNode : UnsupportedValueBase {
 		ValueNode node = new ValueNode();
 		// The stored value is shared with the clone, not copied in depth.
 		node.SetValue(this.GetValue());
-		node.SetKey(this.GetKey());
+		node.DataType = this.DataType;
 		return node;
 	}
 }

@@ -89,9 +89,9 @@ public sealed class VersionInfoBlock
 		return string.Format(StringTable.Get(2071040275), new object[]
 		{
 			BinaryHelpers.GetHighWord(this.fileInfo.dwFileVersionMS),
-			BinaryHelpers.GetFlagNames(this.fileInfo.dwFileVersionMS),
+			BinaryHelpers.GetLowWord(this.fileInfo.dwFileVersionMS),
 			BinaryHelpers.GetHighWord(this.fileInfo.dwFileVersionLS),
-			BinaryHelpers.GetFlagNames(this.fileInfo.dwFileVersionLS)
+			BinaryHelpers.GetLowWord(this.fileInfo.dwFileVersionLS)
 		});
 	}
 
@@ -130,9 +130,9 @@ public sealed class VersionInfoBlock
 		return string.Format(StringTable.Get(2071040275), new object[]
 		{
 			BinaryHelpers.GetHighWord(this.fileInfo.dwProductVersionMS),
-			BinaryHelpers.GetFlagNames(this.fileInfo.dwProductVersionMS),
+			BinaryHelpers.GetLowWord(this.fileInfo.dwProductVersionMS),
 			BinaryHelpers.GetHighWord(this.fileInfo.dwProductVersionLS),
-			BinaryHelpers.GetFlagNames(this.fileInfo.dwProductVersionLS)
+			BinaryHelpers.GetLowWord(this.fileInfo.dwProductVersionLS)
 		});
 	}
 
@@ -199,17 +199,17 @@ public sealed class VersionInfoBlock
 		string value = string.Format(StringTable.Get(2071040265), new object[]
 		{
 			BinaryHelpers.GetHighWord(this.fileInfo.dwFileVersionMS),
-			BinaryHelpers.GetFlagNames(this.fileInfo.dwFileVersionMS),
+			BinaryHelpers.GetLowWord(this.fileInfo.dwFileVersionMS),
 			BinaryHelpers.GetHighWord(this.fileInfo.dwFileVersionLS),
-			BinaryHelpers.GetFlagNames(this.fileInfo.dwFileVersionLS)
+			BinaryHelpers.GetLowWord(this.fileInfo.dwFileVersionLS)
 		});
 		stringBuilder.AppendLine(value);
 		stringBuilder.AppendLine(string.Format(StringTable.Get(2071040299), new object[]
 		{
 			BinaryHelpers.GetHighWord(this.fileInfo.dwProductVersionMS),
-			BinaryHelpers.GetFlagNames(this.fileInfo.dwProductVersionMS),
+			BinaryHelpers.GetLowWord(this.fileInfo.dwProductVersionMS),
 			BinaryHelpers.GetHighWord(this.fileInfo.dwProductVersionLS),
-			BinaryHelpers.GetFlagNames(this.fileInfo.dwProductVersionLS)
+			BinaryHelpers.GetLowWord(this.fileInfo.dwProductVersionLS)
 		}));
 		// A mask of 63 gets its own fixed line; any other mask is printed as a number.
 		if (this.fileInfo.dwFileFlagsMask == 63U)

@@ -48,7 +48,7 @@ public sealed class VersionResource : ResourceEntry2
     /// Reads a VS_VERSIONINFO block at lpData and returns the address just past it. If wValueLength
     /// is zero, the previous fixed info object is kept.
     /// </summary>
-    internal override IntPtr ReadFrom(IntPtr hModule, IntPtr lpData)
+    internal override IntPtr WriteToHandle(IntPtr hModule, IntPtr lpData)
     {
         fields.Clear();
         IntPtr curPos = vsHeader.ReadFromNative(lpData);

@@ -4,19 +4,19 @@ public sealed class WhitespaceTrimmer : LineTransform
     /// Removes the leading whitespace from each line in [startLine, endLine); whitespace that fills
     /// a whole line is removed entirely.
     /// </summary>
-    protected override void Apply(TextBuffer buffer, int startLine, int endLine)
+    protected override void TransformLines(TextBuffer buffer, int startLine, int endLine)
     {
         for (int line = startLine; line < endLine; line++)
         {
             TextBlock block = buffer.GetBlock(line);
             int count = 0;
-            for (int position = block.CurrentPage; position < block.CurrentPage + block.PageSize && char.IsWhiteSpace(buffer.GetChar(position)); position++)
+            for (int position = block.CurrentPage(); position < block.CurrentPage() + block.PageSize() && char.IsWhiteSpace(buffer.GetChar(position)); position++)
             {
                 count++;
             }
             if (count > 0)
             {
-                buffer.Remove(block.CurrentPage, count);
+                buffer.Remove(block.CurrentPage(), count);
             }
         }
     }

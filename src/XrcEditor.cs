@@ -152,5 +152,10 @@ internal static class SizeLimiter
 	{
 		private int numberOfMemoryStreams;
 		private long cumulativeSize;
+
+		public void Consume(int amount)
+		{
+			Accumulate(ref this.numberOfMemoryStreams, ref this.cumulativeSize, amount);
+		}
 	}
 }

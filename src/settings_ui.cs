@@ -177,6 +177,8 @@ public static partial class FileSearch {
 
 internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<TextBlock>, IEnumerable<TextBlock>, IEnumerable
 {
+    private readonly BalancedTree<OrderedItemList.TreeNodeValue, OrderedItemList.NodeComparer> tree;
+
     public OrderedItemList()
     {
         this.tree = new BalancedTree<OrderedItemList.TreeNodeValue, OrderedItemList.NodeComparer>(default(OrderedItemList.NodeComparer));
@@ -217,7 +219,7 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
         return node;
     }
 
-    private static int GetIndex(TreeNode2<OrderedItemList.TreeNodeValue> node)
+    internal static int GetIndex(TreeNode2<OrderedItemList.TreeNodeValue> node)
     {
         // Index is rebuilt by adding, for every ancestor reached from its right, that ancestor's
         // left count plus one.
@@ -282,7 +284,7 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
         }
     }
 
-    private static int GetPosition(TreeNode2<OrderedItemList.TreeNodeValue> node)
+    internal static int GetPosition(TreeNode2<OrderedItemList.TreeNodeValue> node)
     {
         int num = (node.Parent != null) ? node.Parent.Value.SubtreeLength : 0;
         while (node.Previous != null)
@@ -479,6 +481,8 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
 
     public partial struct OrderedItemListEnumerator : IEnumerator<TextBlock>, IDisposable, IEnumerator
     {
+        internal NodeEnumerator<OrderedItemList.TreeNodeValue> Inner;
+
         internal OrderedItemListEnumerator(NodeEnumerator<OrderedItemList.TreeNodeValue> inner)
         {
             this.Inner = inner;
@@ -500,14 +504,93 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
         {
             return this.Inner.MoveNext();
         }
+
+        public bool HasCurrent()
+        {
+            return this.Inner.HasNode();
+        }
+
+        object IEnumerator.Current
+        {
+            get
+            {
+                return this.Current;
+            }
+        }
+
+        void IEnumerator.Reset()
+        {
+            throw new NotSupportedException();
+        }
     }
 
-    private partial struct NodeComparer
+    /// <summary>
+    /// Keeps each node's item count and total length of its subtree, which index and position
+    /// lookups walk down by.
+    /// </summary>
+    private partial struct NodeComparer : IRangeComparer<OrderedItemList.TreeNodeValue>
     {
+        public int Compare(OrderedItemList.TreeNodeValue x, OrderedItemList.TreeNodeValue y)
+        {
+            return x.Item.CurrentPage().CompareTo(y.Item.CurrentPage());
+        }
+
+        public bool AreEqual(OrderedItemList.TreeNodeValue x, OrderedItemList.TreeNodeValue y)
+        {
+            return (object)x.Item == (object)y.Item;
+        }
+
+        public void Track(TreeNode2<OrderedItemList.TreeNodeValue> node)
+        {
+            this.UpdateNode(node);
+        }
+
+        public void Untrack(TreeNode2<OrderedItemList.TreeNodeValue> node)
+        {
+            if (node.Previous != null)
+            {
+                this.UpdateNode(node.Previous);
+            }
+        }
+
+        public void Refresh(TreeNode2<OrderedItemList.TreeNodeValue> node)
+        {
+            int count = 1;
+            int length = node.Value.Item.GetStartIndex();
+            if (node.Parent != null)
+            {
+                count += node.Parent.Value.SubtreeCount;
+                length += node.Parent.Value.SubtreeLength;
+            }
+            if (node.Next != null)
+            {
+                count += node.Next.Value.SubtreeCount;
+                length += node.Next.Value.SubtreeLength;
+            }
+            node.Value.SubtreeCount = count;
+            node.Value.SubtreeLength = length;
+        }
+
+        /// <summary>
+        /// Recomputes the node and every node above it.
+        /// </summary>
+        public void UpdateNode(TreeNode2<OrderedItemList.TreeNodeValue> node)
+        {
+            for (; node != null; node = node.Previous)
+            {
+                this.Refresh(node);
+            }
+        }
     }
 
     internal partial struct TreeNodeValue
     {
+        internal TextBlock Item;
+
+        internal int SubtreeCount;
+
+        internal int SubtreeLength;
+
         public TreeNodeValue(TextBlock item)
         {
             this.Item = item;
@@ -524,6 +607,8 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
 
 public sealed partial class ItemStack : ICloneable, IEnumerable<XmlPatternRule>, IEnumerable
 {
+    private ItemStack.StackNode top;
+
     public ItemStack()
     {
     }
@@ -585,6 +670,16 @@ public sealed partial class ItemStack : ICloneable, IEnumerable<XmlPatternRule>,
 
     public partial struct ItemStackEnumerator : IEnumerator<XmlPatternRule>, IDisposable, IEnumerator
     {
+        private ItemStack.StackNode node;
+
+        object IEnumerator.Current
+        {
+            get
+            {
+                return this.Current;
+            }
+        }
+
         internal ItemStackEnumerator(ItemStack.StackNode node)
         {
             this.node = node;
@@ -617,6 +712,10 @@ public sealed partial class ItemStack : ICloneable, IEnumerable<XmlPatternRule>,
 
     internal sealed partial class StackNode
     {
+        internal readonly ItemStack.StackNode Next;
+
+        internal readonly XmlPatternRule Value;
+
         public StackNode(ItemStack.StackNode next, XmlPatternRule value)
         {
             this.Next = next;
@@ -807,6 +906,253 @@ internal sealed partial class FieldHolder
             this.current = value;
             this.state = 1;
             return true;
+        }
+    }
+}
+
+public static partial class FileSearch {
+    private sealed partial class FileEnumerator
+    {
+        private int state;
+
+        private string currentFile;
+
+        private int initialThreadId;
+
+        private string path;
+
+        private string pathArgument;
+
+        private IEnumerator<string> filesEnumerator;
+    }
+}
+
+public sealed partial class PolicyTreeEditor
+{
+    private sealed partial class MenuItemEnumerable
+    {
+        private int state;
+
+        private ToolStripItem currentItem;
+
+        private int initialThreadId;
+
+        private PolicyTreeEditor owner;
+
+        private List<ConfigItem> items;
+
+        private List<ConfigItem> itemsArgument;
+
+        private List<ConfigItem>.Enumerator itemsEnumerator;
+
+        [DebuggerHidden]
+        void IDisposable.Dispose()
+        {
+            int num = this.state;
+            if (num == -3 || num == 1 || num == 2)
+            {
+                this.ReleaseEnumerator();
+            }
+        }
+
+        private void ReleaseEnumerator()
+        {
+            this.state = -1;
+            ((IDisposable)this.itemsEnumerator).Dispose();
+        }
+
+        ToolStripItem IEnumerator<ToolStripItem>.Current
+        {
+            [DebuggerHidden]
+            get
+            {
+                return this.currentItem;
+            }
+        }
+
+        [DebuggerHidden]
+        void IEnumerator.Reset()
+        {
+            throw new NotSupportedException();
+        }
+
+        object IEnumerator.Current
+        {
+            [DebuggerHidden]
+            get
+            {
+                return this.currentItem;
+            }
+        }
+
+        [DebuggerHidden]
+        IEnumerator<ToolStripItem> IEnumerable<ToolStripItem>.GetEnumerator()
+        {
+            MenuItemEnumerable result;
+            if (this.state == -2 && this.initialThreadId == Environment.CurrentManagedThreadId)
+            {
+                this.state = 0;
+                result = this;
+            }
+            else
+            {
+                result = new MenuItemEnumerable(0);
+                result.owner = this.owner;
+            }
+            result.items = this.itemsArgument;
+            return result;
+        }
+
+        [DebuggerHidden]
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return ((IEnumerable<ToolStripItem>)this).GetEnumerator();
+        }
+    }
+}
+
+public static partial class ItemLookup {
+    private sealed partial class ItemLookupEnumerator
+    {
+        private int state;
+
+        private ItemGroup current;
+
+        private int initialThreadId;
+
+        private string source;
+
+        private string sourceArgument;
+
+        private string name;
+
+        private string nameArgument;
+
+        private string[] memberKeys;
+
+        private int index;
+
+        [DebuggerHidden]
+        void IDisposable.Dispose()
+        {
+        }
+
+        ItemGroup IEnumerator<ItemGroup>.Current
+        {
+            [DebuggerHidden]
+            get
+            {
+                return this.current;
+            }
+        }
+
+        [DebuggerHidden]
+        void IEnumerator.Reset()
+        {
+            throw new NotSupportedException();
+        }
+
+        object IEnumerator.Current
+        {
+            [DebuggerHidden]
+            get
+            {
+                return this.current;
+            }
+        }
+
+        [DebuggerHidden]
+        IEnumerator<ItemGroup> IEnumerable<ItemGroup>.GetEnumerator()
+        {
+            ItemLookupEnumerator result;
+            if (this.state == -2 && this.initialThreadId == Environment.CurrentManagedThreadId)
+            {
+                this.state = 0;
+                result = this;
+            }
+            else
+            {
+                result = new ItemLookupEnumerator(0);
+            }
+            result.source = this.sourceArgument;
+            result.name = this.nameArgument;
+            return result;
+        }
+
+        [DebuggerHidden]
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return ((IEnumerable<ItemGroup>)this).GetEnumerator();
+        }
+    }
+}
+
+internal sealed partial class FieldHolder
+{
+    private sealed partial class PublicFieldEnumerator
+    {
+        private int state;
+
+        private VersionedKey current;
+
+        private int initialThreadId;
+
+        public FieldHolder owner;
+
+        private FieldInfo[] fields;
+
+        private int index;
+
+        [DebuggerHidden]
+        void IDisposable.Dispose()
+        {
+        }
+
+        VersionedKey IEnumerator<VersionedKey>.Current
+        {
+            [DebuggerHidden]
+            get
+            {
+                return this.current;
+            }
+        }
+
+        [DebuggerHidden]
+        void IEnumerator.Reset()
+        {
+            throw new NotSupportedException();
+        }
+
+        object IEnumerator.Current
+        {
+            [DebuggerHidden]
+            get
+            {
+                return this.current;
+            }
+        }
+
+        [DebuggerHidden]
+        IEnumerator<VersionedKey> IEnumerable<VersionedKey>.GetEnumerator()
+        {
+            PublicFieldEnumerator result;
+            if (this.state == -2 && this.initialThreadId == Thread.CurrentThread.ManagedThreadId)
+            {
+                this.state = 0;
+                result = this;
+            }
+            else
+            {
+                result = new PublicFieldEnumerator(0);
+                result.owner = this.owner;
+            }
+            return result;
+        }
+
+        [DebuggerHidden]
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return ((IEnumerable<VersionedKey>)this).GetEnumerator();
         }
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 
 public interface ICharByteMap { char ToChar(byte p0); byte ToByte(char p0); }
-public interface IByteStream { byte ReadByte(long p0); void WriteByte(long p0, byte p1); void WriteBytes(long p0, byte[] p1); void WriteInt64(long p0, long p1); void Subscribe(EventHandler p0); void SubscribeWriteSupport(EventHandler p0); void SubscribeInsertSupport(EventHandler p0); void SubscribeDeleteSupport(EventHandler p0); bool SupportsWrite(); bool SupportsInsert(); bool SupportsDelete(); }
+public interface IByteStream { byte ReadByte(long p0); void WriteByte(long p0, byte p1); void WriteBytes(long p0, byte[] p1); void WriteInt64(long p0, long p1); long Length { get; } void Subscribe(EventHandler p0); void Unsubscribe(EventHandler p0); bool SupportsWriteByte(); bool SupportsInsertBytes(); bool SupportsDeleteBytes(); }
 /// <summary>
 /// Values follow declaration order, so inserting a tool in the middle shifts the number of every
 /// tool after it.

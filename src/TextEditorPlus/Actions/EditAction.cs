@@ -16,5 +16,7 @@ namespace TextEditorPlus.Actions
             get => _userAction;
             set => _userAction = value;
         }
+
+        public abstract void Execute(EditorContext context);
     }
 }

@@ -1,0 +1,5 @@
+/// <summary> How a <see cref="HighlightSpan"/> is drawn. </summary>
+public enum HighlightStyle
+{
+	Background
+}

@@ -1,0 +1,6 @@
+/// <summary> Typing mode of the caret. </summary>
+public enum IndentMode
+{
+	Insert,
+	Overwrite
+}

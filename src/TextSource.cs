@@ -1,0 +1,6 @@
+/// <summary> Whether an <see cref="EncodedText"/> was given as text or as raw data. </summary>
+public enum TextSource
+{
+	Text,
+	RawData
+}
