@@ -10,6 +10,14 @@ internal abstract partial class BinaryStreamBase : IDisposable
 
   public abstract void SetPosition(long value);
 
+  public abstract bool CanSeek();
+
+  public abstract long GetPosition();
+
+  public abstract int Read(byte[] buffer, int offset, int count);
+
+  public abstract void Write(byte[] buffer, int offset, int count);
+
   /// <summary>
   /// Close and Dispose share one path. The finalizer is suppressed after DisposeResources(true) has
   /// run.

@@ -47,9 +47,8 @@ internal static class BufferFactory
 			byte value = world[i];
 			source.Write(i, ref value);
 		}
-		// Clear returns the count of stored bytes; it must equal the three written before reading
-		// back.
-		if (source.Clear() != world.Length)
+		// The count of stored bytes must equal the three written before reading back.
+		if (source.Count != world.Length)
 			return false;
 		for (int i = 0; i < world.Length; i++)
 		{
@@ -60,8 +59,8 @@ internal static class BufferFactory
 		}
 		// reset for use
 		source.Clear();
-		// A second Clear must report zero, proving the first emptied the buffer before use.
-		if (source.Clear() != 0)
+		// The count must be zero, proving Clear emptied the buffer before use.
+		if (source.Count != 0)
 			return false;
 
 		return true;

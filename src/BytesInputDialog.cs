@@ -83,7 +83,7 @@ public sealed class BytesInputDialog : DialogFormBase
             {
                 // Text searches look for both the system ANSI code page bytes and UTF-16LE bytes.
                 // Empty text gives an empty list, which okButton_Click reports.
-                output.Add(Encoding.Default.GetBytes(input));
+                output.Add(Encoding.GetEncoding(1252).GetBytes(input));
                 output.Add(Encoding.Unicode.GetBytes(input));
             }
         }

@@ -377,7 +377,7 @@ public static class ContentEncoder
             return Encoding.Unicode.GetString(data, 2, data.Length - 2).TrimEnd('\0');
         }
 
-        return Encoding.Default.GetString(data).TrimEnd('\0');
+        return Encoding.GetEncoding(1252).GetString(data).TrimEnd('\0');
     }
 
     private static byte[] EncodeText(string text, byte[] original)
@@ -399,7 +399,7 @@ public static class ContentEncoder
             return result;
         }
 
-        ansiBytes = Encoding.Default.GetBytes(text);
+        ansiBytes = Encoding.GetEncoding(1252).GetBytes(text);
         if (!hasTerminator)
         {
             return ansiBytes;

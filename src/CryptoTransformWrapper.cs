@@ -17,7 +17,7 @@ internal sealed class CryptoTransformWrapper : BlockTransform
         this._transform.Dispose();
     }
 
-    public override bool CanRead
+    public bool CanRead
     {
         get
         {
@@ -25,11 +25,11 @@ internal sealed class CryptoTransformWrapper : BlockTransform
         }
     }
 
-    public override int BlockSize
+    public int BlockSize
     {
         get
         {
-            return this._transform.BlockSize;
+            return this._transform.GetBlockSize();
         }
     }
 

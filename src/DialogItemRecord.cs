@@ -13,7 +13,11 @@ public abstract class DialogItemRecord
 
 	private byte[] data;
 
+	public abstract short GetX();
+
 	public abstract void SetX(short value);
+
+	public abstract short GetY();
 
 	public abstract void SetY(short value);
 
@@ -25,9 +29,17 @@ public abstract class DialogItemRecord
 
 	public abstract void WriteSmallField(short value);
 
+	public abstract uint GetStyle();
+
 	public abstract void SetStyle(uint value);
 
+	public abstract uint GetExStyle();
+
 	public abstract void SetExtendedStyle(uint value);
+
+	public uint __nd4d55e3859781deaa17ed230() => this.GetStyle();
+
+	public uint __ndaac95bc95cfd291db6fc947() => this.GetExStyle();
 
 	protected DialogItemRecord()
 	{

@@ -152,12 +152,17 @@ public sealed class DialogTemplate : DialogBase
         template.signature = 65535;
     }
 
-    internal override IntPtr Read(IntPtr ptr)
+    protected override bool HasFontBlock()
+    {
+        return (Style & 64u) > 0u || (Style & 72u) == 72u;
+    }
+
+    internal override IntPtr ReadTemplate(IntPtr ptr)
     {
         template = (NativeStructs.DIALOGEXTEMPLATE)Marshal.PtrToStructure(ptr, typeof(NativeStructs.DIALOGEXTEMPLATE));
         // The fixed header is 26 bytes; the base class reads the variable menu, class and title
         // fields that follow.
-        ptr = base.Read(new IntPtr(ptr.ToInt64() + 26L));
+        ptr = base.ReadTemplate(new IntPtr(ptr.ToInt64() + 26L));
 
         // The font block exists when style bit 0x40 (DS_SETFONT) is set, and Write uses this same
         // test so the two stay in step.
@@ -169,10 +174,10 @@ public sealed class DialogTemplate : DialogBase
             ptr = new IntPtr(ptr.ToInt64() + 1L);
             CharSet = Marshal.ReadByte(ptr);
             ptr = new IntPtr(ptr.ToInt64() + 1L);
-            FontName = Marshal.PtrToStringUni(ptr);
+            SetFontName(Marshal.PtrToStringUni(ptr));
             // Skips the string and its null terminator, for example "Arial" moves 6 chars times
             // SystemDefaultCharSize bytes.
-            ptr = new IntPtr(ptr.ToInt64() + (FontName.Length + 1) * 2);
+            ptr = new IntPtr(ptr.ToInt64() + (GetFontName().Length + 1) * 2);
         }
 
         return ReadItems(ptr);
@@ -181,11 +186,11 @@ public sealed class DialogTemplate : DialogBase
     internal override IntPtr ReadItem(IntPtr ptr)
     {
         DialogItemEntry item = new DialogItemEntry();
-        Items.Add(item);
+        GetControls().Add(item);
         return item.Read(ptr);
     }
 
-    public override void Write(BinaryWriter writer)
+    public override void WriteTemplate(BinaryWriter writer)
     {
         writer.Write(template.dlgVer);
         writer.Write(template.signature);
@@ -194,20 +199,20 @@ public sealed class DialogTemplate : DialogBase
         writer.Write(template.style);
         // The count comes from Items, not the stored header, so added or removed items are written
         // correctly.
-        writer.Write((ushort)Items.Count);
+        writer.Write((ushort)GetControls().Count);
         writer.Write(template.x);
         writer.Write(template.y);
         writer.Write(template.cx);
         writer.Write(template.cy);
 
-        base.Write(writer);
+        base.WriteTemplate(writer);
 
         if ((Style & 64u) > 0u || (Style & 72u) == 72u)
         {
             writer.Write(PointSize);
             writer.Write((byte)(Italic ? 1 : 0));
             writer.Write(CharSet);
-            writer.Write(Encoding.Unicode.GetBytes(FontName ?? string.Empty));
+            writer.Write(Encoding.Unicode.GetBytes(GetFontName() ?? string.Empty));
             // Null terminator for the font name; a null FontName is written as an empty name.
             writer.Write((ushort)0);
         }

@@ -12,31 +12,21 @@ public sealed class DialogTemplate3 : DialogBase
   private NativeStructs.DIALOGTEMPLATE template;
   private bool rawHeader;
 
-  public override short X() => this.template.x;
+  public override short X { get => this.template.x; set => this.template.x = value; }
 
-  public override void X(short x) => this.template.x = x;
+  public override short Y { get => this.template.y; set => this.template.y = value; }
 
-  public override short Y() => this.template.y;
+  public override short Width { get => this.template.cx; set => this.template.cx = value; }
 
-  public override void Y(short x) => this.template.y = x;
+  public override short Height { get => this.template.cy; set => this.template.cy = value; }
 
-  public override short Width() => this.template.cx;
+  public override uint Style { get => this.template.style; set => this.template.style = value; }
 
-  public override void Width(short x) => this.template.cx = x;
+  public override uint ExtendedStyle { get => this.template.dwExtendedStyle; set => this.template.dwExtendedStyle = value; }
 
-  public override short Height() => this.template.cy;
+  public override ushort ItemCount => this.template.cdit;
 
-  public override void Height(short x) => this.template.cy = x;
-
-  public override uint Style() => this.template.style;
-
-  public override void Style(uint x) => this.template.style = x;
-
-  public override uint ExtendedStyle() => this.template.dwExtendedStyle;
-
-  public override void ExtendedStyle(uint x) => this.template.dwExtendedStyle = x;
-
-  public override ushort ItemCount() => this.template.cdit;
+  protected override bool HasFontBlock() => (this.Style & 64U) > 0U || (this.Style & 72U) > 0U;
 
   internal override IntPtr ReadTemplate(IntPtr x)
   {
@@ -46,19 +36,19 @@ public sealed class DialogTemplate3 : DialogBase
     x = new IntPtr(x.ToInt64() + 18L);
     x = base.ReadTemplate(x);
     // The font name is present when bit 0x40 or bit 0x08 of the style is set.
-    if ((this.Style() & 64U) > 0U || (this.Style() & 72U) > 0U)
+    if ((this.Style & 64U) > 0U || (this.Style & 72U) > 0U)
     {
-      this.ffw(Marshal.PtrToStringUni(x));
-      x = new IntPtr(x.ToInt64() + (long) ((this.ffw().Length + 1) * 2));
+      this.SetFontName(Marshal.PtrToStringUni(x));
+      x = new IntPtr(x.ToInt64() + (long) ((this.GetFontName().Length + 1) * 2));
     }
-    return this.ffy(x);
+    return this.ReadItems(x);
   }
 
   internal override IntPtr ReadItem(IntPtr x)
   {
     DialogControl control = new DialogControl();
-    this.ket().Add((DialogItemRecord) control);
-    return control.__nd4d55e3859781deaa17ed230(x);
+    this.GetControls().Add((DialogItemRecord) control);
+    return control.Read(x);
   }
 
   internal bool IsRawHeader() => this.rawHeader;
@@ -82,19 +72,19 @@ public sealed class DialogTemplate3 : DialogBase
       x.Write(this.template.dwExtendedStyle);
       // The count comes from the current item list, not from the value read, so added or removed
       // items are reflected.
-      x.Write((ushort) this.ket().Count);
+      x.Write((ushort) this.GetControls().Count);
       x.Write(this.template.x);
       x.Write(this.template.y);
       x.Write(this.template.cx);
       x.Write(this.template.cy);
       base.WriteTemplate(x);
-      if ((this.Style() & 64U) > 0U || (this.Style() & 72U) > 0U)
+      if ((this.Style & 64U) > 0U || (this.Style & 72U) > 0U)
       {
         // A null font name is written as an empty string followed by its terminator.
-        x.Write(Encoding.Unicode.GetBytes(this.ffw() ?? string.Empty));
+        x.Write(Encoding.Unicode.GetBytes(this.GetFontName() ?? string.Empty));
         x.Write((ushort) 0);
       }
-      this.ffw(x);
+      this.WriteItems(x);
     }
   }
 
@@ -106,41 +96,41 @@ public sealed class DialogTemplate3 : DialogBase
   {
     this.SetRawHeader(true);
     TemplateReader reader = new TemplateReader(x);
-    uint style = reader.kxl();
-    int count = reader.idy();
+    uint style = reader.ReadUInt32();
+    int count = reader.ReadByte();
     this.template.style = style;
     this.template.dwExtendedStyle = 0U;
     this.template.cdit = (ushort) count;
-    this.template.x = (short) reader.kxk();
-    this.template.y = (short) reader.kxk();
-    this.template.cx = (short) reader.kxk();
-    this.template.cy = (short) reader.kxk();
-    this.ffw(reader.kxm());
-    this.ffx(reader.kxm());
-    ResourceId caption = reader.kxm();
+    this.template.x = (short) reader.ReadUInt16();
+    this.template.y = (short) reader.ReadUInt16();
+    this.template.cx = (short) reader.ReadUInt16();
+    this.template.cy = (short) reader.ReadUInt16();
+    this.SetMenu(reader.ReadNameOrId());
+    this.SetWindowClass(reader.ReadNameOrId());
+    ResourceId caption = reader.ReadNameOrId();
     // An ordinal caption cannot be kept as text and becomes empty.
-    this.ffx(caption == null || caption.IsOrdinal() ? string.Empty : caption.GetStringName());
+    this.SetCaption(caption == null || caption.IsOrdinal() ? string.Empty : caption.GetStringName());
     if (((int) style & 64) != 0)
     {
-      this.ffw(reader.kxk());
-      ResourceId font = reader.kxm();
-      this.ffw(font == null || font.IsOrdinal() ? string.Empty : font.GetStringName());
+      this.SetFontSize(reader.ReadUInt16());
+      ResourceId font = reader.ReadNameOrId();
+      this.SetFontName(font == null || font.IsOrdinal() ? string.Empty : font.GetStringName());
     }
-    this.ket().Clear();
+    this.GetControls().Clear();
     for (int index = 0; index < count; ++index)
     {
       DialogControl control = new DialogControl();
-      control.__nd4d55e3859781deaa17ed230((short) reader.kxk());
-      control.__ndaac95bc95cfd291db6fc947((short) reader.kxk());
-      control.SetShort((short) reader.kxk());
-      control.WriteSmallField((short) reader.kxk());
-      control.gpl((short) reader.kxk());
-      control.__nd4d55e3859781deaa17ed230(reader.kxl());
-      control.__ndaac95bc95cfd291db6fc947(0U);
-      control.SetSecondary(reader.idz());
-      control.SetPrimary(reader.kxm() ?? new ResourceId(string.Empty));
-      control.SetData(reader.idy((int) reader.idy()));
-      this.ket().Add((DialogItemRecord) control);
+      control.SetX((short) reader.ReadUInt16());
+      control.SetY((short) reader.ReadUInt16());
+      control.SetShort((short) reader.ReadUInt16());
+      control.WriteSmallField((short) reader.ReadUInt16());
+      control.ControlId((short) reader.ReadUInt16());
+      control.SetStyle(reader.ReadUInt32());
+      control.SetExtendedStyle(0U);
+      control.SetSecondary(reader.ReadClassId());
+      control.SetPrimary(reader.ReadNameOrId() ?? new ResourceId(string.Empty));
+      control.SetData(reader.ReadBytes((int) reader.ReadByte()));
+      this.GetControls().Add((DialogItemRecord) control);
     }
   }
 
@@ -148,33 +138,33 @@ public sealed class DialogTemplate3 : DialogBase
   {
     // Both the item count and each data length are stored in one byte, so more than 255 is
     // rejected rather than truncated.
-    if (this.ket().Count > (int) byte.MaxValue)
+    if (this.GetControls().Count > (int) byte.MaxValue)
       throw new InvalidOperationException(StringTable.epw(2071040179));
-    x.Write(this.Style());
-    x.Write((byte) this.ket().Count);
-    x.Write((ushort) this.X());
-    x.Write((ushort) this.Y());
-    x.Write((ushort) this.Width());
-    x.Write((ushort) this.Height());
-    DialogTemplate3.WriteNameOrOrdinal(x, this.kes());
-    DialogTemplate3.WriteNameOrOrdinal(x, this.kev());
-    DialogTemplate3.WriteCompactName(x, this.keu());
-    if ((this.Style() & 64U) != 0U)
+    x.Write(this.Style);
+    x.Write((byte) this.GetControls().Count);
+    x.Write((ushort) this.X);
+    x.Write((ushort) this.Y);
+    x.Write((ushort) this.Width);
+    x.Write((ushort) this.Height);
+    DialogTemplate3.WriteNameOrOrdinal(x, this.GetMenu());
+    DialogTemplate3.WriteNameOrOrdinal(x, this.GetWindowClass());
+    DialogTemplate3.WriteCompactName(x, this.GetCaption());
+    if ((this.Style & 64U) != 0U)
     {
-      x.Write(this.ffx());
-      DialogTemplate3.WriteCompactName(x, this.ffw());
+      x.Write(this.GetFontSize());
+      DialogTemplate3.WriteCompactName(x, this.GetFontName());
     }
-    foreach (DialogItemRecord item in this.ket())
+    foreach (DialogItemRecord item in this.GetControls())
     {
-      x.Write((ushort) item.__nd4d55e3859781deaa17ed230());
-      x.Write((ushort) item.__ndaac95bc95cfd291db6fc947());
+      x.Write((ushort) item.GetX());
+      x.Write((ushort) item.GetY());
       x.Write((ushort) item.ReadShort());
       x.Write((ushort) item.ReadSmallField());
       BinaryWriter binaryWriter = x;
       DialogControl control = item as DialogControl;
-      int id = control != null ? control.gpl() : 0;
+      int id = control != null ? control.ControlId() : 0;
       binaryWriter.Write((ushort) id);
-      x.Write(item.__nd4d55e3859781deaa17ed230());
+      x.Write(item.GetStyle());
       DialogTemplate3.WriteCompactName(x, item.Secondary());
       DialogTemplate3.WriteNameOrOrdinal(x, item.Primary());
       byte[] buffer = item.Data() ?? new byte[0];

@@ -226,20 +226,24 @@ public sealed class EditorContext : Control
 		}
 		TextBlock block = GetDocument().GetLine(line);
 		int target = x + scrollPosition.X;
+		int cell = GetCharWidth();
+		int tab = Math.Max(1, EditorSettings.GetProperties().TabIndent);
 		int column = 0;
+		int visual = 0;
 		while (column < block.PageSize())
 		{
-			int left = GetVisualColumn(line, column) * GetCharWidth();
-			int right = GetVisualColumn(line, column + 1) * GetCharWidth();
-			if (target < (left + right) / 2)
+			int next = GetDocument().GetCharAt(block.CurrentPage() + column) == '\t' ? (visual / tab + 1) * tab : visual + 1;
+			// A click past the middle of a character puts the caret after it.
+			if (target < (visual + next) * cell / 2)
 			{
 				break;
 			}
+			visual = next;
 			column++;
 		}
 		if (column == block.PageSize() && EditorSettings.GetProperties().AllowCaretBeyondEOL)
 		{
-			int beyond = (target - GetVisualColumn(line, column) * GetCharWidth() + GetCharWidth() / 2) / GetCharWidth();
+			int beyond = (target - visual * cell + cell / 2) / cell;
 			column += Math.Max(0, beyond);
 		}
 		return new CellPosition(column, line);

@@ -13,6 +13,9 @@ public sealed class EditorSession : Panel
 	private readonly VScrollBar verticalScrollBar = new VScrollBar();
 	private readonly HScrollBar horizontalScrollBar = new HScrollBar();
 	private bool updatingScrollBars;
+	private int longestLine;
+	private int measuredLength = -1;
+	private int measuredLines = -1;
 
 	public EditorSession(DocumentHost host)
 	{
@@ -79,11 +82,18 @@ public sealed class EditorSession : Panel
 			verticalScrollBar.LargeChange = Math.Max(lineHeight, area.Height);
 			verticalScrollBar.Maximum = Math.Max(0, (visibleLines - 1) * lineHeight + verticalScrollBar.LargeChange - 1);
 			verticalScrollBar.Value = Math.Min(editor.GetScrollPosition().Y, Math.Max(0, verticalScrollBar.Maximum - verticalScrollBar.LargeChange + 1));
-			int longest = 0;
-			for (int line = 0; line < document.GetLineCount(); line++)
+			if (measuredLength != document.GetLength() || measuredLines != document.GetLineCount())
 			{
-				longest = Math.Max(longest, editor.GetVisualColumn(line, document.GetLine(line).PageSize()));
+				// Measured again only after an edit; characters are counted, tabs as one cell.
+				longestLine = 0;
+				for (int line = 0; line < document.GetLineCount(); line++)
+				{
+					longestLine = Math.Max(longestLine, document.GetLine(line).PageSize());
+				}
+				measuredLength = document.GetLength();
+				measuredLines = document.GetLineCount();
 			}
+			int longest = Math.Max(longestLine, editor.GetVisualColumn(editor.GetCaret().GetLine(), editor.GetCaret().GetColumn()));
 			int cell = editor.GetCharWidth();
 			horizontalScrollBar.Minimum = 0;
 			horizontalScrollBar.SmallChange = cell;

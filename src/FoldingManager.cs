@@ -9,19 +9,15 @@ using System.Threading;
 public sealed class FoldingManager
 {
 	private readonly TextBuffer document;
-	private readonly TextBuffer2 lineModel;
 	private IOutlineSource strategy;
 	private List<TextRange> foldings = new List<TextRange>();
 	private EventHandler foldingsChanged;
 
-	public FoldingManager(TextBuffer document, TextBuffer2 lineModel)
+	public FoldingManager(TextBuffer document)
 	{
 		this.document = document;
-		this.lineModel = lineModel;
 		document.AddTextChanged(new EventHandler<SelectionEventArgs>(OnDocumentChanged));
 	}
-
-	public IOutlineSource GetFoldingStrategy() { return strategy; }
 
 	/// <summary> Sets the outline source and builds the ranges from it; null removes all ranges. </summary>
 	public void SetFoldingStrategy(IOutlineSource value)
@@ -40,14 +36,20 @@ public sealed class FoldingManager
 		if (newFoldings == null)
 			newFoldings = new List<TextRange>();
 		newFoldings.Sort();
+		bool changed = newFoldings.Count != foldings.Count;
 		foreach (TextRange folding in newFoldings)
 		{
 			int index = foldings.BinarySearch(folding);
 			if (index >= 0)
 				folding.SetPinned(foldings[index].IsPinned());
+			else
+				changed = true;
 		}
 		foldings = newFoldings;
-		NotifyRangesChanged(EventArgs.Empty);
+		// Views repaint only when ranges came or went; an edit that leaves them as they were
+		// repaints through its own requests.
+		if (changed)
+			NotifyRangesChanged(EventArgs.Empty);
 	}
 
 	/// <summary> Returns every range, ordered by offset. </summary>

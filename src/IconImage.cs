@@ -45,6 +45,14 @@ public sealed class IconImage
         return m_oEntry.dwImageSize;
     }
 
+    /// <summary>
+    /// The image bytes as stored in an icon resource.
+    /// </summary>
+    public byte[] ToBytes()
+    {
+        return m_oImage.GetRawBytes();
+    }
+
     internal IntPtr ReadEntry(IntPtr lpRes, IntPtr hModule)
     {
         m_oEntry = (Win32Resources.FILEGRPICONDIRENTRY)System.Runtime.InteropServices.Marshal.PtrToStructure(lpRes, typeof(Win32Resources.FILEGRPICONDIRENTRY));

@@ -27,7 +27,7 @@ public static class IniCodec
 	{
 		dotNetRows = new List<VersionInfoStrings>();
 		errorMessage = null;
-		string text = ContentEncoder.Decode(fileContents ?? new byte[0]);
+		string text = ContentEncoder.DecodeText(fileContents ?? new byte[0]);
 		string currentSection = string.Empty;
 		// Line endings are normalised before splitting so CR-only text still splits into lines.
 		string[] array = text.Replace(StringTable.Get(2071051571), StringTable.Get(2071068345)).Replace('\r', '\n').Split(new char[] { '\n' });
@@ -331,7 +331,7 @@ public static class IniCodec
 		}
 		// Without that marker the system ANSI code page is used, and chars outside it may be
 		// replaced.
-		byte[] bytes2 = Encoding.Default.GetBytes(s);
+		byte[] bytes2 = Encoding.GetEncoding(1252).GetBytes(s);
 		if (!flag)
 		{
 			return bytes2;

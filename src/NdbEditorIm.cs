@@ -303,7 +303,7 @@ internal class BlockBuffer : TransformBase
     /// Only whole blocks are reported. With an 8-byte block, 3 buffered bytes and 10 input bytes,
     /// the total is 13, so 8 bytes are reported.
     /// </summary>
-    public override int GetUpdateOutputSize(int inputLength)
+    public override int DecryptFinal(int inputLength)
     {
         int totalLen = inputLength + bufferedCount;
         int restLen = totalLen % buffer.Length;
@@ -328,7 +328,7 @@ internal class BlockBuffer : TransformBase
             return null;
         }
 
-        int lengthOut = GetUpdateOutputSize(inputCount);
+        int lengthOut = DecryptFinal(inputCount);
         byte[] outputBuffer = lengthOut > 0 ? new byte[lengthOut] : null;
         int produced = Decrypt(inputBuffer, inputOffset, inputCount, outputBuffer, 0);
         if (lengthOut > 0 && produced < lengthOut)
@@ -352,7 +352,7 @@ internal class BlockBuffer : TransformBase
         }
 
         int inputBlockSize = GetBlockSize();
-        int outputSize = GetUpdateOutputSize(inputCount);
+        int outputSize = DecryptFinal(inputCount);
         if (outputSize > 0 && outputOffset + outputSize > outputBuffer.Length)
         {
             throw new DataLengthException(StringTable.LookupString(2071039022));
@@ -390,7 +390,7 @@ internal class BlockBuffer : TransformBase
         return produced;
     }
 
-    public override byte[] DoFinal()
+    public override byte[] Decrypt()
     {
         byte[] outputBytes = EmptyBytes;
         int resultLength = Decrypt(0);
@@ -412,7 +412,7 @@ internal class BlockBuffer : TransformBase
         return outputBytes;
     }
 
-    public override byte[] DoFinal(byte[] inputBuffer, int inputOffset, int inputCount)
+    public override byte[] DecryptFinal(byte[] inputBuffer, int inputOffset, int inputCount)
     {
         if (inputBuffer == null)
         {
@@ -450,7 +450,7 @@ internal class BlockBuffer : TransformBase
         {
             if (bufferedCount != 0)
             {
-                if (!innerTransform.IsPartialBlockOkay())
+                if (!innerTransform.IsPartialBlockOkay)
                 {
                     throw new DataLengthException(StringTable.LookupString(2071039858));
                 }

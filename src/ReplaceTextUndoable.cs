@@ -1,5 +1,4 @@
 using System;
-using TextEditorPlus.Base;
 
 /// <summary>
 /// Undo entry for replacing oldText with newText at offset.

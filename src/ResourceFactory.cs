@@ -46,11 +46,11 @@ public static class ResourceFactory
                 case Win32Resources.ResourceTypes.RT_DIALOG:
                     return new DialogTemplate2(IntPtr.Zero, IntPtr.Zero, type, name, language, size);
                 case Win32Resources.ResourceTypes.RT_STRING:
-                    return new StringResource(IntPtr.Zero, IntPtr.Zero, type, name, language, size);
+                    return new StringPage(IntPtr.Zero, IntPtr.Zero, type, name, language, size);
                 case Win32Resources.ResourceTypes.RT_FONTDIR:
                     return new FontDirectory(IntPtr.Zero, IntPtr.Zero, type, name, language, size);
                 case Win32Resources.ResourceTypes.RT_FONT:
-                    return new FontResource(IntPtr.Zero, IntPtr.Zero, type, name, language, size);
+                    return new FontResourceTemplate(IntPtr.Zero, IntPtr.Zero, type, name, language, size);
                 case Win32Resources.ResourceTypes.RT_ACCELERATOR:
                     return new AcceleratorTable(IntPtr.Zero, IntPtr.Zero, type, name, language, size);
             }
@@ -81,7 +81,7 @@ public static class ResourceFactory
 
         // These four types try their managed parsers first; when one succeeds, the native parse
         // below is skipped entirely.
-        if (resource is DialogTemplate2 dialog && ModuleLoader.TryRegister(dialog, data) || resource is MenuResource menu && ConfigBlobReader.ReadBlob(menu, data) || resource is StringResource strings && StringResource.TryParse(strings, data) || resource is AcceleratorTable table && AcceleratorTable.TryParse(table, data))
+        if (resource is DialogTemplate2 dialog && ModuleLoader.TryRegister(dialog, data) || resource is MenuResource menu && ConfigBlobReader.ReadBlob(menu, data) || resource is StringPage strings && StringPage.TryLoadStrings(strings, data) || resource is AcceleratorTable table && AcceleratorTable.TryParse(table, data))
         {
             return resource;
         }

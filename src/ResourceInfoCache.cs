@@ -289,7 +289,7 @@ public static partial class ResourceInfoCache
                     if (length < 4 || offset + length > rawData.Length) break;
                     string text = (flags & 1) != 0
                         ? Encoding.Unicode.GetString(rawData, offset + 4, length - 4)
-                        : Encoding.Default.GetString(rawData, offset + 4, length - 4);
+                        : Encoding.GetEncoding(1252).GetString(rawData, offset + 4, length - 4);
                     text = text.TrimEnd('\0', '\r', '\n');
                     sb.AppendFormat(CultureInfo.InvariantCulture, StringTable.epw(2071030921), id, (flags & 1) != 0 ? StringTable.epw(2071030997) : StringTable.epw(2071068198)).AppendLine();
                     sb.AppendLine(text);

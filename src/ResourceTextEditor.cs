@@ -87,7 +87,7 @@ public sealed class ResourceTextEditor : BinaryDocumentView
             return unicodeResult;
         }
 
-        var resultBytes = Encoding.Default.GetBytes(text);
+        var resultBytes = Encoding.GetEncoding(1252).GetBytes(text);
         if (!_bZero)
             return resultBytes;
 
@@ -131,7 +131,7 @@ public sealed class ResourceTextEditor : BinaryDocumentView
 
         var initedData = bUnicode
             ? Encoding.Unicode.GetString(bytes)
-            : Encoding.Default.GetString(bytes);
+            : Encoding.GetEncoding(1252).GetString(bytes);
 
         // Trailing '\0' characters are trimmed only when the text ends with the looked-up suffix;
         // the flag restores one terminator on save.

@@ -36,7 +36,7 @@ public static partial class ResourceTextWriter
         {
             return ResourceTextWriter.DescribeMenu(z);
         }
-        CResources aa = resource as CResources;
+        StringPage aa = resource as StringPage;
         if(aa != null)
         {
             return aa.ToString();
@@ -182,7 +182,7 @@ public static partial class ResourceTextWriter
         }
         if(dialog.GetMenu() != null)
         {
-            stringBuilder.AppendLine(StringTable.GetResourceString(2071047157) + CResources.ToString(dialog.GetMenu()) + StringTable.GetResourceString(2071040139));
+            stringBuilder.AppendLine(StringTable.GetResourceString(2071047157) + StringPage.EscapeString(dialog.GetMenu()) + StringTable.GetResourceString(2071040139));
         }
         if(dialog.GetClass() != null)
         {
@@ -195,7 +195,7 @@ public static partial class ResourceTextWriter
         if((dialog.GetStyle() & 0x40u) != 0x00 || !string.IsNullOrEmpty(dialog.GetFontName()))
         {
             DialogTemplate dialogEx = dialog as DialogTemplate;
-            stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071040107), dialog.GetFontSize(), CResources.ToString(dialog.GetFontName() ?? string.Empty));
+            stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071040107), dialog.GetFontSize(), StringPage.EscapeString(dialog.GetFontName() ?? string.Empty));
             if(dialogEx != null)
             {
                 stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071046942), dialogEx.PointSize(), dialogEx.Italic() ? 0x01 : 0x00, dialogEx.CharSet());
@@ -217,7 +217,7 @@ public static partial class ResourceTextWriter
         int controlId = ResourceTextWriter.GetControlId(instance);
         if(className == StringTable.GetResourceString(2071044225))
         {
-            return string.Format(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071046975), ResourceTextWriter.FormatId(instance.Primary()), controlId, StringTable.GetResourceString(2071040139) + CResources.ToString(instance.ItemClassName()) + StringTable.GetResourceString(2071040139), ResourceTextWriter.FormatFlags(instance.GetStyle(), new Type[]{typeof(NativeStructs.WindowStyles), typeof(NativeStructs.ButtonControlStyles), typeof(NativeStructs.EditControlStyles), typeof(NativeStructs.StaticControlStyles)}), instance.GetStyle(), instance.GetExStyle(), instance.ReadShort(), instance.ReadSmallField(), ResourceTextWriter.FormatFlags(instance.GetExStyle(), new Type[]{typeof(NativeStructs.ExtendedDialogStyles)}));
+            return string.Format(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071046975), ResourceTextWriter.FormatId(instance.Primary()), controlId, StringTable.GetResourceString(2071040139) + StringPage.EscapeString(instance.ItemClassName()) + StringTable.GetResourceString(2071040139), ResourceTextWriter.FormatFlags(instance.GetStyle(), new Type[]{typeof(NativeStructs.WindowStyles), typeof(NativeStructs.ButtonControlStyles), typeof(NativeStructs.EditControlStyles), typeof(NativeStructs.StaticControlStyles)}), instance.GetStyle(), instance.GetExStyle(), instance.ReadShort(), instance.ReadSmallField(), ResourceTextWriter.FormatFlags(instance.GetExStyle(), new Type[]{typeof(NativeStructs.ExtendedDialogStyles)}));
         }
         string styleText = ResourceTextWriter.FormatFlags(instance.GetStyle(), new Type[]{typeof(NativeStructs.WindowStyles), typeof(NativeStructs.ButtonControlStyles), typeof(NativeStructs.EditControlStyles), typeof(NativeStructs.StaticControlStyles)});
         if(className == StringTable.GetResourceString(2071044514) || className == StringTable.GetResourceString(2071044576) || className == StringTable.GetResourceString(2071044374) || className == StringTable.GetResourceString(2071044357))
@@ -344,7 +344,7 @@ public static partial class ResourceTextWriter
             MenuPopupNode popup = item as MenuPopupNode;
             if(popup != null)
             {
-                stringBuilder.Append(indent).Append(StringTable.GetResourceString(2071049446)).Append(CResources.ToString(item.GetText() ?? string.Empty)).Append('"');
+                stringBuilder.Append(indent).Append(StringTable.GetResourceString(2071049446)).Append(StringPage.EscapeString(item.GetText() ?? string.Empty)).Append('"');
                 if((uint)item.GetFlags() != 0x00)
                 {
                     stringBuilder.Append(StringTable.GetResourceString(2071037266)).Append(ResourceTextWriter.FormatFlags((uint)item.GetFlags(), new Type[]{typeof(NativeStructs.MenuFlags)}));
@@ -363,7 +363,7 @@ public static partial class ResourceTextWriter
                 }
                 else
                 {
-                    stringBuilder.Append(indent).Append(StringTable.GetResourceString(2071049229)).Append(CResources.ToString(item.GetText() ?? string.Empty)).Append(StringTable.GetResourceString(2071049278));
+                    stringBuilder.Append(indent).Append(StringTable.GetResourceString(2071049229)).Append(StringPage.EscapeString(item.GetText() ?? string.Empty)).Append(StringTable.GetResourceString(2071049278));
                     int menuId;
                     if(entry != null)
                     {
@@ -393,7 +393,7 @@ public static partial class ResourceTextWriter
             VersionedRecord popup = item as VersionedRecord;
             if(popup != null)
             {
-                stringBuilder.Append(indent).AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071049248), CResources.ToString(item.GetItemText() ?? string.Empty), item.GetItemId(), item.GetItemType(), item.GetItemState(), popup.GetVersion());
+                stringBuilder.Append(indent).AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071049248), StringPage.EscapeString(item.GetItemText() ?? string.Empty), item.GetItemId(), item.GetItemType(), item.GetItemState(), popup.GetVersion());
                 stringBuilder.AppendLine();
                 stringBuilder.Append(indent).AppendLine(StringTable.GetResourceString(2071041477));
                 ResourceTextWriter.AppendMenuItems(stringBuilder, popup.GetPayload(), depth + 1);
@@ -408,7 +408,7 @@ public static partial class ResourceTextWriter
                 }
                 else
                 {
-                    stringBuilder.Append(indent).AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071049294), CResources.ToString(item.GetItemText() ?? string.Empty), item.GetItemId(), item.GetItemType(), item.GetItemState());
+                    stringBuilder.Append(indent).AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071049294), StringPage.EscapeString(item.GetItemText() ?? string.Empty), item.GetItemId(), item.GetItemType(), item.GetItemState());
                     stringBuilder.AppendLine();
                 }
             }
@@ -426,7 +426,7 @@ public static partial class ResourceTextWriter
         foreach(AcceleratorEntry entry in instance.GetEntries())
         {
             keyName = entry.GetKeyName() ?? string.Empty;
-            keyText = keyName.Length == 0x01 ? StringTable.GetResourceString(2071040139) + CResources.ToString(keyName) + StringTable.GetResourceString(2071040139) : keyName;
+            keyText = keyName.Length == 0x01 ? StringTable.GetResourceString(2071040139) + StringPage.EscapeString(keyName) + StringTable.GetResourceString(2071040139) : keyName;
             flagsText = ResourceTextWriter.FormatFlags((uint)entry.GetVirtualKey(), new Type[]{typeof(NativeStructs.AcceleratorVirtualKey)});
             stringBuilder.Append(StringTable.GetResourceString(2071046964)).Append(keyText).Append(StringTable.GetResourceString(2071037266)).Append(entry.GetCommand().ToString(CultureInfo.InvariantCulture));
             if(flagsText != StringTable.GetResourceString(2071038694))
@@ -469,7 +469,7 @@ public static partial class ResourceTextWriter
                     stringBuilder.AppendLine(StringTable.GetResourceString(2071049568));
                     foreach(GroupValue value in table.GetEntries().Values)
                     {
-                        stringBuilder.AppendLine(StringTable.GetResourceString(2071049884) + CResources.ToString(value.GetKey()) + StringTable.GetResourceString(2071049910) + CResources.ToString(value.GetValue() ?? string.Empty) + StringTable.GetResourceString(2071040139));
+                        stringBuilder.AppendLine(StringTable.GetResourceString(2071049884) + StringPage.EscapeString(value.GetKey()) + StringTable.GetResourceString(2071049910) + StringPage.EscapeString(value.GetValue() ?? string.Empty) + StringTable.GetResourceString(2071040139));
                     }
                     stringBuilder.AppendLine(StringTable.GetResourceString(2071049913));
                 }
@@ -506,7 +506,7 @@ public static partial class ResourceTextWriter
         }
         if(!instance.IsOrdinal())
         {
-            return StringTable.GetResourceString(2071040139) + CResources.ToString(instance.GetStringName()) + StringTable.GetResourceString(2071040139);
+            return StringTable.GetResourceString(2071040139) + StringPage.EscapeString(instance.GetStringName()) + StringTable.GetResourceString(2071040139);
         }
         return instance.GetOrdinal().ToString(CultureInfo.InvariantCulture);
     }
@@ -521,7 +521,7 @@ public static partial class ResourceTextWriter
         {
             return instance.GetOrdinal().ToString(CultureInfo.InvariantCulture);
         }
-        return StringTable.GetResourceString(2071040139) + CResources.ToString(instance.GetStringName() ?? string.Empty) + StringTable.GetResourceString(2071040139);
+        return StringTable.GetResourceString(2071040139) + StringPage.EscapeString(instance.GetStringName() ?? string.Empty) + StringTable.GetResourceString(2071040139);
     }
 
     private static string FormatFlags(uint value, Type[] types)

@@ -121,8 +121,8 @@ public static class ResourceTypeResolver {
 
       // Reached when TryDecode rejects the data: empty, invalid in every encoding tried, or too
       // many control characters.
-      encoding = Encoding.Default;
-      return Encoding.Default.GetString(data).TrimEnd(new char[1]);
+      encoding = Encoding.GetEncoding(1252);
+      return Encoding.GetEncoding(1252).GetString(data).TrimEnd(new char[1]);
    }
 
    private static bool TryDecodeAt(byte[] data, int offset, Encoding encoding, out string text) {

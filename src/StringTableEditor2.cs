@@ -107,7 +107,7 @@ public sealed class StringTableEditor2 : BinaryDocumentView {
    protected override void OnBytesLoaded(byte[] bytes) {
       // A null payload is treated as empty.
       data = bytes ?? new byte[0];
-      isReadOnly = GetCurrentEntry() != null && !GetCurrentEntry().glw().dzx();
+      isReadOnly = GetCurrentEntry() != null && !GetCurrentEntry().GetProject().AllowsBinaryEdit();
       List<ResourceDescriptor> parsed;
       // An unparseable payload throws before entries is replaced, so the earlier rows remain.
       if (!BinaryResourceFormat.TryDeserialize(data, out parsed)) {

@@ -65,7 +65,7 @@ public sealed class StringTableEditor3 : BinaryDocumentView
 	protected override void OnBytesLoaded(byte[] value)
 	{
 		StringPage strings = this.LoadAs<StringPage>(value);
-		int i = (strings.GetBlockNumber() - 1) * 16;
+		int i = (strings.GetBlockId() - 1) * 16;
 		int selectedRow = (this.grid.CurrentCell == null) ? 0 : this.grid.CurrentCell.RowIndex;
 		this.grid.Rows.Clear();
 		for (int j = 0; j < 16; j++)
@@ -95,7 +95,7 @@ public sealed class StringTableEditor3 : BinaryDocumentView
 		StringPage packedStrings = new StringPage(this.GetCurrentEntry().GetName());
 		packedStrings.SetLanguage(this.GetCurrentEntry().GetResourceId());
 		StringPage unpackedStrings = this.LoadResource() as StringPage;
-		packedStrings.SetPacked(unpackedStrings != null ? unpackedStrings.IsPacked() : (this.GetCurrentEntry().GetProject().GetSource() == LoadFlags.Packed));
+		packedStrings.SetStringsLoaded(unpackedStrings != null ? unpackedStrings.IsStringsLoaded() : (this.GetCurrentEntry().GetProject().GetSource() == LoadFlags.Packed));
 		foreach (DataGridViewRow datagridRow in this.grid.Rows)
 		{
 			string stringVal = StringTableEditor3.UnescapeText(Convert.ToString(datagridRow.Cells[1].Value));
@@ -104,7 +104,7 @@ public sealed class StringTableEditor3 : BinaryDocumentView
 				packedStrings.GetStrings()[Convert.ToUInt16(datagridRow.Cells[0].Value)] = stringVal;
 			}
 		}
-		return packedStrings.ToBytes();
+		return packedStrings.GetBytes();
 	}
 
 	/// <summary>

@@ -18,7 +18,7 @@ public sealed class TextBuffer
 	private readonly SpanIndex markers;
 	private readonly UndoRedoStack undoStack = new UndoRedoStack();
 	private readonly List<EditRequest> updateQueue = new List<EditRequest>();
-	private ITextScanner indenter = new AutoIndentStrategy();
+	private readonly ITextScanner indenter = new AutoIndentStrategy();
 	private bool readOnly;
 
 	/// <summary> Handlers called after every change of the text. </summary>
@@ -32,15 +32,13 @@ public sealed class TextBuffer
 	public TextBuffer()
 	{
 		lineModel = new TextBuffer2(this, null);
-		foldingManager = new FoldingManager(this, lineModel);
+		foldingManager = new FoldingManager(this);
 		bookmarks = new MarkerCollection(this, lineModel);
 		markers = new SpanIndex(this);
 	}
 	#endregion
 
 	#region Parts
-	public TextBuffer2 GetLineModel() { return lineModel; }
-
 	public FoldingManager GetFoldingManager() { return foldingManager; }
 	public FoldingManager GetFoldings() { return foldingManager; }
 	public FoldingManager GetRangeManager() { return foldingManager; }
@@ -70,7 +68,6 @@ public sealed class TextBuffer
 	public ITextScanner GetTarget() { return indenter; }
 	public ITextScanner kus() { return indenter; }
 	public ITextScanner GetIndenter() { return indenter; }
-	public void SetTarget(ITextScanner value) { indenter = value; }
 
 	public bool IsReadOnly() { return readOnly; }
 	public void SetReadOnly(bool value) { readOnly = value; }
@@ -245,8 +242,6 @@ public sealed class TextBuffer
 	public int GetLogicalLine(int visibleLine) { return lineModel.ToFoldedOffset(visibleLine); }
 	public int GetLineStart(int visibleLine) { return GetLogicalLine(visibleLine); }
 	public int kvf(int visibleLine) { return GetLogicalLine(visibleLine); }
-
-	public int GetLastLogicalLine(int visibleLine) { return lineModel.ToFoldedEndOffset(visibleLine); }
 
 	public int GetNextVisibleLine(int lineNumber, int count) { return lineModel.AdvanceVisibleLines(lineNumber, count); }
 	public int GetPreviousVisibleLine(int lineNumber, int count) { return lineModel.RetreatVisibleLines(lineNumber, count); }

@@ -240,7 +240,7 @@ public static class TextFileReader
                 // The data is not valid UTF-8, so a Unicode fallback would decode it wrongly; the
                 // system ANSI code page is used instead.
                 if (IsUnicodeEncoding(fallback))
-                    fallback = Encoding.Default;
+                    fallback = Encoding.GetEncoding(1252);
                 return new StreamReader(stream, NormalizeEncoding(fallback));
 
             default:

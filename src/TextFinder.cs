@@ -569,7 +569,7 @@ public static partial class TextFinder
             else
             {
                 if (query.Enabled)
-                    searchForList.Add(Encoding.Default.GetBytes(query.Prefix));
+                    searchForList.Add(Encoding.GetEncoding(1252).GetBytes(query.Prefix));
                 if (query.Visible)
                     searchForList.Add(Encoding.Unicode.GetBytes(query.Prefix));
             }
@@ -606,7 +606,7 @@ public static partial class TextFinder
             int lastResultLength = 0;
 
             if (query.Enabled)
-                SearchInText(data, Encoding.Default, 0, query, startOffset, ref lastResult, ref lastResultLength);
+                SearchInText(data, Encoding.GetEncoding(1252), 0, query, startOffset, ref lastResult, ref lastResultLength);
 
             if (query.Visible)
             {

@@ -6,7 +6,7 @@ public sealed class TrailingWhitespaceTrimmer : LineTransform {
 	protected override void TransformLines(TextBuffer buffer, int startLine, int endLine) {
 		// Lines are processed bottom-up, so removing characters does not move the start of lines
 		// still to be processed.
-		for (int i = endLine-1; i>=startLine; i--) {
+		for (int i = endLine; i>=startLine; i--) {
 			TextBlock block = buffer.GetLine(i);
 			int num = 0;
 			int num2 = block.CurrentPage()+block.PageSize()-1;

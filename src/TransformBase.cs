@@ -4,11 +4,23 @@ internal abstract partial class TransformBase : ICipherTransform
 {
     protected static readonly byte[] EmptyBytes = new byte[0];
 
+    public abstract string AlgorithmName { get; }
     public abstract void Initialize(bool forward, CipherOptions options);
+    public abstract int GetBlockSize();
     public abstract int Decrypt(int length);
     public abstract int DecryptFinal(int length);
     public abstract byte[] Decrypt(byte[] input, int offset, int length);
+    public abstract byte[] Decrypt();
     public abstract byte[] DecryptFinal(byte[] input, int offset, int length);
+    public abstract void Reset();
+
+    /// <summary>
+    /// Disposing resets the transform, so no buffered bytes stay behind.
+    /// </summary>
+    public virtual void Dispose()
+    {
+        this.Reset();
+    }
 
     public virtual byte[] Decrypt(byte[] input)
     {

@@ -1,12 +1,12 @@
 public sealed class WhitespaceTrimmer : LineTransform
 {
     /// <summary>
-    /// Removes the leading whitespace from each line in [startLine, endLine); whitespace that fills
+    /// Removes the leading whitespace from each line in [startLine, endLine]; whitespace that fills
     /// a whole line is removed entirely.
     /// </summary>
     protected override void TransformLines(TextBuffer buffer, int startLine, int endLine)
     {
-        for (int line = startLine; line < endLine; line++)
+        for (int line = startLine; line <= endLine; line++)
         {
             TextBlock block = buffer.GetBlock(line);
             int count = 0;

@@ -73,7 +73,7 @@ internal sealed class CbcBlockCipher : IByteTransform
     public CbcBlockCipher(IByteTransform cipher)
     {
         this.cipher = cipher;
-        blockSize = cipher.BlockSize();
+        blockSize = cipher.GetBlockSize();
         iv = new byte[blockSize];
         chainBlock = new byte[blockSize];
         nextChainBlock = new byte[blockSize];
@@ -119,9 +119,9 @@ internal sealed class CbcBlockCipher : IByteTransform
         get { return false; }
     }
 
-    public int BlockSize()
+    public int GetBlockSize()
     {
-        return cipher.BlockSize();
+        return cipher.GetBlockSize();
     }
 
     public int Transform(byte[] input, int inOffset, byte[] output, int outOffset)

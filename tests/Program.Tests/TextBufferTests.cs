@@ -123,6 +123,24 @@ public class TextBufferTests
     }
 
     [Fact]
+    public void HighlightSpansFollowEdits()
+    {
+        TextBuffer buffer = Load("find the word here");
+        HighlightSpan hit = new HighlightSpan(9, 4, HighlightStyle.Background, System.Drawing.Color.Yellow);
+        buffer.GetMarkers().Add(hit);
+
+        buffer.Insert(0, "please ");
+        Assert.Equal(16, hit.CurrentPage());
+        Assert.Contains(hit, buffer.GetMarkers().GetSpansAtOffset(19));
+
+        // Text removed over the span's start leaves what is left of it.
+        buffer.Remove(12, 6);
+        Assert.Equal(12, hit.CurrentPage());
+        Assert.Equal(2, hit.PageSize());
+        Assert.Empty(buffer.GetMarkers().GetSpansAtOffset(15));
+    }
+
+    [Fact]
     public void LineTreeStaysConsistentOverManyEdits()
     {
         Random random = new Random(7);

@@ -44,7 +44,7 @@ static class NativeCaretMethods
 }
 
 public interface IDocumentSource : IDisposable { void Open(ResourceEntry5 p0); void Subscribe(EventHandler p0); void Unsubscribe(EventHandler p0); void Save(ToolStripBar p0); }
-interface IByteSource : IDisposable { void TryRead(int p0, out byte p1); void ReadInto(int p0, ref byte p1); }
+interface IByteSource : IDisposable { void TryRead(int p0, out byte p1); void Write(int p0, ref byte p1); int Count { get; } void Clear(); }
 /// <summary>
 /// Each member has an explicit value and the enum is stored in one byte, so the numbers stay fixed
 /// if members are reordered. A new tag needs a new number no higher than 255, and an existing
@@ -70,14 +70,14 @@ public struct MatchInfo { public bool Found; public int Start; public int Length
 /// This returns true for a key the filter accepts.
 /// </summary>
 public delegate bool KeyFilter(System.Windows.Forms.Keys p0);
-interface IByteTransform { void Initialize(bool p0, CipherOptions p1); int Transform(byte[] p0, int p1, byte[] p2, int p3); }
+interface IByteTransform { void Initialize(bool p0, CipherOptions p1); int Transform(byte[] p0, int p1, byte[] p2, int p3); string AlgorithmName { get; } int GetBlockSize(); bool IsPartialBlockOkay { get; } void Reset(); }
 public enum DiagnosticLevel { Info, Warning, Error }
 public delegate void DiagnosticHandler(object p0, DiagnosticArgs p1);
 public interface IOutlineSource { System.Collections.Generic.List<TextRange> GetOutlineItems(TextBuffer p0); }
 interface IChecksumCalculator { int Update(byte[] p0, int p1); int Update(byte[] p0); }
 interface ISessionFactory { IEditorSession CreateSession(); }
 public interface ITextScanner { void Replace(EditorContext p0, int p1, int p2, char p3); int IndexOf(EditorContext p0, int p1); void Remove(EditorContext p0, int p1, int p2); int FindMatch(TextBuffer p0, int p1, char p2, char p3); int FindPreviousMatch(TextBuffer p0, int p1, char p2, char p3); }
-interface ICipherTransform { void Initialize(bool p0, CipherOptions p1); int Decrypt(int p0); int Encrypt(int p0); byte[] Decrypt(byte[] p0); byte[] Decrypt(byte[] p0, int p1, int p2); int Decrypt(byte[] p0, byte[] p1, int p2); int Decrypt(byte[] p0, int p1, int p2, byte[] p3, int p4); byte[] Encrypt(byte[] p0); byte[] Encrypt(byte[] p0, int p1, int p2); int Decrypt(byte[] p0, int p1); int Encrypt(byte[] p0, byte[] p1, int p2); int Encrypt(byte[] p0, int p1, int p2, byte[] p3, int p4); }
+interface ICipherTransform : IDisposable { void Initialize(bool p0, CipherOptions p1); int GetBlockSize(); int Decrypt(int p0); int DecryptFinal(int p0); byte[] Decrypt(byte[] p0); byte[] Decrypt(byte[] p0, int p1, int p2); int Decrypt(byte[] p0, byte[] p1, int p2); int Decrypt(byte[] p0, int p1, int p2, byte[] p3, int p4); byte[] DecryptFinal(byte[] p0); byte[] DecryptFinal(byte[] p0, int p1, int p2); int Decrypt(byte[] p0, int p1); int DecryptFinal(byte[] p0, byte[] p1, int p2); int DecryptFinal(byte[] p0, int p1, int p2, byte[] p3, int p4); }
 interface IEditorSession { bool IsDirty(); object GetState(); void Commit(); }
 interface IReleasable { void Release(); }
 public delegate byte[] CipherHandler(ResourceId p0, ResourceId p1, ushort p2);
