@@ -145,7 +145,7 @@ public sealed class AcceleratorTablePanel : BinaryDocumentView
 				}
 			}
 			row.DefaultCellStyle.BackColor = changed
-				? ColorPalette.GetModifiedColor()
+				? ColorPalette.GetChangedColor()
 				: Color.Empty;
 			row.DefaultCellStyle.Font = changed
 				? sectionFont

@@ -32,8 +32,8 @@ public class BinaryDocumentView : UserControl, IDocumentSource {
 	public BinaryDocumentView() {
 		Dock = DockStyle.Fill;
 	}
-	public Control AsControl {
-		get { return this; }
+	public Control AsControl() {
+		return this;
 	}
 	/// <summary>現在表示しているリソースの情報を取得します。</summary>
 	protected ResourceEntry5 GetCurrentEntry() {
@@ -137,7 +137,7 @@ public class BinaryDocumentView : UserControl, IDocumentSource {
 	protected virtual void OnBytesLoaded(byte[] buf) {
 	}
 	/// <summary>リソースのバイト列を取得します。</summary>
-	public virtual byte[] Save() {
+	public virtual byte[] GetModifiedData() {
 		return ReadOriginalBytes();
 	}
 	/// <summary>最後に行った操作を取り消します。</summary>
@@ -206,7 +206,13 @@ public class BinaryDocumentView : UserControl, IDocumentSource {
 	public virtual bool SelectResult(string text) {
 		return false;
 	}
+	public virtual bool CanNavigate(string x) {
+		return false;
+	}
 	public virtual void Navigate(string x) {
+	}
+	/// <summary>表示言語が変更された時に呼び出されます。</summary>
+	public virtual void OnLanguageChanged() {
 	}
 	/// <summary>変更を新しいリソースのバイト列に適応します。</summary>
 	protected void PushEdit() {

@@ -16,6 +16,7 @@ public sealed class ClosableTabControl : TabControl
     private IDisposable _redrawSuspension;
     private EventHandler<TabPageEventArgs> _tabCloseRequested;
     private Predicate<TabPage> _highlighter;
+    private Predicate<TabPage> _closeButtonFilter;
     private int _hotCloseIndex = -1;
     private int _pressedCloseIndex = -1;
 
@@ -50,6 +51,16 @@ public sealed class ClosableTabControl : TabControl
     public void SetHighlighter(Predicate<TabPage> highlighter)
     {
         _highlighter = highlighter;
+    }
+
+    public void SetCloseButtonFilter(Predicate<TabPage> filter)
+    {
+        _closeButtonFilter = filter;
+    }
+
+    private bool HasCloseButton(int index)
+    {
+        return _closeButtonFilter == null || _closeButtonFilter(TabPages[index]);
     }
 
     public void SetTabIcon(TabPage page, Image image)
@@ -122,7 +133,7 @@ public sealed class ClosableTabControl : TabControl
     private int CloseButtonIndexAt(Point point)
     {
         var index = TabIndexAt(point);
-        if (index < 0 || !CloseButtonBounds(index).Contains(point))
+        if (index < 0 || !HasCloseButton(index) || !CloseButtonBounds(index).Contains(point))
             return -1;
 
         return index;
@@ -182,7 +193,8 @@ public sealed class ClosableTabControl : TabControl
         }
 
         // Drawn pressed only while the pointer is still over the pressed box.
-        DrawCloseButton(e.Graphics, closeRect, e.Index == _pressedCloseIndex && e.Index == _hotCloseIndex, e.Index == _hotCloseIndex);
+        if (HasCloseButton(e.Index))
+            DrawCloseButton(e.Graphics, closeRect, e.Index == _pressedCloseIndex && e.Index == _hotCloseIndex, e.Index == _hotCloseIndex);
     }
 
     private static void DrawCloseButton(Graphics graphics, Rectangle bounds, bool pressed, bool hot)

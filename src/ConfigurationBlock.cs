@@ -57,8 +57,8 @@ public sealed class ConfigurationBlock : RecordBase
         while (data.ToInt64() < (pData.ToInt64() + header.wLength))
         {
             GroupValue field = new GroupValue(data);
-            this._fields.Add(field.jvg(), field);
-            data = BinaryHelpers.AlignUp4(data.ToInt64() + field.dyb().wLength);
+            this._fields.Add(field.GetKey(), field);
+            data = BinaryHelpers.AlignUp4(data.ToInt64() + field.GetHeader().wLength);
         }
 
         // The end is computed from wLength, not from where the last entry stopped.
@@ -75,7 +75,7 @@ public sealed class ConfigurationBlock : RecordBase
 
         foreach (GroupValue field in this._fields.Values)
         {
-            field.dyb(bw);
+            field.WriteTo(bw);
             // After every entry the block's 16-bit length is rewritten as the bytes written so
             // far, so the final value covers all entries.
             BinaryHelpers.WriteUInt16At(bw, bw.BaseStream.Position - pos, pos);
@@ -134,7 +134,7 @@ public sealed class ConfigurationBlock : RecordBase
         {
             // Throws KeyNotFoundException for an unknown name; setting an unknown name adds an
             // entry.
-            return this._fields[name].dyc();
+            return this._fields[name].GetValue();
         }
         set
         {
@@ -144,7 +144,7 @@ public sealed class ConfigurationBlock : RecordBase
                 field = new GroupValue(name);
                 this._fields.Add(name, field);
             }
-            field.dyb(value);
+            field.SetValue(value);
         }
     }
 
@@ -158,7 +158,7 @@ public sealed class ConfigurationBlock : RecordBase
 
         foreach (GroupValue field in this._fields.Values)
         {
-            sb.AppendLine(string.Format(StringTable.epw(2071049145), new string(' ', offset + 2), field.jvg(), field.dyc()));
+            sb.AppendLine(string.Format(StringTable.epw(2071049145), new string(' ', offset + 2), field.GetKey(), field.GetValue()));
         }
 
         sb.AppendLine(string.Format(StringTable.epw(2071043435), new string(' ', offset + 1)));

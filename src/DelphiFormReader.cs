@@ -39,7 +39,7 @@ public static partial class DelphiFormReader
         // A form with no name cannot be matched to an ancestor, so it is rejected here.
         if (string.IsNullOrEmpty(form.Name))
             throw new FormatException(LocalizedStrings.MissingFormName());
-        form.OriginalData = data;
+        form.ExtraData = data;
         form.IsModified = false;
         return form;
     }
@@ -279,7 +279,7 @@ public static partial class DelphiFormReader
 
     /// <summary>
     /// Deep copy of the node, its properties and all children. Data is copied by reference, and
-    /// IsModified and OriginalData are not carried over.
+    /// IsModified and ExtraData are not carried over.
     /// </summary>
     private static ConfigNode CloneNode(ConfigNode node, bool hidden)
     {
@@ -354,8 +354,8 @@ public static partial class DelphiFormReader
     {
         if (form == null)
             throw new FormatException(LocalizedStrings.NoFormToSave());
-        if (!form.IsModified && form.OriginalData != null)
-            return form.OriginalData;
+        if (!form.IsModified && form.ExtraData != null)
+            return form.ExtraData;
         Writer writer = new Writer();
         writer.WriteBytes(new byte[] { (byte)'T', (byte)'P', (byte)'F', (byte)'0' });
         writer.WriteComponent(form);
@@ -598,10 +598,379 @@ public static partial class DelphiFormReader
         {
             this.data = data;
         }
+
+        public long ReadNumber()
+        {
+            return this.ReadValue().Offset;
+        }
+
+        public void Skip(int count)
+        {
+            this.Need(count);
+            this.position += count;
+        }
+
+        /// <summary>
+        /// A component is an optional flags byte (0xF0 | flags, with the child position after it
+        /// when bit 2 is set), the class name, the component name, the properties up to a zero
+        /// byte and the child components up to a zero byte.
+        /// </summary>
+        public ConfigNode ReadComponent()
+        {
+            ConfigNode node = new ConfigNode();
+            this.Need(1);
+            if ((this.data[this.position] & 0xF0) == 0xF0)
+            {
+                node.Index = this.data[this.position++] & 0x0F;
+                if ((node.Index & 2) != 0)
+                {
+                    int start = this.position;
+                    node.Depth = (int)this.ReadValue().Offset;
+                    node.Data = this.Slice(start);
+                }
+            }
+            node.Name = this.ReadName();
+            node.Description = this.ReadName();
+            while (!this.AtListEnd())
+            {
+                ComponentField field = new ComponentField { Name = this.ReadName() };
+                field.Value = this.ReadValue();
+                node.Attributes.Add(field);
+            }
+            while (!this.AtListEnd())
+            {
+                ConfigNode child = this.ReadComponent();
+                child.Parent = node;
+                node.Children.Add(child);
+            }
+            return node;
+        }
+
+        /// <summary>
+        /// Reads one value; its bytes, type byte included, are kept in Data so that an unedited
+        /// value is written back exactly.
+        /// </summary>
+        private ValueDescriptor ReadValue()
+        {
+            int start = this.position;
+            this.Need(1);
+            ValueDescriptor value = new ValueDescriptor { Kind = (ValueTag)this.data[this.position++] };
+            switch (value.Kind)
+            {
+                case ValueTag.Null:
+                case ValueTag.Nil:
+                case ValueTag.False:
+                case ValueTag.True:
+                    break;
+                case ValueTag.List:
+                    value.Children = new List<ValueDescriptor>();
+                    while (!this.AtListEnd())
+                        value.Children.Add(this.ReadValue());
+                    break;
+                case ValueTag.Int8:
+                    value.Offset = (sbyte)this.ReadBytes(1)[0];
+                    break;
+                case ValueTag.Int16:
+                    value.Offset = BitConverter.ToInt16(this.ReadBytes(2), 0);
+                    break;
+                case ValueTag.Int32:
+                    value.Offset = BitConverter.ToInt32(this.ReadBytes(4), 0);
+                    break;
+                case ValueTag.Int64:
+                    value.Offset = BitConverter.ToInt64(this.ReadBytes(8), 0);
+                    break;
+                case ValueTag.Extended:
+                    value.Ratio = ReadExtendedFloat(this.ReadBytes(10));
+                    break;
+                case ValueTag.Single:
+                    value.Ratio = BitConverter.ToSingle(this.ReadBytes(4), 0);
+                    break;
+                case ValueTag.Double:
+                case ValueTag.Date:
+                    value.Ratio = BitConverter.ToDouble(this.ReadBytes(8), 0);
+                    break;
+                case ValueTag.Currency:
+                    value.Ratio = BitConverter.ToInt64(this.ReadBytes(8), 0) / 10000d;
+                    break;
+                case ValueTag.String:
+                    value.Label = Encoding.GetEncoding(1252).GetString(this.ReadBytes(this.ReadBytes(1)[0]));
+                    break;
+                case ValueTag.Ident:
+                    value.Label = this.ReadName();
+                    break;
+                case ValueTag.LString:
+                    value.Label = Encoding.GetEncoding(1252).GetString(this.ReadBytes(this.ReadLength(1)));
+                    break;
+                case ValueTag.WString:
+                    value.Label = Encoding.Unicode.GetString(this.ReadBytes(this.ReadLength(2)));
+                    break;
+                case ValueTag.Utf8String:
+                    value.Label = Encoding.UTF8.GetString(this.ReadBytes(this.ReadLength(1)));
+                    break;
+                case ValueTag.Binary:
+                    value.Payload = this.ReadBytes(this.ReadLength(1));
+                    break;
+                case ValueTag.Set:
+                    value.Names = new List<string>();
+                    for (string name = this.ReadName(); name.Length != 0; name = this.ReadName())
+                        value.Names.Add(name);
+                    break;
+                case ValueTag.Collection:
+                    value.Attributes = new List<GroupEntry>();
+                    while (!this.AtListEnd())
+                        value.Attributes.Add(this.ReadItem());
+                    break;
+                default:
+                    throw new FormatException(StringTable.Get(2071051741));
+            }
+            value.Data = this.Slice(start);
+            return value;
+        }
+
+        /// <summary>
+        /// A collection item is an optional integer order value, a list marker, then its
+        /// properties up to a zero byte.
+        /// </summary>
+        private GroupEntry ReadItem()
+        {
+            GroupEntry item = new GroupEntry();
+            ValueTag kind = (ValueTag)this.data[this.position];
+            if (kind == ValueTag.Int8 || kind == ValueTag.Int16 || kind == ValueTag.Int32)
+            {
+                int start = this.position;
+                item.Id = (int)this.ReadValue().Offset;
+                item.Data = this.Slice(start);
+            }
+            this.Need(1);
+            if ((ValueTag)this.data[this.position++] != ValueTag.List)
+                throw new FormatException(StringTable.Get(2071051741));
+            while (!this.AtListEnd())
+            {
+                ComponentField field = new ComponentField { Name = this.ReadName() };
+                field.Value = this.ReadValue();
+                item.Items.Add(field);
+            }
+            return item;
+        }
+
+        /// <summary>
+        /// Names are short strings: a length byte and that many UTF-8 bytes.
+        /// </summary>
+        private string ReadName()
+        {
+            return Encoding.UTF8.GetString(this.ReadBytes(this.ReadBytes(1)[0]));
+        }
+
+        /// <summary>
+        /// A 32-bit count of units of the given size.
+        /// </summary>
+        private int ReadLength(int unit)
+        {
+            int count = BitConverter.ToInt32(this.ReadBytes(4), 0);
+            if (count < 0 || count > (this.data.Length - this.position) / unit)
+                throw new FormatException(StringTable.Get(2071051741));
+            return count * unit;
+        }
+
+        /// <summary>
+        /// Consumes the zero byte that ends a list and reports whether it was there.
+        /// </summary>
+        private bool AtListEnd()
+        {
+            this.Need(1);
+            if (this.data[this.position] != 0)
+                return false;
+            this.position++;
+            return true;
+        }
+
+        private byte[] ReadBytes(int count)
+        {
+            this.Need(count);
+            byte[] result = new byte[count];
+            Buffer.BlockCopy(this.data, this.position, result, 0, count);
+            this.position += count;
+            return result;
+        }
+
+        private byte[] Slice(int start)
+        {
+            byte[] result = new byte[this.position - start];
+            Buffer.BlockCopy(this.data, start, result, 0, result.Length);
+            return result;
+        }
+
+        private void Need(int count)
+        {
+            if (this.position + count > this.data.Length)
+                throw new FormatException(StringTable.Get(2071051741));
+        }
     }
 
     private sealed partial class Writer
     {
         private readonly List<byte> buffer = new List<byte>();
+
+        public void WriteBytes(byte[] bytes)
+        {
+            this.buffer.AddRange(bytes);
+        }
+
+        public void WriteComponent(ConfigNode node)
+        {
+            if (node.Index != 0)
+            {
+                this.buffer.Add((byte)(0xF0 | node.Index));
+                if ((node.Index & 2) != 0)
+                    this.WriteInteger(node.Depth, node.Data);
+            }
+            this.WriteName(node.Name);
+            this.WriteName(node.Description);
+            for (int i = 0; i < node.Attributes.Count; i++)
+            {
+                this.WriteName(node.Attributes[i].Name);
+                this.WriteValue(node.Attributes[i].Value);
+            }
+            this.buffer.Add(0);
+            for (int i = 0; i < node.Children.Count; i++)
+                this.WriteComponent(node.Children[i]);
+            this.buffer.Add(0);
+        }
+
+        /// <summary>
+        /// A value still marked as read is written as its original bytes; an edited one is encoded
+        /// from its kind.
+        /// </summary>
+        private void WriteValue(ValueDescriptor value)
+        {
+            if (value.IsEnabled && value.Data != null)
+            {
+                this.WriteBytes(value.Data);
+                return;
+            }
+            this.buffer.Add((byte)value.Kind);
+            switch (value.Kind)
+            {
+                case ValueTag.List:
+                    if (value.Children != null)
+                    {
+                        for (int i = 0; i < value.Children.Count; i++)
+                            this.WriteValue(value.Children[i]);
+                    }
+                    this.buffer.Add(0);
+                    break;
+                case ValueTag.Int8:
+                    this.buffer.Add((byte)(sbyte)value.Offset);
+                    break;
+                case ValueTag.Int16:
+                    this.WriteBytes(BitConverter.GetBytes((short)value.Offset));
+                    break;
+                case ValueTag.Int32:
+                    this.WriteBytes(BitConverter.GetBytes((int)value.Offset));
+                    break;
+                case ValueTag.Int64:
+                    this.WriteBytes(BitConverter.GetBytes(value.Offset));
+                    break;
+                case ValueTag.Extended:
+                    this.WriteBytes(ToExtendedBytes(value.Ratio));
+                    break;
+                case ValueTag.Single:
+                    this.WriteBytes(BitConverter.GetBytes((float)value.Ratio));
+                    break;
+                case ValueTag.Double:
+                case ValueTag.Date:
+                    this.WriteBytes(BitConverter.GetBytes(value.Ratio));
+                    break;
+                case ValueTag.Currency:
+                    this.WriteBytes(BitConverter.GetBytes((long)Math.Round(value.Ratio * 10000d)));
+                    break;
+                case ValueTag.String:
+                    byte[] text = Encoding.GetEncoding(1252).GetBytes(value.Label ?? string.Empty);
+                    this.buffer.Add((byte)text.Length);
+                    this.WriteBytes(text);
+                    break;
+                case ValueTag.Ident:
+                    this.WriteName(value.Label);
+                    break;
+                case ValueTag.LString:
+                    this.WriteCounted(Encoding.GetEncoding(1252).GetBytes(value.Label ?? string.Empty), 1);
+                    break;
+                case ValueTag.WString:
+                    this.WriteCounted(Encoding.Unicode.GetBytes(value.Label ?? string.Empty), 2);
+                    break;
+                case ValueTag.Utf8String:
+                    this.WriteCounted(Encoding.UTF8.GetBytes(value.Label ?? string.Empty), 1);
+                    break;
+                case ValueTag.Binary:
+                    this.WriteCounted(value.Payload ?? new byte[0], 1);
+                    break;
+                case ValueTag.Set:
+                    if (value.Names != null)
+                    {
+                        for (int i = 0; i < value.Names.Count; i++)
+                            this.WriteName(value.Names[i]);
+                    }
+                    this.buffer.Add(0);
+                    break;
+                case ValueTag.Collection:
+                    if (value.Attributes != null)
+                    {
+                        for (int i = 0; i < value.Attributes.Count; i++)
+                        {
+                            GroupEntry item = value.Attributes[i];
+                            if (item.Id.HasValue)
+                                this.WriteInteger(item.Id.Value, item.Data);
+                            this.buffer.Add((byte)ValueTag.List);
+                            for (int j = 0; j < item.Items.Count; j++)
+                            {
+                                this.WriteName(item.Items[j].Name);
+                                this.WriteValue(item.Items[j].Value);
+                            }
+                            this.buffer.Add(0);
+                        }
+                    }
+                    this.buffer.Add(0);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The read bytes are kept while they still hold the number; otherwise the smallest integer
+        /// kind that holds it is written.
+        /// </summary>
+        private void WriteInteger(int number, byte[] original)
+        {
+            if (original != null && new Reader(original).ReadNumber() == number)
+            {
+                this.WriteBytes(original);
+                return;
+            }
+            if (number >= sbyte.MinValue && number <= sbyte.MaxValue)
+                this.WriteValue(new ValueDescriptor { Kind = ValueTag.Int8, Offset = number, IsEnabled = false });
+            else if (number >= short.MinValue && number <= short.MaxValue)
+                this.WriteValue(new ValueDescriptor { Kind = ValueTag.Int16, Offset = number, IsEnabled = false });
+            else
+                this.WriteValue(new ValueDescriptor { Kind = ValueTag.Int32, Offset = number, IsEnabled = false });
+        }
+
+        private void WriteName(string name)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(name ?? string.Empty);
+            if (bytes.Length > 255)
+                throw new FormatException(StringTable.Get(2071051741));
+            this.buffer.Add((byte)bytes.Length);
+            this.WriteBytes(bytes);
+        }
+
+        private void WriteCounted(byte[] bytes, int unit)
+        {
+            this.WriteBytes(BitConverter.GetBytes(bytes.Length / unit));
+            this.WriteBytes(bytes);
+        }
+
+        public byte[] ToArray()
+        {
+            return this.buffer.ToArray();
+        }
     }
 }

@@ -37,6 +37,14 @@ public abstract class DialogItemRecord
 
 	public abstract void SetExtendedStyle(uint value);
 
+	public short X { get => this.GetX(); set => this.SetX(value); }
+
+	public short Y { get => this.GetY(); set => this.SetY(value); }
+
+	public uint Style { get => this.GetStyle(); set => this.SetStyle(value); }
+
+	public uint ExStyle { get => this.GetExStyle(); set => this.SetExtendedStyle(value); }
+
 	public uint __nd4d55e3859781deaa17ed230() => this.GetStyle();
 
 	public uint __ndaac95bc95cfd291db6fc947() => this.GetExStyle();

@@ -66,7 +66,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  ExportDialogs.SaveBytesAs(this.FindForm(), hexEditor.GetSelectedBytes(), string.Format(StringTable.epw(2071064304), ResourceNames.GetFileName(GetCurrentEntry()), hexEditor.GetSelectionStart(), hexEditor.GetSelectionLength()), StringTable.epw(2071064302), LocalizedStrings.aym());
  }
- public override bool AsControl
+ public override bool IsModified
  {
  get
  {
@@ -198,7 +198,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  // Reads the bytes and dirty state before the mode flag flips, since both depend on the current
  // mode.
  byte[] data = ReadOriginalBytes();
- bool modified = AsControl;
+ bool modified = IsModified;
  textMode = enabled;
  if (enabled)
  {

@@ -602,4 +602,25 @@ public static partial class FileSearch
 			resourceDocument.EndBatch();
 		}
 	}
+
+	/// <summary>
+	/// Lists the supported files of a folder, or the path itself when it is a supported file.
+	/// </summary>
+	public static IEnumerable<string> EnumerateStrings(string path)
+	{
+		return new FileSearch.FileEnumerator(-2)
+		{
+			pathArgument = path
+		};
+	}
+
+	private sealed partial class FileEnumerator
+	{
+		private int state;
+		private string currentFile;
+		private readonly int initialThreadId;
+		private string path;
+		public string pathArgument;
+		private IEnumerator<string> filesEnumerator;
+	}
 }

@@ -99,7 +99,7 @@ public sealed class FontHandle : IDisposable
 
 	public static FontHandle Create(DialogBase content)
 	{
-		string text = content.GetFontFace();
+		string text = content.GetFontName();
 		int num = content.GetFontSize();
 		int fontWeight = 400;
 		byte fontItalic = 0;
@@ -116,9 +116,9 @@ public sealed class FontHandle : IDisposable
 		{
 			if (content is DialogTemplate template)
 			{
-				fontWeight = template.PointSize();
-				fontItalic = (byte)(template.Italic() ? 1 : 0);
-				fontCharSet = template.CharSet();
+				fontWeight = template.PointSize;
+				fontItalic = (byte)(template.Italic ? 1 : 0);
+				fontCharSet = template.CharSet;
 			}
 			// When both style bits 8 and 64 are set and the face equals the default face, a
 			// different face from the table is substituted.

@@ -267,7 +267,7 @@ public sealed class FlagsListControl : UserControl
             Padding = new Padding(2)
         };
         // Tag holds the group's mask, which is read back when the selection changes.
-        foreach (var group in knownIds.Where(it => it.Mask > 0).GroupBy(it => it.Mask))
+        foreach (var group in knownIds.Where(it => it.GetMask() > 0).GroupBy(it => it.GetMask()))
         {
             var comboBox = new ComboBox
             {
@@ -290,7 +290,7 @@ public sealed class FlagsListControl : UserControl
         knownIdBox.Dock = DockStyle.Fill;
         knownIdBox.CheckOnClick = true;
         knownIdBox.IntegralHeight = false;
-        foreach (var knownId in knownIds.Where(it => it.Mask == 0))
+        foreach (var knownId in knownIds.Where(it => it.GetMask() == 0))
         {
             knownIdBox.Items.Add(knownId, knownId.Matches(this.field));
         }

@@ -147,6 +147,65 @@ public static partial class HoverPreview
         Task.Run(new Action(ProcessQueue));
     }
 
+    private static void ProcessQueue()
+    {
+        while (true)
+        {
+            HoverPreview.QueueItem item;
+            lock (syncRoot)
+            {
+                // Pending requests go first; the deferred one runs once pending is empty.
+                item = pending ?? deferred;
+                if (item == null)
+                {
+                    workerActive = 0;
+                    return;
+                }
+
+                if (item == pending)
+                {
+                    pending = null;
+                }
+                else
+                {
+                    deferred = null;
+                }
+
+                current = item;
+            }
+
+            Exception error = null;
+            try
+            {
+                RenderPreview(item.Request, item.Data);
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+            }
+
+            lock (syncRoot)
+            {
+                current = null;
+                finishing = item;
+            }
+
+            if (error != null)
+            {
+                item.Completion.TrySetException(error);
+            }
+            else
+            {
+                item.Completion.TrySetResult(true);
+            }
+
+            lock (syncRoot)
+            {
+                finishing = null;
+            }
+        }
+    }
+
     private static void RenderPreview(ResourceEntry5 entry, byte[] data)
     {
         // data is compared by reference with the entry's current data before and after each costly
@@ -196,5 +255,10 @@ public static partial class HoverPreview
         public byte[] Data;
         public bool IsPriority;
         public readonly TaskCompletionSource<bool> Completion = new TaskCompletionSource<bool>();
+
+        public bool Matches(ResourceEntry5 entry, byte[] data)
+        {
+            return Request == entry && Data == data;
+        }
     }
 }

@@ -433,6 +433,12 @@ public static class IconCodec
         return num > 0 && 6 + 16 * num <= data.Length;
     }
 
+    public static bool kal( byte[] data )
+    {
+        bool isCursor;
+        return IsValidIconFile( data, out isCursor );
+    }
+
     public static List<IconImage2> ReadIconFile( byte[] data, out bool isCursor )
     {
         if ( !IsValidIconFile( data, out isCursor ) ) {

@@ -102,24 +102,24 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
 
     public override bool CanRedo => isEditMode && bitmapEditor.GetCanvas().CanRedo() || base.CanRedo;
 
-    public override void PerformUndo()
+    public override void Undo()
     {
         if (isEditMode && bitmapEditor.GetCanvas().CanUndo())
         {
             bitmapEditor.GetCanvas().Undo();
             return;
         }
-        base.PerformUndo();
+        base.Undo();
     }
 
-    public override void PerformRedo()
+    public override void Redo()
     {
         if (isEditMode && bitmapEditor.GetCanvas().CanRedo())
         {
             bitmapEditor.GetCanvas().Redo();
             return;
         }
-        base.PerformRedo();
+        base.Redo();
     }
 
     public bool IsEditing()

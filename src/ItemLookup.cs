@@ -160,7 +160,7 @@ public static partial class ItemLookup
     /// with the name alone, whatever its kind. Returns null only when no group has the name. Both
     /// comparisons are ordinal and case-sensitive.
     /// </summary>
-    public static ItemGroup FindDescriptor(string name, string kind)
+    public static ItemGroup FindGroup(string name, string kind)
     {
         return Groups.FirstOrDefault(item => item.GetName() == name && item.GetKind() == kind) ??
             Groups.FirstOrDefault(item => item.GetName() == name);
@@ -180,6 +180,15 @@ public static partial class ItemLookup
                 yield return item;
             }
         }
+    }
+
+    /// <summary>
+    /// Lazy iterator over the groups named as children of the group found by FindGroup; child
+    /// names with no group are skipped.
+    /// </summary>
+    public static IEnumerable<ItemGroup> FindGroups(string name, string kind)
+    {
+        return new ItemLookupEnumerator(name, kind);
     }
 
     /// <summary>
@@ -299,6 +308,26 @@ public static partial class ItemLookup
             SetName(name);
             SetValues(values);
         }
+
+        public string GetName()
+        {
+            return name;
+        }
+
+        private void SetName(string name)
+        {
+            this.name = name;
+        }
+
+        public string[] GetValues()
+        {
+            return values;
+        }
+
+        private void SetValues(string[] values)
+        {
+            this.values = values;
+        }
     }
 
     public sealed partial class ItemGroup
@@ -317,6 +346,65 @@ public static partial class ItemLookup
             SetKind(kind);
             SetChildren(children);
             SetItems(items);
+        }
+
+        public string GetName()
+        {
+            return name;
+        }
+
+        private void SetName(string name)
+        {
+            this.name = name;
+        }
+
+        public string GetKind()
+        {
+            return kind;
+        }
+
+        private void SetKind(string kind)
+        {
+            this.kind = kind;
+        }
+
+        public string[] GetMemberKeys()
+        {
+            return children;
+        }
+
+        private void SetChildren(string[] children)
+        {
+            this.children = children;
+        }
+
+        public SchemaItem[] GetItems()
+        {
+            return items;
+        }
+
+        private void SetItems(SchemaItem[] items)
+        {
+            this.items = items;
+        }
+    }
+
+    private sealed partial class ItemLookupEnumerator
+    {
+        public ItemLookupEnumerator(string source, string name) : this(-2)
+        {
+            this.sourceArgument = source;
+            this.nameArgument = name;
+        }
+    }
+
+    private sealed class MatchContext
+    {
+        public string key;
+
+        public bool Matches(ItemGroup item)
+        {
+            return item.GetName() == key;
         }
     }
 }

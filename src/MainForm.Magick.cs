@@ -6,6 +6,10 @@ public sealed class IconImage2
     public ushort Planes;
     public ushort Flags;
 
+    public byte[] fmz { get => Data; set => Data = value; }
+    public ushort fna { get => Planes; set => Planes = value; }
+    public ushort fnb { get => Flags; set => Flags = value; }
+
     /// <summary>
     /// Width, height and depth are decoded from Data on every call, not cached.
     /// </summary>

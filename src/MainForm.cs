@@ -115,7 +115,7 @@ public sealed class MainForm : Form
         LocalizationHelper.AddCultureChangedHandler(new EventHandler(OnLanguageChanged));
         ThemeManager.AddThemeChangedHandler(new EventHandler(OnThemeChanged));
 
-        this.tabResources.AddCloseClicked(new EventHandler<TabPageEventArgs>(tabResources_CloseClicked));
+        this.tabResources.AddTabCloseRequested(new EventHandler<TabPageEventArgs>(tabResources_CloseClicked));
         // Only tabs holding a resource panel get a close button.
         this.tabResources.SetCloseButtonFilter(page => page.Tag is ResourceTreePanel);
 
@@ -299,13 +299,13 @@ public sealed class MainForm : Form
         string resourceFilename = resource.GetFilePath() ?? String.Empty;
         ResourceTreePanel content = new ResourceTreePanel(resource, imageList);
 
-        content.AddStateChanged(OnTabPageStateChanged);
-        content.AddSelectionChanged((sender, e) =>
+        content.StateChanged += OnTabPageStateChanged;
+        content.SelectionChanged += (sender, e) =>
         {
             if (content == ActiveResource)
                 UpdateUserInterface();
-        });
-        content.AddOpenFilesRequested((sender, paths) => BeginInvoke(new Action(() => OpenFile(paths))));
+        };
+        content.FilesDropped += (sender, paths) => BeginInvoke(new Action(() => OpenFile(paths)));
 
         TabPage page = new TabPage(content.GetWindowTitle())
         {
@@ -315,9 +315,9 @@ public sealed class MainForm : Form
 
         page.Controls.Add(content);
 
-        tabResources.SetTabImage(page, TabIcons.FromDocument(resource));
+        tabResources.SetTabIcon(page, TabIcons.FromDocument(resource));
         // The tab icon is recomputed whenever an entry of the document is updated.
-        resource.AddEntryUpdated((sender, e) => tabResources.SetTabImage(page, TabIcons.FromDocument(resource)));
+        resource.AddEntryUpdated((sender, e) => tabResources.SetTabIcon(page, TabIcons.FromDocument(resource)));
 
         // Add the tab page to the control
         tabResources.TabPages.Add(page);
@@ -998,7 +998,7 @@ public sealed class MainForm : Form
         this.Cursor = Cursors.WaitCursor;
         try
         {
-            if (selected.SaveResourceAs(saveFileDialog.FileName))
+            if (selected.SaveAs(saveFileDialog.FileName))
             {
                 tabResources.SelectedTab.ToolTipText = document.GetFilePath();
                 settings.AddRecentFile(document.GetFilePath());
@@ -1068,12 +1068,12 @@ public sealed class MainForm : Form
         {
             int index = tabResources.TabPages.IndexOf(tab);
             tabResources.TabPages.Remove(tab);
-            tabResources.RemoveTabImage(tab);
+            tabResources.ClearTabIcon(tab);
             ResourceTreePanel content = tab.Tag as ResourceTreePanel;
             // The handler is detached before the tab is disposed, so the document no longer calls
             // back into this form.
             if (content != null)
-                content.RemoveStateChanged(OnTabPageStateChanged);
+                content.StateChanged -= OnTabPageStateChanged;
 
             tab.Dispose();
 
@@ -2051,7 +2051,7 @@ public sealed class MainForm : Form
     private bool CanZoom()
     {
         // Zoom and frame commands require tab kind 0 with a visible preview that holds an image.
-        return ActiveResource != null && ActiveResource.GetEditor().GetActiveTabKind() == 0 && ActiveResource.GetEditor().GetBitmapPreview().Visible && ActiveResource.GetEditor().GetBitmapPreview().HasImage();
+        return ActiveResource != null && ActiveResource.GetEditor().GetActiveTabKind() == 0 && ActiveResource.GetEditor().GetBitmapPreview().Visible && ActiveResource.GetEditor().GetBitmapPreview().HasItems;
     }
 
     private void MenuTabClose_Execute()
@@ -2207,7 +2207,7 @@ public sealed class MainForm : Form
 
     private void MenuResourceAdd_Execute()
     {
-        ActiveResource.AddResource(null, null);
+        ActiveResource.AddResourceFromFile(null, null);
     }
 
     private bool MenuResourceAdd_EnabledHandler()
@@ -2288,7 +2288,7 @@ public sealed class MainForm : Form
     private void AddResourceOfType(Win32Resources.ResourceTypes type)
     {
         if (ActiveResource != null)
-            ActiveResource.AddResourceOfType(type);
+            ActiveResource.CreateResource(type);
     }
 
     private void CommandsMenuTools_DropDownOpening(object sender, EventArgs e)

@@ -16,21 +16,21 @@ public sealed class MenuItemEntry : Header
 
     #region Internal methods
 
-    internal override IntPtr ReadFromMemory(IntPtr pointer)
+    internal override IntPtr ReadFrom(IntPtr pointer)
     {
         // Checks room for the template and the 2-byte ID that follows it before any read.
         BinaryHelpers.CheckBounds(pointer, Marshal.SizeOf(typeof(NativeStructs.MENUITEMTEMPLATE)) + 2); // for mtID
-        dok = (NativeStructs.MENUITEMTEMPLATE)Marshal.PtrToStructure(pointer, typeof(NativeStructs.MENUITEMTEMPLATE));
-        pointer = new IntPtr(pointer.ToInt64() + Marshal.SizeOf(dok));
+        template = (NativeStructs.MENUITEMTEMPLATE)Marshal.PtrToStructure(pointer, typeof(NativeStructs.MENUITEMTEMPLATE));
+        pointer = new IntPtr(pointer.ToInt64() + Marshal.SizeOf(template));
         menuId = (ushort)Marshal.ReadInt16(pointer);
         pointer = new IntPtr(pointer.ToInt64() + 2); // mtID
-        pointer = base.ReadFromMemory(pointer);
+        pointer = base.ReadFrom(pointer);
         return pointer;
     }
 
     internal override void WriteTo(BinaryWriter writer)
     {
-        writer.Write(dok.mtOption);
+        writer.Write(template.mtOption);
         writer.Write(menuId);
         base.WriteTo(writer);
     }
@@ -47,15 +47,15 @@ public sealed class MenuItemEntry : Header
     /// An item with the separator flag counts as a separator, as does an item whose option, text
     /// and ID are all empty.
     /// </summary>
-    public bool IsSeparator() => (dok.mtOption & MfSeparator) > 0
-            || (dok.mtOption == 0 && dol == null && menuId == 0);
+    public bool IsSeparator() => (template.mtOption & MfSeparator) > 0
+            || (template.mtOption == 0 && text == null && menuId == 0);
 
     #endregion
 
     #region Public methods
 
     /// <summary>Provides a string representation with indentation depth support.</summary>
-    public override string ToFormattedString(int indent)
+    public override string GetLabel(int indent)
     {
         StringBuilder builder = new();
         if (IsSeparator())
@@ -63,7 +63,7 @@ public sealed class MenuItemEntry : Header
         else
         {
             builder.AppendLine(string.Format(StringTable.epw(2071043772), new string(' ', indent),
-                dol == null ? string.Empty : dol.Replace(StringTable.epw(2071043793), StringTable.epw(2071043801)), menuId));
+                text == null ? string.Empty : text.Replace(StringTable.epw(2071043793), StringTable.epw(2071043801)), menuId));
         }
         return builder.ToString();
     }

@@ -50,7 +50,7 @@ internal sealed class MessageTableEditor : TextEditorPanel {
       // Message tables are encoded straight from their text. Other types go through
       // ResourceTextWriter with the current id.
       if (GetCurrentEntry().GetResourceType() == Win32Resources.ResourceTypes.RT_MESSAGETABLE) {
-         return aee.huf(text);
+         return StringTableCodec.Build(text);
       }
 
       bool legacy = GetCurrentEntry().GetProject().GetSource() == LoadFlags.Legacy;

@@ -52,7 +52,7 @@ public sealed class PacketRecord : PointerSerializer
         // The payload starts after the header plus jiq extra bytes, for example 8 after a 4-byte
         // header with jiq 4.
         IntPtr next = new IntPtr(pointer.ToInt64() + Marshal.SizeOf(header) + header.jiq);
-        return payload.eqh(next);
+        return payload.ReadItems(next);
     }
 
     internal override void Serialize(BinaryWriter writer)
@@ -63,8 +63,8 @@ public sealed class PacketRecord : PointerSerializer
         // skipped on read.
         BinaryHelpers.WritePadding(writer, header.jiq);
         // The set flag is passed to the payload before it is written, so it can shape the output.
-        payload.eqh(IsSet());
-        payload.eqh(writer);
+        payload.SetIncludeHeader(IsSet());
+        payload.WriteItems(writer);
     }
 
     public override string ToString()

@@ -6,7 +6,64 @@ using System.Drawing;
 using Cyotek.Windows.Forms;
 
 public sealed partial class PixelSelectionBox : ImageBox {
+    /// <summary>
+    /// Pixels of the line from start to end, both included.
+    /// </summary>
+    private static IEnumerable<Point> GetLinePoints(Point start, Point end) {
+        return new LinePixelEnumerator(-2) { start = start, end = end };
+    }
+    /// <summary>
+    /// Pixels of bounds: all of them when filled, else the one-pixel frame.
+    /// </summary>
+    private static IEnumerable<Point> GetRectanglePoints(Rectangle bounds, bool filled) {
+        return new BorderPixelEnumerator(-2) { bounds = bounds, filled = filled };
+    }
+    /// <summary>
+    /// Pixels of the ellipse inscribed in bounds: its inside when filled, else its outline.
+    /// </summary>
+    private static IEnumerable<Point> GetEllipsePoints(Rectangle bounds, bool filled) {
+        return new EllipsePixelEnumerator(-2) { bounds = bounds, filled = filled };
+    }
+    /// <summary>
+    /// An ellipse in image coordinates; a pixel is inside when its centre is.
+    /// </summary>
+    private sealed class EllipseShape {
+        public double CenterX;
+        public double CenterY;
+        public double RadiusX;
+        public double RadiusY;
+        public bool Contains(int x, int y) {
+            double dx = (x + 0.5 - CenterX) / RadiusX;
+            double dy = (y + 0.5 - CenterY) / RadiusY;
+            return dx * dx + dy * dy <= 1.0;
+        }
+    }
     private sealed partial class EllipsePixelEnumerator : IEnumerable<Point>, IEnumerable, IEnumerator<Point>, IDisposable, IEnumerator {
+        public Rectangle bounds;
+        public bool filled;
+        private Func<int, int, bool> isInside;
+        private int row;
+        private int column;
+        private int state;
+        private Point current;
+        private int initialThreadId;
+        Point IEnumerator<Point>.Current => current;
+        object IEnumerator.Current => current;
+        void IEnumerator.Reset() {
+            throw new NotSupportedException();
+        }
+        void IDisposable.Dispose() {
+        }
+        IEnumerator IEnumerable.GetEnumerator() {
+            return ((IEnumerable<Point>)this).GetEnumerator();
+        }
+        IEnumerator<Point> IEnumerable<Point>.GetEnumerator() {
+            if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId) {
+                state = 0;
+                return this;
+            }
+            return new EllipsePixelEnumerator(0) { bounds = bounds, filled = filled };
+        }
         [DebuggerHidden]
         public EllipsePixelEnumerator(int initialState) {
             state = initialState;
@@ -61,6 +118,35 @@ public sealed partial class PixelSelectionBox : ImageBox {
         }
     }
     private sealed partial class LinePixelEnumerator : IEnumerable<Point>, IEnumerable, IEnumerator<Point>, IDisposable, IEnumerator {
+        public Point start;
+        public Point end;
+        private int deltaX;
+        private int deltaY;
+        private int stepX;
+        private int stepY;
+        private int error;
+        private int currentX;
+        private int currentY;
+        private int state;
+        private Point current;
+        private int initialThreadId;
+        Point IEnumerator<Point>.Current => current;
+        object IEnumerator.Current => current;
+        void IEnumerator.Reset() {
+            throw new NotSupportedException();
+        }
+        void IDisposable.Dispose() {
+        }
+        IEnumerator IEnumerable.GetEnumerator() {
+            return ((IEnumerable<Point>)this).GetEnumerator();
+        }
+        IEnumerator<Point> IEnumerable<Point>.GetEnumerator() {
+            if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId) {
+                state = 0;
+                return this;
+            }
+            return new LinePixelEnumerator(0) { start = start, end = end };
+        }
         [DebuggerHidden]
         public LinePixelEnumerator(int initialState) {
             state = initialState;
@@ -108,6 +194,30 @@ public sealed partial class PixelSelectionBox : ImageBox {
         }
     }
     private sealed partial class BorderPixelEnumerator : IEnumerable<Point>, IEnumerable, IEnumerator<Point>, IDisposable, IEnumerator {
+        public Rectangle bounds;
+        public bool filled;
+        private int row;
+        private int column;
+        private int state;
+        private Point current;
+        private int initialThreadId;
+        Point IEnumerator<Point>.Current => current;
+        object IEnumerator.Current => current;
+        void IEnumerator.Reset() {
+            throw new NotSupportedException();
+        }
+        void IDisposable.Dispose() {
+        }
+        IEnumerator IEnumerable.GetEnumerator() {
+            return ((IEnumerable<Point>)this).GetEnumerator();
+        }
+        IEnumerator<Point> IEnumerable<Point>.GetEnumerator() {
+            if (state == -2 && initialThreadId == Environment.CurrentManagedThreadId) {
+                state = 0;
+                return this;
+            }
+            return new BorderPixelEnumerator(0) { bounds = bounds, filled = filled };
+        }
         [DebuggerHidden]
         public BorderPixelEnumerator(int initialState) {
             state = initialState;

@@ -501,7 +501,7 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         {
             return base.ReadOriginalBytes();
         }
-        return _dialogResourceItem.jko();
+        return _dialogResourceItem.GetBytes();
     }
 
     protected override void OnContentUpdated()
@@ -564,12 +564,12 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
     {
         DialogBase current = _dialogResourceItem.dij();
         DialogBase original = _motherDialogItem.dij();
-        return current.__n2119fcd2b120b173eaabb200() == original.__n2119fcd2b120b173eaabb200()
-            && current.__n52a75c9094ea8ed490335c00() == original.__n52a75c9094ea8ed490335c00()
-            && current.__n9dffa5c98aa1018b33b6747d() == original.__n9dffa5c98aa1018b33b6747d()
-            && current.__nc3d686d856c39f6ec88981be() == original.__nc3d686d856c39f6ec88981be()
-            && current.__n2119fcd2b120b173eaabb200() == original.__n2119fcd2b120b173eaabb200()
-            && current.__n52a75c9094ea8ed490335c00() == original.__n52a75c9094ea8ed490335c00()
+        return current.GetX() == original.GetX()
+            && current.GetY() == original.GetY()
+            && current.GetWidth() == original.GetWidth()
+            && current.GetHeight() == original.GetHeight()
+            && current.GetStyle() == original.GetStyle()
+            && current.GetExStyle() == original.GetExStyle()
             && current.keu() == original.keu()
             && current.ffw() == original.ffw()
             && current.ffx() == original.ffx()

@@ -154,7 +154,7 @@ public static partial class ResourceTextWriter
 
     private static string DescribeDialog(DialogTemplate2 instance)
     {
-        DialogBase dialog = instance.GetResource();
+        DialogBase dialog = instance.GetData();
         if(dialog == null)
         {
             throw new InvalidOperationException(StringTable.GetResourceString(2071047051));
@@ -165,7 +165,7 @@ public static partial class ResourceTextWriter
         stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071040034), dialog.GetStyle(), dialog.GetExStyle(), dialog.GetWidth(), dialog.GetHeight());
         if(isEx)
         {
-            uint helpId = (dialog as DialogTemplate).HelpId();
+            uint helpId = (dialog as DialogTemplate).HelpId;
             if(helpId != 0x00)
             {
                 stringBuilder.Append(StringTable.GetResourceString(2071037266)).Append(helpId.ToString(CultureInfo.InvariantCulture));
@@ -180,17 +180,17 @@ public static partial class ResourceTextWriter
         {
             stringBuilder.AppendLine(StringTable.GetResourceString(2071040072) + ResourceTextWriter.FormatFlags(dialog.GetExStyle(), new Type[]{typeof(NativeStructs.ExtendedDialogStyles)}));
         }
-        if(dialog.GetMenu() != null)
-        {
-            stringBuilder.AppendLine(StringTable.GetResourceString(2071047157) + StringPage.EscapeString(dialog.GetMenu()) + StringTable.GetResourceString(2071040139));
-        }
-        if(dialog.GetClass() != null)
-        {
-            stringBuilder.AppendLine(StringTable.GetResourceString(2071047141) + ResourceTextWriter.FormatId(dialog.GetClass()));
-        }
         if(dialog.GetCaption() != null)
         {
-            stringBuilder.AppendLine(StringTable.GetResourceString(2071047145) + ResourceTextWriter.FormatId(dialog.GetCaption()));
+            stringBuilder.AppendLine(StringTable.GetResourceString(2071047157) + StringPage.EscapeString(dialog.GetCaption()) + StringTable.GetResourceString(2071040139));
+        }
+        if(dialog.GetWindowClass() != null)
+        {
+            stringBuilder.AppendLine(StringTable.GetResourceString(2071047141) + ResourceTextWriter.FormatId(dialog.GetWindowClass()));
+        }
+        if(dialog.GetMenu() != null)
+        {
+            stringBuilder.AppendLine(StringTable.GetResourceString(2071047145) + ResourceTextWriter.FormatId(dialog.GetMenu()));
         }
         if((dialog.GetStyle() & 0x40u) != 0x00 || !string.IsNullOrEmpty(dialog.GetFontName()))
         {
@@ -198,7 +198,7 @@ public static partial class ResourceTextWriter
             stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071040107), dialog.GetFontSize(), StringPage.EscapeString(dialog.GetFontName() ?? string.Empty));
             if(dialogEx != null)
             {
-                stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071046942), dialogEx.PointSize(), dialogEx.Italic() ? 0x01 : 0x00, dialogEx.CharSet());
+                stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071046942), dialogEx.PointSize, dialogEx.Italic ? 0x01 : 0x00, dialogEx.CharSet);
             }
             stringBuilder.AppendLine();
         }
@@ -240,7 +240,7 @@ public static partial class ResourceTextWriter
         DialogControl control = instance as DialogControl;
         if(control != null)
         {
-            return control.GetControlId();
+            return control.ControlId();
         }
         return 0x00;
     }
@@ -482,7 +482,7 @@ public static partial class ResourceTextWriter
                 {
                     stringBuilder.AppendLine(StringTable.GetResourceString(2071049945));
                     stringBuilder.AppendLine(StringTable.GetResourceString(2071049562));
-                    foreach(CodePageTable table in varInfo.GetCodePageTables().Values)
+                    foreach(CodePageTable table in varInfo.GetEntries().Values)
                     {
                         foreach(KeyValuePair<ushort, ushort> pair in table.GetCodePages())
                         {
@@ -562,6 +562,34 @@ public static partial class ResourceTextWriter
 
         public ResourceRecord()
         {
+        }
+
+        public ResourceRecord(ResourceId type, ResourceId name, ushort language, byte[] data)
+        {
+            this._Type = type;
+            this._Name = name;
+            this._Language = language;
+            this._Data = data;
+        }
+
+        public ResourceId GetResourceType()
+        {
+            return this._Type;
+        }
+
+        public ResourceId GetResourceName()
+        {
+            return this._Name;
+        }
+
+        public ushort GetLanguageId()
+        {
+            return this._Language;
+        }
+
+        public byte[] GetData()
+        {
+            return this._Data;
         }
     }
 

@@ -256,8 +256,8 @@ public static class ResourceTool
         List<RecordBlock> blocks = new List<RecordBlock>();
         foreach (ResourceTextWriter.ResourceRecord record in records)
         {
-            blocks.Add(new RecordBlock(record.hsn(), record.hso(), record.ksy(), record.ksz()));
-            log.WriteLine(StringTable.epw(2071023887) + Describe(record.hsn(), record.hso(), record.ksy()));
+            blocks.Add(new RecordBlock(record.GetResourceType(), record.GetResourceName(), record.GetLanguageId(), record.GetData()));
+            log.WriteLine(StringTable.epw(2071023887) + Describe(record.GetResourceType(), record.GetResourceName(), record.GetLanguageId()));
         }
 
         string directory = Path.GetDirectoryName(Path.GetFullPath(outputPath));
@@ -297,7 +297,7 @@ public static class ResourceTool
         if (!path.EndsWith(StringTable.epw(2071003387), StringComparison.OrdinalIgnoreCase)) return ResourceDocument.OpenDocument(path, default(LoadFlags));
 
         string fullPath = Path.GetFullPath(path);
-        List<RecordBlock> blocks = ResourceTextWriter.ListResources(File.ReadAllText(fullPath), Path.GetDirectoryName(fullPath)).Select(r => new RecordBlock(r.hsn(), r.hso(), r.ksy(), r.ksz())).ToList();
+        List<RecordBlock> blocks = ResourceTextWriter.ListResources(File.ReadAllText(fullPath), Path.GetDirectoryName(fullPath)).Select(r => new RecordBlock(r.GetResourceType(), r.GetResourceName(), r.GetLanguageId(), r.GetData())).ToList();
 
         // The script is compiled to a temporary resource file and reopened, so script and binary
         // sources go through the same path.

@@ -216,7 +216,7 @@ public sealed class ResourceTreePanel : UserControl
         // Subscribed after the tree controls are wired, so an update raised during construction
         // finds the handlers ready. Both handlers are removed again in Dispose.
         res.AddEntryUpdated(new EventHandler<ResourceEntry5>(this.onSolutionAddedResource));
-        res.AddEntryUpdated(new EventHandler(this.onSolutionUpdatedResource));
+        res.AddSaved(new EventHandler(this.onSolutionUpdatedResource));
 
         // The tree is built after the context menu and fonts exist because building it draws nodes
         // with those fonts.
@@ -322,6 +322,11 @@ public sealed class ResourceTreePanel : UserControl
     /// Occurs when the selection, history or modification state changes.
     /// </summary>
     public event EventHandler StateChanged;
+
+    /// <summary>
+    /// Occurs when another tree node is selected.
+    /// </summary>
+    public event EventHandler SelectionChanged;
 
     /// <summary>
     /// Occurs when dropped or pasted files should be opened as documents of their own.
@@ -434,7 +439,7 @@ public sealed class ResourceTreePanel : UserControl
             // Removal passes new delegate instances; this relies on delegate equality, where
             // delegates built from the same target and method compare equal.
             GetDocument().RemoveEntryUpdated(new EventHandler<ResourceEntry5>(this.onSolutionAddedResource));
-            GetDocument().RemoveEntryUpdated(new EventHandler(this.onSolutionUpdatedResource));
+            GetDocument().RemoveSaved(new EventHandler(this.onSolutionUpdatedResource));
 
             // Unloads the viewer's resource before the controls are torn down.
             viewer.LoadResource(null);
@@ -444,7 +449,7 @@ public sealed class ResourceTreePanel : UserControl
 
             imageResourcesLoadingTimer.Dispose();
             tooltipShowTimer.Dispose();
-            HoverPreview.Hide();
+            HoverPreview.CancelPending();
 
             explorerContextMenu.Dispose();
 
@@ -1074,7 +1079,7 @@ public sealed class ResourceTreePanel : UserControl
 
         // Pre-renders each language group at the size given by its group key, ahead of the viewer
         // needing those images.
-        foreach (IGrouping<int, ResourceEntry5> group in this.GetDocument().GetLiveEntries().GroupBy(LanguageGrouper.GetGroupKey))
+        foreach (IGrouping<int, ResourceEntry5> group in this.GetDocument().GetLiveEntries().GroupBy(LanguageGrouper.TileSizeOfResource))
         {
             BitmapScanQueue.Enqueue(group, new[] { group.Key }, imageResourceLoadCancellation.Token);
         }
@@ -1717,7 +1722,7 @@ public sealed class ResourceTreePanel : UserControl
         // Removed resources and the resource already shown in the viewer get no preview.
         if (resource == null || resource.IsMarked() || resource == viewer.GetResource())
         {
-            HoverPreview.Hide();
+            HoverPreview.CancelPending();
 
             return;
         }
@@ -1750,7 +1755,7 @@ public sealed class ResourceTreePanel : UserControl
             return;
         }
 
-        HoverPreview.Show(resource);
+        HoverPreview.Enqueue(resource);
     }
 
     private void onTreeAfterSelect(object sender, TreeViewEventArgs e)
@@ -1827,6 +1832,8 @@ public sealed class ResourceTreePanel : UserControl
         {
             viewer.UpdateVisibleTabs();
         }
+
+        SelectionChanged?.Invoke(this, EventArgs.Empty);
 
         if (tree.IsHandleCreated)
         {
@@ -2917,7 +2924,7 @@ public sealed class ResourceTreePanel : UserControl
 
                 try
                 {
-                    ResourceEntry5 added = FileSearch.ReplaceResourceFromNode(this.GetDocument(), dialog.GetSelectedType(), dialog.GetSelectedName(), dialog.GetSelectedLanguage(), source);
+                    ResourceEntry5 added = FileSearch.ReplaceResourceFromNode(this.GetDocument(), dialog.GetValue(), dialog.GetName(), dialog.GetLanguage(), source);
 
                     SelectResource(added);
 
@@ -2946,7 +2953,7 @@ public sealed class ResourceTreePanel : UserControl
 
             try
             {
-                ResourceEntry5 added = FileSearch.ReplaceResource(this.GetDocument(), dialog.GetSelectedType(), dialog.GetSelectedName(), dialog.GetSelectedLanguage(), path);
+                ResourceEntry5 added = FileSearch.ReplaceResource(this.GetDocument(), dialog.GetValue(), dialog.GetName(), dialog.GetLanguage(), path);
 
                 SelectResource(added);
 
@@ -2984,14 +2991,14 @@ public sealed class ResourceTreePanel : UserControl
             Win32Resources.ResourceTypes selectedType;
 
             // The dialog may return a named type, for which no empty resource can be created.
-            if (!dialog.GetSelectedType().TryGetResourceType(out selectedType))
+            if (!dialog.GetValue().TryGetResourceType(out selectedType))
             {
                 return;
             }
 
             try
             {
-                ResourceEntry5 created = ResourceTypeMenu.CreateResource(this.GetDocument(), selectedType, dialog.GetSelectedName(), dialog.GetSelectedLanguage());
+                ResourceEntry5 created = ResourceTypeMenu.CreateResource(this.GetDocument(), selectedType, dialog.GetName(), dialog.GetLanguage());
 
                 SelectResource(created);
             }
@@ -3118,7 +3125,7 @@ public sealed class ResourceTreePanel : UserControl
 
             try
             {
-                resource.Rename(dialog.GetSelectedName(), dialog.GetSelectedLanguage());
+                resource.Rename(dialog.GetName(), dialog.GetLanguage());
 
                 SelectResource(resource);
             }
@@ -3534,7 +3541,7 @@ public sealed class ResourceTreePanel : UserControl
 
         tooltipShowTimer.Stop();
 
-        HoverPreview.Hide();
+        HoverPreview.CancelPending();
 
         setHotNode(null);
     }

@@ -74,7 +74,7 @@ public static class ResourceTypeMenu
             case Win32Resources.ResourceTypes.RT_VERSION:
                 return ResourceTextWriter.BuildResource(type, StringTable.epw(2071035712), false, name);
             case Win32Resources.ResourceTypes.RT_MESSAGETABLE:
-                return aee.huf(new aee.aeg[] { new aee.aeg() { huj = 1u, huk = 1, hul = StringTable.epw(2071033967) } });
+                return StringTableCodec.Build(new StringTableCodec.Entry[] { new StringTableCodec.Entry() { Id = 1u, Flags = 1, Text = StringTable.epw(2071033967) } });
             case Win32Resources.ResourceTypes.RT_BITMAP:
                 using (Bitmap bitmap = DefaultBitmap(System.Drawing.Color.SteelBlue))
                 {

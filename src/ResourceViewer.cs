@@ -34,7 +34,7 @@ public sealed class ResourceViewer : UserControl {
 	string textEditorMimeType;
 	ResourceDocument document;
 	readonly ResourceThumbnailView gallery = new ResourceThumbnailView();
-	LanguageGrouper.DisplayScale galleryScale = LanguageGrouper.DisplayScale.Other;
+	LanguageGrouper.DisplayScale galleryScale = LanguageGrouper.DisplayScale.support64;
 	readonly ToolStripBar previewToolbar = new ToolStripBar();
 	ToolStripButton previewButton;
 	ToolStripButton fitButton;
@@ -131,9 +131,9 @@ public sealed class ResourceViewer : UserControl {
 		UpdateHexToolbar();
 		UpdateScriptToolbar();
 		UpdateMediaControls();
-		(editor as BinaryDocumentView)?.ReadOriginalBytes();
-		scriptEditor?.ReadOriginalBytes();
-		textEditor?.ReadOriginalBytes();
+		(editor as BinaryDocumentView)?.OnLanguageChanged();
+		scriptEditor?.OnLanguageChanged();
+		textEditor?.OnLanguageChanged();
 		tabs.Invalidate();
 		ContentChanged?.Invoke(this, EventArgs.Empty);
 	}
@@ -236,9 +236,9 @@ public sealed class ResourceViewer : UserControl {
 	public string GetStatusText() {
 		if (resource == null) return string.Empty;
 		if (GetActiveTabKind() == 2) return hexEditor.GetStatusText();
-		if (GetActiveTabKind() == 0 && imageStrip.Visible && imageStrip.HasItems()) {
-			Bitmap image = imageStrip.SelectedImage();
-			return string.Format(StringTable.epw(2071034438), image.Width, image.Height, imageStrip.Zoom() * 100f);
+		if (GetActiveTabKind() == 0 && imageStrip.Visible && imageStrip.HasItems) {
+			Bitmap image = imageStrip.SelectedImage;
+			return string.Format(StringTable.epw(2071034438), image.Width, image.Height, imageStrip.Zoom * 100f);
 		}
 		return string.Empty;
 	}
@@ -388,10 +388,10 @@ public sealed class ResourceViewer : UserControl {
 			messageLabel.Visible = false;
 			// The display scale comes from the first item and picks the remembered thumbnail size;
 			// an empty list uses the Other scale.
-			galleryScale = items.Count > 0 ? LanguageGrouper.gjd(items[0]) : LanguageGrouper.DisplayScale.Other;
+			galleryScale = items.Count > 0 ? LanguageGrouper.ResourceCategoryOf(items[0]) : LanguageGrouper.DisplayScale.support64;
 			pageState = PageState.Gallery;
 			previewPage.Text = LocalizedStrings.awp();
-			gallery.LoadItems(items, image, LanguageGrouper.gjd(galleryScale));
+			gallery.LoadItems(items, image, LanguageGrouper.TileSizeFor(galleryScale));
 			gallery.Visible = true;
 			UpdateGalleryToolbar();
 		}
@@ -415,10 +415,10 @@ public sealed class ResourceViewer : UserControl {
 				try {
 					// A modified editor is opened again from the resource, dropping its edits; an
 					// unmodified one only reloads.
-					if (editor.IsModified()) {
+					if (editor.IsModified) {
 						editor.Open(resource);
 					} else {
-						editor.Reload();
+						editor.Refresh();
 					}
 					UpdateEditorToolbar();
 				} catch (Exception) {
@@ -548,7 +548,7 @@ public sealed class ResourceViewer : UserControl {
 		// When the hover task is still running, the preview shows a waiting message and calls
 		// LoadPreview again once the task completes, but only if no other load started and the
 		// same resource is still selected in the meantime.
-		var hoverTask = HoverPreview.jjn(current);
+		var hoverTask = HoverPreview.WriteAsync(current);
 		if (!hoverTask.IsCompleted) {
 			ShowMessage(LocalizedStrings.awt());
 			UpdatePreviewToolbar(false, false, false, false
@@ -887,8 +887,8 @@ public sealed class ResourceViewer : UserControl {
 			zoomLabel.Text = mediaPlayer.IsPlayable() ? mediaPlayer.GetZoomText() : string.Empty;
 			return;
 		}
-		zoomLabel.Text = imageStrip.HasItems()
-			? string.Format(StringTable.epw(2070971529), imageStrip.Zoom() * 100f, imageStrip.FitToWindow() ? StringTable.epw(2070971577) : string.Empty)
+		zoomLabel.Text = imageStrip.HasItems
+			? string.Format(StringTable.epw(2070971529), imageStrip.Zoom * 100f, imageStrip.FitToWindow ? StringTable.epw(2070971577) : string.Empty)
 			: string.Empty;
 	}
 	void UpdateMediaControls() {
@@ -1061,11 +1061,11 @@ public sealed class ResourceViewer : UserControl {
 		ApplyWordWrap();
 		imageStrip.Invalidate();
 		if (IsGalleryShown()) {
-			gallery.SetThumbnailSize(LanguageGrouper.gjd(galleryScale));
+			gallery.SetThumbnailSize(LanguageGrouper.TileSizeFor(galleryScale));
 			UpdateGalleryToolbar();
 		} else {
 			gallery.Invalidate();
-			if (imageStrip.Visible && imageStrip.HasItems() && imageStrip.CanZoom()) imageStrip.SetZoomMode(GetFitMode(resource));
+			if (imageStrip.Visible && imageStrip.HasItems && imageStrip.CanZoom) imageStrip.SetZoomMode(GetFitMode(resource));
 		}
 		ApplyEditorSettings();
 	}
@@ -1075,9 +1075,9 @@ public sealed class ResourceViewer : UserControl {
 	}
 	void CreatePreviewPage() {
 		imageStrip.Dock = DockStyle.Fill;
-		imageStrip.AddFileDropped(new EventHandler(OnZoomChanged));
-		imageStrip.AddSelectionChanged(new EventHandler(OnImageSelectionChanged));
-		imageStrip.AddFileDropped(new EventHandler<string>(OnNavigateRequested));
+		imageStrip.ZoomChanged += new EventHandler(OnZoomChanged);
+		imageStrip.SelectionChanged += new EventHandler(OnImageSelectionChanged);
+		imageStrip.FileDropped += new EventHandler<string>(OnNavigateRequested);
 		textView.Dock = DockStyle.Fill;
 		textView.ixf(true);
 		textView.ixj(false);
@@ -1298,13 +1298,13 @@ public sealed class ResourceViewer : UserControl {
 	/// text, script, editor is used, and the hex buffer is the final fallback even when unchanged.
 	/// </summary>
 	byte[] CollectModifiedData() {
-		if (GetActiveTabKind() == 0 && textEditor != null && textEditor.Visible && textEditor.IsModified()) return textEditor.GetModifiedData();
-		if (GetActiveTabKind() == 3 && scriptEditor != null && scriptEditor.IsModified()) return scriptEditor.GetModifiedData();
-		if (GetActiveTabKind() == 1 && editorLoaded && editor != null && editor.IsModified()) return editor.GetModifiedData();
+		if (GetActiveTabKind() == 0 && textEditor != null && textEditor.Visible && textEditor.IsModified) return textEditor.GetModifiedData();
+		if (GetActiveTabKind() == 3 && scriptEditor != null && scriptEditor.IsModified) return scriptEditor.GetModifiedData();
+		if (GetActiveTabKind() == 1 && editorLoaded && editor != null && editor.IsModified) return editor.GetModifiedData();
 		if (GetActiveTabKind() == 2 && hexLoaded && hexEditor.HasChanges()) return hexEditor.GetData();
-		if (textEditor != null && textEditor.Visible && textEditor.IsModified()) return textEditor.GetModifiedData();
-		if (scriptEditor != null && scriptEditor.IsModified()) return scriptEditor.GetModifiedData();
-		if (editorLoaded && editor != null && editor.IsModified()) return editor.GetModifiedData();
+		if (textEditor != null && textEditor.Visible && textEditor.IsModified) return textEditor.GetModifiedData();
+		if (scriptEditor != null && scriptEditor.IsModified) return scriptEditor.GetModifiedData();
+		if (editorLoaded && editor != null && editor.IsModified) return editor.GetModifiedData();
 		return hexEditor.GetData();
 	}
 	/// <summary>
@@ -1352,7 +1352,7 @@ public sealed class ResourceViewer : UserControl {
 	}
 	void UpdateScriptToolbar() {
 		if (scriptSaveButton == null || scriptEditor == null) return;
-		bool modified = scriptEditor.IsModified();
+		bool modified = scriptEditor.IsModified;
 		// Saving needs a file-backed project and either an unlocked resource or a project that
 		// allows binary edits.
 		bool writable = resource != null && resource.GetProject().IsFileBacked() && (!resource.IsLocked2() || resource.GetProject().AllowsBinaryEdit());
@@ -1449,7 +1449,7 @@ public sealed class ResourceViewer : UserControl {
 	}
 	void UpdateEditorToolbar() {
 		if (editor == null || editorSaveButton == null) return;
-		bool modified = editor.IsModified();
+		bool modified = editor.IsModified;
 		bool writable = resource != null && resource.GetProject().IsFileBacked() && (!resource.IsLocked2() || resource.GetProject().AllowsBinaryEdit());
 		editorSaveButton.Enabled = writable && (modified || resource.GetProject().HasEntries());
 		editorUndoButton.Enabled = CanSaveResource();
@@ -1469,22 +1469,22 @@ public sealed class ResourceViewer : UserControl {
 	}
 	public bool HasUnsavedChanges() {
 		if (textEditor != null && textEditor.Visible
-			&& textEditor.IsModified()) return true;
+			&& textEditor.IsModified) return true;
 		else if (editorLoaded && editor != null
-			&& editor.IsModified()) return true;
+			&& editor.IsModified) return true;
 		else if (scriptLoaded && scriptEditor != null
-			&& scriptEditor.IsModified()) return true;
+			&& scriptEditor.IsModified) return true;
 		else return hexLoaded && hexEditor.HasChanges();
 	}
 	bool CanUndoActive() {
 		switch (GetActiveTabKind()) {
 		case 0:
 			return textEditor != null && textEditor.Visible
-				&& textEditor.CanUndo();
+				&& textEditor.CanUndo;
 		case 1:
-			return editorLoaded && editor != null && editor.CanUndo();
+			return editorLoaded && editor != null && editor.CanUndo;
 		case 3:
-			return scriptLoaded && scriptEditor != null && scriptEditor.CanUndo();
+			return scriptLoaded && scriptEditor != null && scriptEditor.CanUndo;
 		case 2:
 			return hexLoaded && hexEditor.CanEditSelection();
 		default:
@@ -1494,11 +1494,11 @@ public sealed class ResourceViewer : UserControl {
 	bool CanRedoActive() {
 		switch (GetActiveTabKind()) {
 		case 0:
-			return textEditor != null && textEditor.Visible && textEditor.CanRedo();
+			return textEditor != null && textEditor.Visible && textEditor.CanRedo;
 		case 1:
-			return editorLoaded && editor != null && editor.CanRedo();
+			return editorLoaded && editor != null && editor.CanRedo;
 		case 3:
-			return scriptLoaded && scriptEditor != null && scriptEditor.CanRedo();
+			return scriptLoaded && scriptEditor != null && scriptEditor.CanRedo;
 		case 2:
 			return hexLoaded && hexEditor.CanCopy();
 		}
@@ -1623,7 +1623,7 @@ public sealed class ResourceViewer : UserControl {
 		GalleryItemActivated?.Invoke(this, item);
 	}
 	void OnThumbnailSizeChanged(object sender, EventArgs e) {
-		LanguageGrouper.gjd(galleryScale, gallery.GetThumbnailSize());
+		LanguageGrouper.SetTileSize(galleryScale, gallery.GetThumbnailSize());
 		AppSettings.Current.Save();
 		UpdateGalleryToolbar();
 	}

@@ -661,6 +661,19 @@ public sealed partial class DialogItemTemplate
         public int Height;
         public string ClassName;
         public bool IsDefault;
+
+        /// <summary>
+        /// Adds the section read so far as a template and closes it; a section that named no
+        /// class gives no template.
+        /// </summary>
+        public void AddCurrentItem()
+        {
+            if (IsInSection && ClassName != null)
+            {
+                Items.Add(new DialogItemTemplate(SectionName, ClassName, Style, Width, Height, null, IsDefault));
+            }
+            IsInSection = false;
+        }
     }
     #endregion .RCT Reader
     #endregion Members

@@ -540,7 +540,7 @@ public sealed class SettingsEditorPanel : BinaryDocumentView
 		{
 			BinaryEntry hnew = new BinaryEntry();
 			hvar = new CodePageTable("Translation");
-			hnew.GetItems().Add(hvar.GetName(), hvar);
+			hnew.GetEntries().Add(hvar.GetName(), hvar);
 			res.GetChildren().Add(hnew.GetName(), hnew);
 		}
 		if (hvar != null)
@@ -573,7 +573,7 @@ public sealed class SettingsEditorPanel : BinaryDocumentView
 		{
 			Boolean diff = info == null || ((info.FileFlags() & (UInt32)check.Tag) != 0) != check.Checked;
 			check.Font = diff ? this.boldFont : this.Font;
-			check.BackColor = diff ? ColorPalette.ModifiedColor() : Color.Transparent;
+			check.BackColor = diff ? ColorPalette.GetChangedColor() : Color.Transparent;
 		}
 
 		List<KeyValuePair<UInt16, UInt16>> curls;
@@ -591,7 +591,7 @@ public sealed class SettingsEditorPanel : BinaryDocumentView
 			// A row counts as modified when there is no stored table, its key is not in that
 			// table, or the stored value differs.
 			Boolean diff = subh == null || !subh.GetEntries().TryGetValue(val1, out nst) || nst.GetValue() != val2;
-			nrow.DefaultCellStyle.BackColor = diff ? ColorPalette.ModifiedColor() : Color.Empty;
+			nrow.DefaultCellStyle.BackColor = diff ? ColorPalette.GetChangedColor() : Color.Empty;
 			nrow.DefaultCellStyle.Font = diff ? this.boldFont : null;
 		}
 
@@ -606,11 +606,11 @@ public sealed class SettingsEditorPanel : BinaryDocumentView
 		}			
 		// A translations grid that cannot be parsed always counts as modified.
 		Boolean ndiff = hvar == null || curls == null || !curls.SequenceEqual(hvar.GetCodePages().ToList());
-		this.translationsGrid.DefaultCellStyle.BackColor = ndiff ? ColorPalette.ModifiedColor() : ThemeManager.GetBackgroundColor();
+		this.translationsGrid.DefaultCellStyle.BackColor = ndiff ? ColorPalette.GetChangedColor() : ThemeManager.GetBackgroundColor();
 	}
 	private void MarkControl(Control contr, Boolean isDiff)
 	{
-		contr.BackColor = isDiff ? ColorPalette.ModifiedColor() : ThemeManager.GetBackgroundColor();
+		contr.BackColor = isDiff ? ColorPalette.GetChangedColor() : ThemeManager.GetBackgroundColor();
 		contr.Font = isDiff ? this.boldFont : this.Font;
 	}
 	#region Update controls
@@ -826,7 +826,7 @@ public sealed class SettingsEditorPanel : BinaryDocumentView
 			{
 				// The translation table is taken as the first item of the first BinaryEntry child,
 				// or null if that child is empty.
-				return x.GetItems().Values.FirstOrDefault();
+				return x.GetEntries().Values.FirstOrDefault();
 			}
 		}
 		return null;

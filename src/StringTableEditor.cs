@@ -57,7 +57,7 @@ public sealed class StringTableEditor : BinaryDocumentView
 		m_Text.ScrollBars = ScrollBars.Both;
 		m_Text.AcceptsReturn = true;
 		m_Text.WordWrap = true;
-		m_Text.Font = new Font(AppPaths.Monospace, 9.75f);
+		m_Text.Font = new Font(FontFamily.GenericMonospace, 9.75f);
 		m_Text.TextChanged += SaveCell;
 		Panel details = new Panel { Dock = DockStyle.Bottom, Height = 140 };
 		Label labText = new Label { Text = LocalizedStrings.CmdBrowse_Param, Dock = DockStyle.Top, Height = 20, Padding = new Padding(4, 4, 0, 0) };
@@ -247,7 +247,7 @@ public sealed class StringTableEditor : BinaryDocumentView
 				changed = !m_Original.TryGetValue(entry.Id, out defValue) || defValue.Text != entry.Text || defValue.Enabled != entry.Enabled;
 			}
 
-			row.DefaultCellStyle.BackColor = changed ? ColorPalette.GetHighlightColor() : Color.Empty;
+			row.DefaultCellStyle.BackColor = changed ? ColorPalette.GetChangedColor() : Color.Empty;
 			row.DefaultCellStyle.Font = changed ? m_ModifiedFont : null;
 		}
 	}

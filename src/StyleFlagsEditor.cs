@@ -34,6 +34,6 @@ public sealed class StyleFlagsEditor : UITypeEditor
         using FlagsListControl flagsList = new FlagsListControl(num, styleFlags);
         // Blocks until the drop-down closes, then returns the value edited in the list.
         windowsFormsEditorService.DropDownControl(flagsList);
-        return flagsList.fni();
+        return flagsList.GetFlags();
     }
 }

@@ -14,16 +14,16 @@ internal sealed class TooltipHelper : ToolTip
         base.ShowAlways = true;
     }
 
-    public void SetWrappedToolTip(Control control, string text)
+    public void SetTip(Control control, string text)
     {
         if (control == null || string.IsNullOrEmpty(text))
         {
             return;
         }
-        base.SetToolTip(control, TooltipHelper.WrapText(text));
+        base.SetToolTip(control, TooltipHelper.Wrap(text));
     }
 
-    public static string WrapText(string value)
+    public static string Wrap(string value)
     {
         if (string.IsNullOrEmpty(value))
         {

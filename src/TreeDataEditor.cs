@@ -147,7 +147,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 
 		List<TreeItem> root;
 		string errors;
-		_valid = ContentEncoder.aln(_originalData, out root, out errors);
+		_valid = ContentEncoder.TryParse(_originalData, out root, out errors);
 
 		// initialize
 		_dataTree.Nodes.Clear();
@@ -191,7 +191,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 		}
 
 		// reset data array from tree
-		return ContentEncoder.aln(BuildStructFromNodes(_dataTree.Nodes), _originalData);
+		return ContentEncoder.Serialize(BuildStructFromNodes(_dataTree.Nodes), _originalData);
 	}
 
 	protected override void OnContentUpdated()
@@ -252,7 +252,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 
 	private List<TreeItem> CacheTree()
 	{
-		ContentEncoder.aln(GetCurrentEntry() == null ? null : GetCurrentEntry().kka(), out List<TreeItem> fields, out string errors);
+		ContentEncoder.TryParse(GetCurrentEntry() == null ? null : GetCurrentEntry().kka(), out List<TreeItem> fields, out string errors);
 		return fields;
 	}
 

@@ -62,37 +62,37 @@ public sealed class MenuPopupNode : Header
         body = value;
     }
 
-    internal override IntPtr ReadFromNative(IntPtr address)
+    internal override IntPtr ReadFrom(IntPtr address)
     {
         // Reads the fixed template first; the caption and the child list follow it directly in
         // memory, so the steps must stay in this order.
         BinaryHelpers.CheckBounds(address, Marshal.SizeOf(typeof(NativeStructs.MENUITEMTEMPLATE)));
-        Template = Marshal.PtrToStructure<NativeStructs.MENUITEMTEMPLATE>(address);
+        template = Marshal.PtrToStructure<NativeStructs.MENUITEMTEMPLATE>(address);
         // Advances by the marshalled size of the template, so the next read starts at the first
         // byte after it.
-        address = new IntPtr(address.ToInt64() + Marshal.SizeOf<NativeStructs.MENUITEMTEMPLATE>(Template));
-        address = base.ReadFromNative(address);
-        return body.ReadFromNative(address);
+        address = new IntPtr(address.ToInt64() + Marshal.SizeOf<NativeStructs.MENUITEMTEMPLATE>(template));
+        address = base.ReadFrom(address);
+        return body.ReadItems(address);
     }
 
     internal override void WriteTo(BinaryWriter writer)
     {
         // The write order (option, header, body) mirrors the order ReadFromNative reads, so a
         // written item reads back the same way.
-        writer.Write(Template.mtOption);
+        writer.Write(template.mtOption);
         base.WriteTo(writer);
         // The child list is given this item's flags before it is written, so the item flags are up
         // to date when the body is serialized.
-        body.Prepare(GetItemFlags());
-        body.WriteTo(writer);
+        body.SetIncludeHeader(IsAnsi());
+        body.WriteItems(writer);
     }
 
-    public override string ToIndentedText(int indent)
+    public override string GetLabel(int indent)
     {
         StringBuilder output = new StringBuilder();
 
-        output.AppendLine(String.Format(StringTable.GetString(2071043778), new String(' ', indent), (Caption == null ? String.Empty : Caption.Replace("#", ""))));
-        output.Append(body.ToIndentedText(indent));
+        output.AppendLine(String.Format(StringTable.GetString(2071043778), new String(' ', indent), (text == null ? String.Empty : text.Replace("#", ""))));
+        output.Append(body.FormatItems(indent));
 
         return output.ToString();
     }

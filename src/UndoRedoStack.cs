@@ -326,7 +326,7 @@ public sealed partial class UndoRedoStack
 
         public void Redo()
         {
-            if (owner.Owner == null || redoPosition == null)
+            if (owner.Owner == null || (object)redoPosition == null)
             {
                 return;
             }

@@ -252,7 +252,7 @@ public sealed class XmlConfigEditor : BinaryDocumentView
           // Each field is highlighted when its value differs from the parsed original. With no
           // original, the baseline reads as empty, so any non-empty field is highlighted.
           bool isDifferent = CheckOtherLanguage(name) != GetControlText(name);
-          ctl.BackColor = isDifferent ? ColorPalette.GetHighlightColor() : ThemeManager.GetBackgroundColor();
+          ctl.BackColor = isDifferent ? ColorPalette.GetChangedColor() : ThemeManager.GetBackgroundColor();
         }
       }
     }

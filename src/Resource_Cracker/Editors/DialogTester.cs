@@ -76,9 +76,9 @@ namespace Resource_Cracker.Editors
 
             // The preview works on a copy rebuilt from the resource data, so none of the changes
             // below reach the resource being edited.
-            var template = (DialogTemplate2)ResourceFactory.CreateResourceFromData(dialog.GetResourceType(), dialog.GetName(), dialog.GetLanguage(), dialog.GetData(), null);
+            var template = (DialogTemplate2)ResourceFactory.CreateResourceFromData(dialog.GetResourceType(), dialog.GetResourceName(), dialog.GetLanguage(), dialog.GetBytes(), null);
 
-            var dlg = template.OpenResourceTemplate();
+            var dlg = template.GetData();
             string result = null;
             // Menu and class are cleared because the named menu or class may not exist in this
             // process.
@@ -88,7 +88,7 @@ namespace Resource_Cracker.Editors
             dlg.SetStyle((dlg.GetStyle() & 0xBFFFFBFF) | 0x80000000 | 0x00C00000 | 0x00080000 | 0x10000000 | 0x00000800);
 
             // An empty caption is replaced so the preview window can still be told apart.
-            if (string.IsNullOrEmpty(dlg.GetCaption())) dlg.SetCaption("Template: " + dialog.GetName());
+            if (string.IsNullOrEmpty(dlg.GetCaption())) dlg.SetCaption("Template: " + dialog.GetResourceName());
 
             foreach (DialogItemRecord ctrl in dlg.GetControls())
             {
@@ -119,7 +119,7 @@ namespace Resource_Cracker.Editors
             }
 
             // Read only after the edits above, so the serialized data includes them.
-            byte[] templateData = template.GetData();
+            byte[] templateData = template.GetBytes();
 
             IntPtr ptr = Marshal.AllocHGlobal(templateData.Length);
             try

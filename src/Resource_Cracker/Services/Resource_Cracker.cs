@@ -43,7 +43,7 @@ static class NativeCaretMethods
     public static extern bool SetCaretPos(int p0, int p1);
 }
 
-public interface IDocumentSource : IDisposable { void Open(ResourceEntry5 p0); void Subscribe(EventHandler p0); void Unsubscribe(EventHandler p0); void Save(ToolStripBar p0); }
+public interface IDocumentSource : IDisposable { void Open(ResourceEntry5 p0); void Subscribe(EventHandler p0); void Unsubscribe(EventHandler p0); void Save(ToolStripBar p0); Control AsControl(); bool IsModified { get; } bool CanUndo { get; } bool CanRedo { get; } void Undo(); void Redo(); void Refresh(); byte[] GetModifiedData(); bool CanNavigate(string p0); void Navigate(string p0); }
 interface IByteSource : IDisposable { void TryRead(int p0, out byte p1); void Write(int p0, ref byte p1); int Count { get; } void Clear(); }
 /// <summary>
 /// Each member has an explicit value and the enum is stored in one byte, so the numbers stay fixed
