@@ -1027,6 +1027,14 @@ internal sealed partial class MediaPlayerControl : UserControl
 		{
 			owner = x;
 		}
+
+		/// <summary>
+		/// The event header starts with the event type and its HRESULT.
+		/// </summary>
+		public void OnMediaPlayerEvent(IntPtr eventHeader)
+		{
+			owner.OnPlayerEvent(Marshal.ReadInt32(eventHeader), Marshal.ReadInt32(eventHeader, 4));
+		}
 	}
 
 	[ComImport]
@@ -1118,6 +1126,16 @@ internal sealed partial class MediaPlayerControl : UserControl
 	{
 		[PreserveSig]
 		void OnMediaPlayerEvent(IntPtr eventHeader);
+	}
+
+	/// <summary>
+	/// A media item of the player; it is only stored and released, so no members are declared.
+	/// </summary>
+	[ComImport]
+	[Guid("90EB3E6B-ECBF-45cc-B1DA-C6FE3EA70D57")]
+	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
+	private interface IMediaItem
+	{
 	}
 
 	private readonly Panel viewport = new Panel();

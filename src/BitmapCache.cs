@@ -88,6 +88,21 @@ public static partial class BitmapCache
         catch{result.Dispose();throw;}
         finally{handle.Free();}
     }
+    private sealed partial class RenderRequest
+    {
+        /// <summary>
+        /// Runs on the UI thread. Decoded pixels give one unnamed frame; otherwise the resource's
+        /// own preview images are used. An entry that gives no image is cached with no frames.
+        /// </summary>
+        public void Render()
+        {
+            if(Decoded){Bitmaps=new List<KeyValuePair<string,Bitmap>>{new KeyValuePair<string,Bitmap>(null,ResourceImageHelper.CreateBitmapFromPixels(Pixels,Width,Height))};Text=string.Format(StringTable.Get(2071066664),Width,Height);}
+            else{string message;Bitmaps=ResourceImageHelper.GetPreviewImages(Source,out message);Text=message;}
+            var frames=new List<Frame>();
+            if(Bitmaps!=null){foreach(var item in Bitmaps){if(item.Value!=null){frames.Add(new Frame{Name=item.Key,FrameWidth=item.Value.Width,FrameHeight=item.Value.Height,Data=GetPixels(item.Value)});}}}
+            lock(syncRoot){cache[Key]=new CachedEntry{Frames=frames.ToArray(),Label=Text};}
+        }
+    }
     private sealed partial class RenderRequest{public bool Decoded;public byte[] Pixels;public int Width,Height;public List<KeyValuePair<string,Bitmap>> Bitmaps;public string Text;public ResourceEntry5 Source;public CacheKey Key;}
     private sealed class CachedEntry{public Frame[] Frames;public string Label;}
     private sealed class Frame{public string Name;public int FrameWidth,FrameHeight;public byte[] Data;}

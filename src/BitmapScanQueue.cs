@@ -119,9 +119,9 @@ public static class BitmapScanQueue
     {
         try
         {
-            if (IconRenderer.emu(entry))
+            if (IconRenderer.CanRender(entry))
             {
-                if (IconRenderer.emu(IconRenderer.kap(entry), size, out var _))
+                if (IconRenderer.TryGetThumbnail(IconRenderer.GetBlob(entry), size, out var _))
                 {
                     return true;
                 }

@@ -117,7 +117,7 @@ public sealed class ConfigNode
 		}
 		else
 		{
-			AttributeValues.Assign(field.Value, y);
+			AttributeValues.ffz(field.Value, y);
 		}
 		// Marked modified even when the value is unchanged.
 		IsModified = true;
@@ -141,7 +141,7 @@ public sealed class ConfigNode
 		else
 		{
 			// Null is stored as an empty string.
-			AttributeValues.Assign(field.Value, y ?? string.Empty);
+			AttributeValues.ffz(field.Value, y ?? string.Empty);
 			IsModified = true;
 		}
 	}

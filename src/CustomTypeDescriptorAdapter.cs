@@ -21,7 +21,7 @@ internal sealed class CustomTypeDescriptorAdapter : ICustomTypeDescriptor
 	public string GetClassName()
 	{
 		if (gng.Source!=null) {
-			return gng.Source.ClassName;
+			return gng.Source.Name;
 		}
 		return string.Empty;
 	}
@@ -29,7 +29,7 @@ internal sealed class CustomTypeDescriptorAdapter : ICustomTypeDescriptor
 	public string GetComponentName()
 	{
 		if (gng.Source!=null) {
-			return gng.Source.ComponentName;
+			return gng.Source.Description;
 		}
 		return string.Empty;
 	}
@@ -74,15 +74,15 @@ internal sealed class CustomTypeDescriptorAdapter : ICustomTypeDescriptor
 		List<PropertyDescriptor> List = new List<PropertyDescriptor>();
 		// Priority order: a single indexed item of the target, then the pattern fields, then the
 		// source fields; an index out of range falls through to the next case.
-		if (gng.Index>=0 && gng.Target!=null && gng.Target.Value.Items!=null && gng.Index<gng.Target.Value.Items.Count) {
-			List.Add(new NodePropertyDescriptor(gnf, gng, gng.Target, gng.Target.Value.Items[gng.Index], StringTable.Get(2071050695)));
+		if (gng.Index>=0 && gng.Target!=null && gng.Target.Value.Children!=null && gng.Index<gng.Target.Value.Children.Count) {
+			List.Add(new NodePropertyDescriptor(gnf, gng, gng.Target, gng.Target.Value.Children[gng.Index], StringTable.Get(2071050695)));
 		} else if (gng.Pattern!=null) {
-			for (int i = 0; i<gng.Pattern.Fields.Count; i++) {
-				List.Add(new NodePropertyDescriptor(gnf, gng, gng.Pattern.Fields[i], gng.Pattern.Fields[i].Value, gng.Pattern.Fields[i].Name));
+			for (int i = 0; i<gng.Pattern.Items.Count; i++) {
+				List.Add(new NodePropertyDescriptor(gnf, gng, gng.Pattern.Items[i], gng.Pattern.Items[i].Value, gng.Pattern.Items[i].Name));
 			}
 		} else if (gng.Source!=null) {
-			for (int i = 0; i<gng.Source.Fields.Count; i++) {
-				ComponentField field = gng.Source.Fields[i];
+			for (int i = 0; i<gng.Source.Attributes.Count; i++) {
+				ComponentField field = gng.Source.Attributes[i];
 				List.Add(new NodePropertyDescriptor(gnf, gng, field, field.Value, field.Name));
 			}
 		}

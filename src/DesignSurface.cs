@@ -116,7 +116,7 @@ public sealed partial class DesignerForm
 					}
 				}
 			}
-			GuideCalculator.dik(e.Graphics, guides, point);
+			GuideCalculator.DrawSnapLines(e.Graphics, guides, point);
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)
@@ -271,8 +271,8 @@ public sealed partial class DesignerForm
 					{
 						for (int i = 0; i < previewSource.Frames.Count; i++)
 						{
-							ConfigNode frameNode = previewSource.Frames[i].ech;
-							if (frameNode != root && !selectedNodes.Contains(frameNode) && dragBounds.IntersectsWith(previewSource.Frames[i].eci))
+							ConfigNode frameNode = previewSource.Frames[i].Source;
+							if (frameNode != root && !selectedNodes.Contains(frameNode) && dragBounds.IntersectsWith(previewSource.Frames[i].Bounds))
 							{
 								selectedNodes.Add(frameNode);
 							}
@@ -403,6 +403,251 @@ public sealed partial class DesignerForm
 				nudged(this, EventArgs.Empty);
 			}
 			e.Handled = true;
+		}
+
+		public void dbt(EventHandler handler)
+		{
+			selectionChanged += handler;
+		}
+
+		public void dbv(EventHandler handler)
+		{
+			nodeMoved += handler;
+		}
+
+		public void dbx(EventHandler handler)
+		{
+			nudged += handler;
+		}
+
+		public void dbz(EventHandler handler)
+		{
+			deleteRequested += handler;
+		}
+
+		public void dcb(EventHandler handler)
+		{
+			itemDropped += handler;
+		}
+
+		/// <summary>
+		/// Selects one node (or none) from outside, without raising the selection event.
+		/// </summary>
+		public void dbt(ConfigNode node)
+		{
+			selectedNodes.Clear();
+			if (node != null)
+			{
+				selectedNodes.Add(node);
+			}
+			primarySelection = node;
+			Invalidate();
+		}
+
+		/// <summary>
+		/// Selects the nodes; the last one becomes the primary selection.
+		/// </summary>
+		public void dbt(List<ConfigNode> nodes)
+		{
+			selectedNodes.Clear();
+			selectedNodes.AddRange(nodes);
+			primarySelection = (nodes.Count == 0) ? null : nodes[nodes.Count - 1];
+			dbt();
+		}
+
+		private void dbt()
+		{
+			if (selectionChanged != null)
+			{
+				selectionChanged(this, EventArgs.Empty);
+			}
+			Invalidate();
+		}
+
+		/// <summary>
+		/// The preview is drawn inside a 12 px margin and scrolls with the panel.
+		/// </summary>
+		private Point jsk()
+		{
+			return new Point(12 + AutoScrollPosition.X, 12 + AutoScrollPosition.Y);
+		}
+
+		/// <summary>
+		/// Client coordinates to preview coordinates.
+		/// </summary>
+		private Point dbt(Point point)
+		{
+			Point origin = jsk();
+			return new Point(point.X - origin.X, point.Y - origin.Y);
+		}
+
+		/// <summary>
+		/// The node's frame in preview coordinates, or an empty rectangle when it is not drawn.
+		/// </summary>
+		public Rectangle jsg(ConfigNode node)
+		{
+			if (previewSource != null && node != null)
+			{
+				for (int i = 0; i < previewSource.Frames.Count; i++)
+				{
+					if (previewSource.Frames[i].Source == node)
+					{
+						return previewSource.Frames[i].Bounds;
+					}
+				}
+			}
+			return Rectangle.Empty;
+		}
+
+		private ConfigNode jsj()
+		{
+			return (previewSource == null || previewSource.Frames.Count == 0) ? null : previewSource.Frames[0].Source;
+		}
+
+		/// <summary>
+		/// The topmost node at a preview point: frames are in drawing order, so the last hit wins.
+		/// </summary>
+		private ConfigNode jsm(Point point)
+		{
+			if (previewSource != null)
+			{
+				for (int i = previewSource.Frames.Count - 1; i >= 0; i--)
+				{
+					if (previewSource.Frames[i].Bounds.Contains(point))
+					{
+						return previewSource.Frames[i].Source;
+					}
+				}
+			}
+			return null;
+		}
+
+		private static bool dbu(ConfigNode node)
+		{
+			return IsMovable(node);
+		}
+
+		/// <summary>
+		/// The eight 6 x 6 handles, in the order of jslModes.
+		/// </summary>
+		private static Rectangle[] jsl(Rectangle rectangle)
+		{
+			int left = rectangle.Left - 3;
+			int centerX = rectangle.Left + rectangle.Width / 2 - 3;
+			int right = rectangle.Right - 4;
+			int top = rectangle.Top - 3;
+			int centerY = rectangle.Top + rectangle.Height / 2 - 3;
+			int bottom = rectangle.Bottom - 4;
+			return new Rectangle[8]
+			{
+				new Rectangle(left, top, 6, 6),
+				new Rectangle(centerX, top, 6, 6),
+				new Rectangle(right, top, 6, 6),
+				new Rectangle(right, centerY, 6, 6),
+				new Rectangle(right, bottom, 6, 6),
+				new Rectangle(centerX, bottom, 6, 6),
+				new Rectangle(left, bottom, 6, 6),
+				new Rectangle(left, centerY, 6, 6)
+			};
+		}
+
+		private static readonly DragMode[] jslModes = new DragMode[8]
+		{
+			DragMode.TopLeft, DragMode.Top, DragMode.TopRight, DragMode.Right, DragMode.BottomRight, DragMode.Bottom, DragMode.BottomLeft, DragMode.Left
+		};
+
+		/// <summary>
+		/// The resize handle under a client point, both in client coordinates; None when no handle
+		/// is hit.
+		/// </summary>
+		private static DragMode dbt(Rectangle rectangle, Point point)
+		{
+			Rectangle[] handles = jsl(rectangle);
+			for (int i = 0; i < handles.Length; i++)
+			{
+				if (handles[i].Contains(point))
+				{
+					return jslModes[i];
+				}
+			}
+			return DragMode.None;
+		}
+
+		private void dbt(ConfigNode node, DragMode mode, Point point)
+		{
+			dragNode = node;
+			dragMode = mode;
+			mouseDownPoint = dbt(point);
+			dragStartBounds = jsg(node);
+			dragBounds = dragStartBounds;
+			guides.Clear();
+			Invalidate();
+		}
+
+		private Cursor jsn(Point point)
+		{
+			if (primarySelection != null && dbu(primarySelection))
+			{
+				Rectangle rectangle = jsg(primarySelection);
+				rectangle.Offset(jsk());
+				switch (dbt(rectangle, point))
+				{
+				case DragMode.Left:
+				case DragMode.Right:
+					return Cursors.SizeWE;
+				case DragMode.Top:
+				case DragMode.Bottom:
+					return Cursors.SizeNS;
+				case DragMode.TopLeft:
+				case DragMode.BottomRight:
+					return Cursors.SizeNWSE;
+				case DragMode.TopRight:
+				case DragMode.BottomLeft:
+					return Cursors.SizeNESW;
+				}
+			}
+			ConfigNode hit = jsm(dbt(point));
+			return (hit != null && hit.Parent != null && dbu(hit)) ? Cursors.SizeAll : Cursors.Default;
+		}
+
+		/// <summary>
+		/// Snaps the dragged rectangle: the edges being dragged move by whole grid steps from where
+		/// they started, then snap to the edges of the other components within 6 px, which gives the
+		/// guide lines to draw.
+		/// </summary>
+		private Rectangle dbt(Rectangle rectangle)
+		{
+			bool move = dragMode == DragMode.Move;
+			bool left = move || dragMode == DragMode.Left || dragMode == DragMode.TopLeft || dragMode == DragMode.BottomLeft;
+			bool right = move || dragMode == DragMode.Right || dragMode == DragMode.TopRight || dragMode == DragMode.BottomRight;
+			bool top = move || dragMode == DragMode.Top || dragMode == DragMode.TopLeft || dragMode == DragMode.TopRight;
+			bool bottom = move || dragMode == DragMode.Bottom || dragMode == DragMode.BottomLeft || dragMode == DragMode.BottomRight;
+			if (gridSize > 1)
+			{
+				int x = dragStartBounds.X + SnapDelta(rectangle.X - dragStartBounds.X);
+				int y = dragStartBounds.Y + SnapDelta(rectangle.Y - dragStartBounds.Y);
+				int r = move ? (x + rectangle.Width) : (dragStartBounds.Right + SnapDelta(rectangle.Right - dragStartBounds.Right));
+				int b = move ? (y + rectangle.Height) : (dragStartBounds.Bottom + SnapDelta(rectangle.Bottom - dragStartBounds.Bottom));
+				rectangle = new Rectangle(x, y, Math.Max(8, r - x), Math.Max(8, b - y));
+			}
+			List<HitRegion> regions = new List<HitRegion>();
+			if (previewSource != null)
+			{
+				for (int i = 0; i < previewSource.Frames.Count; i++)
+				{
+					ConfigNode node = previewSource.Frames[i].Source;
+					if (node != dragNode && !(move && selectedNodes.Contains(node)))
+					{
+						regions.Add(new HitRegion { Bounds = previewSource.Frames[i].Bounds, IsActive = dragNode != null && node == dragNode.Parent });
+					}
+				}
+			}
+			return GuideCalculator.SnapRectWithOptions(rectangle, false, regions, left, right, top, bottom, out guides);
+		}
+
+		private int SnapDelta(int delta)
+		{
+			return (int)Math.Round((double)delta / gridSize) * gridSize;
 		}
 	}
 }

@@ -443,7 +443,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		}
 	}
 
-	public override void RefreshView()
+	public override void NotifyWordWrapChanged()
 	{
 		paletteList.Invalidate();
 	}

@@ -717,6 +717,8 @@ public sealed class DocumentHost : UserControl
 	
 	public void laf() => Undo();
 	
+	public void Execute() => Undo();
+	
 	public void lag() => Redo();
 	
 	public void Redo()

@@ -50,6 +50,8 @@ public sealed class EditorContext : Control
 
 	public DocumentHost GetHost() => host;
 
+	public DocumentHost GetTarget() => host;
+
 	public EditorSession GetEditor() => session;
 
 	public TextBuffer GetDocument() => host.GetDocument();

@@ -263,11 +263,11 @@ public static partial class FileSearch
 	}
 
 	/// <summary>
-	/// Sorts largest width first, then by kju descending, so First() gives the largest image.
+	/// Sorts largest width first, then by bit depth descending, so First() gives the largest image.
 	/// </summary>
 	private static IEnumerable<IconImage2> OrderBySize(IEnumerable<IconImage2> images)
 	{
-		return Enumerable.ThenByDescending<IconImage2, int>(Enumerable.OrderByDescending<IconImage2, int>(images, (IconImage2 image) => image.Width), (IconImage2 image) => (int)image.kju);
+		return Enumerable.ThenByDescending<IconImage2, int>(Enumerable.OrderByDescending<IconImage2, int>(images, (IconImage2 image) => image.GetWidth()), (IconImage2 image) => (int)image.GetBitDepth());
 	}
 
 	private static IconImage2 CreateIconImage(Bitmap source, int size)
@@ -612,15 +612,5 @@ public static partial class FileSearch
 		{
 			pathArgument = path
 		};
-	}
-
-	private sealed partial class FileEnumerator
-	{
-		private int state;
-		private string currentFile;
-		private readonly int initialThreadId;
-		private string path;
-		public string pathArgument;
-		private IEnumerator<string> filesEnumerator;
 	}
 }

@@ -32,16 +32,6 @@ public sealed class GroupValue
 		return this.headerkey;
 	}
 
-	public string jvg() => this.GetKey();
-
-	public Win32Resources.RESOURCE_HEADER dyb() => this.GetHeader();
-
-	internal void dyb(BinaryWriter writer) => this.WriteTo(writer);
-
-	public void dyb(string value) => this.SetValue(value);
-
-	public string dyc() => this.GetTrimmedValue();
-
 	/// <summary>
 	/// Removes exactly one trailing character. A null value is returned as null.
 	/// </summary>

@@ -231,7 +231,7 @@ public static partial class HoverPreview
         // Renderable images are cached as bitmaps and need nothing more.
         if (ResourceImageHelper.CanRender(entry))
         {
-            BitmapCache.RenderAndCache(entry, IconRenderer.CreateSource(entry));
+            BitmapCache.RenderAndCache(entry, IconRenderer.GetBlob(entry));
             return;
         }
 

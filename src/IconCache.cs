@@ -263,6 +263,36 @@ public static partial class IconCache {
     public static Image GetMailIcon()
         => Create("Image", Grid);
 
+    public static Image GetExitIcon()
+        => GetImageH();
+
+    public static Image GetDeleteTypeIcon()
+        => GetImageI();
+
+    public static Image GetNewResourceIcon()
+        => GetImageJ();
+
+    public static Image GetStringsIcon()
+        => GetImageK();
+
+    public static Image GetDeleteAllIcon()
+        => GetImageL();
+
+    public static Image der()
+        => GetImageM();
+
+    public static Image deo()
+        => GetImageO();
+
+    public static Image dem()
+        => GetDeleteIcon();
+
+    public static Image dek()
+        => GetSaveIcon();
+
+    public static Image GetInsertIcon()
+        => GetPasteIcon();
+
     // Programmatic icons
 
     private static void Library(Graphics g) {
@@ -532,5 +562,284 @@ public static partial class IconCache {
 
     private sealed partial class IconDelegates {
         public static readonly IconDelegates Instance = new IconDelegates();
+
+        private static readonly Color red = Color.FromArgb(200, 40, 40);
+        private static readonly Color paper = Color.FromArgb(250, 250, 245);
+
+        private static Image Draw(Action<Graphics> painter) => IconCache.Create(painter, 16);
+
+        private static void Page(Graphics g, float x, float y, float w, float h) {
+            using (Brush brush = new SolidBrush(paper))
+                g.FillRectangle(brush, x, y, w, h);
+            g.DrawRectangle(Pens.Gray, x, y, w, h);
+        }
+
+        private static void Cross(Graphics g, float x, float y, float size, float width) {
+            using (Pen pen = new Pen(red, width)) {
+                g.DrawLine(pen, x, y, x + size, y + size);
+                g.DrawLine(pen, x + size, y, x, y + size);
+            }
+        }
+
+        private static void Plus(Graphics g, float x, float y, float size, float width) {
+            using (Pen pen = new Pen(greenColor, width)) {
+                g.DrawLine(pen, x + size / 2, y, x + size / 2, y + size);
+                g.DrawLine(pen, x, y + size / 2, x + size, y + size / 2);
+            }
+        }
+
+        private static void Lines(Graphics g, float x, float y, float w, int count) {
+            for (int i = 0; i < count; i++)
+                g.DrawLine(Pens.SteelBlue, x, y + i * 2.5f, x + w, y + i * 2.5f);
+        }
+
+        private static void CurvedArrow(Graphics g, bool clockwise) {
+            // Drawn for undo; redo is the mirror image.
+            if (clockwise) {
+                g.TranslateTransform(16, 0);
+                g.ScaleTransform(-1, 1);
+            }
+            using (Pen pen = new Pen(blueColor, 2))
+                g.DrawArc(pen, 3, 4, 10, 9, 180, 250);
+            using (Brush brush = new SolidBrush(blueColor))
+                g.FillPolygon(brush, new PointF[] { new PointF(0.5f, 6), new PointF(6.5f, 6), new PointF(3.5f, 11) });
+            g.ResetTransform();
+        }
+
+        private static void Circle(Graphics g, Color color, string text) {
+            using (Brush brush = new SolidBrush(color))
+                g.FillEllipse(brush, 1, 1, 14, 14);
+            using (Font font = new Font(FontFamily.GenericSansSerif, 8f, FontStyle.Bold, GraphicsUnit.Pixel))
+            using (StringFormat format = new StringFormat { Alignment = StringAlignment.Center, LineAlignment = StringAlignment.Center })
+                g.DrawString(text, font, Brushes.White, new RectangleF(1, 1, 14, 14), format);
+        }
+
+        public Image CreateTickImage() => Draw(g => {
+            using (Pen pen = new Pen(greenColor, 2.5f))
+                g.DrawLines(pen, new PointF[] { new PointF(2, 8.5f), new PointF(6, 12.5f), new PointF(14, 3.5f) });
+        });
+
+        public Image CreatePaperStackImage() => Draw(g => {
+            Page(g, 5.5f, 1.5f, 9, 11);
+            Page(g, 3.5f, 2.5f, 9, 11);
+            Page(g, 1.5f, 3.5f, 9, 11);
+            Lines(g, 3, 6.5f, 6, 3);
+        });
+
+        public Image CreateEraserImage() => Draw(g => {
+            g.TranslateTransform(8, 8);
+            g.RotateTransform(-45f);
+            using (Brush brush = new SolidBrush(Color.FromArgb(230, 120, 140)))
+                g.FillRectangle(brush, -6, -3, 7, 6);
+            g.FillRectangle(Brushes.White, 1, -3, 5, 6);
+            g.DrawRectangle(Pens.DimGray, -6, -3, 12, 6);
+            g.ResetTransform();
+        });
+
+        public Image CreateKeyImage() => Draw(g => {
+            using (Pen pen = new Pen(Color.FromArgb(200, 150, 30), 2)) {
+                g.DrawEllipse(pen, 1.5f, 4.5f, 6, 6);
+                g.DrawLine(pen, 7.5f, 7.5f, 15, 7.5f);
+                g.DrawLine(pen, 12, 7.5f, 12, 11);
+                g.DrawLine(pen, 14.5f, 7.5f, 14.5f, 10);
+            }
+        });
+
+        public Image CreateCrosshairImage() => Draw(g => {
+            using (Pen pen = new Pen(blueColor, 1.2f)) {
+                g.DrawEllipse(pen, 3.5f, 3.5f, 9, 9);
+                g.DrawLine(pen, 8, 0.5f, 8, 6);
+                g.DrawLine(pen, 8, 10, 8, 15.5f);
+                g.DrawLine(pen, 0.5f, 8, 6, 8);
+                g.DrawLine(pen, 10, 8, 15.5f, 8);
+            }
+        });
+
+        public Image CreateGridImage() => Draw(g => {
+            g.SmoothingMode = SmoothingMode.None;
+            g.FillRectangle(Brushes.White, 1, 1, 14, 14);
+            for (int i = 1; i <= 15; i += 7) {
+                g.DrawLine(Pens.Gray, i, 1, i, 15);
+                g.DrawLine(Pens.Gray, 1, i, 15, i);
+            }
+            for (int i = 4; i <= 12; i += 7) {
+                g.DrawLine(Pens.LightGray, i, 1, i, 15);
+                g.DrawLine(Pens.LightGray, 1, i, 15, i);
+            }
+        });
+
+        // Exit: a door with an arrow leaving it.
+        public Image CreateImageH() => Draw(g => {
+            using (Brush brush = new SolidBrush(Color.FromArgb(150, 100, 60)))
+                g.FillRectangle(brush, 2, 1, 7, 14);
+            g.FillEllipse(Brushes.Gold, 6.5f, 7.5f, 1.5f, 1.5f);
+            using (Pen pen = new Pen(greenColor, 2) { EndCap = LineCap.ArrowAnchor })
+                g.DrawLine(pen, 8, 8, 15, 8);
+        });
+
+        // Delete type: a folder crossed out.
+        public Image CreateImageI() => Draw(g => {
+            PaintFolder(g);
+            Cross(g, 7, 7, 8, 2);
+        });
+
+        // New resource: a page with a plus.
+        public Image CreateImageJ() => Draw(g => {
+            Page(g, 2.5f, 1.5f, 9, 12);
+            Lines(g, 4, 4.5f, 6, 3);
+            Plus(g, 8, 8, 7, 2);
+        });
+
+        // Strings: lines of text beside "ab".
+        public Image CreateImageK() => Draw(g => {
+            using (Font font = new Font(FontFamily.GenericSansSerif, 7f, FontStyle.Bold, GraphicsUnit.Pixel))
+            using (Brush brush = new SolidBrush(blueColor))
+                g.DrawString("ab", font, brush, 0, 0);
+            Lines(g, 2, 10, 12, 3);
+        });
+
+        // Delete all: a stack of pages crossed out.
+        public Image CreateImageL() => Draw(g => {
+            Page(g, 4.5f, 1.5f, 9, 10);
+            Page(g, 2.5f, 3.5f, 9, 10);
+            Cross(g, 6, 6, 9, 2);
+        });
+
+        // Open outside: a page with an arrow pointing out of it.
+        public Image CreateImageM() => Draw(g => {
+            Page(g, 1.5f, 3.5f, 10, 11);
+            Lines(g, 3, 7, 6, 3);
+            using (Pen pen = new Pen(greenColor, 2) { EndCap = LineCap.ArrowAnchor })
+                g.DrawLine(pen, 7, 9, 14.5f, 1.5f);
+        });
+
+        // Document: a page with a folded corner and text lines.
+        public Image CreateImageN() => Draw(g => {
+            using (Brush brush = new SolidBrush(paper))
+                g.FillPolygon(brush, new PointF[] { new PointF(2.5f, 0.5f), new PointF(10, 0.5f), new PointF(13.5f, 4), new PointF(13.5f, 15.5f), new PointF(2.5f, 15.5f) });
+            g.DrawPolygon(Pens.Gray, new PointF[] { new PointF(2.5f, 0.5f), new PointF(10, 0.5f), new PointF(13.5f, 4), new PointF(13.5f, 15.5f), new PointF(2.5f, 15.5f) });
+            g.DrawLines(Pens.Gray, new PointF[] { new PointF(10, 0.5f), new PointF(10, 4), new PointF(13.5f, 4) });
+            Lines(g, 4.5f, 6.5f, 7, 4);
+        });
+
+        // Add item: a tree node with a plus.
+        public Image CreateImageO() => Draw(g => {
+            g.DrawLines(Pens.Gray, new PointF[] { new PointF(3.5f, 2), new PointF(3.5f, 11.5f), new PointF(7, 11.5f) });
+            using (Brush brush = new SolidBrush(blueColor)) {
+                g.FillRectangle(brush, 1, 1, 5, 4);
+                g.FillRectangle(brush, 7, 9.5f, 4, 4);
+            }
+            Plus(g, 8, 1, 7, 2);
+        });
+
+        public void PaintRefresh(Graphics g) {
+            using (Pen pen = new Pen(greenColor, 2))
+                g.DrawArc(pen, 2.5f, 2.5f, 11, 11, 330, 290);
+            using (Brush brush = new SolidBrush(greenColor))
+                g.FillPolygon(brush, new PointF[] { new PointF(15, 1), new PointF(15, 7), new PointF(9.5f, 5) });
+        }
+
+        public void PaintClose(Graphics g) {
+            Cross(g, 3, 3, 10, 2.5f);
+        }
+
+        public void PaintAdd(Graphics g) {
+            Plus(g, 2, 2, 12, 3);
+        }
+
+        public void PaintRemove(Graphics g) {
+            using (Pen pen = new Pen(red, 3))
+                g.DrawLine(pen, 2, 8, 14, 8);
+        }
+
+        public Image CreateInfoImage() => Draw(g => Circle(g, blueColor, "i"));
+
+        public void PaintSave(Graphics g) {
+            using (Brush brush = new SolidBrush(blueColor))
+                g.FillRectangle(brush, 1.5f, 1.5f, 13, 13);
+            g.FillRectangle(Brushes.White, 4, 2, 8, 5);
+            g.FillRectangle(Brushes.LightGray, 4, 10, 8, 4.5f);
+        }
+
+        public void PaintOpen(Graphics g) {
+            using (Brush back = new SolidBrush(Color.FromArgb(220, 180, 80)))
+                g.FillRectangle(back, 1, 3, 12, 11);
+            using (Brush front = new SolidBrush(Color.FromArgb(245, 210, 110)))
+                g.FillPolygon(front, new PointF[] { new PointF(3.5f, 7), new PointF(15.5f, 7), new PointF(13, 14), new PointF(1, 14) });
+            g.DrawRectangle(Pens.DarkGoldenrod, 1, 3, 12, 11);
+        }
+
+        public Image CreateWarningImage() => Draw(g => {
+            PointF[] triangle = new PointF[] { new PointF(8, 1), new PointF(15.5f, 14.5f), new PointF(0.5f, 14.5f) };
+            using (Brush brush = new SolidBrush(Color.FromArgb(240, 190, 40)))
+                g.FillPolygon(brush, triangle);
+            g.DrawPolygon(Pens.DarkGoldenrod, triangle);
+            using (Pen pen = new Pen(Color.Black, 1.8f)) {
+                g.DrawLine(pen, 8, 5.5f, 8, 10);
+                g.DrawLine(pen, 8, 11.5f, 8, 13);
+            }
+        });
+
+        public Image CreateErrorImage() => Draw(g => {
+            using (Brush brush = new SolidBrush(red))
+                g.FillEllipse(brush, 1, 1, 14, 14);
+            using (Pen pen = new Pen(Color.White, 2)) {
+                g.DrawLine(pen, 5, 5, 11, 11);
+                g.DrawLine(pen, 11, 5, 5, 11);
+            }
+        });
+
+        public void PaintSettings(Graphics g) {
+            using (Pen pen = new Pen(Color.DimGray, 3)) {
+                for (int i = 0; i < 4; i++) {
+                    g.TranslateTransform(8, 8);
+                    g.RotateTransform(45f * i);
+                    g.DrawLine(pen, 0, -7, 0, 7);
+                    g.ResetTransform();
+                }
+            }
+            g.FillEllipse(Brushes.DimGray, 3, 3, 10, 10);
+            g.FillEllipse(Brushes.White, 6, 6, 4, 4);
+        }
+
+        public void PaintUser(Graphics g) {
+            using (Brush brush = new SolidBrush(blueColor)) {
+                g.FillEllipse(brush, 5, 1, 6, 6);
+                g.FillPie(brush, 2, 8, 12, 14, 180, 180);
+            }
+        }
+
+        public void PaintHome(Graphics g) {
+            using (Brush brush = new SolidBrush(red))
+                g.FillPolygon(brush, new PointF[] { new PointF(8, 1), new PointF(15.5f, 8), new PointF(0.5f, 8) });
+            using (Brush brush = new SolidBrush(paper))
+                g.FillRectangle(brush, 3, 8, 10, 7);
+            g.DrawRectangle(Pens.Gray, 3, 8, 10, 7);
+            using (Brush brush = new SolidBrush(Color.FromArgb(150, 100, 60)))
+                g.FillRectangle(brush, 7, 11, 3, 4);
+        }
+
+        public void PaintFolder(Graphics g) {
+            using (Brush brush = new SolidBrush(Color.FromArgb(235, 195, 90)))
+                g.FillPolygon(brush, new PointF[] { new PointF(1, 3), new PointF(6, 3), new PointF(7.5f, 5), new PointF(15, 5), new PointF(15, 14), new PointF(1, 14) });
+            g.DrawPolygon(Pens.DarkGoldenrod, new PointF[] { new PointF(1, 3), new PointF(6, 3), new PointF(7.5f, 5), new PointF(15, 5), new PointF(15, 14), new PointF(1, 14) });
+        }
+
+        public void PaintRedo(Graphics g) {
+            CurvedArrow(g, true);
+        }
+
+        public void PaintUndo(Graphics g) {
+            CurvedArrow(g, false);
+        }
+
+        public void PaintForward(Graphics g) {
+            ArrowRight(g, true);
+        }
+
+        public void PaintDown(Graphics g) {
+            using (Brush brush = new SolidBrush(blueColor))
+                g.FillPolygon(brush, new PointF[] { new PointF(5.5f, 1.5f), new PointF(10.5f, 1.5f), new PointF(10.5f, 8), new PointF(14, 8), new PointF(8, 14.5f), new PointF(2, 8), new PointF(5.5f, 8) });
+        }
     }
 }

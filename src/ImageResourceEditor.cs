@@ -52,9 +52,9 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
         editorContainerPanel.Controls.Add(infoListBox);
 
         imageStrip.Dock = DockStyle.Fill;
-        imageStrip.EmptyText(LocalizedStrings.ImageStripEmpty());
-        imageStrip.AddFileDropped(ImageStrip_FileDropped);
-        imageStrip.AddSelectionChanged(ImageStrip_SelectionChanged);
+        imageStrip.EmptyText = LocalizedStrings.ImageStripEmpty();
+        imageStrip.FileDropped += ImageStrip_FileDropped;
+        imageStrip.SelectionChanged += ImageStrip_SelectionChanged;
 
         metaPanel.Dock = DockStyle.Top;
         metaPanel.AutoSize = true;
@@ -138,11 +138,11 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
             bitmapEditor.RefreshCanvas();
     }
 
-    public override byte[] GetSaveData()
+    public override byte[] GetModifiedData()
     {
         if (isEditMode && editorModified)
             return BuildEditedData();
-        return base.GetSaveData();
+        return base.GetModifiedData();
     }
 
     public override bool ProcessHostKey(Control sender, IWin32Window window, bool reverse)
@@ -218,12 +218,12 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
         metaPanel.Controls[3].Visible = IsCursor();
         if (isGroup)
         {
-            int index = imageStrip.SelectedIndex();
+            int index = imageStrip.SelectedIndex;
             iconInfos = ResourceImageHelper.GetIconEntries(GetCurrentEntry());
             imageStrip.SetImages(iconInfos.Select(ToBitmapPair).ToList());
             // Keep the previous selection across reloads, clamped into range. The result is -1
             // when the group is empty.
-            imageStrip.SelectedIndex(Math.Min(Math.Max(0, index), iconInfos.Count - 1));
+            imageStrip.SelectedIndex = Math.Min(Math.Max(0, index), iconInfos.Count - 1);
         }
         else
         {
@@ -252,7 +252,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
     {
         if (isGroup)
             return iconInfos.Count > 0;
-        return imageStrip.SelectedImage() != null;
+        return imageStrip.SelectedImage != null;
     }
 
     protected override byte[] ReadOriginalBytes()
@@ -271,7 +271,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
         {
             if (isGroup)
             {
-                int index = imageStrip.SelectedIndex();
+                int index = imageStrip.SelectedIndex;
                 if (index >= 0 && index < iconInfos.Count)
                 {
                     ItemEntry entry = iconInfos[index];
@@ -288,7 +288,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
                 return;
             }
 
-            Bitmap image = imageStrip.SelectedImage();
+            Bitmap image = imageStrip.SelectedImage;
             string details = string.Empty;
             switch (GetCurrentEntry().GetResourceType())
             {
@@ -368,6 +368,40 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
         }
     }
 
+    private static KeyValuePair<string, Bitmap> ToBitmapPair(ItemEntry entry)
+    {
+        return new KeyValuePair<string, Bitmap>(entry.Definition.ToString(), LoadIconOrPlaceholder(entry.Definition.Data));
+    }
+
+    private static KeyValuePair<ushort, IconImage2> ToHotspotPair(ItemEntry entry)
+    {
+        return new KeyValuePair<ushort, IconImage2>(entry.Code, entry.Definition);
+    }
+
+    /// <summary>
+    /// Accepts a size from 1 to 256, the largest a group directory can hold.
+    /// </summary>
+    private static string StringSelector(string text)
+    {
+        int size;
+        return int.TryParse(text.Trim(), out size) && size >= 1 && size <= 256 ? null : LocalizedStrings.InvalidNumber();
+    }
+
+    private static int DescendingAreaKey(ItemEntry entry)
+    {
+        return entry.Definition.GetWidth() * entry.Definition.GetHeight();
+    }
+
+    private static int PrimarySizeKey(ItemEntry entry)
+    {
+        return entry.Definition.GetWidth();
+    }
+
+    private static int SecondarySizeKey(ItemEntry entry)
+    {
+        return entry.Definition.GetBitDepth();
+    }
+
     public void SetEditMode(bool editing)
     {
         // A repeated request is a no-op. Without this check, turning edit mode off twice would
@@ -403,7 +437,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
                 }
                 else if (isGroup)
                 {
-                    imageStrip.SelectedIndex(editIndex);
+                    imageStrip.SelectedIndex = editIndex;
                     OnBytesLoaded(GetCurrentEntry().GetData());
                 }
             }
@@ -420,7 +454,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
             {
                 // Remember which strip image is being edited. BuildEditedData and the group reload
                 // depend on this index, not on the strip selection.
-                editIndex = imageStrip.SelectedIndex();
+                editIndex = imageStrip.SelectedIndex;
                 LoadEditor();
             }
             else
@@ -546,7 +580,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
             }
         }
         editIndex = index;
-        imageStrip.SelectedIndex(index);
+        imageStrip.SelectedIndex = index;
         LoadEditor();
         RaiseContentChanged();
     }
@@ -599,7 +633,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
         {
             if (isGroup)
             {
-                int index = imageStrip.SelectedIndex();
+                int index = imageStrip.SelectedIndex;
                 if (index < 0 || index >= iconInfos.Count)
                 {
                     // When nothing is selected in a group, the image is added as a new size
@@ -677,7 +711,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
         }
         if (isGroup)
         {
-            int index = imageStrip.SelectedIndex();
+            int index = imageStrip.SelectedIndex;
             if (index < 0 || index >= iconInfos.Count) return;
             IconImage2 current = iconInfos[index].Definition;
             // Unchanged values return early, so no empty undo step is recorded.
@@ -810,7 +844,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
 
     private void RemoveSelectedImage()
     {
-        int index = imageStrip.SelectedIndex();
+        int index = imageStrip.SelectedIndex;
         // The last image is never removed, so a group keeps at least one entry.
         if (index < 0 || index >= iconInfos.Count || iconInfos.Count < 2) return;
         ItemEntry removed = iconInfos[index];
@@ -868,7 +902,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
 
     private Bitmap GetLargestImage()
     {
-        ItemEntry largest = iconInfos.OrderByDescending(PrimaryWidthKey).ThenByDescending(SecondaryWidthKey).FirstOrDefault();
+        ItemEntry largest = iconInfos.OrderByDescending(PrimarySizeKey).ThenByDescending(SecondarySizeKey).FirstOrDefault();
         if (largest != null)
             return LoadIconOrPlaceholder(largest.Definition.Data);
         return null;
@@ -926,7 +960,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
 
     private void EditExternally()
     {
-        Bitmap image = imageStrip.SelectedImage();
+        Bitmap image = imageStrip.SelectedImage;
         if (image == null) return;
         try
         {
@@ -937,10 +971,10 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
             Directory.CreateDirectory(directoryName);
             // Group images get their index in the file name, so separate images edited from the
             // same group do not share a temp file.
-            tempIcoFile = Path.Combine(directoryName, ResourceNames.GetFileName(GetCurrentEntry()) + (isGroup ? StringTable.Get(2071064489) + imageStrip.SelectedIndex().ToString() : string.Empty) + StringTable.Get(2071050312));
+            tempIcoFile = Path.Combine(directoryName, ResourceNames.GetFileName(GetCurrentEntry()) + (isGroup ? StringTable.Get(2071064489) + imageStrip.SelectedIndex.ToString() : string.Empty) + StringTable.Get(2071050312));
             // Remember the image that was exported. The reload selects it again even if the strip
             // selection has changed since.
-            currentIconIndex = imageStrip.SelectedIndex();
+            currentIconIndex = imageStrip.SelectedIndex;
             File.WriteAllBytes(tempIcoFile, ResourceImageHelper.EncodeAsPng(image));
             watcher = new FileSystemWatcher(directoryName, Path.GetFileName(tempIcoFile));
             watcher.NotifyFilter = NotifyFilters.FileName | NotifyFilters.Size | NotifyFilters.LastWrite;
@@ -973,7 +1007,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
             using (bitmap)
             {
                 if (isGroup && currentIconIndex >= 0 && currentIconIndex < iconInfos.Count)
-                    imageStrip.SelectedIndex(currentIconIndex);
+                    imageStrip.SelectedIndex = currentIconIndex;
                 ReplaceImage(bitmap);
             }
         }

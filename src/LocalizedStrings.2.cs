@@ -2085,6 +2085,22 @@ internal sealed partial class LocalizedStrings {
         return GetResourceManager().GetString(nameof(MainWindowTitleWithFile), resourceCulture);
     }
 
+    internal static string ManifestInvalidValue() {
+        return GetResourceManager().GetString(nameof(ManifestInvalidValue), resourceCulture);
+    }
+
+    internal static string ManifestRootError() {
+        return GetResourceManager().GetString(nameof(ManifestRootError), resourceCulture);
+    }
+
+    internal static string ManifestUnknownAttribute() {
+        return GetResourceManager().GetString(nameof(ManifestUnknownAttribute), resourceCulture);
+    }
+
+    internal static string ManifestUnknownElement() {
+        return GetResourceManager().GetString(nameof(ManifestUnknownElement), resourceCulture);
+    }
+
     internal static string MatchCase() {
         return GetResourceManager().GetString(nameof(MatchCase), resourceCulture);
     }
@@ -2435,6 +2451,10 @@ internal sealed partial class LocalizedStrings {
 
     internal static string PencilTool() {
         return GetResourceManager().GetString(nameof(PencilTool), resourceCulture);
+    }
+
+    internal static string PickResourceNone() {
+        return GetResourceManager().GetString(nameof(PickResourceNone), resourceCulture);
     }
 
     internal static string PixelGridToolTip() {

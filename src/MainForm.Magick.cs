@@ -9,6 +9,9 @@ public sealed class IconImage2
     public byte[] fmz { get => Data; set => Data = value; }
     public ushort fna { get => Planes; set => Planes = value; }
     public ushort fnb { get => Flags; set => Flags = value; }
+    // A cursor's directory entry keeps the hotspot in the planes and bit-count fields.
+    public ushort HotspotX { get => Planes; set => Planes = value; }
+    public ushort HotspotY { get => Flags; set => Flags = value; }
 
     /// <summary>
     /// Width, height and depth are decoded from Data on every call, not cached.
@@ -16,6 +19,7 @@ public sealed class IconImage2
     public int GetWidth() => IconCodec.GetImageSize(Data).Width;
     public int GetHeight() => IconCodec.GetImageSize(Data).Height;
     public int GetBitDepth() => IconCodec.GetBitsPerPixel(Data);
+    public int GetBitCount() => GetBitDepth();
     #region Others
 
     public override string ToString()

@@ -1,20 +1,20 @@
 /// <summary>
-/// Holds a flag byte, an owner and the linked ScanState arrays; ReadFlagByte always reports 4
+/// Holds a flag byte, an owner and the linked status arrays; ReadFlagByte always reports 4
 /// whatever the stored flags are.
 /// </summary>
 internal sealed class NodeRecord : ByteStatusBase
 {
     private byte flags;
 
-    private ScanState owner;
+    private ByteStatusBase owner;
 
     private string label;
 
-    private ScanState[] children;
+    private ByteStatusBase[] children;
 
-    private ScanState[] arguments;
+    private ByteStatusBase[] arguments;
 
-    private ScanState returnType;
+    private ByteStatusBase returnType;
 
     public NodeRecord()
     {
@@ -43,12 +43,12 @@ internal sealed class NodeRecord : ByteStatusBase
         return (GetFlags() & 1) != 0;
     }
 
-    public ScanState GetOwner()
+    public ByteStatusBase GetOwner()
     {
         return owner;
     }
 
-    public void SetOwner(ScanState value)
+    public void SetOwner(ByteStatusBase value)
     {
         owner = value;
     }
@@ -63,32 +63,32 @@ internal sealed class NodeRecord : ByteStatusBase
         label = value;
     }
 
-    public ScanState[] GetChildren()
+    public ByteStatusBase[] GetChildren()
     {
         return children;
     }
 
-    public void SetChildren(ScanState[] value)
+    public void SetChildren(ByteStatusBase[] value)
     {
         children = value;
     }
 
-    public ScanState[] GetArguments()
+    public ByteStatusBase[] GetArguments()
     {
         return arguments;
     }
 
-    public void SetArguments(ScanState[] value)
+    public void SetArguments(ByteStatusBase[] value)
     {
         arguments = value;
     }
 
-    public ScanState GetReturnType()
+    public ByteStatusBase GetReturnType()
     {
         return returnType;
     }
 
-    public void SetReturnType(ScanState value)
+    public void SetReturnType(ByteStatusBase value)
     {
         returnType = value;
     }

@@ -632,6 +632,24 @@ public sealed partial class PixelEditorControl : UserControl
         public static Func<string, string> BrightnessFormatter;
         public static Func<string, string> HueFormatter;
         public static readonly ActionCache Instance = new ActionCache();
+
+        internal string ValidateBrightness(string text) { return ParsePair(text, -100, 100) == null ? LocalizedStrings.InvalidNumber() : null; }
+
+        internal string ValidateHue(string text) { return ParsePair(text, -180, 300) == null ? LocalizedStrings.InvalidNumber() : null; }
+
+        internal void ApplyFlipHorizontal(MagickImage image) { image.Flop(); }
+
+        internal void ApplyFlipVertical(MagickImage image) { image.Flip(); }
+
+        internal void ApplyRotate90Clockwise(MagickImage image) { image.Rotate(90); }
+
+        internal void ApplyRotate90CounterClockwise(MagickImage image) { image.Rotate(-90); }
+
+        internal void ApplyRotate180(MagickImage image) { image.Rotate(180); }
+
+        internal void ApplyInvert(MagickImage image) { image.Negate(Channels.RGB); }
+
+        internal void ApplyGrayscale(MagickImage image) { image.Grayscale(); }
     }
 
     private sealed class ColorReplacer
@@ -664,6 +682,8 @@ public sealed partial class PixelEditorControl : UserControl
     {
         public PixelEditorControl Owner;
         public EditorTool Tool;
+
+        internal void OnClick(object sender, EventArgs e) { Owner.SelectTool(Tool); }
     }
 
     private sealed partial class SwatchContext
@@ -671,6 +691,15 @@ public sealed partial class PixelEditorControl : UserControl
         public Panel Swatch;
         public bool IsPrimary;
         public PixelEditorControl Owner;
+
+        internal void OnPaint(object sender, PaintEventArgs e) { DrawSwatch(e.Graphics, Swatch.ClientRectangle, IsPrimary ? Owner.canvas.GetPrimaryColor() : Owner.canvas.GetSecondaryColor(), Owner.editingPrimary == IsPrimary, (IsPrimary ? 1 : 2).ToString()); }
+
+        /// <summary>
+        /// A click makes this slot the one the colour editor shows.
+        /// </summary>
+        internal void OnClick(object sender, EventArgs e) { Owner.editingPrimary = IsPrimary; Owner.SyncColorEditor(); }
+
+        internal void OnDoubleClick(object sender, EventArgs e) { Owner.PickColor(IsPrimary); }
     }
 
     private sealed partial class ResizeContext
@@ -679,21 +708,53 @@ public sealed partial class PixelEditorControl : UserControl
         public Bitmap Image;
         public bool Primary;
         public Size Size;
+
+        internal string Validate(string text) { return Owner.ParseSize(text, Image.Size, Primary).IsEmpty ? LocalizedStrings.InvalidNumber() : null; }
+
+        /// <summary>
+        /// The canvas grows or shrinks at the right and bottom; new pixels are transparent.
+        /// </summary>
+        internal void ApplyCanvas(MagickImage image) { image.BackgroundColor = MagickColors.Transparent; image.Extent((uint)Size.Width, (uint)Size.Height, Gravity.Northwest); }
+
+        internal void ApplyScale(MagickImage image) { image.Resize(new MagickGeometry((uint)Size.Width, (uint)Size.Height) { IgnoreAspectRatio = true }); }
     }
 
     private sealed partial class ImageActionContext
     {
         public Action<MagickImage> Action;
         public PixelEditorControl Owner;
+
+        /// <summary>
+        /// Runs the action on a MagickImage copy of the bitmap; the result is a new bitmap.
+        /// </summary>
+        internal Bitmap Transform(Bitmap source)
+        {
+            using (MagickImage image = new MagickImage(ResourceImageHelper.EncodeAsPng(source)))
+            {
+                Action(image);
+                return ResourceImageHelper.ConvertTo32bpp(new Bitmap(new System.IO.MemoryStream(image.ToByteArray(MagickFormat.Png))));
+            }
+        }
     }
 
     private sealed partial class BrightnessContext
     {
         public double[] Range;
+
+        /// <summary>
+        /// Range holds the brightness and contrast changes in percent.
+        /// </summary>
+        internal void Apply(MagickImage image) { image.BrightnessContrast(new Percentage(Range[0]), new Percentage(Range[1])); }
     }
 
     private sealed partial class HueContext
     {
         public double[] Range;
+
+        /// <summary>
+        /// Range holds the hue shift in degrees and the saturation in percent (100 keeps it).
+        /// Modulate takes the hue as a percentage where 100 is no shift and 200 a full turn.
+        /// </summary>
+        internal void Apply(MagickImage image) { image.Modulate(new Percentage(100), new Percentage(Range[1]), new Percentage(100 + Range[0] * 100 / 180)); }
     }
 }

@@ -79,6 +79,20 @@ internal sealed partial class ByteBuffer : IByteSource, IDisposable
             this._bytes.Add(Encode(bytes, blockIndex));
         }
     }
+
+    /// <summary>
+    /// Bytes are kept XORed with a mask made from their index, so the plain values never sit in
+    /// the managed heap; Decode is the same operation.
+    /// </summary>
+    private static byte Encode(byte value, int index)
+    {
+        return (byte)(value ^ (byte)(index * 0x9D + 0x5B));
+    }
+
+    private static byte Decode(byte value, int index)
+    {
+        return Encode(value, index);
+    }
 }
 
 internal sealed class AlignedNativeBuffer : IDisposable

@@ -45,7 +45,7 @@ public static class ResourceEditorFactory
         // Locked entries with a valid binary header take priority over their declared type.
         if (x.IsLocked2() && BinaryResourceFormat.IsValidHeader(x.GetData()))
         {
-            return new ib();
+            return new StringTableEditor2();
         }
         // An unknown type that cannot be turned into a resource falls back to the generic editor,
         // with a message naming the type.
@@ -59,7 +59,7 @@ public static class ResourceEditorFactory
         switch (bl)
         {
             case Win32Resources.ResourceTypes.RT_STRING:
-                return new ke();
+                return new StringTableEditor3();
             case Win32Resources.ResourceTypes.RT_ACCELERATOR:
                 return new AcceleratorTablePanel();
             case Win32Resources.ResourceTypes.RT_VERSION:
@@ -241,11 +241,11 @@ public static class ResourceEditorFactory
         }
         if (ba == StringTable.epw(2071063750))
         {
-            return new vm();
+            return new ResourceTextEditor();
         }
         if (ba == StringTable.epw(2071047696))
         {
-            return new vv();
+            return new ResourceTextEditor();
         }
         if (ba == StringTable.epw(2071063740) || ba == StringTable.epw(2071063713))
         {
@@ -269,7 +269,7 @@ public static class ResourceEditorFactory
         }
         if (ba == StringTable.epw(2071063576))
         {
-            return new TreeViewer();
+            return new ResourceTreeViewer();
         }
         return null;
     }

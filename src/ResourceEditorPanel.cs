@@ -211,7 +211,7 @@ public sealed partial class ResourceEditorPanel : BinaryDocumentView {
         _toolBarPreview.Items.Add(ddButtonSame);
         _toolBarPreview.Items.Add(new ToolStripSeparator());
 
-        _toolBarPreview.Items.Add(new ToolStripButton(LocalizedStrings.avw(), IconCache.dem(), delete_Click) { ToolTipText = LocalizedStrings.bcu(), DisplayStyle = ToolStripItemDisplayStyle.Image });
+        _toolBarPreview.Items.Add(new ToolStripButton(LocalizedStrings.avw(), IconCache.GetDeleteIcon(), delete_Click) { ToolTipText = LocalizedStrings.bcu(), DisplayStyle = ToolStripItemDisplayStyle.Image });
         _toolStripLabelInfo.Alignment = ToolStripItemAlignment.Right;
         _toolStripLabelInfo.ForeColor = ThemeManager.GetDisabledTextColor();
         _toolBarPreview.Items.Add(_toolStripLabelInfo);
@@ -411,8 +411,8 @@ public sealed partial class ResourceEditorPanel : BinaryDocumentView {
         state.Owner = this;
         state.OpenMenuItem = new ToolStripMenuItem(LocalizedStrings.apl(), IconCache.GetCrosshairIcon(), state.OnOpenClick) { ShortcutKeyDisplayString = StringTable.epw(2071058269) };
         state.ImportMenuItem = new ToolStripMenuItem(LocalizedStrings.apm(), IconCache.GetGridIcon(), state.OnImportClick) { ShortcutKeyDisplayString = StringTable.epw(2071058242) };
-        state.ExportMenuItem = new ToolStripMenuItem(LocalizedStrings.apn(), IconCache.dek(), state.OnExportClick) { ShortcutKeyDisplayString = StringTable.epw(2071058295) };
-        state.CopyMenuItem = new ToolStripMenuItem(LocalizedStrings.biv(), IconCache.dem(), state.OnCopyClick) { ShortcutKeyDisplayString = StringTable.epw(2071058276) };
+        state.ExportMenuItem = new ToolStripMenuItem(LocalizedStrings.apn(), IconCache.GetPasteIcon(), state.OnExportClick) { ShortcutKeyDisplayString = StringTable.epw(2071058295) };
+        state.CopyMenuItem = new ToolStripMenuItem(LocalizedStrings.biv(), IconCache.GetDeleteIcon(), state.OnCopyClick) { ShortcutKeyDisplayString = StringTable.epw(2071058276) };
         state.RenameMenuItem = new ToolStripMenuItem(LocalizedStrings.apq(), null, state.OnRenameClick) { ShortcutKeyDisplayString = StringTable.epw(2071058286) };
         state.PreviousMenuItem = new ToolStripMenuItem(LocalizedStrings.bcs(), IconCache.GetSettingsIcon(), state.OnPreviousClick);
         state.NextMenuItem = new ToolStripMenuItem(LocalizedStrings.bct(), IconCache.GetUserIcon(), state.OnNextClick);
@@ -803,19 +803,19 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
             switch (keyData)
             {
                 case Keys.Control | Keys.C:
-                    _dialogEditor.__n320a544bc2b09ae1ed67ac84();
+                    _dialogEditor.CopySelection();
                     return true;
                 case Keys.Control | Keys.X:
-                    _dialogEditor.__n3efcfac94b966bfff59f116e();
+                    _dialogEditor.CutSelection();
                     return true;
                 case Keys.Control | Keys.V:
-                    _dialogEditor.__n3b94750aa8f7f226d9ca91d3();
+                    _dialogEditor.PasteItems();
                     return true;
                 case Keys.Control | Keys.A:
-                    _dialogEditor.__ne6e405a7ed8077f963a1b2cd();
+                    _dialogEditor.SelectAll();
                     return true;
                 case Keys.Delete:
-                    _dialogEditor.__na6f8c96b53dcec6a458060bb();
+                    _dialogEditor.DeleteSelection();
                     return true;
             }
         }
@@ -955,7 +955,7 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
 
     private void delete_Click(object sender, EventArgs e)
     {
-        _dialogEditor.__na6f8c96b53dcec6a458060bb();
+        _dialogEditor.DeleteSelection();
     }
 
     #region ControlListBox
@@ -1028,6 +1028,19 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         public static Func<ItemEntry, int> OrderKeySelector;
         public static Func<ItemEntry, int> ThenByKeySelector;
         public static readonly SortKeyCache Instance = new SortKeyCache();
+
+        /// <summary>
+        /// A dialog shows its icons at the system icon size, so the image closest to it comes first.
+        /// </summary>
+        public int GetPrimaryKey(ItemEntry entry)
+        {
+            return Math.Abs(entry.Definition.GetWidth() - SystemInformation.IconSize.Width);
+        }
+
+        public int GetSecondaryKey(ItemEntry entry)
+        {
+            return entry.Definition.GetBitDepth();
+        }
     }
 
     private sealed partial class ContextMenuState
@@ -1040,23 +1053,97 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         public ToolStripMenuItem RenameMenuItem;
         public ToolStripMenuItem PreviousMenuItem;
         public ToolStripMenuItem NextMenuItem;
+
+        public void OnOpenClick(object sender, EventArgs e)
+        {
+            Owner._dialogEditor.CutSelection();
+        }
+
+        public void OnImportClick(object sender, EventArgs e)
+        {
+            Owner._dialogEditor.CopySelection();
+        }
+
+        public void OnExportClick(object sender, EventArgs e)
+        {
+            Owner._dialogEditor.PasteItems();
+        }
+
+        public void OnCopyClick(object sender, EventArgs e)
+        {
+            Owner._dialogEditor.DeleteSelection();
+        }
+
+        public void OnRenameClick(object sender, EventArgs e)
+        {
+            Owner._dialogEditor.SelectAll();
+        }
+
+        public void OnPreviousClick(object sender, EventArgs e)
+        {
+            Owner._dialogEditor.ReorderSelected(-1);
+        }
+
+        public void OnNextClick(object sender, EventArgs e)
+        {
+            Owner._dialogEditor.ReorderSelected(1);
+        }
+
+        public void OnPropertiesClick(object sender, EventArgs e)
+        {
+            Owner._propertyGrid.Focus();
+        }
+
+        /// <summary>
+        /// Commands that act on the selection are enabled only while controls are selected.
+        /// </summary>
+        public void OnOpening(object sender, CancelEventArgs e)
+        {
+            bool selected = Owner._dialogEditor.GetSelectedItems().Count > 0;
+            OpenMenuItem.Enabled = selected;
+            ImportMenuItem.Enabled = selected;
+            ExportMenuItem.Enabled = Owner._dialogEditor.CanPaste();
+            CopyMenuItem.Enabled = selected;
+            RenameMenuItem.Enabled = Owner._dialogEditor.GetDocument() != null;
+            PreviousMenuItem.Enabled = selected;
+            NextMenuItem.Enabled = selected;
+        }
     }
 
     private sealed partial class ResourceDiffState
     {
         public List<DialogItemRecord> OriginalNodes;
         public List<DialogItemRecord> EditedNodes;
+
+        public bool IsChanged(int index)
+        {
+            return !ValueConversions.ValuesEqual(OriginalNodes[index], EditedNodes[index]);
+        }
     }
 
     private sealed partial class PropertyPickerState
     {
         public DialogBase CurrentResource;
         public ResourceEditorPanel Owner;
+
+        /// <summary>
+        /// Index 0 is the dialog itself, so the controls follow one place after their list index.
+        /// </summary>
+        public void OnItemPicked(int index)
+        {
+            Owner._dialogEditor.SelectItem(index <= 0 || index > CurrentResource.GetControls().Count ? null : CurrentResource.GetControls()[index - 1]);
+            Owner._dialogEditor.Focus();
+        }
     }
 
     private sealed partial class MouseSelectionState
     {
         public TextPositionEventArgs Args;
+
+        public bool Matches(DialogItemTemplate template)
+        {
+            return template.GetCaption() == Args.GetText();
+        }
     }
     #endregion
 }

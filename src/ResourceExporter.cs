@@ -440,7 +440,7 @@ public static class ResourceExporter
             {
                 dialog.Title = string.Format(LocalizedStrings.bap(), entry);
                 dialog.Filter = string.Join(StringTable.epw(2071043032),
-                    actions.Select(action => action.gti));
+                    actions.Select(action => action.FormatSummary()));
                 dialog.FilterIndex = actions.IndexOf(selected) + 1;
                 dialog.FileName = ResourceNames.GetFileName(entry) + selected.GetTooltip();
                 dialog.AddExtension = true;
@@ -971,8 +971,7 @@ public static class ResourceExporter
 
                                 // Progress is the share of entries handled so far, as a percentage
                                 // of the total counted before the loop.
-                                progressForm.hsg(progressCallback, (index / (double)total) *
-                                            100);
+                                progressForm.UpdateProgress(index, total);
 
                                 try
                                 {
@@ -1071,7 +1070,7 @@ public static class ResourceExporter
                                 index++;
                             }
 
-                            progressForm.hsf(DialogResult.OK);
+                            progressForm.DialogResult = DialogResult.OK;
                         };
                     progressForm.ShowDialog(owner);
                 }

@@ -451,7 +451,7 @@ public static class ResourceImageHelper
 
         if (CanRender(value)
             && !IsGroupResource(value) && value.GetResourceType() is not ResourceTypes.RT_ICON and not ResourceTypes.RT_CURSOR
-            && returnValue.FirstOrDefault(action => action.Extension.Equals(suggestedExtension, StringComparison.OrdinalIgnoreCase)) is { } info1)
+            && returnValue.FirstOrDefault(action => action.GetTooltip().Equals(suggestedExtension, StringComparison.OrdinalIgnoreCase)) is { } info1)
         {
             return info1;
         }
@@ -494,9 +494,9 @@ public static class ResourceImageHelper
                      // File names come from the type folder, the formatted name and id, and the
                      // chosen command's extension. Entries that map to the same name overwrite
                      // each other.
-                     fileName = Path.Combine(folder, ResourceNames.FormatResourceId(value.GetResourceName(), value.GetResourceId()) + mainTask.Extension);
+                     fileName = Path.Combine(folder, ResourceNames.FormatResourceId(value.GetResourceName(), value.GetResourceId()) + mainTask.GetTooltip());
 
-                     mainTask.Execute(value, fileName);
+                     mainTask.GetHandler()(value, fileName);
                      Interlocked.Increment(ref handled);
                  }
                  catch (Exception ex)
@@ -560,12 +560,12 @@ public static class ResourceImageHelper
     {
         using (var image = new ImageMagick.MagickImage())
         {
-            image.Read(value);
+            image.Read(EncodeAsPng(value));
 
             if (format is ImageMagick.MagickFormat.Jpeg)
             {
                 image.BackgroundColor = ImageMagick.MagickColors.White;
-                image.Alpha(ImageMagick.AlphaAction.Remove);
+                image.Alpha(ImageMagick.AlphaOption.Remove);
                 image.Quality = 92;
             }
 
@@ -618,12 +618,12 @@ public static class ResourceImageHelper
 
         using (var image = new ImageMagick.MagickImage())
         {
-            image.Read(value);
+            image.Read(EncodeAsPng(value));
 
             if (info.Value == ImageMagick.MagickFormat.Jpeg)
             {
                 image.BackgroundColor = ImageMagick.MagickColors.White;
-                image.Alpha(ImageMagick.AlphaAction.Remove);
+                image.Alpha(ImageMagick.AlphaOption.Remove);
                 image.Quality = 92;
             }
 
@@ -685,10 +685,10 @@ public static class ResourceImageHelper
 
         using (var image = new ImageMagick.MagickImage())
         {
-            image.Read(value);
+            image.Read(EncodeAsPng(value));
             image.FilterType = ImageMagick.FilterType.Lanczos;
             image.Resize(new ImageMagick.MagickGeometry((uint)width, (uint)height) { IgnoreAspectRatio = true });
-            return ConvertTo32bpp(image.ToBitmap());
+            return ConvertTo32bpp(new Bitmap(new MemoryStream(image.ToByteArray(ImageMagick.MagickFormat.Png))));
         }
     }
 
@@ -762,9 +762,9 @@ public static class ResourceImageHelper
         }
 
         Bitmap result = null;
-        // Bitmap creation goes through IconRenderer.RunSynchronized rather than running directly
+        // Bitmap creation goes through IconRenderer.RunOnUiThread rather than running directly
         // on the calling thread.
-        IconRenderer.RunSynchronized(() => result = CreateBitmapFromPixels(pixels, width, height));
+        IconRenderer.RunOnUiThread(() => result = CreateBitmapFromPixels(pixels, width, height));
         return result;
     }
 

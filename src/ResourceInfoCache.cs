@@ -22,11 +22,11 @@ public static partial class ResourceInfoCache
         if (payload == null) return;
         foreach (CacheKey key in TextCache.Keys)
         {
-            if (key.iyw(payload)) { CacheEntry removed; TextCache.TryRemove(key, out removed); }
+            if (key.HoldsBuffer(payload)) { CacheEntry removed; TextCache.TryRemove(key, out removed); }
         }
         foreach (CacheKey key in StringLineCache.Keys)
         {
-            if (key.iyw(payload)) { string removed; StringLineCache.TryRemove(key, out removed); }
+            if (key.HoldsBuffer(payload)) { string removed; StringLineCache.TryRemove(key, out removed); }
         }
     }
 
@@ -318,6 +318,11 @@ public static partial class ResourceInfoCache
             m_oBuffer = buffer;
             m_iDisplayHash = display;
             m_iHash = (buffer == null ? 0 : System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(buffer)) * 31 + display;
+        }
+
+        public bool HoldsBuffer(byte[] buffer)
+        {
+            return m_oBuffer == buffer;
         }
 
         public bool Equals(CacheKey other)

@@ -6,7 +6,7 @@ internal sealed class ResourceNode : ByteStatusBase
     private string name;
     private bool isHidden;
     private bool isReadOnly;
-    private ScanState[] children;
+    private ByteStatusBase[] children;
     private int parentIndex = -1;
     private int resourceIndex = -1;
 
@@ -26,9 +26,9 @@ internal sealed class ResourceNode : ByteStatusBase
 
     public void SetIsReadOnly(bool value) => isReadOnly = value;
 
-    public ScanState[] GetChildren() => children;
+    public ByteStatusBase[] GetChildren() => children;
 
-    public void SetChildren(ScanState[] value) => children = value;
+    public void SetChildren(ByteStatusBase[] value) => children = value;
 
     public int GetParentIndex() => parentIndex;
 

@@ -153,4 +153,12 @@ public static class ResourceTypeResolver {
       // At most one control character per 100 characters. For example, 250 characters allow 2.
       return controlCount * 100 <= trimmed.Length;
    }
+
+   public static bool dnd(byte[] data, out string text, out Encoding encoding) => TryDecode(data, out text, out encoding);
+
+   public static ResolveResult dnd(string name, byte[] data, out string text) => Resolve(name, data, out text);
+
+   public static byte[] dnd(string text, Encoding encoding) => Encode(text, encoding);
+
+   public static string dnd(byte[] data, out Encoding encoding) => Decode(data, out encoding);
 }

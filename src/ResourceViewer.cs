@@ -573,7 +573,7 @@ public sealed class ResourceViewer : UserControl {
 			return;
 		}
 		if (ResourceImageHelper.CanRender(current)) {
-			var blob = IconRenderer.kap(current);
+			var blob = IconRenderer.GetBlob(current);
 			if (BitmapCache.TryGetCachedBitmaps(blob, out List<KeyValuePair<string, Bitmap>> bitmaps, out string info)) {
 				// Already decoded: display synchronously
 				ShowBitmaps(bitmaps, info);
@@ -1092,8 +1092,8 @@ public sealed class ResourceViewer : UserControl {
 		messageLabel.BackColor = ThemeManager.GetBackgroundColor();
 		gallery.Dock = DockStyle.Fill;
 		gallery.Visible = false;
-		gallery.AddItemActivated(new EventHandler<ResourceEntry5>(OnGalleryItemActivated));
-		gallery.AddItemActivated(new EventHandler(OnThumbnailSizeChanged));
+		gallery.ItemActivated += new EventHandler<ResourceEntry5>(OnGalleryItemActivated);
+		gallery.ThumbnailSizeChanged += new EventHandler(OnThumbnailSizeChanged);
 		previewPanel.Dock = DockStyle.Fill;
 		mediaPlayer.Dock = DockStyle.Fill;
 		mediaPlayer.Visible = false;
@@ -1318,7 +1318,7 @@ public sealed class ResourceViewer : UserControl {
 		for (int i = scriptPanel.Controls.Count - 1; i >= 0; i--)
 			scriptPanel.Controls[i].Dispose();
 		if (resource == null) return;
-		scriptEditor = new ho();
+		scriptEditor = new MessageTableEditor();
 		scriptEditor.Dock = DockStyle.Fill;
 		scriptEditor.Subscribe(new EventHandler(OnEditorChanged));
 		scriptPanel.Controls.Add(scriptEditor);

@@ -1278,10 +1278,241 @@ public static partial class BinaryResourceFormat
 
     private static partial class Padding2
     {
+        /// <summary>
+        /// The type of one member or array element: the binary type and, for primitives, the
+        /// primitive type.
+        /// </summary>
         internal sealed class PaddingEntry
         {
             public byte Major;
             public byte Minor;
+        }
+
+        /// <summary>
+        /// Moves the stream past one serialized object graph (the records of a BinaryFormatter
+        /// stream, up to and including its end record).
+        /// </summary>
+        internal static void Skip(Stream stream)
+        {
+            BinaryReader reader = new BinaryReader(stream, Encoding.UTF8);
+            Dictionary<int, PaddingEntry[]> classes = new Dictionary<int, PaddingEntry[]>();
+            byte kind;
+            while ((kind = reader.ReadByte()) != 11)
+            {
+                SkipRecord(reader, classes, kind);
+            }
+        }
+
+        /// <summary>
+        /// Skips the record whose type byte was just read and returns how many values it stands
+        /// for (more than one only for the null-run records).
+        /// </summary>
+        private static int SkipRecord(BinaryReader reader, Dictionary<int, PaddingEntry[]> classes, byte kind)
+        {
+            switch (kind)
+            {
+                case 0: // Stream header: root id, header id, major and minor version
+                    reader.ReadBytes(16);
+                    return 1;
+                case 1: // Class with id: reuses the members of an earlier class record
+                    {
+                        reader.ReadInt32();
+                        PaddingEntry[] members;
+                        if (!classes.TryGetValue(reader.ReadInt32(), out members))
+                            throw new FormatException();
+                        SkipMembers(reader, classes, members);
+                        return 1;
+                    }
+                case 2: // System class with members, untyped
+                case 3: // Class with members, untyped
+                case 4: // System class with members and types
+                case 5: // Class with members and types
+                    {
+                        int id = reader.ReadInt32();
+                        reader.ReadString();
+                        int count = reader.ReadInt32();
+                        if (count < 0)
+                            throw new FormatException();
+                        for (int i = 0; i < count; i++)
+                            reader.ReadString();
+                        PaddingEntry[] members;
+                        if (kind >= 4)
+                        {
+                            members = ReadTypes(reader, count);
+                        }
+                        else
+                        {
+                            members = new PaddingEntry[count];
+                            for (int i = 0; i < count; i++)
+                                members[i] = new PaddingEntry { Major = 2 };
+                        }
+                        if (kind == 3 || kind == 5)
+                            reader.ReadInt32(); // library id
+                        classes[id] = members;
+                        SkipMembers(reader, classes, members);
+                        return 1;
+                    }
+                case 6: // String object
+                    reader.ReadInt32();
+                    reader.ReadString();
+                    return 1;
+                case 7: // General array
+                    {
+                        reader.ReadInt32();
+                        byte arrayKind = reader.ReadByte();
+                        int rank = reader.ReadInt32();
+                        long count = 1;
+                        for (int i = 0; i < rank; i++)
+                            count *= reader.ReadInt32();
+                        // The offset array kinds carry lower bounds after the lengths.
+                        if (arrayKind >= 3 && arrayKind <= 5)
+                            reader.ReadBytes(rank * 4);
+                        SkipElements(reader, classes, count, ReadTypes(reader, 1)[0]);
+                        return 1;
+                    }
+                case 8: // Primitive value with its type
+                    SkipPrimitive(reader, reader.ReadByte());
+                    return 1;
+                case 9: // Reference to another object
+                    reader.ReadInt32();
+                    return 1;
+                case 10: // Null
+                    return 1;
+                case 12: // Library
+                    reader.ReadInt32();
+                    reader.ReadString();
+                    return 1;
+                case 13: // Run of nulls, 8-bit count
+                    return reader.ReadByte();
+                case 14: // Run of nulls, 32-bit count
+                    return reader.ReadInt32();
+                case 15: // Array of one primitive type
+                    {
+                        reader.ReadInt32();
+                        int length = reader.ReadInt32();
+                        PaddingEntry element = new PaddingEntry { Major = 0, Minor = reader.ReadByte() };
+                        SkipElements(reader, classes, length, element);
+                        return 1;
+                    }
+                case 16: // Array of objects
+                case 17: // Array of strings
+                    {
+                        reader.ReadInt32();
+                        int length = reader.ReadInt32();
+                        SkipElements(reader, classes, length, new PaddingEntry { Major = 2 });
+                        return 1;
+                    }
+                default:
+                    throw new FormatException();
+            }
+        }
+
+        /// <summary>
+        /// Reads the binary types of count members, then the extra information of each in turn.
+        /// </summary>
+        private static PaddingEntry[] ReadTypes(BinaryReader reader, int count)
+        {
+            PaddingEntry[] types = new PaddingEntry[count];
+            for (int i = 0; i < count; i++)
+                types[i] = new PaddingEntry { Major = reader.ReadByte() };
+            foreach (PaddingEntry type in types)
+            {
+                switch (type.Major)
+                {
+                    case 0: // Primitive
+                    case 7: // Primitive array
+                        type.Minor = reader.ReadByte();
+                        break;
+                    case 3: // System class: its name
+                        reader.ReadString();
+                        break;
+                    case 4: // Class: its name and library id
+                        reader.ReadString();
+                        reader.ReadInt32();
+                        break;
+                }
+            }
+            return types;
+        }
+
+        private static void SkipMembers(BinaryReader reader, Dictionary<int, PaddingEntry[]> classes, PaddingEntry[] members)
+        {
+            foreach (PaddingEntry member in members)
+            {
+                if (member.Major == 0)
+                    SkipPrimitive(reader, member.Minor);
+                else
+                    SkipValue(reader, classes);
+            }
+        }
+
+        private static void SkipElements(BinaryReader reader, Dictionary<int, PaddingEntry[]> classes, long count, PaddingEntry element)
+        {
+            for (long i = 0; i < count; )
+            {
+                if (element.Major == 0)
+                {
+                    SkipPrimitive(reader, element.Minor);
+                    i++;
+                }
+                else
+                {
+                    i += SkipValue(reader, classes);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Skips one value record; library records may come before it.
+        /// </summary>
+        private static int SkipValue(BinaryReader reader, Dictionary<int, PaddingEntry[]> classes)
+        {
+            byte kind = reader.ReadByte();
+            while (kind == 12)
+            {
+                SkipRecord(reader, classes, kind);
+                kind = reader.ReadByte();
+            }
+            return SkipRecord(reader, classes, kind);
+        }
+
+        private static void SkipPrimitive(BinaryReader reader, byte type)
+        {
+            switch (type)
+            {
+                case 1: // Boolean
+                case 2: // Byte
+                case 10: // SByte
+                    reader.ReadByte();
+                    break;
+                case 3: // Char, as UTF-8
+                    reader.ReadChar();
+                    break;
+                case 5: // Decimal, as text
+                case 18: // String
+                    reader.ReadString();
+                    break;
+                case 7: // Int16
+                case 14: // UInt16
+                    reader.ReadInt16();
+                    break;
+                case 8: // Int32
+                case 11: // Single
+                case 15: // UInt32
+                    reader.ReadInt32();
+                    break;
+                case 6: // Double
+                case 9: // Int64
+                case 12: // TimeSpan
+                case 13: // DateTime
+                case 16: // UInt64
+                    reader.ReadInt64();
+                    break;
+                case 17: // Null
+                    break;
+                default:
+                    throw new FormatException();
+            }
         }
     }
 

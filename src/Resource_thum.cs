@@ -26,7 +26,7 @@ public static partial class DialogBitmapCache
         documentCache = new ConcurrentDictionary<WeakSourceKey, Lazy<RenderResult>>();
         // Registers Invalidate with IconRenderer so cached renders can be dropped when a data
         // array is reported changed.
-        IconRenderer.emu(new Action<byte[]>(Invalidate));
+        IconRenderer.AddInvalidated(new Action<byte[]>(Invalidate));
     }
     /// <summary>
     /// Non-blocking lookup: returns true only when a render for this exact data array and size has
@@ -67,7 +67,7 @@ public static partial class DialogBitmapCache
         CacheRequest request = new CacheRequest();
         request.Source = entry;
         request.Size = size;
-        if (request.Source == null || request.Source.GetData() == null || IconRenderer.emu(request.Source))
+        if (request.Source == null || request.Source.GetData() == null || IconRenderer.CanRender(request.Source))
         {
             return;
         }
@@ -144,14 +144,14 @@ public static partial class DialogBitmapCache
                     // zero or negative size still yields a positive value; for example, size 48
                     // renders at 96.
                     state.Size = Math.Max(request.Size * 2, 1);
-                    IconRenderer.emu(new Action(state.dwc));
+                    IconRenderer.RunOnUiThread(new Action(state.dwc));
                 }
             }
             // Delphi form rendering is only tried when the dialog path produced no image, so a
             // dialog result takes precedence.
             if (request.Image == null && DelphiFormReader.IsFormResource(request.Source))
             {
-                IconRenderer.emu(new Action(request.dwg));
+                IconRenderer.RunOnUiThread(new Action(request.dwg));
             }
             // Text is only computed as a fallback; a successful image leaves the summary empty.
             if (request.Image == null)
@@ -211,6 +211,16 @@ public static partial class DialogBitmapCache
         public static Func<string, string> TrimSelector;
         public static Func<string, bool> NonEmptyFilter;
         public static readonly LineDelegates Instance = new LineDelegates();
+
+        public string dvm(string line)
+        {
+            return line.Trim();
+        }
+
+        public bool jut(string line)
+        {
+            return line.Length != 0;
+        }
     }
     private sealed class RenderResult
     {
@@ -221,6 +231,11 @@ public static partial class DialogBitmapCache
     {
         public ResourceEntry5 Source;
         public int Size;
+
+        public Lazy<RenderResult> dvr(SourceKey key)
+        {
+            return new Lazy<RenderResult>(() => RenderEntry(Source, Size), LazyThreadSafetyMode.ExecutionAndPublication);
+        }
     }
     private sealed partial class LazyRequest
     {
@@ -228,6 +243,16 @@ public static partial class DialogBitmapCache
         public int Size;
 
         public Func<RenderResult> Factory;
+
+        public RenderResult dvv()
+        {
+            return RenderEntry(Source, Size);
+        }
+
+        public Lazy<RenderResult> dvv(WeakSourceKey key)
+        {
+            return new Lazy<RenderResult>(Factory ?? (Factory = dvv), LazyThreadSafetyMode.ExecutionAndPublication);
+        }
     }
     private sealed partial class DialogRenderState
     {
@@ -238,12 +263,45 @@ public static partial class DialogBitmapCache
         public ImageRequest Request;
 
         public Func<ResourceId, bool, Image> ImageFactory;
+
+        /// <summary>
+        /// Runs on the UI thread: the dialog is laid out on a design surface, drawn to a bitmap and
+        /// fitted into a square of the render size.
+        /// </summary>
+        public void dwc()
+        {
+            using (DocumentCanvas canvas = new DocumentCanvas())
+            {
+                canvas.SetStateSelector(ImageFactory ?? (ImageFactory = (id, icon) => ResourceEditorPanel.RenderImage(Source, id, icon)));
+                canvas.SetDocument(Dialog.GetData(), false);
+                using (Bitmap full = new Bitmap(Math.Max(1, canvas.Width), Math.Max(1, canvas.Height)))
+                {
+                    canvas.DrawToBitmap(full, new Rectangle(Point.Empty, full.Size));
+                    Request.Image = IconRenderer.CreateThumbnail(full, Size);
+                }
+            }
+        }
     }
     private sealed partial class ImageRequest
     {
         public Bitmap Image;
         public int Size;
         public ResourceEntry5 Source;
+
+        /// <summary>
+        /// Runs on the UI thread: the form, with its ancestors applied, is drawn and fitted into a
+        /// square twice the requested size, like a dialog.
+        /// </summary>
+        public void dwg()
+        {
+            using (BitmapHolder holder = NameHelper.ijh(DelphiFormReader.ReadFormWithAncestors(Source)))
+            {
+                if (holder != null && holder.Image != null)
+                {
+                    Image = IconRenderer.CreateThumbnail(holder.Image, Math.Max(Size * 2, 1));
+                }
+            }
+        }
     }
     private sealed partial class WeakSourceKey : IEquatable<WeakSourceKey>
     {
@@ -301,6 +359,36 @@ public static partial class DialogBitmapCache
         {
             return hashCode;
         }
+
+        /// <summary>
+        /// Null when the entry has no document or no data to key on.
+        /// </summary>
+        public static WeakSourceKey dwm(ResourceEntry5 source, int size)
+        {
+            if (source == null || source.GetProject() == null || source.GetData() == null)
+            {
+                return null;
+            }
+            return new WeakSourceKey(source.GetProject(), source.GetData(), size);
+        }
+
+        public bool dwm(byte[] array)
+        {
+            return data == array;
+        }
+
+        /// <summary>
+        /// Content hash, matching the content comparison in Equals.
+        /// </summary>
+        private static int juu(byte[] array)
+        {
+            int hash = array.Length;
+            foreach (byte value in array)
+            {
+                hash = hash * 31 + value;
+            }
+            return hash;
+        }
     }
     private sealed partial class SourceKey : IEquatable<SourceKey>
     {
@@ -318,6 +406,10 @@ public static partial class DialogBitmapCache
         public bool Equals(SourceKey other)
         {
             return other != null && other.size == size && other.data == data;
+        }
+        public bool dwq(byte[] array)
+        {
+            return data == array;
         }
         public override bool Equals(object obj)
         {

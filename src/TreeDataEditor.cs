@@ -219,7 +219,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 			TreeItem origField;
 			bool modified = !_originalNodes.TryGetValue(fieldName, out origField) || origField.hxy() != field.hxy();
 
-			node.BackColor = modified ? ColorPalette.dno() : System.Drawing.Color.Empty;
+			node.BackColor = modified ? ColorPalette.GetChangedColor() : System.Drawing.Color.Empty;
 
 			CalculateChanges(node.Nodes, fieldName);
 		}

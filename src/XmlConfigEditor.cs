@@ -193,7 +193,7 @@ public sealed class XmlConfigEditor : BinaryDocumentView
   {
     string message;
     // A parse failure throws, and neither the views nor the state change.
-    if (!XmlConfigDocument.TryParse(ResourceTypeResolver.DecodeText(data, out encoding), out xmlWork, out message))
+    if (!XmlConfigDocument.TryParse(ResourceTypeResolver.Decode(data, out encoding), out xmlWork, out message))
     {
       throw new FormatException(message);
     }
@@ -233,7 +233,7 @@ public sealed class XmlConfigEditor : BinaryDocumentView
       SyncTextBoxText(true);
     }
 
-    return ResourceTypeResolver.EncodeText(this.xmlWork.ToXmlString(), this.encoding);
+    return ResourceTypeResolver.Encode(this.xmlWork.ToXmlString(), this.encoding);
   }
 
   protected override void OnLoadBytes()
@@ -265,7 +265,7 @@ public sealed class XmlConfigEditor : BinaryDocumentView
     this.xmlBase = null;
 
     if (GetCurrentEntry() != null && GetCurrentEntry().GetOriginalData() != null &&
-        XmlConfigDocument.TryParse(ResourceTypeResolver.DecodeText(GetCurrentEntry().GetOriginalData(), out Encoding _), out var xmlInfo, out string _))
+        XmlConfigDocument.TryParse(ResourceTypeResolver.Decode(GetCurrentEntry().GetOriginalData(), out Encoding _), out var xmlInfo, out string _))
     {
       this.xmlBase = xmlInfo;
     }
@@ -303,10 +303,10 @@ public sealed class XmlConfigEditor : BinaryDocumentView
       LocalizedStrings.PrimaryAliasTip());
 
     GroupBox namedItemsGroup = CreateElementFieldGroup(LocalizedStrings.NamedItemsGroup());
-    foreach (ItemLookup.FlagItem flag in ItemLookup.Flags)
+    foreach (ItemLookup.NamePair flag in ItemLookup.Pairs)
     {
-      AddCheckBox(namedItemsGroup, flag.GetLabel(), StringTable.Get(2071065719) + flag.GetKey(),
-        string.Format(LocalizedStrings.NamedItemTipFormat(), flag.GetLabel()));
+      AddCheckBox(namedItemsGroup, flag.GetValue(), StringTable.Get(2071065719) + flag.GetKey(),
+        string.Format(LocalizedStrings.NamedItemTipFormat(), flag.GetValue()));
     }
 
     AddTextEditor(namedItemsGroup, LocalizedStrings.CaptionLabel(), StringTable.Get(2071063190), null,
@@ -315,10 +315,10 @@ public sealed class XmlConfigEditor : BinaryDocumentView
     GroupBox entriesGroup = CreateElementFieldGroup(LocalizedStrings.EntriesGroup());
     AddCheckBox(entriesGroup, LocalizedStrings.EntriesLabel(), StringTable.Get(2071065721),
       LocalizedStrings.EntriesTip());
-    foreach (ItemLookup.FieldItem field in ItemLookup.Fields)
+    foreach (ItemLookup.OptionInfo field in ItemLookup.Options)
     {
       AddTextEditor(entriesGroup, field.GetName(), StringTable.Get(2071066006) + field.GetName(),
-        field.GetValues(), GetHelpTextForAttribute(field.GetName()));
+        field.GetAliases(), GetHelpTextForAttribute(field.GetName()));
     }
 
     toolsPanel.Controls.Add(entriesGroup);
@@ -807,7 +807,7 @@ public sealed class XmlConfigEditor : BinaryDocumentView
     }
 
     List<string> names =
-      ItemLookup.FindGroups(element.Name.LocalName, element.Name.NamespaceName).Select(n => n.Name).Distinct().ToList();
+      ItemLookup.FindGroups(element.Name.LocalName, element.Name.NamespaceName).Select(n => n.GetName()).Distinct().ToList();
     // When no groups are known for this parent, two fixed suggestions are offered so the prompt
     // always has a default.
     if (names.Count == 0)

@@ -197,7 +197,7 @@ public sealed class XmlEditor : BinaryDocumentView
         // The raw box is tinted with the warning colour whenever its text differs from the entry's
         // stored source.
         string source = (GetCurrentEntry() == null || GetCurrentEntry().GetData() == null) ? string.Empty : XmlChecker.DecodeText(GetCurrentEntry().GetData());
-        txtRaw.BackColor = txtRaw.Text == source ? ThemeManager.GetBackgroundColor() : ColorPalette.GetWarningColor();
+        txtRaw.BackColor = txtRaw.Text == source ? ThemeManager.GetBackgroundColor() : ColorPalette.GetChangedColor();
     }
 
     /// <summary>

@@ -147,6 +147,19 @@ internal sealed partial class ElementTypeDescriptor : ICustomTypeDescriptor
         public DelegateCache()
         {
         }
+
+        public string GetName(ItemLookup.SchemaItem item)
+        {
+            return item.GetName();
+        }
+
+        /// <summary>
+        /// Namespace declarations are not shown as properties.
+        /// </summary>
+        public bool IsIncluded(XAttribute attribute)
+        {
+            return !attribute.IsNamespaceDeclaration;
+        }
     }
 
     private sealed partial class PropertyContext
@@ -156,6 +169,11 @@ internal sealed partial class ElementTypeDescriptor : ICustomTypeDescriptor
 
         public PropertyContext()
         {
+        }
+
+        public PropertyDescriptor CreateDescriptor(string name)
+        {
+            return new AttributePropertyDescriptor(Owner.element, name, Definition, Owner.editor);
         }
     }
 }

@@ -51,6 +51,8 @@ public sealed partial class PixelSelectionBox : ImageBox
     private int _tolerance;
     private bool _eraseWithBackground;
     private bool _hotspotEnabled;
+    private bool _alphaEnabled = true;
+    private int _tileSize;
 
     private EventHandler _changed;
     private EventHandler<ColorChangedEventArgs> _colorPicked;
@@ -256,6 +258,39 @@ public sealed partial class PixelSelectionBox : ImageBox
     public void RemoveChanged(EventHandler<Point?> handler)
     {
         _hoverChanged -= handler;
+    }
+
+    public void AddImageChanged(EventHandler handler) => AddChanged(handler);
+    public void AddColorPicked(EventHandler<ColorChangedEventArgs> handler) => AddChanged(handler);
+    public void AddHoverChanged(EventHandler<Point?> handler) => AddChanged(handler);
+    public bool CanUndo() => HasUndo();
+    public bool CanRedo() => HasRedo();
+    public bool IsModified() => HasChanges();
+    public Point? GetHotspot() => GetSelectedPoint();
+    public void SetHotspot(Point point) => SelectPoint(point);
+    public void ApplyTransform(Func<Bitmap, Bitmap> filter) => ApplyFilter(filter);
+    public void PasteClipboard() => PasteFromClipboard();
+    public void SetFillShapes(bool filled) => SetFilled(filled);
+    public Bitmap GetBitmap() => GetSourceImage();
+    public Bitmap GetEditedImage() => GetFlattenedImage();
+    public void RefreshView() => ApplySettings();
+    public void SetShowBackground(bool value) => SetEraseWithBackground(value);
+
+    /// <summary>
+    /// Without alpha, the drawing colours are made opaque.
+    /// </summary>
+    public void SetAlphaEnabled(bool value)
+    {
+        _alphaEnabled = value;
+    }
+
+    /// <summary>
+    /// Draws tile boundaries every size image pixels; 0 draws none.
+    /// </summary>
+    public void SetTileSize(int size)
+    {
+        _tileSize = size;
+        Invalidate();
     }
 
     public void ApplySettings()
@@ -596,7 +631,7 @@ public sealed partial class PixelSelectionBox : ImageBox
             // The eraser ignores which button is pressed.
             color = GetEraseWithBackground() ? GetSecondaryColor() : Color.Transparent;
         }
-        return color;
+        return _alphaEnabled ? color : Color.FromArgb(255, color);
     }
 
     protected override void OnMouseDown(MouseEventArgs e)
@@ -1191,6 +1226,23 @@ public sealed partial class PixelSelectionBox : ImageBox
             g.DrawImage(_tolOverlay, GetOffsetRectangle(new Rectangle(Point.Empty, _working.Size)));
         }
         g.PixelOffsetMode = PixelOffsetMode.Default;
+
+        if (_tileSize > 0)
+        {
+            using (Pen pen = new Pen(Color.FromArgb(160, Color.DodgerBlue)))
+            {
+                for (int x = _tileSize; x < _working.Width; x += _tileSize)
+                {
+                    RectangleF line = GetOffsetRectangle(new RectangleF(x, 0, 0, _working.Height));
+                    g.DrawLine(pen, line.X, line.Top, line.X, line.Bottom);
+                }
+                for (int y = _tileSize; y < _working.Height; y += _tileSize)
+                {
+                    RectangleF line = GetOffsetRectangle(new RectangleF(0, y, _working.Width, 0));
+                    g.DrawLine(pen, line.Left, line.Y, line.Right, line.Y);
+                }
+            }
+        }
 
         if (ShouldDrawHoverCursor())
         {

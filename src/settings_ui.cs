@@ -921,7 +921,7 @@ public static partial class FileSearch {
 
         private string path;
 
-        private string pathArgument;
+        internal string pathArgument;
 
         private IEnumerator<string> filesEnumerator;
     }

@@ -16,9 +16,11 @@
  * - window rectangles (GetClientRect, GetWindowRect, ClientToScreen) from the X11 windows behind
  *   Mono's window handles;
  * - no GDI renderer, dialog manager, type-library loader, media device or compression API exists
- *   here: those calls fail plainly (no device context, no font, -1 from the dialog box, an
+ *   here: those calls fail plainly (no device context, -1 from the dialog box, an
  *   HRESULT failure, FALSE); messages to native window procedures answer 0, and theming and
- *   redraw calls are no-ops that report success.
+ *   redraw calls are no-ops that report success;
+ * - fonts (CreateFont, GetTextMetrics, GetTextExtentPoint32) are cells that measure text, each
+ *   character half as wide as the font is high; DrawText draws nothing.
  */
 #include <dlfcn.h>
 #include <errno.h>
@@ -498,18 +500,82 @@ intptr_t DialogBoxIndirectParam(void *instance, const void *dialogTemplate, void
 	return -1;
 }
 
+/* No dialog is ever created here, so there is none to end. */
+BOOL EndDialog(void *dialog, intptr_t result)
+{
+	errno = ERROR_INVALID_HANDLE;
+	return 0;
+}
+
 /* ---- comctl32 ---- */
 
 BOOL InitCommonControlsEx(const void *init) { return 0; }
 
-/* ---- gdi32: no renderer, so no font is made ---- */
+/* ---- gdi32: no renderer draws text; a font is only its cell, enough to measure with ----
+ * Each character is taken as half as wide as the font is high, so the dialog editor can turn
+ * dialog units into pixels; DrawText draws nothing. */
+
+typedef struct { uint32_t tag; int height; int weight; } CellFont;
+#define CELL_FONT_TAG 0x544E4F46u
+static __thread CellFont *selected_font;
 
 void *CreateFont(int height, int width, int escapement, int orientation, int weight, uint32_t italic,
 	uint32_t underline, uint32_t strikeOut, uint32_t charSet, uint32_t outPrecision, uint32_t clipPrecision,
 	uint32_t quality, uint32_t pitchAndFamily, const WCHAR *face)
 {
-	return NULL;
+	CellFont *font = malloc(sizeof *font);
+	if (font == NULL) { errno = ERROR_NOT_ENOUGH_MEMORY; return NULL; }
+	font->tag = CELL_FONT_TAG;
+	font->height = height < 0 ? -height : height;
+	font->weight = weight;
+	return font;
 }
+
+void *SelectObject(void *dc, void *object)
+{
+	CellFont *previous = selected_font;
+	if (object != NULL && ((CellFont *)object)->tag == CELL_FONT_TAG) selected_font = object;
+	else selected_font = NULL;
+	return previous;
+}
+
+BOOL DeleteObject(void *object)
+{
+	if (object == NULL || ((CellFont *)object)->tag != CELL_FONT_TAG) { errno = ERROR_INVALID_HANDLE; return 0; }
+	if (selected_font == object) selected_font = NULL;
+	((CellFont *)object)->tag = 0;
+	free(object);
+	return 1;
+}
+
+/* Fills the eleven leading LONG fields of TEXTMETRICW (height .. digitized aspect). */
+BOOL GetTextMetrics(void *dc, int32_t *metrics)
+{
+	if (selected_font == NULL) { errno = ERROR_INVALID_HANDLE; return 0; }
+	int h = selected_font->height;
+	memset(metrics, 0, 11 * sizeof(int32_t));
+	metrics[0] = h;
+	metrics[1] = h - h / 5;
+	metrics[2] = h / 5;
+	metrics[5] = h / 2;
+	metrics[6] = h;
+	metrics[7] = selected_font->weight;
+	metrics[9] = 96;
+	metrics[10] = 96;
+	return 1;
+}
+
+BOOL GetTextExtentPoint32(void *dc, const WCHAR *text, int length, int32_t *size)
+{
+	if (selected_font == NULL) { errno = ERROR_INVALID_HANDLE; return 0; }
+	size[0] = length * (selected_font->height / 2);
+	size[1] = selected_font->height;
+	return 1;
+}
+
+int SetBkMode(void *dc, int mode) { return 1; }
+uint32_t SetTextColor(void *dc, uint32_t color) { return 0; }
+int DrawText(void *dc, const WCHAR *text, int length, RECT *rect, uint32_t format) { return 0; }
 
 
 /* ---- uxtheme, dwmapi: theming is a no-op ---- */

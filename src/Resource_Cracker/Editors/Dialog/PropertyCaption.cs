@@ -120,13 +120,13 @@ namespace Resource_Cracker.Editors.Dialog
 		[LocalizedDisplayName("Prop_X")]
 		public short X
 		{
-			get { return m_item.X; }
-			set { m_item.X = value; }
+			get { return m_item.GetX(); }
+			set { m_item.SetX(value); }
 		}
 
 		private bool XModified()
 		{
-			return MatchingControl == null || MatchingControl.X != m_item.X;
+			return MatchingControl == null || MatchingControl.GetX() != m_item.GetX();
 		}
 
 		[LocalizedCategory("Category_Layout")]
@@ -134,13 +134,13 @@ namespace Resource_Cracker.Editors.Dialog
 		[LocalizedDescription("Prop_DialogUnits")]
 		public short Y
 		{
-			get { return m_item.Y; }
-			set { m_item.Y = value; }
+			get { return m_item.GetY(); }
+			set { m_item.SetY(value); }
 		}
 
 		private bool YModified()
 		{
-			return MatchingControl == null || MatchingControl.Y != m_item.Y;
+			return MatchingControl == null || MatchingControl.GetY() != m_item.GetY();
 		}
 
 		[LocalizedDisplayName("Prop_Width")]
@@ -178,13 +178,13 @@ namespace Resource_Cracker.Editors.Dialog
 		[LocalizedDescription("Prop_ControlStyleDesc")]
 		public uint Style
 		{
-			get { return m_item.Style; }
-			set { m_item.Style = value; }
+			get { return m_item.GetStyle(); }
+			set { m_item.SetStyle(value); }
 		}
 
 		private bool StyleModified()
 		{
-			return MatchingControl == null || MatchingControl.Style != m_item.Style;
+			return MatchingControl == null || MatchingControl.GetStyle() != m_item.GetStyle();
 		}
 
 		[LocalizedDisplayName("Prop_ExStyle")]
@@ -194,27 +194,27 @@ namespace Resource_Cracker.Editors.Dialog
 		[LocalizedCategory("Category_Style")]
 		public uint ExStyle
 		{
-			get { return m_item.ExStyle; }
-			set { m_item.ExStyle = value; }
+			get { return m_item.GetExStyle(); }
+			set { m_item.SetExtendedStyle(value); }
 		}
 
 		private bool ExStyleModified()
 		{
-			return MatchingControl == null || MatchingControl.ExStyle != m_item.ExStyle;
+			return MatchingControl == null || MatchingControl.GetExStyle() != m_item.GetExStyle();
 		}
 
 		[LocalizedCategory("Category_Style")]
 		[LocalizedDisplayName("Prop_StyleFlags")]
 		public string StyleText
 		{
-			get { return FlagTables.FormatFlags(m_item.Style, FlagTables.ParseFlagSet(ValueConversions.GetUpperText(m_item))); }
+			get { return FlagTables.FormatFlags(m_item.GetStyle(), FlagTables.ParseFlagSet(ValueConversions.GetUpperText(m_item))); }
 		}
 
 		[LocalizedCategory("Category_Style")]
 		[LocalizedDisplayName("Prop_ExStyleFlags")]
 		public string ExStyleText
 		{
-			get { return FlagTables.FormatFlags(m_item.ExStyle, FlagTables.HighFlags); }
+			get { return FlagTables.FormatFlags(m_item.GetExStyle(), FlagTables.HighFlags); }
 		}
 
 		[LocalizedDisplayName("Prop_Creation")]

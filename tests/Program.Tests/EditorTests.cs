@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Resources;
+using System.Text;
+using System.Windows.Forms;
+using Xunit;
+
+/// <summary>
+/// The resource editors: each opens an entry of its kind, makes one change the way its controls
+/// do, and its saved bytes are decoded by the program's own codec.
+/// </summary>
+public class EditorTests
+{
+    private static ResourceEntry5 AddEntry(Win32Resources.ResourceTypes type, uint name, byte[] data)
+    {
+        return ResourceDocument.CreateEmpty().AddEntry(new ResourceId(type), new ResourceId(name), 1033, data);
+    }
+
+    /// <summary>
+    /// The view is shown in a form, as the viewer hosts it, so its grids have handles.
+    /// </summary>
+    private static T Open<T>(T view, ResourceEntry5 entry) where T : BinaryDocumentView
+    {
+        Form form = new Form();
+        form.Controls.Add(view);
+        form.Show();
+        view.Open(entry);
+        return view;
+    }
+
+    private static T Field<T>(object owner, string name)
+    {
+        return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+    }
+
+    private static T Decode<T>(ResourceEntry5 entry, byte[] data) where T : ResourceEntry2
+    {
+        return (T)ResourceFactory.CreateResourceFromData(entry.GetModule(), entry.GetResourceName(), 1033, data, null);
+    }
+
+    [Fact]
+    public void StringBlockEditorSavesTheEditedRow()
+    {
+        StringPage page = new StringPage((ushort)2);
+        page[16] = "first";
+        page[17] = "second";
+        ResourceEntry5 entry = AddEntry(Win32Resources.ResourceTypes.RT_STRING, 2, page.GetBytes());
+        StringTableEditor3 editor = Open(new StringTableEditor3(), entry);
+        DataGridView grid = Field<DataGridView>(editor, "grid");
+        Assert.Equal(16, grid.Rows.Count);
+        Assert.Equal("first", grid.Rows[0].Cells[1].Value);
+
+        grid.Rows[1].Cells[1].Value = "changed";
+        grid.Rows[5].Cells[1].Value = "added";
+
+        Dictionary<ushort, string> saved = Decode<StringPage>(entry, editor.Save()).GetStrings();
+        Assert.Equal(new[] { "first", "changed", "added" }, new ushort[] { 16, 17, 21 }.Select(id => saved[id]));
+        Assert.Equal(3, saved.Count);
+        editor.Undo();
+        Assert.Equal("second", Decode<StringPage>(entry, editor.Save()).GetStrings()[17]);
+    }
+
+    [Fact]
+    public void MessageTableEditorSavesTheEditedText()
+    {
+        byte[] data = StringTableCodec.Build(new List<StringTableCodec.Entry>
+        {
+            new StringTableCodec.Entry { Id = 1, Flags = 1, Text = "one\r\n" },
+            new StringTableCodec.Entry { Id = 0x10, Flags = 0, Text = "sixteen\r\n" },
+        });
+        StringTableEditor editor = Open(new StringTableEditor(), AddEntry(Win32Resources.ResourceTypes.RT_MESSAGETABLE, 1, data));
+        DataGridView grid = Field<DataGridView>(editor, "m_Grid");
+        grid.CurrentCell = grid.Rows[1].Cells[0];
+
+        Field<TextBox>(editor, "m_Text").Text = "changed\r\n";
+        grid.Rows[0].Cells[1].Value = false;
+
+        Assert.True(StringTableCodec.Parse(editor.Save(), out List<StringTableCodec.Entry> saved, out string error), error);
+        Assert.Equal(new uint[] { 1, 0x10 }, saved.Select(e => e.Id));
+        Assert.Equal(new[] { "one\r\n", "changed\r\n" }, saved.Select(e => e.Text));
+        Assert.False(saved[0].Enabled);
+    }
+
+    /// <summary>
+    /// Managed resources are editable only in a managed program, so the test program's own
+    /// LocalizedStrings table is used: each of its strings holds its own name.
+    /// </summary>
+    [Fact]
+    public void ManagedResourcesEditorSavesTheEditedString()
+    {
+        ResourceDocument document = ResourceDocument.OpenDocument(typeof(ResourceDocument).Assembly.Location, LoadFlags.None);
+        ResourceEntry5 entry = document.GetEntries().Single(e => e.IsLocked2() && e.GetResourceName().GetStringName() == StringTable.Get(2071006903) + ".resources");
+        StringTableEditor2 editor = Open(new StringTableEditor2(), entry);
+        DataGridView grid = Field<DataGridView>(editor, "grid");
+        grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "Find").Cells[0];
+
+        Field<TextBox>(editor, "textBox").Text = "changed";
+
+        using (ResourceReader reader = new ResourceReader(new MemoryStream(editor.Save())))
+        {
+            Dictionary<string, object> saved = reader.Cast<System.Collections.DictionaryEntry>().ToDictionary(e => (string)e.Key, e => e.Value);
+            Assert.Equal("changed", saved["Find"]);
+            Assert.Equal("FindText", saved["FindText"]);
+        }
+    }
+
+    [Fact]
+    public void AcceleratorEditorSavesTheEditedKeyAndRejectsABadOne()
+    {
+        AcceleratorTable table = new AcceleratorTable();
+        table.GetEntries().Add(new AcceleratorEntry(NativeStructs.AcceleratorVirtualKey.VIRTKEY | NativeStructs.AcceleratorVirtualKey.CONTROL, (ushort)'O', 100));
+        table.GetEntries().Add(new AcceleratorEntry(NativeStructs.AcceleratorVirtualKey.VIRTKEY, (ushort)NativeStructs.VirtualKeys.F5, 101));
+        ResourceEntry5 entry = AddEntry(Win32Resources.ResourceTypes.RT_ACCELERATOR, 1, table.GetBytes());
+        AcceleratorTablePanel editor = Open(new AcceleratorTablePanel(), entry);
+        DataGridView grid = Field<DataGridView>(editor, "dataGrid");
+        Assert.Equal("F5", grid.Rows[1].Cells[0].Value);
+
+        grid.Rows[0].Cells[0].Value = "S";
+        grid.Rows[0].Cells[4].Value = true;
+
+        List<AcceleratorEntry> saved = Decode<AcceleratorTable>(entry, editor.Save()).GetEntries();
+        Assert.Equal((ushort)'S', saved[0].GetKey());
+        Assert.Equal(NativeStructs.AcceleratorVirtualKey.VIRTKEY | NativeStructs.AcceleratorVirtualKey.CONTROL | NativeStructs.AcceleratorVirtualKey.SHIFT, saved[0].GetVirtualKey());
+        Assert.Equal(101u, saved[1].GetCommand());
+
+        grid.Rows[1].Cells[6].Value = "70000";
+        Assert.Throws<FormatException>(() => editor.Save());
+    }
+
+    [Fact]
+    public void VersionEditorSavesTheEditedStringAndFileVersion()
+    {
+        VersionResource version = new VersionResource();
+        PrimaryEntry strings = new PrimaryEntry();
+        ConfigurationBlock table = new ConfigurationBlock("040904B0");
+        table["ProductName"] = "Old";
+        strings.GetTables().Add(table.GetName(), table);
+        version.GetChildren().Add(strings.GetName(), strings);
+        ResourceEntry5 entry = AddEntry(Win32Resources.ResourceTypes.RT_VERSION, 1, version.GetBytes());
+        SettingsEditorPanel editor = Open(new SettingsEditorPanel(), entry);
+        DataGridView grid = Field<DataGridView>(editor, "stringsGrid");
+
+        grid.Rows[0].Cells[1].Value = "New";
+        Field<TextBox>(editor, "fileVersionBox").Text = "1.2.3.4";
+
+        VersionResource saved = Decode<VersionResource>(entry, editor.Save());
+        ConfigurationBlock expected = new ConfigurationBlock("040904B0");
+        expected["ProductName"] = "New";
+        Assert.Equal(expected["ProductName"], ((PrimaryEntry)saved.GetChildAt(0)).GetTables()["040904B0"]["ProductName"]);
+        Assert.Equal("1.2.3.4", saved.GetStringFileInfo().FileVersion());
+    }
+
+    /// <summary>
+    /// The manifest's element names are hidden strings; the stand-in's names are used, so the
+    /// description element is StringTable.Get(2071063343) under the assembly root.
+    /// </summary>
+    [Fact]
+    public void ManifestEditorSavesTheEditedTitleAndReportsUnknownElements()
+    {
+        string root = StringTable.Get(2071062681), ns = StringTable.Get(2071062664), title = StringTable.Get(2071063343);
+        string xml = "<?xml version=\"1.0\" encoding=\"UTF-8\" standalone=\"yes\"?>\r\n<" + root + " xmlns=\"" + ns + "\"><" + title + ">Old</" + title + "><unknown/></" + root + ">";
+        ResourceEntry5 entry = AddEntry(Win32Resources.ResourceTypes.RT_MANIFEST, 1, Encoding.UTF8.GetBytes(xml));
+        XmlConfigEditor editor = Open(new XmlConfigEditor(), entry);
+        Panel tools = Field<Panel>(editor, "toolsPanel");
+        TextBox titleBox = tools.Controls.Cast<Control>().SelectMany(g => g.Controls.Cast<Control>()).OfType<TextBox>().Single(t => (string)t.Tag == title);
+        Assert.Equal("Old", titleBox.Text);
+        ListView issues = Field<ListView>(editor, "listView1");
+        Assert.Equal(1, issues.Items.Count);
+
+        titleBox.Text = "New";
+
+        System.Xml.Linq.XDocument saved = System.Xml.Linq.XDocument.Parse(ResourceTypeResolver.Decode(editor.Save(), out Encoding _));
+        Assert.Equal("New", saved.Root.Element(System.Xml.Linq.XName.Get(title, ns)).Value);
+        Assert.True(editor.CanUndo);
+    }
+
+    /// <summary>
+    /// MENU template: an "&amp;File" popup holding a checked item with a shortcut, a separator and a
+    /// grayed item; then a right-justified top-level item.
+    /// </summary>
+    [Fact]
+    public void MenuPreviewShowsTheMenu()
+    {
+        MemoryStream stream = new MemoryStream();
+        BinaryWriter writer = new BinaryWriter(stream, Encoding.Unicode);
+        writer.Write(0);
+        void Item(ushort option, ushort? id, string text)
+        {
+            writer.Write(option);
+            if (id.HasValue)
+            {
+                writer.Write(id.Value);
+            }
+            writer.Write(Encoding.Unicode.GetBytes(text + "\0"));
+        }
+        Item(0x10, null, "&File");
+        Item(0x08, 100, "&Open\tCtrl+O");
+        Item(0, 0, "");
+        Item(0x81, 101, "E&xit");
+        Item(0x4080, 102, "&Help");
+        PolicyTreeEditor editor = Open(new PolicyTreeEditor(), AddEntry(Win32Resources.ResourceTypes.RT_MENU, 1, stream.ToArray()));
+
+        ToolStripItemCollection bar = Field<MenuStrip>(editor, "menuStrip").Items;
+        Assert.Equal(new[] { "&File", "&Help" }, bar.Cast<ToolStripItem>().Select(i => i.Text));
+        Assert.Equal(ToolStripItemAlignment.Right, bar[1].Alignment);
+        ToolStripItemCollection file = ((ToolStripMenuItem)bar[0]).DropDownItems;
+        Assert.IsType<ToolStripSeparator>(file[1]);
+        ToolStripMenuItem open = (ToolStripMenuItem)file[0];
+        Assert.Equal("&Open", open.Text);
+        Assert.Equal("Ctrl+O", open.ShortcutKeyDisplayString);
+        Assert.True(open.Checked);
+        Assert.False(file[2].Enabled);
+    }
+}
