@@ -21,6 +21,8 @@ public sealed class CursorDirectoryEntry : ResourceDataEntry
 	{
 		this.width = image.GetWidth();
 		this.height = (ushort)(image.GetHeight() * 2);
+		// The cursor image resource starts with the hotspot, two 16-bit values.
+		this.bytesInRes += 4;
 	}
 
 	public ushort GetWidth()
@@ -31,6 +33,20 @@ public sealed class CursorDirectoryEntry : ResourceDataEntry
 	public ushort GetHeight()
 	{
 		return this.height;
+	}
+
+	/// <summary>
+	/// The hotspot, which a cursor file keeps in its entry's planes and bit count fields, followed
+	/// by the image.
+	/// </summary>
+	protected override byte[] GetImageBytes()
+	{
+		byte[] data = this.image.ToBytes();
+		byte[] bytes = new byte[4 + data.Length];
+		BitConverter.GetBytes(this.image.GetEntry().wPlanes).CopyTo(bytes, 0);
+		BitConverter.GetBytes(this.image.GetEntry().wBitsPerPixel).CopyTo(bytes, 2);
+		data.CopyTo(bytes, 4);
+		return bytes;
 	}
 
 	protected override void ReadSize(IntPtr data)

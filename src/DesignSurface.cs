@@ -626,9 +626,9 @@ public sealed partial class DesignerForm
 			{
 				int x = dragStartBounds.X + SnapDelta(rectangle.X - dragStartBounds.X);
 				int y = dragStartBounds.Y + SnapDelta(rectangle.Y - dragStartBounds.Y);
-				int r = move ? (x + rectangle.Width) : (dragStartBounds.Right + SnapDelta(rectangle.Right - dragStartBounds.Right));
-				int b = move ? (y + rectangle.Height) : (dragStartBounds.Bottom + SnapDelta(rectangle.Bottom - dragStartBounds.Bottom));
-				rectangle = new Rectangle(x, y, Math.Max(8, r - x), Math.Max(8, b - y));
+				int width = move ? rectangle.Width : Math.Max(8, dragStartBounds.Right + SnapDelta(rectangle.Right - dragStartBounds.Right) - x);
+				int height = move ? rectangle.Height : Math.Max(8, dragStartBounds.Bottom + SnapDelta(rectangle.Bottom - dragStartBounds.Bottom) - y);
+				rectangle = new Rectangle(x, y, width, height);
 			}
 			List<HitRegion> regions = new List<HitRegion>();
 			if (previewSource != null)

@@ -824,7 +824,16 @@ public sealed class EditorContext : Control
 				{
 					chunk = chunk.Replace(' ', '\u00b7');
 				}
-				g.DrawString(chunk, FontCache.GetFont(bold[i], false) ?? GetTextFont(), GraphicsCache.GetBrush(color), chunkRect.X, chunkRect.Y, textFormat);
+				// Each character goes in its own cell, so the caret and the selection line up with
+				// the text whatever the font's own advances are.
+				Font font = FontCache.GetFont(bold[i], false) ?? GetTextFont();
+				for (int k = 0; k < chunk.Length; k++)
+				{
+					if (chunk[k] != ' ')
+					{
+						g.DrawString(chunk[k].ToString(), font, GraphicsCache.GetBrush(color), chunkRect.X + k * cell, chunkRect.Y, textFormat);
+					}
+				}
 			}
 			visual += chunk.Length;
 			i = end;

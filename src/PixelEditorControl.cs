@@ -9,7 +9,7 @@ using ImageMagick;
 
 #pragma warning disable 0219, 0414, 0693, 0162, 0169
 
-public sealed partial class PixelEditorControl : UserControl
+public sealed partial class PixelEditorControl : UserControl, ICanvasControl
 {
     #region 字段 / Fields
     ToolStripButton fillButton;
@@ -551,6 +551,23 @@ public sealed partial class PixelEditorControl : UserControl
     void OnTileSizeChanged(object sender, EventArgs e) { canvas.SetTileSize(TileSizes[tileSizeComboBox.SelectedIndex]); }
 
     void OnCut(object sender, EventArgs e) { canvas.CopySelection(); canvas.DeleteSelection(); }
+
+    // Copy works without a selection, since the whole image is copied then.
+    public bool CanCut() { return canvas.HasSelection(); }
+
+    public bool CanCopy() { return true; }
+
+    public bool CanPaste() { return ClipboardImages.ContainsImage(); }
+
+    public bool CanSelectAll() { return true; }
+
+    public void Cut() { OnCut(this, EventArgs.Empty); }
+
+    public void Copy() { OnCopy(this, EventArgs.Empty); }
+
+    public void Paste() { OnPaste(this, EventArgs.Empty); }
+
+    public void SelectAll() { OnSelectAll(this, EventArgs.Empty); }
 
     void OnCopy(object sender, EventArgs e) { canvas.CopySelection(); }
 

@@ -68,6 +68,14 @@ public abstract class ResourceDataEntry : ResourceEntry2
 		return this.bytesInRes;
 	}
 
+	/// <summary>
+	/// The bytes of the single image resource this entry was built from.
+	/// </summary>
+	protected virtual byte[] GetImageBytes()
+	{
+		return this.image.ToBytes();
+	}
+
 	protected abstract void ReadSize(IntPtr data);
 
 	protected abstract void WriteSize(BinaryWriter writer);
@@ -101,7 +109,7 @@ public abstract class ResourceDataEntry : ResourceEntry2
 	{
 		if (this.image != null)
 		{
-			UpdateFileData(path, this.ResourceType, new ResourceId((uint)this.id), this.Language, this.image.ToBytes());
+			UpdateFileData(path, this.ResourceType, new ResourceId((uint)this.id), this.Language, this.GetImageBytes());
 		}
 	}
 }

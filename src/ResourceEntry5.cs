@@ -221,6 +221,10 @@ public sealed class ResourceEntry5 {
 			cchEventHandler = Interlocked.CompareExchange(ref changed, value, cchEventHandler2);
 		} while (cchEventHandler!=cchEventHandler2);
 	}
+	/// <summary>An icon or cursor group, whose images are its member resources.</summary>
+	public bool kkj {
+		get { return GetResourceType() == Win32Resources.ResourceTypes.RT_GROUP_ICON || GetResourceType() == Win32Resources.ResourceTypes.RT_GROUP_CURSOR; }
+	}
 	public Win32Resources.ResourceTypes GetResourceType() {
 		Win32Resources.ResourceTypes result;
 		GetModule().TryGetResourceType(out result);

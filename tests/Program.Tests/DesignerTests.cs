@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
@@ -77,6 +78,31 @@ public class DesignerTests
             Assert.Equal(32, button.GetIntAttribute(Key(Top), 0));
             Assert.Equal(75, button.GetIntAttribute(Key(Width), 0));
             Assert.True(designer.IsModified);
+        }
+    }
+
+    [Fact]
+    public void AValueTypedInThePropertyGridIsWrittenToTheForm()
+    {
+        ResourceDocument document = ResourceDocument.CreateEmpty();
+        ResourceEntry5 entry = document.AddEntry(new ResourceId(Win32Resources.ResourceTypes.RT_RCDATA), new ResourceId("TFORM1"), 0, FormWithButton());
+        using (DesignerForm designer = new DesignerForm())
+        {
+            designer.Open(entry);
+            Control surface = (Control)typeof(DesignerForm).GetField("surface", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(designer);
+            PropertyGrid grid = (PropertyGrid)typeof(DesignerForm).GetField("propertyGrid", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(designer);
+            Mouse(surface, "OnMouseDown", 33, 63);
+            Mouse(surface, "OnMouseUp", 33, 63);
+            object button = grid.SelectedObject;
+            PropertyDescriptor width = TypeDescriptor.GetProperties(button)[Key(Width)];
+
+            // 300 needs two bytes, so the value is stored as a 16-bit integer.
+            width.SetValue(button, "300");
+
+            Assert.Throws<ArgumentException>(() => width.SetValue(button, "wide"));
+            ConfigNode saved = DelphiFormReader.ParseFormObject(designer.GetModifiedData()).Children[0];
+            Assert.Equal(300, saved.GetIntAttribute(Key(Width), 0));
+            Assert.Equal(ValueTag.Int16, saved.FindAttribute(Key(Width)).Value.Kind);
         }
     }
 

@@ -105,16 +105,25 @@ public class ImageTests
         }
     }
 
-    [Fact]
-    public void PngIsExportedAndImported()
+    [Theory]
+    [InlineData(ImageMagick.MagickFormat.Png, true)]
+    [InlineData(ImageMagick.MagickFormat.Bmp, true)]
+    [InlineData(ImageMagick.MagickFormat.Gif, true)]
+    [InlineData(ImageMagick.MagickFormat.Tiff, true)]
+    [InlineData(ImageMagick.MagickFormat.WebP, false)]
+    public void ImageIsExportedAndImported(ImageMagick.MagickFormat format, bool lossless)
     {
-        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".png");
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + "." + format);
         using (Bitmap image = Sample())
         {
-            ResourceImageHelper.SaveImage(image, path);
+            ResourceImageHelper.SaveWithFormat(image, path, format);
             using (Bitmap loaded = ResourceImageHelper.LoadImageFile(path))
             {
-                AssertSamePixels(image, loaded);
+                if (lossless)
+                {
+                    AssertSamePixels(image, loaded);
+                }
+                Assert.Equal(image.Size, loaded.Size);
             }
         }
         File.Delete(path);

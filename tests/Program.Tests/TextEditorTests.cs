@@ -147,4 +147,26 @@ public class TextEditorTests
         Assert.Equal(new CellPosition(1, 0), pair.GetOpenPosition());
         Assert.Equal(new CellPosition(5, 1), pair.GetClosePosition());
     }
+
+    [Fact]
+    public void TextPanelSavesTheEditedTextAndRejectsBrokenXml()
+    {
+        byte[] data = System.Text.Encoding.UTF8.GetBytes("<assembly>\n</assembly>");
+        ResourceEntry5 entry = ResourceDocument.CreateEmpty().AddEntry(new ResourceId(Win32Resources.ResourceTypes.RT_MANIFEST), new ResourceId(1), 1033, data);
+        TextEditorPanel panel = new TextEditorPanel(string.Empty, true);
+        Form form = new Form();
+        form.Controls.Add(panel);
+        form.Show();
+        panel.Open(entry);
+        EditorContext editor = panel.GetRichEditor().GetTextArea();
+
+        editor.GetCaret().SetPosition(new CellPosition(10, 0));
+        editor.InsertText("<a/>");
+        Assert.True(panel.IsModified);
+        Assert.Equal("<assembly><a/>\n</assembly>", System.Text.Encoding.UTF8.GetString(panel.GetModifiedData()));
+
+        editor.InsertText("<");
+        Assert.Throws<FormatException>(() => panel.GetModifiedData());
+        form.Close();
+    }
 }
