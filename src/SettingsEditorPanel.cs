@@ -256,7 +256,7 @@ public sealed class SettingsEditorPanel : BinaryDocumentView
 		groupverFixedInfo.AutoSize = true;
 		groupverFixedInfo.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 		TableLayoutPanel tableFixedInfo = new TableLayoutPanel();
-		tableFixedInfo.Dock = DockStyle.Fill;
+		tableFixedInfo.Dock = DockStyle.Top;
 		tableFixedInfo.AutoSize = true;
 		tableFixedInfo.ColumnCount = 4;
 		tableFixedInfo.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));

@@ -83,29 +83,6 @@ public class EditorTests
         Assert.False(saved[0].Enabled);
     }
 
-    /// <summary>
-    /// Managed resources are editable only in a managed program, so the test program's own
-    /// LocalizedStrings table is used: each of its strings holds its own name.
-    /// </summary>
-    [Fact(Skip = "The constructor sets its file dialog's filter from a hidden string, which the stand-in leaves without the '|' pairs a filter needs.")]
-    public void ManagedResourcesEditorSavesTheEditedString()
-    {
-        ResourceDocument document = ResourceDocument.OpenDocument(typeof(ResourceDocument).Assembly.Location, LoadFlags.None);
-        ResourceEntry5 entry = document.GetEntries().Single(e => e.IsLocked2() && BinaryResourceFormat.TryDeserialize(e.GetData(), out List<ResourceDescriptor> items) && items.Any(i => i.GetName() == "FindText"));
-        StringTableEditor2 editor = Open(new StringTableEditor2(), entry);
-        DataGridView grid = Field<DataGridView>(editor, "grid");
-        grid.CurrentCell = grid.Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == "Find").Cells[0];
-
-        Field<TextBox>(editor, "textBox").Text = "changed";
-
-        using (System.Resources.ResourceReader reader = new System.Resources.ResourceReader(new MemoryStream(editor.GetModifiedData())))
-        {
-            Dictionary<string, object> saved = reader.Cast<System.Collections.DictionaryEntry>().ToDictionary(e => (string)e.Key, e => e.Value);
-            Assert.Equal("changed", saved["Find"]);
-            Assert.Equal("FindText", saved["FindText"]);
-        }
-    }
-
     [Fact]
     public void AcceleratorEditorSavesTheEditedKeyAndRejectsABadOne()
     {
@@ -127,28 +104,6 @@ public class EditorTests
 
         grid.Rows[1].Cells[6].Value = "70000";
         Assert.Throws<FormatException>(() => editor.GetModifiedData());
-    }
-
-    /// <summary>
-    /// The test program's own version resource, as the SDK writes it.
-    /// </summary>
-    [Fact(Skip = "VersionInfoBlock.SetFileVersion, run on every save, splits the version at a hidden string, which the stand-in does not give.")]
-    public void VersionEditorSavesTheEditedStringAndFileVersion()
-    {
-        ResourceDocument document = ResourceDocument.OpenDocument(typeof(ResourceDocument).Assembly.Location, LoadFlags.None);
-        ResourceEntry5 entry = document.FindEntry(new ResourceId(Win32Resources.ResourceTypes.RT_VERSION), new ResourceId(1u), null);
-        SettingsEditorPanel editor = Open(new SettingsEditorPanel(), entry);
-        DataGridView grid = Field<DataGridView>(editor, "stringsGrid");
-        string key = (string)grid.Rows[0].Cells[0].Value;
-
-        grid.Rows[0].Cells[1].Value = "New";
-        Field<TextBox>(editor, "fileVersionBox").Text = "1.2.3.4";
-
-        VersionResource saved = Decode<VersionResource>(entry, editor.GetModifiedData());
-        GroupValue expected = new GroupValue(key);
-        expected.SetValue("New");
-        Assert.Equal(expected.GetValue(), ((PrimaryEntry)saved.GetChildAt(0)).GetFirstTable()[key]);
-        Assert.Equal("1.2.3.4", saved.GetStringFileInfo().FileVersion());
     }
 
     /// <summary>
