@@ -11,8 +11,10 @@
  * - the resource loader (LoadLibraryEx as data file, EnumResourceTypes/Names/Languages,
  *   FindResourceEx, LoadResource, LockResource, SizeofResource, FreeLibrary): maps the PE file's
  *   sections in memory and answers from its resource directory, as Windows does;
- * - BeginUpdateResource reports ERROR_NOT_SUPPORTED (50), so the program saves through its own
- *   managed rewriter;
+ * - the resource update (BeginUpdateResource, UpdateResource, EndUpdateResource): keeps the file's
+ *   resources, replaces, adds and removes them, and writes a new resource directory back, in the
+ *   resource section when it fits in that section's address range (moving the file data after it
+ *   on), otherwise in a new last section, with the headers made to agree;
  * - window rectangles (GetClientRect, GetWindowRect, ClientToScreen) from the X11 windows behind
  *   Mono's window handles;
  * - no GDI renderer, dialog manager, type-library loader, media device or compression API exists
@@ -383,10 +385,408 @@ void RtlMoveMemory(void *destination, const void *source, uint32_t length)
 	memmove(destination, source, length);
 }
 
+/* ---- kernel32: updating the resources of a PE file ---- */
+
+typedef struct { uint16_t id; WCHAR *name; } Key;   /* name is NULL for an ordinal */
+typedef struct { Key type, name; uint16_t language; uint8_t *data; uint32_t size; } Item;
+typedef struct { char *path; Item *items; size_t count, capacity; } Update;
+
+static void p16(uint8_t *p, uint32_t v) { p[0] = (uint8_t)v; p[1] = (uint8_t)(v >> 8); }
+static void p32(uint8_t *p, uint32_t v) { p16(p, v); p16(p + 2, v >> 16); }
+static uint32_t align(uint32_t value, uint32_t to) { return to ? (value + to - 1) / to * to : value; }
+static size_t wlen(const WCHAR *s) { size_t n = 0; while (s[n]) n++; return n; }
+
+static Key key_of(const void *id)
+{
+	Key key = { 0, NULL };
+	if (is_int_resource(id)) key.id = (uint16_t)(uintptr_t)id;
+	else key.name = (WCHAR *)id;
+	return key;
+}
+
+/* The order of a resource directory: named entries first, by their UTF-16 code units, then ordinals. */
+static int key_compare(const Key *a, const Key *b)
+{
+	size_t i;
+	if (!a->name || !b->name) return a->name ? -1 : b->name ? 1 : (int)a->id - (int)b->id;
+	for (i = 0; a->name[i] && a->name[i] == b->name[i]; i++) ;
+	return (int)a->name[i] - (int)b->name[i];
+}
+
+static int item_compare(const void *x, const void *y)
+{
+	const Item *a = x, *b = y;
+	int c = key_compare(&a->type, &b->type);
+	if (!c) c = key_compare(&a->name, &b->name);
+	return c ? c : (int)a->language - (int)b->language;
+}
+
+static void free_update(Update *u)
+{
+	size_t i;
+	for (i = 0; i < u->count; i++) {
+		free(u->items[i].type.name);
+		free(u->items[i].name.name);
+		free(u->items[i].data);
+	}
+	free(u->items);
+	free(u->path);
+	free(u);
+}
+
+/* Replaces the item of that type, name and language, adds it when missing, removes it when data is NULL. */
+BOOL UpdateResource(void *update, const void *type, const void *name, uint16_t language, const void *data, uint32_t size)
+{
+	Update *u = update;
+	Key t = key_of(type), n = key_of(name);
+	Item *item;
+	uint8_t *copy;
+	size_t i;
+	if (!u) { errno = ERROR_INVALID_HANDLE; return 0; }
+	for (i = 0; i < u->count; i++)
+		if (!key_compare(&u->items[i].type, &t) && !key_compare(&u->items[i].name, &n) && u->items[i].language == language) break;
+	if (!data) {
+		if (i < u->count) {
+			free(u->items[i].type.name);
+			free(u->items[i].name.name);
+			free(u->items[i].data);
+			u->items[i] = u->items[--u->count];
+		}
+		return 1;
+	}
+	if (!(copy = malloc(size ? size : 1))) { errno = ERROR_NOT_ENOUGH_MEMORY; return 0; }
+	memcpy(copy, data, size);
+	if (i == u->count) {
+		if (u->count == u->capacity) {
+			Item *items = realloc(u->items, (u->capacity * 2 + 16) * sizeof(Item));
+			if (!items) { free(copy); errno = ERROR_NOT_ENOUGH_MEMORY; return 0; }
+			u->items = items;
+			u->capacity = u->capacity * 2 + 16;
+		}
+		item = &u->items[u->count];
+		memset(item, 0, sizeof *item);
+		item->type.id = t.id;
+		item->name.id = n.id;
+		if ((t.name && !(item->type.name = malloc((wlen(t.name) + 1) * sizeof(WCHAR))))
+			|| (n.name && !(item->name.name = malloc((wlen(n.name) + 1) * sizeof(WCHAR))))) {
+			free(item->type.name);
+			free(copy);
+			errno = ERROR_NOT_ENOUGH_MEMORY;
+			return 0;
+		}
+		if (t.name) memcpy(item->type.name, t.name, (wlen(t.name) + 1) * sizeof(WCHAR));
+		if (n.name) memcpy(item->name.name, n.name, (wlen(n.name) + 1) * sizeof(WCHAR));
+		item->language = language;
+		u->count++;
+	}
+	free(u->items[i].data);
+	u->items[i].data = copy;
+	u->items[i].size = size;
+	return 1;
+}
+
+/* Keeps the file's name and, unless they are to be deleted, its resources. */
 void *BeginUpdateResource(const WCHAR *fileName, BOOL deleteExisting)
 {
-	errno = ERROR_NOT_SUPPORTED;
-	return NULL;
+	Update *u = calloc(1, sizeof(Update));
+	uint32_t types, names, languages, i, j, k;
+	const uint8_t *root, *dir, *langs;
+	uint8_t *file;
+	size_t length;
+	Module *m;
+	if (!u || !fileName || !(u->path = utf8_path(fileName))) {
+		if (u) free_update(u);
+		errno = fileName ? ERROR_NOT_ENOUGH_MEMORY : ERROR_FILE_NOT_FOUND;
+		return NULL;
+	}
+	if (!(file = read_file(u->path, &length))) { free_update(u); return NULL; }
+	m = map_image(file, length);
+	free(file);
+	if (!m) {
+		if (errno != ERROR_NOT_ENOUGH_MEMORY) errno = ERROR_BAD_EXE_FORMAT;
+		free_update(u);
+		return NULL;
+	}
+	root = deleteExisting ? NULL : directory(m, 0, &types);
+	for (i = 0; root && i < types; i++) {
+		if (!(dir = subdirectory(m, root + 16 + i * 8, &names))) continue;
+		for (j = 0; j < names; j++) {
+			if (!(langs = subdirectory(m, dir + 16 + j * 8, &languages))) continue;
+			for (k = 0; k < languages; k++) {
+				const uint8_t *language = langs + 16 + k * 8, *entry;
+				uint32_t offset = u32(language + 4), rva, size;
+				int typeAllocated, nameAllocated;
+				void *type, *name;
+				BOOL ok;
+				if (offset & 0x80000000 || offset > m->rsrcSize || m->rsrcSize - offset < 16) continue;
+				entry = m->image + m->rsrc + offset;
+				rva = u32(entry);
+				size = u32(entry + 4);
+				if (rva > m->size || m->size - rva < size) continue;
+				type = entry_name(m, root + 16 + i * 8, &typeAllocated);
+				name = entry_name(m, dir + 16 + j * 8, &nameAllocated);
+				ok = UpdateResource(u, type, name, u16(language), m->image + rva, size);
+				if (typeAllocated) free(type);
+				if (nameAllocated) free(name);
+				if (!ok) {
+					FreeLibrary(m);
+					free_update(u);
+					return NULL;
+				}
+			}
+		}
+	}
+	FreeLibrary(m);
+	return u;
+}
+
+/* The resource directory as the PE format lays it out: the directories (types, then names, then
+   languages), the name strings, the data entries, then the data, each piece 8-byte aligned. */
+static uint8_t *build_resources(Update *u, uint32_t rva, uint32_t *length)
+{
+	size_t i, j, types = 0, names = 0, strings = 0;
+	uint32_t entries, data, size, typeDir, nameDir, string, typeEntry = 0, nameEntry = 0, langEntry = 0;
+	uint8_t *out;
+	qsort(u->items, u->count, sizeof(Item), item_compare);
+	for (i = 0; i < u->count; i++) {
+		int newType = i == 0 || key_compare(&u->items[i].type, &u->items[i - 1].type);
+		int newName = newType || key_compare(&u->items[i].name, &u->items[i - 1].name);
+		if (newType) { types++; if (u->items[i].type.name) strings += 2 + 2 * wlen(u->items[i].type.name); }
+		if (newName) { names++; if (u->items[i].name.name) strings += 2 + 2 * wlen(u->items[i].name.name); }
+	}
+	typeDir = 16 + 8 * (uint32_t)types;
+	nameDir = typeDir + 16 * (uint32_t)types + 8 * (uint32_t)names;
+	string = nameDir + 16 * (uint32_t)names + 8 * (uint32_t)u->count;
+	entries = align(string + (uint32_t)strings, 8);
+	data = size = entries + 16 * (uint32_t)u->count;
+	for (i = 0; i < u->count; i++) size = align(size, 8) + u->items[i].size;
+	if (!(out = calloc(1, size ? size : 1))) { errno = ERROR_NOT_ENOUGH_MEMORY; return NULL; }
+	for (i = 0; i < u->count; i++) {
+		Item *item = &u->items[i];
+		int newType = i == 0 || key_compare(&item->type, &item[-1].type);
+		int newName = newType || key_compare(&item->name, &item[-1].name);
+		uint8_t *entry;
+		if (newType) {
+			/* This type's directory: its named entries, its ordinal ones. */
+			uint32_t named = 0, count = 0;
+			for (j = i; j < u->count && !key_compare(&u->items[j].type, &item->type); j++)
+				if (j == i || key_compare(&u->items[j].name, &u->items[j - 1].name)) {
+					count++;
+					named += u->items[j].name.name != NULL;
+				}
+			entry = out + 16 + 8 * typeEntry++;
+			if (item->type.name) {
+				p32(entry, 0x80000000 | string);
+				p16(out + string, (uint32_t)wlen(item->type.name));
+				memcpy(out + string + 2, item->type.name, 2 * wlen(item->type.name));
+				string += 2 + 2 * (uint32_t)wlen(item->type.name);
+				p16(out + 12, u16(out + 12) + 1);
+			} else {
+				p32(entry, item->type.id);
+				p16(out + 14, u16(out + 14) + 1);
+			}
+			p32(entry + 4, 0x80000000 | typeDir);
+			p16(out + typeDir + 12, named);
+			p16(out + typeDir + 14, count - named);
+			nameEntry = typeDir + 16;
+			typeDir += 16 + 8 * count;
+		}
+		if (newName) {
+			uint32_t count = 0;
+			for (j = i; j < u->count && !key_compare(&u->items[j].type, &item->type) && !key_compare(&u->items[j].name, &item->name); j++)
+				count++;
+			entry = out + nameEntry;
+			nameEntry += 8;
+			if (item->name.name) {
+				p32(entry, 0x80000000 | string);
+				p16(out + string, (uint32_t)wlen(item->name.name));
+				memcpy(out + string + 2, item->name.name, 2 * wlen(item->name.name));
+				string += 2 + 2 * (uint32_t)wlen(item->name.name);
+			} else {
+				p32(entry, item->name.id);
+			}
+			p32(entry + 4, 0x80000000 | nameDir);
+			p16(out + nameDir + 14, count);
+			langEntry = nameDir + 16;
+			nameDir += 16 + 8 * count;
+		}
+		p32(out + langEntry, item->language);
+		p32(out + langEntry + 4, entries + 16 * (uint32_t)i);
+		langEntry += 8;
+		data = align(data, 8);
+		p32(out + entries + 16 * i, rva + data);
+		p32(out + entries + 16 * i + 4, item->size);
+		memcpy(out + data, item->data, item->size);
+		data += item->size;
+	}
+	*length = size;
+	return out;
+}
+
+/* A PE file being rewritten: where its headers are. */
+typedef struct { uint8_t *file; size_t length; uint32_t pe, opt, table, dirs, dirCount; } Image;
+
+static uint8_t *section_header(Image *p, uint32_t i) { return p->file + p->table + i * 40; }
+static uint32_t section_count(Image *p) { return u16(p->file + p->pe + 6); }
+
+/* Inserts zeros at a file offset and moves what points at the file past it: section data, the
+   COFF symbol table, the certificate table and the debug directory's data. */
+static int insert_bytes(Image *p, uint32_t at, uint32_t count)
+{
+	uint32_t i, j, debug, debugSize;
+	uint8_t *file = realloc(p->file, p->length + count);
+	if (!file) { errno = ERROR_NOT_ENOUGH_MEMORY; return 0; }
+	memmove(file + at + count, file + at, p->length - at);
+	memset(file + at, 0, count);
+	p->file = file;
+	p->length += count;
+	for (i = 0; i < section_count(p); i++) {
+		uint8_t *s = section_header(p, i);
+		if (u32(s + 16) && u32(s + 20) >= at) p32(s + 20, u32(s + 20) + count);
+	}
+	if (u32(file + p->pe + 12) >= at) p32(file + p->pe + 12, u32(file + p->pe + 12) + count);
+	if (p->dirCount > 4 && u32(file + p->dirs + 32) >= at) p32(file + p->dirs + 32, u32(file + p->dirs + 32) + count);
+	if (p->dirCount <= 6 || !(debug = u32(file + p->dirs + 48))) return 1;
+	debugSize = u32(file + p->dirs + 52);
+	for (i = 0; i < section_count(p); i++) {
+		uint8_t *s = section_header(p, i);
+		uint32_t va = u32(s + 12), raw = u32(s + 16), ptr = u32(s + 20);
+		if (debug < va || debug - va >= raw) continue;
+		for (j = 0; j + 28 <= debugSize && debug - va + j + 28 <= raw && (uint64_t)ptr + raw <= p->length; j += 28) {
+			uint8_t *entry = file + ptr + (debug - va) + j;
+			if (u32(entry + 24) >= at) p32(entry + 24, u32(entry + 24) + count);
+		}
+		break;
+	}
+	return 1;
+}
+
+/* The PE checksum: the file's 16-bit words summed with carries folded, the field itself left out, plus the length. */
+static uint32_t pe_checksum(const uint8_t *file, size_t length, size_t field)
+{
+	uint64_t sum = 0;
+	size_t i;
+	for (i = 0; i < length; i += 2) {
+		if (i == field || i == field + 2) continue;
+		sum += i + 1 < length ? u16(file + i) : file[i];
+		sum = (sum & 0xFFFF) + (sum >> 16);
+	}
+	return (uint32_t)((sum & 0xFFFF) + (sum >> 16) + length);
+}
+
+/* Writes the resources into the file: in its resource section when they fit in the section's
+   address range (the last section may grow), or else in a new last section; the file data after
+   the resources moves on as needed and the headers follow. */
+static BOOL write_resources(Update *u)
+{
+	Image p = { 0 };
+	uint32_t count, i, fileAlign, sectionAlign, headers, rsrc, size = 0, va = 0, top = 0, next = 0, rawEnd, ptr, oldRaw, newRaw;
+	int index = -1;
+	uint8_t *data, *s;
+	BOOL ok;
+	FILE *f;
+	Module *m;
+	if (!(p.file = read_file(u->path, &p.length))) return 0;
+	if (!(m = map_image(p.file, p.length))) {
+		free(p.file);
+		if (errno != ERROR_NOT_ENOUGH_MEMORY) errno = ERROR_BAD_EXE_FORMAT;
+		return 0;
+	}
+	FreeLibrary(m);
+	p.pe = u32(p.file + 60);
+	p.opt = p.pe + 24;
+	p.table = p.opt + u16(p.file + p.pe + 20);
+	p.dirCount = u32(p.file + p.opt + (u16(p.file + p.opt) == 0x20b ? 108 : 92));
+	p.dirs = p.opt + (u16(p.file + p.opt) == 0x20b ? 112 : 96);
+	count = section_count(&p);
+	if (p.dirCount <= 2) {
+		free(p.file);
+		errno = ERROR_BAD_EXE_FORMAT;
+		return 0;
+	}
+	sectionAlign = u32(p.file + p.opt + 32);
+	fileAlign = u32(p.file + p.opt + 36);
+	headers = u32(p.file + p.opt + 60);
+	rsrc = u32(p.file + p.dirs + 16);
+	for (i = 0; i < count; i++) {
+		s = section_header(&p, i);
+		uint32_t start = u32(s + 12), span = u32(s + 8) > u32(s + 16) ? u32(s + 8) : u32(s + 16);
+		if (rsrc && start == rsrc && u32(s + 16)) index = (int)i;
+		if (start + span > top) top = start + span;
+	}
+	for (i = 0; index >= 0 && i < count; i++) {
+		uint32_t start = u32(section_header(&p, i) + 12);
+		if (start > rsrc && (!next || start < next)) next = start;
+	}
+	if (!(data = build_resources(u, 0, &size))) { free(p.file); return 0; }
+	free(data);
+	if (index < 0 || (next && size > next - rsrc)) {
+		/* A new section: its header needs room after the others, in headers that may grow. */
+		uint32_t end = p.table + (count + 1) * 40, lowest = 0;
+		int used = 0;
+		for (i = p.table + count * 40; i < end && i < headers; i++)
+			used |= p.file[i];
+		for (i = 0; i < count; i++)
+			if (!lowest || u32(section_header(&p, i) + 12) < lowest) lowest = u32(section_header(&p, i) + 12);
+		if (used || end > headers) {
+			if (used || align(end, fileAlign) > lowest || !insert_bytes(&p, headers, align(end, fileAlign) - headers)) {
+				free(p.file);
+				if (errno != ERROR_NOT_ENOUGH_MEMORY) errno = ERROR_NOT_SUPPORTED;
+				return 0;
+			}
+			headers = align(end, fileAlign);
+			p32(p.file + p.opt + 60, headers);
+		}
+		index = (int)count;
+		p16(p.file + p.pe + 6, count + 1);
+		s = section_header(&p, count);
+		memset(s, 0, 40);
+		memcpy(s, ".rsrc", 5);
+		p32(s + 12, align(top, sectionAlign));
+		p32(s + 36, 0x40000040);
+		rawEnd = headers;
+		for (i = 0; i < count; i++) {
+			uint8_t *other = section_header(&p, i);
+			if (u32(other + 16) && u32(other + 20) + u32(other + 16) > rawEnd) rawEnd = u32(other + 20) + u32(other + 16);
+		}
+		if (rawEnd > p.length) rawEnd = (uint32_t)p.length;
+		p32(s + 20, align(rawEnd, fileAlign));
+		if (!insert_bytes(&p, rawEnd, align(rawEnd, fileAlign) - rawEnd)) { free(p.file); return 0; }
+	}
+	s = section_header(&p, (uint32_t)index);
+	va = u32(s + 12);
+	ptr = u32(s + 20);
+	oldRaw = u32(s + 16);
+	newRaw = align(size, fileAlign) > oldRaw ? align(size, fileAlign) : oldRaw;
+	if (newRaw > oldRaw && !insert_bytes(&p, ptr + oldRaw, newRaw - oldRaw)) { free(p.file); return 0; }
+	if (!(data = build_resources(u, va, &size))) { free(p.file); return 0; }
+	s = section_header(&p, (uint32_t)index);
+	memset(p.file + ptr, 0, newRaw);
+	memcpy(p.file + ptr, data, size);
+	free(data);
+	p32(s + 8, size);
+	p32(s + 16, newRaw);
+	p32(p.file + p.dirs + 16, va);
+	p32(p.file + p.dirs + 20, size);
+	p32(p.file + p.opt + 8, u32(p.file + p.opt + 8) + newRaw - oldRaw);
+	if (align(va + size, sectionAlign) > u32(p.file + p.opt + 56)) p32(p.file + p.opt + 56, align(va + size, sectionAlign));
+	if (u32(p.file + p.opt + 64)) p32(p.file + p.opt + 64, pe_checksum(p.file, p.length, p.opt + 64));
+	f = fopen(u->path, "wb");
+	ok = f && fwrite(p.file, 1, p.length, f) == p.length;
+	if (f && fclose(f) != 0) ok = 0;
+	free(p.file);
+	if (!ok) errno = ERROR_ACCESS_DENIED;
+	return ok;
+}
+
+BOOL EndUpdateResource(void *update, BOOL discard)
+{
+	Update *u = update;
+	BOOL ok = 1;
+	if (!u) { errno = ERROR_INVALID_HANDLE; return 0; }
+	if (!discard) ok = write_resources(u);
+	free_update(u);
+	return ok;
 }
 
 /* ---- user32: window rectangles from the X11 windows behind Mono's handles ---- */

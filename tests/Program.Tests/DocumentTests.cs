@@ -150,7 +150,9 @@ public class DocumentTests : IDisposable
         document.FindEntry(Manifest, new ResourceId(1u), 1033).SetData(new byte[] { 42 });
         document.FindEntry(GroupIcon, new ResourceId("MAINICON"), 1033).Rename(new ResourceId(2u), 1033);
         document.FindEntry(Version, new ResourceId(1u), 1033).Mark();
-        document.AddEntry(RcData, new ResourceId("EXTRA"), 0, new byte[] { 1, 2 });
+        // Too large for the room before the next section: the resources move to a new section.
+        byte[] extra = Enumerable.Repeat((byte)7, 0x1000).ToArray();
+        document.AddEntry(RcData, new ResourceId("EXTRA"), 0, extra);
 
         string backup = document.Save();
 
@@ -161,8 +163,11 @@ public class DocumentTests : IDisposable
         Assert.Null(reopened.FindEntry(GroupIcon, new ResourceId("MAINICON"), null));
         Assert.Equal(IconGroup(), reopened.FindEntry(GroupIcon, new ResourceId(2u), 1033).GetData());
         Assert.Null(reopened.FindEntry(Version, new ResourceId(1u), null));
-        Assert.Equal(new byte[] { 1, 2 }, reopened.FindEntry(RcData, new ResourceId("EXTRA"), 0).GetData());
+        Assert.Equal(extra, reopened.FindEntry(RcData, new ResourceId("EXTRA"), 0).GetData());
         Assert.Equal(4, reopened.GetEntries().Count);
+        // The section after the resources keeps its data, in place or moved on in the file.
+        Assert.Equal(TrailingData(), TrailingSection(before));
+        Assert.Equal(TrailingData(), TrailingSection(File.ReadAllBytes(path)));
     }
 
     [Fact]
@@ -206,7 +211,7 @@ public class DocumentTests : IDisposable
     }
 
     /// <summary>
-    /// A PE whose only section is an empty .rsrc, filled by the program's own save.
+    /// A PE with an empty .rsrc followed by another section, filled by the program's own save.
     /// </summary>
     private string CreatePeWithResources(bool pe64)
     {
@@ -226,7 +231,7 @@ public class DocumentTests : IDisposable
 
     private static byte[] EmptyPe(bool pe64)
     {
-        byte[] image = new byte[0x400];
+        byte[] image = new byte[0x600];
         using (BinaryWriter writer = new BinaryWriter(new MemoryStream(image)))
         {
             writer.Write((ushort)0x5A4D);
@@ -235,7 +240,7 @@ public class DocumentTests : IDisposable
             writer.Seek(0x40, SeekOrigin.Begin);
             writer.Write(0x4550);
             writer.Write((ushort)(pe64 ? 0x8664 : 0x14C));
-            writer.Write((ushort)1);
+            writer.Write((ushort)2);
             writer.Write(new byte[12]);
             int optionalSize = pe64 ? 0xF0 : 0xE0;
             writer.Write((ushort)optionalSize);
@@ -246,7 +251,7 @@ public class DocumentTests : IDisposable
             writer.Write(0x1000);
             writer.Write(0x200);
             writer.Seek(optional + 56, SeekOrigin.Begin);
-            writer.Write(0x2000);
+            writer.Write(0x3000);
             writer.Write(0x200);
             int directories = optional + (pe64 ? 112 : 96);
             writer.Seek(directories - 4, SeekOrigin.Begin);
@@ -262,6 +267,15 @@ public class DocumentTests : IDisposable
             writer.Write(0x200);
             writer.Write(new byte[12]);
             writer.Write(0x40000040);
+            writer.Write(Encoding.ASCII.GetBytes(".reloc\0\0"));
+            writer.Write(16);
+            writer.Write(0x2000);
+            writer.Write(0x200);
+            writer.Write(0x400);
+            writer.Write(new byte[12]);
+            writer.Write(0x42000040);
+            writer.Seek(0x400, SeekOrigin.Begin);
+            writer.Write(TrailingData());
         }
         return image;
     }
@@ -337,6 +351,28 @@ public class DocumentTests : IDisposable
         BitConverter.GetBytes(IconImage().Length).CopyTo(group, 14);
         BitConverter.GetBytes((ushort)1).CopyTo(group, 18);
         return group;
+    }
+
+    private static byte[] TrailingData()
+    {
+        return Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+    }
+
+    /// <summary>
+    /// The raw data of the section named .reloc, found through the section table.
+    /// </summary>
+    private static byte[] TrailingSection(byte[] image)
+    {
+        int pe = BitConverter.ToInt32(image, 0x3C);
+        int table = pe + 24 + BitConverter.ToUInt16(image, pe + 20);
+        for (int i = 0; i < BitConverter.ToUInt16(image, pe + 6); i++)
+        {
+            if (Encoding.ASCII.GetString(image, table + i * 40, 6) == ".reloc")
+            {
+                return image.Skip(BitConverter.ToInt32(image, table + i * 40 + 20)).Take(16).ToArray();
+            }
+        }
+        return null;
     }
 
     private static byte[] ManifestText()
