@@ -1067,6 +1067,10 @@ public sealed class MainForm : Form
         using (WindowRedraw.SuspendRedraw(tabResources))
         {
             int index = tabResources.TabPages.IndexOf(tab);
+            // The focus moves from the page to the tab control before the page is removed, so the
+            // removal has no focus to pass on.
+            if (tab.ContainsFocus)
+                ActiveControl = tabResources;
             tabResources.TabPages.Remove(tab);
             tabResources.ClearTabIcon(tab);
             ResourceTreePanel content = tab.Tag as ResourceTreePanel;

@@ -168,6 +168,27 @@ public class MainWindowTests : IDisposable
     }
 
     [Fact]
+    public void ClosingBothTabsWithTheFocusInTheSecondTreeShowsTheWelcomePanel()
+    {
+        MainForm form = new MainForm();
+        forms.Add(form);
+        form.Show();
+        TabControl tabs = (TabControl)typeof(MainForm).GetField("tabResources", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+        MethodInfo showDocument = typeof(MainForm).GetMethod("ShowDocument", BindingFlags.Instance | BindingFlags.NonPublic);
+        showDocument.Invoke(form, new object[] { ResourceDocument.OpenDocument(CopyOfProgram(), LoadFlags.None) });
+        showDocument.Invoke(form, new object[] { ResourceDocument.OpenDocument(CopyOfProgram(), LoadFlags.None) });
+        ((ResourceTreePanel)tabs.SelectedTab.Tag).GetTreeView().Focus();
+        Assert.True(tabs.SelectedTab.ContainsFocus);
+
+        MethodInfo closeTab = typeof(MainForm).GetMethod("CloseTab", BindingFlags.Instance | BindingFlags.NonPublic);
+        closeTab.Invoke(form, new object[] { tabs.SelectedTab });
+        closeTab.Invoke(form, new object[] { tabs.SelectedTab });
+
+        Assert.Equal(0, tabs.TabCount);
+        Assert.True(((Control)typeof(MainForm).GetField("quickStartPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Visible);
+    }
+
+    [Fact]
     public void CloseOthersKeepsOnlyTheTabUnderTheMenu()
     {
         MainForm form = new MainForm();
