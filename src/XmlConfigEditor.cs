@@ -82,7 +82,7 @@ public sealed class XmlConfigEditor : BinaryDocumentView
     this.tabControl1.Dock = DockStyle.Fill;
     this.tabControl1.Padding = new Point(10, 7);
     this.tabControl1.TabPages.AddRange(new TabPage[] { toolsPage, schemaPage, textPage });
-    this.tabControl1.Selecting += tabControl1_Selecting;
+    this.tabControl1.Deselecting += tabControl1_Deselecting;
     this.tabControl1.SelectedIndexChanged += tabControl1_SelectedIndexChanged;
 
     this.listView1.Dock = DockStyle.Fill;
@@ -988,10 +988,10 @@ public sealed class XmlConfigEditor : BinaryDocumentView
     return current;
   }
 
-  private void tabControl1_Selecting(object sender, TabControlCancelEventArgs e)
+  private void tabControl1_Deselecting(object sender, TabControlCancelEventArgs e)
   {
     // going away from Text page?
-    if (updating || tabControl1.SelectedIndex != 2 || e.TabPageIndex == 2)
+    if (updating || e.TabPageIndex != 2)
     {
       return;
     }

@@ -130,6 +130,29 @@ public class EditorTests
     }
 
     /// <summary>
+    /// Leaving the Text page parses its text into the tree; a text that does not parse keeps the
+    /// Text page with its error shown.
+    /// </summary>
+    [Fact]
+    public void ManifestTextIsParsedWhenItsPageIsLeft()
+    {
+        XmlConfigEditor editor = Open(new XmlConfigEditor(), AddEntry(Win32Resources.ResourceTypes.RT_MANIFEST, 1, Encoding.UTF8.GetBytes("<assembly/>")));
+        TabControl tabs = Field<TabControl>(editor, "tabControl1");
+        TextBuffer text = Field<DocumentHost>(editor, "documentHost").GetDocument();
+        tabs.SelectedIndex = 2;
+
+        text.SetText("<assembly><description>x</description></assembly>");
+        tabs.SelectedIndex = 1;
+        Assert.Equal("description", ((System.Xml.Linq.XElement)Field<TreeView>(editor, "treeView1").Nodes[0].Nodes[0].Tag).Name.LocalName);
+
+        tabs.SelectedIndex = 2;
+        text.SetText("<assembly>");
+        tabs.SelectedIndex = 1;
+        Assert.Equal(2, tabs.SelectedIndex);
+        Assert.True(Field<Label>(editor, "labelError").Visible);
+    }
+
+    /// <summary>
     /// MENU template: an "&amp;File" popup holding a checked item with a shortcut, a separator and a
     /// grayed item; then a right-justified top-level item.
     /// </summary>
