@@ -13,8 +13,9 @@ public sealed class RestoreSelectionCommand : SelectNextMatchAction
         // Captured before the base step runs, because that step moves the caret.
         CellPosition origCaret = param.GetCaret().GetPosition();
         base.Execute(param);
-        // Invalidates before selecting so the view repaints with the new range.
-        param.Invalidate(false);
+        // Keeps the editor from clearing the selection after the action, so the range set below
+        // stays.
+        param.SetExtending(false);
         param.GetSelection().SetRange(origCaret, param.GetCaret().GetPosition(), false);
     }
 }
