@@ -411,9 +411,9 @@ public static partial class FileSearch
 			foreach (ushort num in IconCodec.ReadGroupIconIds(target.GetData()))
 			{
 				ushort id = num;
-				// A member is marked only if no live group of the same type still lists its id, so
-				// members shared by several groups are kept.
-				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry.GetModule().Equals(target.GetModule()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
+				// A member is marked only if no other live group of the same type still lists its id,
+				// so members shared by several groups are kept.
+				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry != target && entry.GetModule().Equals(target.GetModule()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
 				// Looks in the group's own language first, then in any language.
 				ResourceEntry5 resourceData = resourceDocument.FindEntry(type, new ResourceId((uint)id), target.GetResourceId()) ?? resourceDocument.FindEntry(type, new ResourceId((uint)id), default(ushort?));
 				if (!flag2 && resourceData != null)
@@ -481,7 +481,7 @@ public static partial class FileSearch
 			foreach (ushort num in IconCodec.ReadGroupIconIds(target.GetData()))
 			{
 				ushort id = num;
-				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry.GetModule().Equals(target.GetModule()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
+				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry != target && entry.GetModule().Equals(target.GetModule()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
 				ResourceEntry5 resourceData = resourceDocument.FindEntry(type, new ResourceId((uint)id), target.GetResourceId()) ?? resourceDocument.FindEntry(type, new ResourceId((uint)id), default(ushort?));
 				if (!flag2 && resourceData != null)
 				{

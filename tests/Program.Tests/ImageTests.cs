@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -7,8 +8,8 @@ using System.Windows.Forms;
 using Xunit;
 
 /// <summary>
-/// The pixel editor's canvas driven by mouse events, and images written and read back through
-/// ResourceImageHelper and IconCodec.
+/// The pixel editor's canvas driven by mouse events, images written and read back through
+/// ResourceImageHelper and IconCodec, and an icon group replaced from a file.
 /// </summary>
 public class ImageTests
 {
@@ -141,6 +142,31 @@ public class ImageTests
                 AssertSamePixels(image, loaded);
             }
         }
+        File.Delete(path);
+    }
+
+    /// <summary>
+    /// What Resource > Replace runs on an icon group: its old images go, except those another
+    /// group still lists.
+    /// </summary>
+    [Fact]
+    public void ReplacedIconGroupDropsTheImagesNoOtherGroupLists()
+    {
+        ResourceDocument document = ResourceDocument.CreateEmpty();
+        ResourceId icon = new ResourceId(Win32Resources.ResourceTypes.RT_ICON), group = new ResourceId(Win32Resources.ResourceTypes.RT_GROUP_ICON);
+        IconImage2 image = ResourceImageHelper.CreateIconImage(Sample());
+        ResourceEntry5 own = document.AddEntry(icon, new ResourceId(1u), 1033, image.Data);
+        ResourceEntry5 shared = document.AddEntry(icon, new ResourceId(2u), 1033, image.Data);
+        ResourceEntry5 target = document.AddEntry(group, new ResourceId(1u), 1033, IconCodec.WriteIconFile(new[] { new KeyValuePair<ushort, IconImage2>(1, image), new KeyValuePair<ushort, IconImage2>(2, image) }, false));
+        document.AddEntry(group, new ResourceId(2u), 1033, IconCodec.WriteIconFile(new[] { new KeyValuePair<ushort, IconImage2>(2, image) }, false));
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".ico");
+        File.WriteAllBytes(path, IconCodec.WriteIconFile(new[] { image }, false));
+
+        FileSearch.SetIconFromFile(target, path);
+
+        Assert.True(own.IsMarked());
+        Assert.False(shared.IsMarked());
+        Assert.DoesNotContain((ushort)1, IconCodec.ReadGroupIconIds(target.GetData()));
         File.Delete(path);
     }
 
