@@ -211,7 +211,7 @@ public sealed partial class ResourceEditorPanel : BinaryDocumentView {
         _toolBarPreview.Items.Add(ddButtonSame);
         _toolBarPreview.Items.Add(new ToolStripSeparator());
 
-        _toolBarPreview.Items.Add(new ToolStripButton(LocalizedStrings.avw(), IconCache.GetDeleteIcon(), delete_Click) { ToolTipText = LocalizedStrings.bcu(), DisplayStyle = ToolStripItemDisplayStyle.Image });
+        _toolBarPreview.Items.Add(new ToolStripButton(LocalizedStrings.avw(), IconCache.dem(), delete_Click) { ToolTipText = LocalizedStrings.bcu(), DisplayStyle = ToolStripItemDisplayStyle.Image });
         _toolStripLabelInfo.Alignment = ToolStripItemAlignment.Right;
         _toolStripLabelInfo.ForeColor = ThemeManager.GetDisabledTextColor();
         _toolBarPreview.Items.Add(_toolStripLabelInfo);
@@ -411,8 +411,8 @@ public sealed partial class ResourceEditorPanel : BinaryDocumentView {
         state.Owner = this;
         state.OpenMenuItem = new ToolStripMenuItem(LocalizedStrings.apl(), IconCache.GetCrosshairIcon(), state.OnOpenClick) { ShortcutKeyDisplayString = StringTable.epw(2071058269) };
         state.ImportMenuItem = new ToolStripMenuItem(LocalizedStrings.apm(), IconCache.GetGridIcon(), state.OnImportClick) { ShortcutKeyDisplayString = StringTable.epw(2071058242) };
-        state.ExportMenuItem = new ToolStripMenuItem(LocalizedStrings.apn(), IconCache.GetPasteIcon(), state.OnExportClick) { ShortcutKeyDisplayString = StringTable.epw(2071058295) };
-        state.CopyMenuItem = new ToolStripMenuItem(LocalizedStrings.biv(), IconCache.GetDeleteIcon(), state.OnCopyClick) { ShortcutKeyDisplayString = StringTable.epw(2071058276) };
+        state.ExportMenuItem = new ToolStripMenuItem(LocalizedStrings.apn(), IconCache.dek(), state.OnExportClick) { ShortcutKeyDisplayString = StringTable.epw(2071058295) };
+        state.CopyMenuItem = new ToolStripMenuItem(LocalizedStrings.biv(), IconCache.dem(), state.OnCopyClick) { ShortcutKeyDisplayString = StringTable.epw(2071058276) };
         state.RenameMenuItem = new ToolStripMenuItem(LocalizedStrings.apq(), null, state.OnRenameClick) { ShortcutKeyDisplayString = StringTable.epw(2071058286) };
         state.PreviousMenuItem = new ToolStripMenuItem(LocalizedStrings.bcs(), IconCache.GetSettingsIcon(), state.OnPreviousClick);
         state.NextMenuItem = new ToolStripMenuItem(LocalizedStrings.bct(), IconCache.GetUserIcon(), state.OnNextClick);
