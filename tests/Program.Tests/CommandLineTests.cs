@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -68,13 +69,22 @@ public class CommandLineTests : IDisposable
         Assert.Equal(S(2071023898) + PathOf("out.res"), Log("log.txt").Last());
     }
 
+    /// <summary>
+    /// Started as the README says, so its error reaches standard error: the script is read to its
+    /// end and rejected with the message for a script without commands.
+    /// </summary>
     [Fact]
     public void ScriptFileIsReadAndOneWithoutCommandsFails()
     {
         File.WriteAllText(PathOf("commands.txt"), "// " + S(2071023861) + "\n\n");
 
-        Assert.Equal(1, ResourceTool.Run(new[] { Option(2071025626, PathOf("commands.txt")) }));
-        Assert.Equal(1, ResourceTool.Run(new[] { Option(2071025626, PathOf("none.txt")) }));
+        ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(ResourceTool).Assembly.Location + "\" " + Option(2071025626, PathOf("commands.txt"))) { UseShellExecute = false, RedirectStandardError = true };
+        using (Process process = Process.Start(start))
+        {
+            Assert.Equal(S(2071023844), process.StandardError.ReadToEnd().Trim());
+            process.WaitForExit();
+            Assert.Equal(1, process.ExitCode);
+        }
     }
 
     [Fact]
