@@ -1071,6 +1071,11 @@ public sealed class MainForm : Form
             // removal has no focus to pass on.
             if (tab.ContainsFocus)
                 ActiveControl = tabResources;
+            // The selection leaves the page first. Under Mono a removed selected page leaves its
+            // index behind: the removal reads it when the form's active control was in the page
+            // (also after a message box took the focus), and the page that takes it is not shown.
+            if (tabResources.SelectedTab == tab)
+                tabResources.SelectedIndex = -1;
             tabResources.TabPages.Remove(tab);
             tabResources.ClearTabIcon(tab);
             ResourceTreePanel content = tab.Tag as ResourceTreePanel;

@@ -168,7 +168,7 @@ public class MainWindowTests : IDisposable
     }
 
     [Fact]
-    public void ClosingBothTabsWithTheFocusInTheSecondTreeShowsTheWelcomePanel()
+    public void ClosingBothTabsWhileAnotherWindowHasTheFocusShowsTheNextTabThenTheWelcomePanel()
     {
         MainForm form = new MainForm();
         forms.Add(form);
@@ -177,13 +177,30 @@ public class MainWindowTests : IDisposable
         MethodInfo showDocument = typeof(MainForm).GetMethod("ShowDocument", BindingFlags.Instance | BindingFlags.NonPublic);
         showDocument.Invoke(form, new object[] { ResourceDocument.OpenDocument(CopyOfProgram(), LoadFlags.None) });
         showDocument.Invoke(form, new object[] { ResourceDocument.OpenDocument(CopyOfProgram(), LoadFlags.None) });
-        ((ResourceTreePanel)tabs.SelectedTab.Tag).GetTreeView().Focus();
-        Assert.True(tabs.SelectedTab.ContainsFocus);
-
+        tabs.SelectedIndex = 0;
+        TabPage next = tabs.TabPages[1];
+        // As after a message box: the form's active control is the tree of the selected page,
+        // the window system's focus is in another window.
+        Form other = new Form();
+        forms.Add(other);
+        TextBox box = new TextBox();
+        other.Controls.Add(box);
+        other.Show();
         MethodInfo closeTab = typeof(MainForm).GetMethod("CloseTab", BindingFlags.Instance | BindingFlags.NonPublic);
-        closeTab.Invoke(form, new object[] { tabs.SelectedTab });
-        closeTab.Invoke(form, new object[] { tabs.SelectedTab });
+        void CloseSelectedTab()
+        {
+            ((ResourceTreePanel)tabs.SelectedTab.Tag).GetTreeView().Focus();
+            box.Focus();
+            Assert.False(tabs.SelectedTab.ContainsFocus);
+            Assert.True(tabs.SelectedTab.Contains(form.ActiveControl));
+            closeTab.Invoke(form, new object[] { tabs.SelectedTab });
+        }
 
+        CloseSelectedTab();
+        Assert.Same(next, tabs.SelectedTab);
+        Assert.True(next.Visible);
+
+        CloseSelectedTab();
         Assert.Equal(0, tabs.TabCount);
         Assert.True(((Control)typeof(MainForm).GetField("quickStartPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).Visible);
     }
