@@ -25,7 +25,7 @@ public sealed class BackspaceAction2 : EditAction {
 
       // If the caret is at the line start, it joins with the previous line by deleting from that
       // line's end (start plus length) to the caret.
-      if (context.jyq().fpa() == line.CurrentPage()) {
+      else if (context.jyq().fpa() == line.CurrentPage()) {
          int lineNumber = context.jyv().kvc(context.jyq().fpa());
          // The first line has nothing to join.
          if (lineNumber > 0) {

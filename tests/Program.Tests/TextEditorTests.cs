@@ -45,6 +45,9 @@ public class TextEditorTests
         Assert.Equal("ab\ndef", host.GetDocument().GetTextContent());
         Assert.True(editor.ExecuteKey(Keys.Down));
         Assert.Equal(1, editor.GetCaret().GetLine());
+        // Ctrl+Back deletes the word up to the line start and keeps the line break.
+        Assert.True(editor.ExecuteKey(Keys.Back | Keys.Control));
+        Assert.Equal("ab\n", host.GetDocument().GetTextContent());
         Assert.False(editor.ExecuteKey(Keys.F12 | Keys.Alt));
     }
 
