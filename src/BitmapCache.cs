@@ -66,7 +66,7 @@ public static partial class BitmapCache
             if(stride<0){address+=(long)(height-1)*stride;stride=-stride;}
             // Rows are copied one by one because the stride can include padding beyond width*4
             // bytes.
-            for(row=0;row<height;row++){Marshal.Copy(new IntPtr(address+(long)row*stride),pixels,row*rowBytes,rowBytes);}
+            for(row=0;row<height;row++){Marshal.Copy(new IntPtr(address+(long)row*stride),pixels,(data.Stride<0?height-1-row:row)*rowBytes,rowBytes);}
             return pixels;
         }finally{bitmap.UnlockBits(data);}
     }
