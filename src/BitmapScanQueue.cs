@@ -16,7 +16,7 @@ public static class BitmapScanQueue
 
     private static readonly ConcurrentQueue<WorkItem> queue = new ConcurrentQueue<WorkItem>();
 
-    private static readonly ConcurrentDictionary<ScanKey, byte> pending = new ConcurrentDictionary<ScanKey, byte>();
+    private static readonly ConcurrentDictionary<ScanKey, CancellationToken> pending = new ConcurrentDictionary<ScanKey, CancellationToken>();
 
     /// <summary>
     /// Clamps the configured thread count to the range 1..4. For example, 0 gives 1 and 8 gives 4.
@@ -48,9 +48,11 @@ public static class BitmapScanQueue
                 foreach (int num in sizes)
                 {
                     ScanKey key = new ScanKey(item, num);
-                    // TryAdd skips pairs already pending. Keys are never removed from this set, so
-                    // each pair is queued at most once.
-                    if (pending.TryAdd(key, 0))
+                    // TryAdd skips pairs already pending, unless the pending request was cancelled: a
+                    // new request takes its key over. Keys are removed only when a cancelled item is
+                    // dropped, so each pair is queued at most once unless it was cancelled.
+                    CancellationToken queued;
+                    if (pending.TryAdd(key, token) || (pending.TryGetValue(key, out queued) && queued.IsCancellationRequested && pending.TryUpdate(key, token, queued)))
                     {
                         queue.Enqueue(new WorkItem
                         {
@@ -88,6 +90,8 @@ public static class BitmapScanQueue
                 {
                     if (result.Token.IsCancellationRequested)
                     {
+                        // The key goes only if no newer request has taken it over.
+                        ((ICollection<KeyValuePair<ScanKey, CancellationToken>>)pending).Remove(new KeyValuePair<ScanKey, CancellationToken>(result.Key, result.Token));
                         // A cancelled item stops the whole loop. Items left in the queue with
                         // other tokens wait for a later restart.
                         break;
