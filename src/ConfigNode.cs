@@ -71,9 +71,8 @@ public sealed class ConfigNode
 	public string GetStringAttributeOr(string x, string y)
 	{
 		string text = GetStringAttribute(x);
-		// The fallback is used unless the attribute is an identifier, so string-kind values also
-		// return it.
-		if (text != null && FindAttribute(x).Value.Kind == ValueTag.Ident)
+		// The fallback is used only when the attribute gives no text.
+		if (text != null)
 		{
 			return text;
 		}
