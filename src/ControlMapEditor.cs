@@ -38,9 +38,9 @@ public sealed class ControlMapEditor
  // constructor initialisation for their fields.
  EditAction action = FormatterServices.GetUninitializedObject(type) as EditAction;
  action.UserAction = false;
- // Dictionary.Add throws on a second type with the same simple name, even when the two types sit
- // in different namespaces.
- actions.Add(type.Name, action);
+ // The indexer overwrites, so a second type with the same simple name replaces the first, even when
+ // the two types sit in different namespaces.
+ actions[type.Name] = action;
  }
  }
  ValueTuple<Keys, Keys> keys;
@@ -52,7 +52,8 @@ public sealed class ControlMapEditor
  }
  // The default map replaces any previously loaded map; user specs are then appended, so they come
  // after the defaults when bindings are resolved.
- controlMap = ControlMap.Load(defaultMapPath);
+ controlMap = ControlMap.Load(defaultMapPath) ?? new ControlMap();
+ keyBindings.Clear();
  if ((userMap = ControlMap.Load(userMapPath)) != null)
  {
  userMap.ControlSpecs.ForEach(new Action<ControlSpec>(AddControlSpec));
