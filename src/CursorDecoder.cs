@@ -1113,6 +1113,11 @@ public sealed class DibImage
                 {
                     GdiNative.lcq(desktopContext);
                 }
+
+                if (bits != IntPtr.Zero)
+                {
+                    GdiNative.jia(bits);
+                }
             }
         }
 
@@ -1183,6 +1188,11 @@ public sealed class DibImage
                 if (screenBitmap != IntPtr.Zero)
                 {
                     GdiNative.lcq(screenBitmap);
+                }
+
+                if (xorBits != IntPtr.Zero)
+                {
+                    GdiNative.jia(xorBits);
                 }
             }
         }
