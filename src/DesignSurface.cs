@@ -211,8 +211,9 @@ public sealed partial class DesignerForm
 			{
 				if (dragMode == DragMode.Left || dragMode == DragMode.TopLeft || dragMode == DragMode.BottomLeft)
 				{
-					rectangle.X += num3;
-					rectangle.Width -= num3;
+					int dx = Math.Min(num3, Math.Max(0, rectangle.Width - 8));
+					rectangle.X += dx;
+					rectangle.Width -= dx;
 				}
 				if (dragMode == DragMode.Right || dragMode == DragMode.TopRight || dragMode == DragMode.BottomRight)
 				{
@@ -220,8 +221,9 @@ public sealed partial class DesignerForm
 				}
 				if (dragMode == DragMode.Top || dragMode == DragMode.TopLeft || dragMode == DragMode.TopRight)
 				{
-					rectangle.Y += num4;
-					rectangle.Height -= num4;
+					int dy = Math.Min(num4, Math.Max(0, rectangle.Height - 8));
+					rectangle.Y += dy;
+					rectangle.Height -= dy;
 				}
 				if (dragMode == DragMode.Bottom || dragMode == DragMode.BottomLeft || dragMode == DragMode.BottomRight)
 				{
