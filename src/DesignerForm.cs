@@ -370,7 +370,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 				paletteList.SelectedIndex = num;
 				if (e.Clicks >= 2)
 				{
-					ShowFormText();
+					return;
 				}
 			}
 			hoverIndex = num;
