@@ -120,16 +120,20 @@ public sealed class DocumentHost : UserControl
 		{
 			throw new ArgumentNullException(StringTable.LookupString(2070975740));
 		}
+		bool replacing = document != null;
 		if (document != null)
 		{
 			// Removing a fresh delegate works because delegates compare by target and method. The
-			// old document then stops raising TextChanged on this control.
+			// old document then stops raising TextChanged and repaint requests on this control.
 			document.RemoveTextChanged(new EventHandler<SelectionEventArgs>(DocumentAboutToBeChanged));
+			document.RemoveUpdateCommitted(new EventHandler<SelectionEventArgs>(TextAreaUpdatedHandler));
 		}
 		document = value;
 		// Ties the undo stack to this host; Dispose sets Owner back to null.
 		document.GetUndoStack().Owner = this;
 		document.AddTextChanged(new EventHandler<SelectionEventArgs>(DocumentAboutToBeChanged));
+		if (replacing)
+			document.AddUpdateCommitted(new EventHandler<SelectionEventArgs>(TextAreaUpdatedHandler));
 	}
 	
 	public bool CanUndo()
@@ -508,6 +512,8 @@ public sealed class DocumentHost : UserControl
 	public void LoadFromStream(string fileName, Stream stream, bool autoLoadHighlighting, bool autodetectEncoding)
 	{
 		BeginUpdate();
+		try
+		{
 		document.SetTextContent(string.Empty);
 		// Undo history is cleared so Undo cannot step back into the previous file's content.
 		document.GetUndoStack().ClearAll();
@@ -559,9 +565,8 @@ public sealed class DocumentHost : UserControl
 		} 
 		else 
 		{
-			// This branch reads from the path, not from stream, so fileName must name a readable
-			// file even when a stream is passed.
-			using (StreamReader fileReader = new StreamReader(fileName, GetEncoding())) 
+			// This branch reads from stream with the current encoding.
+			using (StreamReader fileReader = new StreamReader(stream, GetEncoding())) 
 			{
 				string content = fileReader.ReadToEnd();
 				GetDocument().SetTextContent(content);
@@ -572,7 +577,11 @@ public sealed class DocumentHost : UserControl
 		// Requests queued while the text was replaced are dropped; the RefreshViews and Refresh
 		// below redraw the views after EndUpdate.
 		GetDocument().GetUpdateQueue().Clear();
-		EndUpdate();
+		}
+		finally
+		{
+			EndUpdate();
+		}
 		RefreshViews();
 		Refresh();
 	}
