@@ -93,7 +93,7 @@ internal sealed class EncodingBinaryReader : IDisposable
 		}
 		var position = this.stream.GetPosition();
 		var result = this.ReadNextChar();
-		this.stream.SetLength(position);
+		this.stream.Seek(position - this.stream.GetPosition(), 1);
 		return result;
 	}
 	public int ReadNextChar()
