@@ -91,9 +91,9 @@ public sealed class SpanIndex
     /// </summary>
     public List<HighlightSpan> GetSpansInRange(int characterOffset, int charWidth)
     {
-        // For a width of 0, lastCharacter comes before characterOffset, so only spans that contain
+        // For a width of 0, lastCharacter is characterOffset itself, so only spans that contain
         // characterOffset match.
-        int lastCharacter = characterOffset + charWidth - 1;
+        int lastCharacter = charWidth == 0 ? characterOffset : characterOffset + charWidth - 1;
         List<HighlightSpan> toReturn = new List<HighlightSpan>();
         for (int i = 0; i < storedResults.Count; i++)
         {
