@@ -5,7 +5,7 @@ using System.Linq;
 
 public sealed class FontDirectory : ResourceEntry2
 {
-    private byte[] trailingData;
+    private byte[] trailingData = Array.Empty<byte>();
 
     private List<FontResource> fonts = new List<FontResource>();
 
