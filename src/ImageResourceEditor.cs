@@ -788,11 +788,12 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
         using (bitmap)
         {
             int largest = Math.Max(bitmap.Width, bitmap.Height);
-            // The suggested size is the image's larger side, capped at 256. int.Parse throws if
-            // the answer is not a number.
+            // The suggested size is the image's larger side, capped at 256. An answer that is
+            // not a number is ignored.
             string answer = InputPrompt.Show(FindForm(), LocalizedStrings.AddSizeTitle(), LocalizedStrings.SizePrompt(), Math.Min(256, largest).ToString(), StringSelector);
-            if (answer != null)
-                AddSize(bitmap, int.Parse(answer));
+            int size;
+            if (answer != null && int.TryParse(answer.Trim(), out size))
+                AddSize(bitmap, size);
         }
     }
 
