@@ -112,7 +112,7 @@ public static class IniCodec
 	public static byte[] Serialize(IList<VersionInfoStrings> dotNetRows, byte[] originalFileData)
 	{
 		StringBuilder stringBuilder = new StringBuilder();
-		string text = null;
+		string text = string.Empty;
 		for (int i = 0; i < dotNetRows.Count; i++)
 		{
 			VersionInfoStrings dotNetRow = dotNetRows[i];
