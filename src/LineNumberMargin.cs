@@ -240,7 +240,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
           // Extending upward keeps the caret's anchor and moves the caret to the start of the
           // clicked line.
           anchor = this.GetContext().jyq().kfx();
-          this.GetContext().jyp().anf(anchor, new CellPosition(0, row + 1), altPressed);
+          this.GetContext().jyp().anf(anchor, new CellPosition(0, row), altPressed);
           this.GetContext().jyq().fox(new CellPosition(0, row));
         }
       }
