@@ -1016,7 +1016,7 @@ public sealed class MainForm : Form
     {
         // The list is copied before saving, because a save can change which documents have pending
         // changes.
-        foreach (ResourceTreePanel content in AllResources.Where(x => x.HasPendingChanges()).ToList())
+        foreach (ResourceTreePanel content in AllResources.Where(x => x.HasPendingChanges() && x.GetDocument().IsFileBacked()).ToList())
         {
             // A false result means the save failed or the Save As dialog was cancelled. The
             // remaining documents are not saved in that case.
