@@ -152,7 +152,7 @@ internal static class PeResourceParser {
                 if (level == 0) {
                     ParseDirectory(buffer, sections, resourceBase, subdirectoryOffset, 1, entryId, null, resources, limiter);
                 } else {
-                    ParseDirectory(buffer, sections, resourceBase, subdirectoryOffset, 2, typeId, entryId, resources, limiter);
+                    ParseDirectory(buffer, sections, resourceBase, subdirectoryOffset, level + 1, typeId, entryId, resources, limiter);
                 }
             } else {
                 // Only a leaf at the language level becomes a resource; a leaf met at the type or
