@@ -63,6 +63,8 @@ internal sealed partial class MappedBuffer : IDisposable
 
 	private int released;
 
+	private int disposed;
+
 	private readonly int length;
 
 	private readonly object syncRoot = new object();
@@ -225,7 +227,7 @@ internal sealed partial class MappedBuffer : IDisposable
 
 	public void ReleaseReference()
 	{
-		if (Interlocked.Decrement(ref this.referenceCount) == 0)
+		if (Interlocked.Decrement(ref this.referenceCount) == 0 && Volatile.Read(ref this.disposed) != 0)
 		{
 			this.Release();
 		}
@@ -237,6 +239,7 @@ internal sealed partial class MappedBuffer : IDisposable
 	/// </summary>
 	public void Dispose()
 	{
+		Interlocked.Exchange(ref this.disposed, 1);
 		if (Volatile.Read(ref this.referenceCount) == 0)
 		{
 			this.Release();
