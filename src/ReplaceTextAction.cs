@@ -96,7 +96,7 @@ public sealed class ReplaceTextAction : EditAction
 			num = text2.LastIndexOf(startText);
 			// A start marker before the range is ignored if an end marker closes it before the
 			// range begins.
-			if (num >= 0 && text2.IndexOf(endText, num, start - num) > num)
+			if (num >= 0 && text2.IndexOf(endText, num, Math.Max(0, start - num)) > num)
 			{
 				num = -1;
 			}
