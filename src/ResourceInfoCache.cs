@@ -205,7 +205,7 @@ public static partial class ResourceInfoCache
         {
             return cached;
         }
-        string result = ScanStrings(buffer, minLength, maxLines);
+        string result = buffer == null ? string.Empty : ScanStrings(buffer, minLength, maxLines);
         if (buffer != null)
         {
             StringLineCache[key] = result;
