@@ -372,7 +372,7 @@ public static class ResourceParser
             }
 
             int block_size = BitConverter.ToInt32(data, i + 4);
-            if (block_size < 12 || i + block_size > data.Length + 8)
+            if (block_size < 12 || (long)i + block_size > data.Length + 8L)
                 continue;
 
             ParseBlock(data, i, parent);
