@@ -2128,12 +2128,18 @@ public sealed class ResourceTreePanel : UserControl
         switch (e.KeyData)
         {
             case Keys.Delete:
-                DeleteSelection();
+                if (CanEditSelection())
+                {
+                    DeleteSelection();
+                }
                 e.Handled = true;
                 break;
 
             case Keys.F2:
-                RenameResource();
+                if (CanEditSelection())
+                {
+                    RenameResource();
+                }
                 e.Handled = true;
                 break;
 
@@ -2684,7 +2690,22 @@ public sealed class ResourceTreePanel : UserControl
             return;
         }
 
-        CopySelection();
+        if (!IsEditingAllowed())
+        {
+            return;
+        }
+
+        // The source is removed only when the copy to the clipboard succeeded.
+        try
+        {
+            ClipboardImages.CopyResources(GetSelectedResource() == null ? GetSelectedResourcesOfType() : new List<ResourceEntry5> { GetSelectedResource() });
+        }
+        catch (Exception ex)
+        {
+            ExportDialogs.ShowError(getDialogOwner(), LocalizedStrings.CopyFailedTitle(), ex);
+
+            return;
+        }
 
         if (GetSelectedResource() != null)
         {

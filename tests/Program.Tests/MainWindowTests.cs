@@ -114,6 +114,19 @@ public class MainWindowTests : IDisposable
     }
 
     [Fact]
+    public void DeleteKeyLeavesALockedResource()
+    {
+        ResourceTreePanel panel = Show(ResourceDocument.OpenDocument(CopyOfProgram(), LoadFlags.None));
+        ResourceEntry5 locked = panel.GetDocument().GetLiveEntries().First(e => e.IsLocked2());
+        panel.SelectResource(locked);
+
+        typeof(ResourceTreePanel).GetMethod("onTreeKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { panel.GetTreeView(), new KeyEventArgs(Keys.Delete) });
+        Application.DoEvents();
+        Assert.False(locked.IsMarked());
+        Assert.NotNull(NodeOf(panel, locked));
+    }
+
+    [Fact]
     public void AddByTypeAddsATypeNodeWithTheNewResource()
     {
         ResourceTreePanel panel = Show(ResourceDocument.OpenDocument(CopyOfProgram(), LoadFlags.None));
