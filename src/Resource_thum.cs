@@ -323,12 +323,16 @@ public static partial class DialogBitmapCache
         }
         public bool Equals(WeakSourceKey other)
         {
+            if (ReferenceEquals(this, other))
+            {
+                return true;
+            }
             if (other == null || other.size != size || other.targetHash != targetHash)
             {
                 return false;
             }
             object document = target.Target;
-            // A collected target never equals anything, including a key built with the same
+            // A collected target never equals any other key, including a key built with the same
             // reference.
             if (document == null || document != other.target.Target)
             {
@@ -1343,7 +1347,7 @@ public sealed partial class HighlightEngine
                         }
                     case 'C':
                         {
-                            if (offset + position == line.CurrentPage() || offset + position >= line.CurrentPage() + line.PageSize())
+                            if (offset + position == 0 || offset + position >= line.PageSize())
                             {
                                 break;
                             }
