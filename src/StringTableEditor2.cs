@@ -167,7 +167,9 @@ public sealed class StringTableEditor2 : BinaryDocumentView {
       replaceButton.Visible = showImage;
       infoLabel.Visible = !showText && !showImage;
       if (showText) {
-         // This assignment also raises TextChanged, which reaches OnTextBoxChanged.
+         // This assignment also raises TextChanged; the box is held read-only meanwhile so
+         // OnTextBoxChanged skips it.
+         textBox.ReadOnly = true;
          textBox.Text = selected.GetText() ?? string.Empty;
          textBox.ReadOnly = isReadOnly;
       }
