@@ -242,7 +242,8 @@ public static partial class TextFinder
         }
 
         dgvData.Focus();
-        if (!dgvData.BeginEdit(false))
+        // A cell already in edit mode is selected in as it is; BeginEdit can refuse it.
+        if (!dgvData.IsCurrentCellInEditMode && !dgvData.BeginEdit(false))
             return;
 
         TextBoxBase editor = dgvData.EditingControl as TextBoxBase;
