@@ -403,11 +403,22 @@ public static partial class ThemeManager
                 return;
             }
             using Pen pen = new Pen(ThemeManager.GetDarkBorderColor());
-            int columnRight = offsetX;
-            for (int i = 0; i < listView.Columns.Count - 1; i++)
+            // Column edges come from the header, whose window moves with horizontal scrolling and
+            // whose item rectangles follow the display order. The last displayed column gets no line.
+            IntPtr headerHandle = ThemeManager.SendMessage(listView.Handle, 4127, IntPtr.Zero, IntPtr.Zero);
+            ScreenPoint clientOrigin = default(ScreenPoint);
+            if (headerHandle != IntPtr.Zero && ThemeManager.ClientToScreen(listView.Handle, ref clientOrigin) && ThemeManager.GetWindowRect(headerHandle, out var headerRect))
             {
-                columnRight += listView.Columns[i].Width;
-                graphics.DrawLine(pen, columnRight, offsetY, columnRight, offsetY + listView.ClientSize.Height);
+                for (int i = 0; i < listView.Columns.Count; i++)
+                {
+                    NativeRect itemRect = default(NativeRect);
+                    if (listView.Columns[i].DisplayIndex == listView.Columns.Count - 1 || ThemeManager.SendMessage(headerHandle, 4615, (IntPtr)i, ref itemRect) == IntPtr.Zero)
+                    {
+                        continue;
+                    }
+                    int columnRight = offsetX + headerRect.Left - clientOrigin.X + itemRect.Right;
+                    graphics.DrawLine(pen, columnRight, offsetY, columnRight, offsetY + listView.ClientSize.Height);
+                }
             }
             // LVM_GETTOPINDEX and LVM_GETCOUNTPERPAGE. One extra row is included for a partly
             // visible last row, and the count is capped at Items.Count.
