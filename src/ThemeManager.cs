@@ -623,6 +623,10 @@ public static partial class ThemeManager
         {
             control.HandleCreated += ThemeManager.OnControlHandleCreated;
             control.ControlAdded += ThemeManager.OnControlAdded;
+            control.Disposed += delegate
+            {
+                ThemeManager.hookedControls.Remove(control);
+            };
         }
         foreach (Control child in control.Controls)
         {
@@ -771,6 +775,10 @@ public static partial class ThemeManager
             if (ThemeManager.groupBoxes.Add(groupBox))
             {
                 groupBox.Paint += ThemeManager.OnGroupBoxPaint;
+                groupBox.Disposed += delegate
+                {
+                    ThemeManager.groupBoxes.Remove(groupBox);
+                };
             }
             WindowRedraw.EnableControlFlag(groupBox);
             if (ThemeManager.isDark || ThemeManager.IsThemeBackColor(groupBox.BackColor))
@@ -832,6 +840,10 @@ public static partial class ThemeManager
                 if (listView.GridLines && ThemeManager.hiddenGridLines.Add(listView))
                 {
                     listView.GridLines = false;
+                    listView.Disposed += delegate
+                    {
+                        ThemeManager.hiddenGridLines.Remove(listView);
+                    };
                 }
             }
             else if (ThemeManager.hiddenGridLines.Remove(listView))
@@ -881,16 +893,16 @@ public static partial class ThemeManager
             }
             return;
         }
-        // A label matches if its back color is the light value or the current theme's value, so
+        // A label matches if its back color is the light value or its dark counterpart, so
         // error and warning labels are found again on every switch in either direction.
         int backArgb = label.BackColor.ToArgb();
-        if (backArgb == ThemeManager.lightErrorBack.ToArgb() || backArgb == ThemeManager.GetErrorBackColor().ToArgb())
+        if (backArgb == ThemeManager.lightErrorBack.ToArgb() || backArgb == Color.FromArgb(68, 32, 40).ToArgb())
         {
             label.BackColor = ThemeManager.GetErrorBackColor();
             label.ForeColor = ThemeManager.GetErrorColor();
             return;
         }
-        if (backArgb == ThemeManager.lightWarningBack.ToArgb() || backArgb == ThemeManager.GetWarningBackColor().ToArgb())
+        if (backArgb == ThemeManager.lightWarningBack.ToArgb() || backArgb == Color.FromArgb(68, 52, 28).ToArgb())
         {
             label.BackColor = ThemeManager.GetWarningBackColor();
             label.ForeColor = ThemeManager.GetWarningColor();
@@ -1374,6 +1386,10 @@ public static partial class ThemeManager
             button.FlatStyle = FlatStyle.Standard;
             button.UseVisualStyleBackColor = true;
             button.ForeColor = SystemColors.ControlText;
+            if (ThemeManager.IsThemeBackColor(button.BackColor))
+            {
+                button.ResetBackColor();
+            }
             return;
         }
 
@@ -1655,6 +1671,10 @@ public static partial class ThemeManager
             if (!ThemeManager.originalBorderStyles.ContainsKey(control))
             {
                 ThemeManager.originalBorderStyles[control] = value;
+                control.Disposed += delegate
+                {
+                    ThemeManager.originalBorderStyles.Remove(control);
+                };
             }
             ThemeManager.SetBorderStyle(control, (!(control is TreeView)) ? BorderStyle.None : BorderStyle.FixedSingle);
         }
