@@ -32,7 +32,7 @@ public sealed class MenuItemNode : MenuItemResource
 
         if (IsSeparatorOrEnd())
         {
-            output.AppendLine(String.Format("{0}Use default cursor", new String(' ', indent)));
+            output.AppendLine(String.Format("{0}-", new String(' ', indent)));
         }
         else
         {
