@@ -305,17 +305,27 @@ public sealed class XmlEditor : BinaryDocumentView
         string value = Convert.ToString(row.Cells[1].Value) ?? string.Empty;
 
         XmlAttribute attribute = row.Tag as XmlAttribute;
-        // A missing Tag or a changed name is handled as remove-then-add; clearing the name deletes
+        // A missing Tag or a changed name is handled as add-then-remove; clearing the name deletes
         // the attribute.
         if (attribute == null || attribute.Name != name)
         {
+            if (name.Length > 0)
+            {
+                try
+                {
+                    element.SetAttribute(name, value);
+                }
+                catch (XmlException)
+                {
+                    return;
+                }
+            }
             if (attribute != null)
             {
                 element.Attributes.Remove(attribute);
             }
             if (name.Length > 0)
             {
-                element.SetAttribute(name, value);
                 // The Tag is re-read after SetAttribute so that the row points at the attribute
                 // now in the document.
                 row.Tag = element.Attributes.GetNamedItem(name);

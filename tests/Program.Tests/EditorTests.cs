@@ -130,6 +130,31 @@ public class EditorTests
     }
 
     /// <summary>
+    /// Find next moves on inside the attribute grid's cell; a rename to a name XML refuses keeps
+    /// the attribute, a valid one replaces it.
+    /// </summary>
+    [Fact]
+    public void XmlEditorFindsAndRenamesAttributesInTheGrid()
+    {
+        XmlEditor editor = Open(new XmlEditor(), AddEntry(Win32Resources.ResourceTypes.RT_MANIFEST, 1, Encoding.UTF8.GetBytes("<a b=\"x b x\"/>")));
+        typeof(XmlEditor).GetMethod("RefreshSelection", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(editor, null);
+        DataGridView grid = Field<DataGridView>(editor, "gridAttributes");
+        System.Xml.XmlElement element = Field<System.Xml.XmlDocument>(editor, "currentDocument").DocumentElement;
+        FormatOptions query = new FormatOptions { Prefix = "x" };
+
+        TextFinder.FindInGrid(null, grid, query, true);
+        TextFinder.FindInGrid(null, grid, query, true);
+        Assert.Equal(4, ((TextBox)grid.EditingControl).SelectionStart);
+        grid.EndEdit();
+
+        grid.Rows[0].Cells[0].Value = "b c";
+        Assert.Equal("x b x", element.GetAttribute("b"));
+        grid.Rows[0].Cells[0].Value = "c";
+        Assert.Equal("x b x", element.GetAttribute("c"));
+        Assert.False(element.HasAttribute("b"));
+    }
+
+    /// <summary>
     /// Leaving the Text page parses its text into the tree; a text that does not parse keeps the
     /// Text page with its error shown.
     /// </summary>
