@@ -98,7 +98,7 @@ public sealed class XmlSyntaxChecker : IOutlineSource
 				int startColumn = reader.LinePosition - 5;
 				int startLine = reader.LineNumber - 1;
 				// The 3 covers the closing marker after the last line's text.
-				int endColumn = lines[lines.Length - 1].Length + startColumn + 3;
+				int endColumn = lines[lines.Length - 1].Length + 3;
 				int endLine = startLine + lines.Length - 1;
 				string text = StringTable.Get(2071065965) + lines[0] + StringTable.Get(2071066256);
 				TextRange item = new TextRange(buffer, startLine, startColumn, endLine, endColumn, ItemStatus.Expanded, text);
