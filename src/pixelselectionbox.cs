@@ -388,9 +388,10 @@ public sealed partial class PixelSelectionBox : ImageBox
 
     public void Undo()
     {
-        // A floating paste or lift is dropped without being committed. The undo entry pushed when
-        // it was created holds the image from before it, so Restore brings that image back.
-        if (_floating != null)
+        // A floating paste or lift is committed by Restore, so the redo entry keeps its pixels. The
+        // undo entry pushed when it was created holds the image from before it, so Restore brings
+        // that image back. With nothing to undo, the floating image is dropped instead.
+        if (_floating != null && _undo.Count == 0)
         {
             _floating = DisposeBitmap(_floating);
         }

@@ -72,6 +72,19 @@ public class ImageTests
     }
 
     [Fact]
+    public void PasteIsUndoneAndRedone()
+    {
+        using (PixelSelectionBox box = Canvas(EditorTool.Line))
+        {
+            box.PasteImage(Sample());
+            box.Undo();
+            Assert.Equal(string.Empty, Drawn(box));
+            box.Redo();
+            Assert.Equal("0,0 2,1 4,2", Drawn(box));
+        }
+    }
+
+    [Fact]
     public void ShapesAreOutlinesUnlessFilled()
     {
         using (PixelSelectionBox box = Canvas(EditorTool.Ellipse))
