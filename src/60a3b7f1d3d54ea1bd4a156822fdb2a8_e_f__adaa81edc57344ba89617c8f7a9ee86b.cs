@@ -1313,7 +1313,7 @@ public sealed class TitleCaseFormatter : SelectionEditAction
 {
 	protected override void ApplyToRange(TextBuffer x, int y, int @as)
 	{
-		StringBuilder stringBuilder = new StringBuilder(x.kva(y, @as));
+		StringBuilder stringBuilder = new StringBuilder(x.GetText(y, @as));
 		for (int i = 0; i < stringBuilder.Length; i++)
 		{
 			// Upper-cases each character that follows a non-letter, so the first character of the

@@ -7,50 +7,50 @@ public sealed class BackspaceAction : EditAction
     {
         // When the condition checked first holds, the backspace is handed off to another action
         // entirely.
-        if (context.jyp().jkh())
+        if (context.GetSelection().HasSelection())
         {
             EditAction2.crc(context);
             return;
         }
         // A cursor at offset zero has nothing before it, so nothing happens.
-        if (context.jyq().fpa() > 0)
+        if (context.GetCaret().GetOffset() > 0)
         {
-            if (!context.jyl())
+            if (!context.IsReadOnly())
             {
-                context.jzj();
-                var line = context.jyv().kvc(context.jyq().fpa());
-                var lineStart = context.jyv().hvb(line).CurrentPage();
+                context.BeginUpdate();
+                var line = context.GetDocument().GetLineIndex(context.GetCaret().GetOffset());
+                var lineStart = context.GetDocument().hvb(line).CurrentPage();
                 // A cursor at the start of a line deletes the line break, joining it onto the
                 // previous line.
-                if (lineStart == context.jyq().fpa())
+                if (lineStart == context.GetCaret().GetOffset())
                 {
                     // Join lines - move back to the end of the previous one.
-                    var previous = context.jyv().hvb(line - 1);
-                    _ = context.jyv().hvb();
+                    var previous = context.GetDocument().hvb(line - 1);
+                    _ = context.GetDocument().hvb();
                     var joinOffset = previous.CurrentPage()
                         + previous.PageSize();
                     var column = previous.PageSize();
                     // Removes everything between the previous line's end and this line's start,
                     // that is, the line delimiter.
-                    context.jyv().hva(joinOffset, lineStart - joinOffset);
-                    context.jyq().fox(new CellPosition(column, line - 1));
+                    context.GetDocument().hva(joinOffset, lineStart - joinOffset);
+                    context.GetCaret().SetCaretPosition(new CellPosition(column, line - 1));
                     // Every line below the join shifts, so the repaint runs from the previous line
                     // to the end.
-                    context.jyv().hva(new EditRequest(RangeKind.PositionToEnd, new CellPosition(0, line - 1)));
+                    context.GetDocument().hva(new EditRequest(RangeKind.PositionToEnd, new CellPosition(0, line - 1)));
                 }
                 else
                 {
                     // Remove character before the cursor
-                    var offset = context.jyq().fpa() - 1;
-                    context.jyq().fox(context.jyv().kve(offset));
-                    context.jyv().hva(offset, 1);
+                    var offset = context.GetCaret().GetOffset() - 1;
+                    context.GetCaret().SetCaretPosition(context.GetDocument().OffsetToPosition(offset));
+                    context.GetDocument().hva(offset, 1);
                     // Only the rest of the current line changes, so the repaint covers from the
                     // cursor column to line end.
-                    context.jyv().hva(
+                    context.GetDocument().hva(
                         new EditRequest(RangeKind.PositionToLineEnd,
-                        new CellPosition(context.jyq().fpa() - context.jyv().hvb(line).CurrentPage(), line)));
+                        new CellPosition(context.GetCaret().GetOffset() - context.GetDocument().hvb(line).CurrentPage(), line)));
                 }
-                context.jzk();
+                context.EndUpdate();
             }
         }
     }

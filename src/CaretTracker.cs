@@ -58,7 +58,7 @@ public sealed class CaretTracker
  }
  private void OnAttachedCursorChanged(object sender, System.EventArgs e)
  {
- document.kuw().eqs(this);
+ document.GetBookmarks().RemoveItem(this);
  }
  public TextSegment GetAttachedCursor()
  {
@@ -124,7 +124,7 @@ public sealed class CaretTracker
  if (document != null)
  {
  document.hva(new EditRequest(RangeKind.SingleLine, GetColumn()));
- document.kuz();
+ document.CommitUpdate();
  }
  OnSingleLineChanged(EventArgs.Empty);
  }
@@ -194,7 +194,7 @@ public sealed class CaretTracker
  {
  if (e.Button == MouseButtons.Left && IsDraggable())
  {
- document.kuw().eqs(this);
+ document.GetBookmarks().RemoveItem(this);
  return (true);
  }
  return (false);

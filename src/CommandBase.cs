@@ -10,9 +10,9 @@ public class CommandBase : EditAction {
       TextBlock line;
       CellPosition position;
       TextRange match;
-      line = context.jyv().hvb(context.jyq().foy());
-      position = context.jyq().kfx();
-      List<TextRange> ranges = context.jyv().kut().ghy(position.Row);
+      line = context.GetDocument().hvb(context.GetCaret().GetLine());
+      position = context.GetCaret().GetCaretPosition();
+      List<TextRange> ranges = context.GetDocument().GetFoldingManager().GetFoldedFoldingsStartingAt(position.Row);
       match = null;
       // If a range from ghy for this row starts at the caret column, the caret jumps to the
       // range's end line and column.
@@ -27,11 +27,11 @@ public class CommandBase : EditAction {
          position.Column = match.GetEndColumn();
       } else if (position.Column < line.PageSize() || EditorSettings.GetProperties().AllowCaretBeyondEOL) {
          position.Column = position.Column + 1;
-      } else if (position.Row + 1 < context.jyv().hvb()) {
+      } else if (position.Row + 1 < context.GetDocument().hvb()) {
          position.Row = position.Row + 1;
          position.Column = 0;
       }
-      context.jyq().fox(position);
-      context.jza();
+      context.GetCaret().SetCaretPosition(position);
+      context.SetDesiredColumn();
    }
 }

@@ -122,10 +122,10 @@ public sealed class ControlMapEditor
  {
  using (StreamReader reader = new StreamReader(stream))
  {
- EditorSettings.jtq().LoadControlMap(reader.ReadToEnd());
+ EditorSettings.GetStore().LoadControlMap(reader.ReadToEnd());
  }
  }
- FontCache.SetBaseFont(EditorSettings.dnt().Font);
+ FontCache.SetBaseFont(EditorSettings.GetProperties().Font);
  }
  public void LoadControlMap(string json)
  {

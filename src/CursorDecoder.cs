@@ -545,10 +545,10 @@ public sealed class SelectionRestoreCommand2 : CommandBase
     {
         // The selection is captured before the base command runs, so it can be restored afterwards
         // alongside the new selection.
-        var selection = context.jyq().kfx();
+        var selection = context.GetCaret().GetCaretPosition();
         base.Execute(context);
         context.eks(false);
-        context.jyp().ang(selection, context.jyq().kfx(), false);
+        context.GetSelection().ang(selection, context.GetCaret().GetCaretPosition(), false);
     }
 }
 
@@ -602,7 +602,7 @@ public sealed class SourceTextHelper
 
     public static string GetExpressionBefore(EditorContext context, int position)
     {
-        var businessLogic = context.jyv();
+        var businessLogic = context.GetDocument();
         var beginning = position;
         var stop = false;
 
@@ -670,7 +670,7 @@ public sealed class SourceTextHelper
                     {
                     }
 
-                    var s = businessLogic.kva(charBeginning, beginning - charBeginning).Trim();
+                    var s = businessLogic.GetText(charBeginning, beginning - charBeginning).Trim();
                     // Certain keywords end the expression instead of being included in it.
                     if (s == StringTable.epw(2070972694) || s == StringTable.epw(2070972696) ||
                         s == StringTable.epw(2070972674) || s == StringTable.epw(2070972683) ||
@@ -693,13 +693,13 @@ public sealed class SourceTextHelper
 
         // Only the text after the last line break is kept, measured up to the caret reported by
         // the context rather than up to position.
-        var lineBreakIdx = businessLogic.kva(beginning, context.jyq().fpa() - beginning).Trim().LastIndexOf('\n');
+        var lineBreakIdx = businessLogic.GetText(beginning, context.GetCaret().GetOffset() - beginning).Trim().LastIndexOf('\n');
         if (lineBreakIdx >= 0)
         {
             beginning += lineBreakIdx + 1;
         }
 
-        return businessLogic.kva(beginning, context.jyq().fpa() - beginning).Trim();
+        return businessLogic.GetText(beginning, context.GetCaret().GetOffset() - beginning).Trim();
     }
 
     public enum CharClass
@@ -720,7 +720,7 @@ public sealed class SourceTextHelper
 
     public static int SkipWhitespace(TextBuffer source, int position)
     {
-        while (position < source.kuv() && char.IsWhiteSpace(source.hva(position)))
+        while (position < source.GetLength() && char.IsWhiteSpace(source.hva(position)))
         {
             position++;
         }
@@ -734,7 +734,7 @@ public sealed class SourceTextHelper
     /// </summary>
     public static int SkipWordForward(TextBuffer source, int position)
     {
-        var portion = source.kvd(position);
+        var portion = source.GetLineAtOffset(position);
         var end = portion.CurrentPage() + portion.PageSize();
         while (position < end && IsWordChar(source.hva(position)))
         {
@@ -746,7 +746,7 @@ public sealed class SourceTextHelper
 
     public static int SkipWordBackward(TextBuffer source, int position)
     {
-        var portion = source.kvd(position);
+        var portion = source.GetLineAtOffset(position);
         var start = portion.CurrentPage();
         while (position > start && IsWordChar(source.hva(position - 1)))
         {
@@ -758,7 +758,7 @@ public sealed class SourceTextHelper
 
     public static int SkipRunForward(TextBuffer source, int position)
     {
-        var portion = source.kvd(position);
+        var portion = source.GetLineAtOffset(position);
         var end = portion.CurrentPage() + portion.PageSize();
         var sourceType = ClassifyChar(source.hva(position));
         while (position < end && ClassifyChar(source.hva(position)) == sourceType)
@@ -780,7 +780,7 @@ public sealed class SourceTextHelper
     {
         if (position > 0)
         {
-            var portion = source.kvd(position);
+            var portion = source.GetLineAtOffset(position);
             var sourceType = ClassifyChar(source.hva(position - 1));
             var start = portion.CurrentPage();
             while (position > start && ClassifyChar(source.hva(position - 1)) == sourceType)
@@ -806,17 +806,17 @@ public sealed class SourceTextHelper
     public static string GetLineText(TextBuffer p, int a)
     {
         var portion = p.hvb(a);
-        return p.kva(portion.CurrentPage(), portion.PageSize());
+        return p.GetText(portion.CurrentPage(), portion.PageSize());
     }
 
     public static int FindMatchingBracket(TextBuffer source, int position, char open, char close)
     {
-        return source.kus().FindMatch(source, position, open, close);
+        return source.GetTarget().FindMatch(source, position, open, close);
     }
 
     public static int FindMatchingBracketReverse(TextBuffer source, int position, char open, char close)
     {
-        return source.kus().FindPreviousMatch(source, position, open, close);
+        return source.GetTarget().FindPreviousMatch(source, position, open, close);
     }
 
     public static bool IsLineBlank(TextBuffer source, int position)
@@ -848,16 +848,16 @@ public sealed class SourceTextHelper
     {
         // The last character of the buffer is never a valid start, and the end scan also stops
         // before it.
-        if (position < 0 || position >= source.kuv() - 1 || !IsDottedNameChar(source.hva(position)))
+        if (position < 0 || position >= source.GetLength() - 1 || !IsDottedNameChar(source.hva(position)))
             return string.Empty;
 
         var begin = position;
         var end = position;
         while (begin > 0 && IsDottedNameChar(source.hva(begin - 1)))
             begin--;
-        while (end < source.kuv() - 1 && IsDottedNameChar(source.hva(end + 1)))
+        while (end < source.GetLength() - 1 && IsDottedNameChar(source.hva(end + 1)))
             end++;
-        return source.kva(begin, end - begin + 1);
+        return source.GetText(begin, end - begin + 1);
     }
 }
 

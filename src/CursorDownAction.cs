@@ -13,16 +13,16 @@ public class CursorDownAction : EditAction
  {
  // Moves the caret one line down, keeping its column through pixel conversion; on the last line
  // nothing happens.
- CellPosition position = context.jyq().kfx();
+ CellPosition position = context.GetCaret().GetCaretPosition();
  int offset = position.Row;
- int lineIndex = context.jyv().hvd(offset);
- if (lineIndex < context.jyv().hvd(context.jyv().hvb()))
+ int lineIndex = context.GetDocument().GetVisibleLine(offset);
+ if (lineIndex < context.GetDocument().GetVisibleLine(context.GetDocument().hvb()))
  {
  // The target Y is the top of the next line: text origin plus (lineIndex + 1) line heights minus
  // the scroll offset.
- Point location = new Point(context.jzu(offset, position.Column), context.eks().Y + (lineIndex + 1) * context.ekw() - context.jyx().Y);
- context.jyq().fox(context.jzn(location));
- context.jzc();
+ Point location = new Point(context.GetColumnX(offset, position.Column), context.eks().Y + (lineIndex + 1) * context.GetLineHeight() - context.GetScrollPosition().Y);
+ context.GetCaret().SetCaretPosition(context.jzn(location));
+ context.SetCaretToDesiredColumn();
  }
  }
 }

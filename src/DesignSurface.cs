@@ -106,7 +106,7 @@ public sealed partial class DesignerForm
 					e.Graphics.DrawRectangle(pen2, rectangle2.X, rectangle2.Y, Math.Max(0, rectangle2.Width - 1), Math.Max(0, rectangle2.Height - 1));
 				}
 				// Resize handles show only on the primary selection when no drag is in progress.
-				if (dragMode == DragMode.None && selectedNodes[k] == primarySelection && dbu(primarySelection))
+				if (dragMode == DragMode.None && selectedNodes[k] == primarySelection && IsMovable(primarySelection))
 				{
 					Rectangle[] array = jsl(rectangle2);
 					foreach (Rectangle rectangle3 in array)
@@ -130,7 +130,7 @@ public sealed partial class DesignerForm
 			// Hit tests use preview coordinates, while handle tests use client coordinates offset
 			// by the image origin.
 			Point point = dbt(e.Location);
-			if (primarySelection != null && dbu(primarySelection))
+			if (primarySelection != null && IsMovable(primarySelection))
 			{
 				Rectangle rectangle = jsg(primarySelection);
 				rectangle.Offset(jsk());
@@ -158,7 +158,7 @@ public sealed partial class DesignerForm
 				}
 				dbt();
 			}
-			else if (hit != null && hit.Parent != null && dbu(hit))
+			else if (hit != null && hit.Parent != null && IsMovable(hit))
 			{
 				// Clicking an already selected node keeps the group, so the whole selection can be
 				// dragged.
@@ -524,11 +524,6 @@ public sealed partial class DesignerForm
 			return null;
 		}
 
-		private static bool dbu(ConfigNode node)
-		{
-			return IsMovable(node);
-		}
-
 		/// <summary>
 		/// The eight 6 x 6 handles, in the order of jslModes.
 		/// </summary>
@@ -588,7 +583,7 @@ public sealed partial class DesignerForm
 
 		private Cursor jsn(Point point)
 		{
-			if (primarySelection != null && dbu(primarySelection))
+			if (primarySelection != null && IsMovable(primarySelection))
 			{
 				Rectangle rectangle = jsg(primarySelection);
 				rectangle.Offset(jsk());
@@ -609,7 +604,7 @@ public sealed partial class DesignerForm
 				}
 			}
 			ConfigNode hit = jsm(dbt(point));
-			return (hit != null && hit.Parent != null && dbu(hit)) ? Cursors.SizeAll : Cursors.Default;
+			return (hit != null && hit.Parent != null && IsMovable(hit)) ? Cursors.SizeAll : Cursors.Default;
 		}
 
 		/// <summary>

@@ -155,18 +155,6 @@ public abstract class DialogBase
         return controls;
     }
 
-    public List<DialogItemRecord> ket() => GetControls();
-
-    public string keu() => GetCaption();
-
-    public ResourceId kes() => GetMenu();
-
-    public ResourceId kev() => GetWindowClass();
-
-    public string ffw() => GetFontName();
-
-    public ushort ffx() => GetFontSize();
-
     /// <summary>
     /// Reads the fields after the fixed header; the subclass reads the header before and the rest
     /// of the font block after. An empty caption is read as null.

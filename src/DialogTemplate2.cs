@@ -30,8 +30,6 @@ public sealed class DialogTemplate2 : ResourceEntry2
     dialog = newDialog;
   }
 
-  public DialogBase dij() => GetData();
-
   internal override nint WriteToHandle(nint module, nint data)
   {
     // A first DWORD whose high 16 bits are 0xFFFF selects DialogTemplate; any other value selects

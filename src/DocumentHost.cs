@@ -99,8 +99,6 @@ public sealed class DocumentHost : UserControl
 	
 	public TextBuffer Buffer() => GetDocument();
 	
-	public TextBuffer kzt() => GetDocument();
-	
 	/// <summary>
 	/// The text area of the active view.
 	/// </summary>
@@ -109,8 +107,6 @@ public sealed class DocumentHost : UserControl
 	public EditorContext Editor() => GetTextArea();
 	
 	public EditorSession GetSession() => GetActiveEditor();
-	
-	public EditorSession kzv() => GetActiveEditor();
 	
 	public EditorSession GetView() => GetActiveEditor();
 	
@@ -173,8 +169,6 @@ public sealed class DocumentHost : UserControl
 		GetDocument().SetReadOnly(value);
 	}
 	
-	public void ixf(bool value) => SetReadOnly(value);
-	
 	public bool IsUpdating()
 	{
 		return updateLevel > 0;
@@ -211,8 +205,6 @@ public sealed class DocumentHost : UserControl
 		RefreshViews();
 	}
 	
-	public void ixj(bool value) => SetShowSpaces(value);
-	
 	public bool GetShowTabs()
 	{
 		return EditorSettings.GetProperties().ShowTabs;
@@ -223,8 +215,6 @@ public sealed class DocumentHost : UserControl
 		EditorSettings.GetProperties().ShowTabs = value;
 		RefreshViews();
 	}
-	
-	public void ixg(bool value) => SetShowTabs(value);
 	
 	public bool GetShowEolMarker()
 	{
@@ -238,8 +228,6 @@ public sealed class DocumentHost : UserControl
 	}
 	
 	public void SetShowEolMarkers(bool value) => SetShowEolMarker(value);
-	
-	public void ixh(bool value) => SetShowEolMarker(value);
 	
 	public bool GetShowLineEndings()
 	{
@@ -261,8 +249,6 @@ public sealed class DocumentHost : UserControl
 		EditorSettings.GetProperties().ShowVerticalRuler = value;
 		RefreshViews();
 	}
-	
-	public void ixk(bool value) => SetShowVerticalRuler(value);
 	
 	public bool GetShowInvalidLines()
 	{
@@ -724,11 +710,7 @@ public sealed class DocumentHost : UserControl
 		}
 	}
 	
-	public void laf() => Undo();
-	
 	public void Execute() => Undo();
-	
-	public void lag() => Redo();
 	
 	public void Redo()
 	{

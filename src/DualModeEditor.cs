@@ -23,12 +23,12 @@ public sealed class DualModeEditor : BinaryDocumentView
  hexEditor.AddResized(new EventHandler(OnSaveSelectionRequested));
  textEditor.Dock = DockStyle.Fill;
  textEditor.Visible = false;
- textEditor.ixj(false);
- textEditor.ixg(false);
- textEditor.ixh(false);
- textEditor.ixk(false);
+ textEditor.SetShowSpaces(false);
+ textEditor.SetShowTabs(false);
+ textEditor.SetShowEolMarker(false);
+ textEditor.SetShowVerticalRuler(false);
  textEditor.Font = new System.Drawing.Font(StringTable.epw(2071064257), 9.75f);
- textEditor.kzt().hvg(new EventHandler<SelectionEventArgs>(OnTextEdited));
+ textEditor.GetDocument().AddTextChanged(new EventHandler<SelectionEventArgs>(OnTextEdited));
  this.Controls.Add(hexEditor);
  this.Controls.Add(textEditor);
  textOverlay = new TextOverlay(textEditor, false);
@@ -53,7 +53,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  public override void Save(ToolStripBar bar)
  {
- textModeButton = bar.AddCheckButton(LocalizedStrings.bmx(), IconCache.der(), new EventHandler(OnTextModeClicked), LocalizedStrings.bmy());
+ textModeButton = bar.AddCheckButton(LocalizedStrings.bmx(), IconCache.GetImageM(), new EventHandler(OnTextModeClicked), LocalizedStrings.bmy());
  bar.AddButton(LocalizedStrings.avy(), IconCache.GetWarningIcon(), new EventHandler(OnFindClicked), LocalizedStrings.bmz());
  CreateWordWrapButton(bar);
  UpdateTextModeButton();
@@ -74,7 +74,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  {
  // In text mode the dirty state compares the current text with the text first decoded from the
  // loaded bytes, so undoing back to it reads as unmodified.
- return originalText != null && textEditor.kzt().kuy() != originalText;
+ return originalText != null && textEditor.GetDocument().GetTextContent() != originalText;
  }
  return hexEditor.HasChanges();
  }
@@ -91,7 +91,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  {
  return hexEditor.CanEditSelection();
  }
- return textEditor.kzt().kuo().hnv();
+ return textEditor.GetDocument().GetUndoStack().CanUndo();
  }
  }
  public override bool CanRedo
@@ -103,7 +103,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  {
  return !textMode && hexEditor.CanCopy();
  }
- return textEditor.kzt().kuo().hnw();
+ return textEditor.GetDocument().GetUndoStack().CanRedo();
  }
  }
  public override void Undo()
@@ -115,7 +115,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  if (textMode)
  {
- textEditor.laf();
+ textEditor.Undo();
  }
  else
  {
@@ -131,7 +131,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  if (textMode)
  {
- textEditor.lag();
+ textEditor.Redo();
  }
  else
  {
@@ -142,7 +142,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  protected override void OnBytesLoaded(byte[] data)
  {
  originalData = data;
- hexEditor.LoadData(data, GetCurrentEntry().kka());
+ hexEditor.LoadData(data, GetCurrentEntry().GetCachedBytes());
  string text;
  bool isText = ResourceTypeResolver.dnd(data, out text, out encoding);
  // Data that cannot be decoded as text forces hex mode whatever the previous mode was.
@@ -156,11 +156,11 @@ public sealed class DualModeEditor : BinaryDocumentView
  // "ab\0\0" the count is 2 and the editor shows "ab".
  trailingNullCount = text.Length - text.TrimEnd(new char[1]).Length;
  originalText = text.TrimEnd(new char[1]);
- textEditor.kzt().hva(originalText);
- textEditor.kzt().kuo().hob();
+ textEditor.GetDocument().hva(originalText);
+ textEditor.GetDocument().GetUndoStack().Reset();
  string trimmed = originalText.TrimStart();
  string syntaxName = (trimmed.StartsWith("<?xml") ? (trimmed.StartsWith("<?xml version=\"1.0\" encoding=\"utf-16\"?>") ? "XML (UTF-16)" : "XML (UTF-8)") : "Plain Text");
- textEditor.kzt().hva(ExtensionRegistry.GetInstance().FindByName(syntaxName) ?? ExtensionRegistry.GetInstance().FindByName("Plain Text"));
+ textEditor.GetDocument().hva(ExtensionRegistry.GetInstance().FindByName(syntaxName) ?? ExtensionRegistry.GetInstance().FindByName("Plain Text"));
  }
  else
  {
@@ -176,7 +176,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  // discarded.
  if (!hexEditor.HasChanges())
  {
- hexEditor.UpdateData(GetCurrentEntry().kka());
+ hexEditor.UpdateData(GetCurrentEntry().GetCachedBytes());
  }
  }
  protected override byte[] ReadOriginalBytes()
@@ -185,7 +185,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  {
  // Appends back the trailing nulls removed on load, so the encoded length matches the original
  // padding.
- return ResourceTypeResolver.dnd(textEditor.kzt().kuy() + new string('\0', trailingNullCount), encoding);
+ return ResourceTypeResolver.dnd(textEditor.GetDocument().GetTextContent() + new string('\0', trailingNullCount), encoding);
  }
  return hexEditor.GetData();
  }
@@ -215,8 +215,8 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  encoding = textEncoding;
  trailingNullCount = text.Length - text.TrimEnd(new char[1]).Length;
- textEditor.kzt().hva(text.TrimEnd(new char[1]));
- textEditor.kzt().kuo().hob();
+ textEditor.GetDocument().hva(text.TrimEnd(new char[1]));
+ textEditor.GetDocument().GetUndoStack().Reset();
  string loadedText;
  Encoding loadedEncoding;
  // The baseline for change detection is the loaded bytes, not the edited ones, so text edits made
@@ -227,7 +227,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  {
  // Reloads the original bytes and then replays the edits as changes, so they stay in the hex
  // editor's change tracking.
- hexEditor.LoadData(originalData, GetCurrentEntry().kka());
+ hexEditor.LoadData(originalData, GetCurrentEntry().GetCachedBytes());
  if (modified)
  {
  ApplyBytes(data);

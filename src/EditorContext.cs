@@ -58,19 +58,11 @@ public sealed class EditorContext : Control
 
 	public TextBuffer GetBuffer() => GetDocument();
 
-	public TextBuffer jyv() => GetDocument();
-
 	public CaretController GetCaret() => caret;
-
-	public CaretController jyq() => caret;
 
 	public Selection GetSelection() => selection;
 
-	public Selection jyp() => selection;
-
 	public bool IsReadOnly() => GetDocument().IsReadOnly();
-
-	public bool jyl() => IsReadOnly();
 
 	#endregion
 
@@ -81,8 +73,6 @@ public sealed class EditorContext : Control
 	public int GetLineHeight() => Math.Max(1, GetTextFont().Height);
 
 	public int GetFontHeight() => GetLineHeight();
-
-	public int ekw() => GetLineHeight();
 
 	public int GetCharWidth()
 	{
@@ -99,8 +89,6 @@ public sealed class EditorContext : Control
 		}
 		return charWidth;
 	}
-
-	public int ela() => GetCharWidth();
 
 	public int GetCharacterHeight() => GetLineHeight();
 
@@ -129,8 +117,6 @@ public sealed class EditorContext : Control
 	/// </summary>
 	public Point GetScrollPosition() => scrollPosition;
 
-	public Point jyx() => GetScrollPosition();
-
 	public Point GetAutoScrollPosition() => GetScrollPosition();
 
 	public void SetScrollPosition(Point value)
@@ -149,8 +135,6 @@ public sealed class EditorContext : Control
 	/// Pixels of the first visible line scrolled out at the top.
 	/// </summary>
 	public int GetScrollOffset() => scrollPosition.Y % GetLineHeight();
-
-	public int ekv() => GetScrollOffset();
 
 	/// <summary>
 	/// Index of the first visible line counted over visible (unfolded) lines.
@@ -171,8 +155,6 @@ public sealed class EditorContext : Control
 	{
 		return GetVisualColumn(line, column) * GetCharWidth() - scrollPosition.X;
 	}
-
-	public int jzu(int line, int column) => GetColumnX(line, column);
 
 	public int GetCharacterX(int line, int column) => GetColumnX(line, column);
 
@@ -301,8 +283,6 @@ public sealed class EditorContext : Control
 		desiredColumn = GetVisualColumn(caret.GetLine(), caret.GetColumn());
 	}
 
-	public void jza() => SetDesiredColumn();
-
 	public void ResetPhysicalColumn() => SetDesiredColumn();
 
 	/// <summary>
@@ -324,8 +304,6 @@ public sealed class EditorContext : Control
 		caret.SetPosition(new CellPosition(column, line));
 	}
 
-	public void jzc() => SetCaretToDesiredColumn();
-
 	public void ValidateCaret()
 	{
 		caret.ClampCaret();
@@ -335,10 +313,6 @@ public sealed class EditorContext : Control
 	public void BeginUpdate() => host.BeginUpdate();
 
 	public void EndUpdate() => host.EndUpdate();
-
-	public void jzj() => BeginUpdate();
-
-	public void jzk() => EndUpdate();
 
 	/// <summary>
 	/// Inserts text at the caret, replacing the selection, and moves the caret past it; in

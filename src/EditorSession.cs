@@ -41,8 +41,6 @@ public sealed class EditorSession : Panel
 
 	public CaretController GetCaret() => editor.GetCaret();
 
-	public CaretController klu() => GetCaret();
-
 	public Selection GetSelection() => editor.GetSelection();
 
 	public VScrollBar GetVerticalScrollBar() => verticalScrollBar;

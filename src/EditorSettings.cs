@@ -12,7 +12,6 @@ public sealed class EditorSettings {
       return properties;
    }
 
-   public static TextEditorProperties dnt() => GetProperties();
    public static TextEditorProperties GetCurrent() => GetProperties();
    public static TextEditorProperties GetInstance() => GetProperties();
    public static TextEditorProperties Current() => GetProperties();
@@ -39,8 +38,6 @@ public sealed class EditorSettings {
    public static ControlMapEditor GetStore() {
       return store;
    }
-
-   public static ControlMapEditor jtq() => GetStore();
 
    public static void SetStore(ControlMapEditor value) {
       store = value;

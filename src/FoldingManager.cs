@@ -104,7 +104,6 @@ public sealed class FoldingManager
 		}
 		return result;
 	}
-	public List<TextRange> ghy(int line) { return GetFoldedFoldingsStartingAt(line); }
 
 	/// <summary> Returns the ranges that start before the line and end after it. </summary>
 	public List<TextRange> GetFoldingsContaining(int line)
@@ -117,7 +116,6 @@ public sealed class FoldingManager
 		}
 		return result;
 	}
-	public List<TextRange> gib(int line) { return GetFoldingsContaining(line); }
 
 	public List<TextRange> GetFoldingsEndingAt(int line)
 	{

@@ -278,18 +278,6 @@ public static partial class IconCache {
     public static Image GetDeleteAllIcon()
         => GetImageL();
 
-    public static Image der()
-        => GetImageM();
-
-    public static Image deo()
-        => GetImageO();
-
-    public static Image dem()
-        => GetDeleteIcon();
-
-    public static Image dek()
-        => GetSaveIcon();
-
     public static Image GetInsertIcon()
         => GetPasteIcon();
 

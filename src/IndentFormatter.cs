@@ -13,7 +13,7 @@ public sealed class IndentFormatter : LineTransform
             {
                 // Lines are processed from last to first, so each replacement leaves the offsets
                 // of earlier lines valid.
-                string text = SourceTextHelper.IndentToTabs(buffer.kva(block.CurrentPage(), block.PageSize()), EditorSettings.dnt().TabIndent);
+                string text = SourceTextHelper.IndentToTabs(buffer.GetText(block.CurrentPage(), block.PageSize()), EditorSettings.GetProperties().TabIndent);
                 buffer.hva(block.CurrentPage(), block.PageSize(), text);
             }
         }

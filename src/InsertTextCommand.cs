@@ -15,7 +15,7 @@ public sealed class InsertTextCommand : IHistory
         {
             throw new ArgumentNullException(StringTable.epw(2070975562));
         }
-        if (offset < 0 || offset > oBuffer.kuv())
+        if (offset < 0 || offset > oBuffer.GetLength())
         {
             throw new ArgumentOutOfRangeException(StringTable.epw(2070975613));
         }
@@ -26,15 +26,15 @@ public sealed class InsertTextCommand : IHistory
 
     public void Undo()
     {
-        m_oBuffer.kuo().hns = false;
+        m_oBuffer.GetUndoStack().hns = false;
         m_oBuffer.hva(m_oOffset, m_oToInsert);
-        m_oBuffer.kuo().hns = true;
+        m_oBuffer.GetUndoStack().hns = true;
     }
 
     public void Redo()
     {
-        m_oBuffer.kuo().hns = false;
+        m_oBuffer.GetUndoStack().hns = false;
         m_oBuffer.hva(m_oOffset, m_oToInsert.Length);
-        m_oBuffer.kuo().hns = true;
+        m_oBuffer.GetUndoStack().hns = true;
     }
 }

@@ -1172,11 +1172,6 @@ public sealed class TreeItem
 
 	public string hxw { get { return ModifierArgument; } set { ModifierArgument = value; } }
 
-	public string hxy()
-	{
-		return ToDisplayString();
-	}
-
 	public string ToDisplayString()
 	{
 		string text = ((!string.IsNullOrEmpty(Prefix)) ? (Prefix + StringTable.LookupString(2071040393) + LocalName) : LocalName);

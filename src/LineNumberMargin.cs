@@ -156,9 +156,9 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
   /// 12345 lines gives floor(log10)+1 = 5 cells and 99 lines gives 3. A height of -1 leaves the
   /// height unfixed.
   /// </summary>
-  public Size GetSize() => new Size(this.GetContext().ela() * Math.Max(3, (int) Math.Log10((double) this.GetContext().jyv().hvb()) + 1), -1);
+  public Size GetSize() => new Size(this.GetContext().GetCharWidth() * Math.Max(3, (int) Math.Log10((double) this.GetContext().GetDocument().hvb()) + 1), -1);
 
-  public bool IsVisible() => EditorSettings.dnt().ShowLineNumbers;
+  public bool IsVisible() => EditorSettings.GetProperties().ShowLineNumbers;
 
   public void Dispose() => this.stringFormat.Dispose();
 
@@ -171,8 +171,8 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       handler(this, graphics, clip);
     if (clip.Width <= 0 || clip.Height <= 0)
       return;
-    CellStyle style = EditorSettings.dnt().LineNumbersColor;
-    int lineHeight = this.GetContext().ekw();
+    CellStyle style = EditorSettings.GetProperties().LineNumbersColor;
+    int lineHeight = this.GetContext().GetLineHeight();
     // A disabled editor draws the background in the system inactive-border colour instead of the
     // configured one.
     Brush backBrush = this.GetContext().Enabled ? (Brush) GraphicsCache.GetBrush(style.BackgroundColor) : SystemBrushes.InactiveBorder;
@@ -180,10 +180,10 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
     // Rows are counted from the scrolled-in offset plus one extra, so a partly visible row at the
     // bottom is still drawn. For example, height 100, offset 5 and line height 16 give 105/16+1 =
     // 7 rows.
-    for (int row = 0; row < (this.GetBounds().Height + this.GetContext().ekv()) / lineHeight + 1; ++row)
+    for (int row = 0; row < (this.GetBounds().Height + this.GetContext().GetScrollOffset()) / lineHeight + 1; ++row)
     {
       Rectangle area = this.GetBounds();
-      int top = area.Y + lineHeight * row - this.GetContext().ekv();
+      int top = area.Y + lineHeight * row - this.GetContext().GetScrollOffset();
       Rectangle rect = new Rectangle(area.X, top, area.Width, lineHeight);
       // Rows outside the clip are skipped entirely, including their background.
       if (!clip.IntersectsWith(rect))
@@ -191,8 +191,8 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       graphics.FillRectangle(backBrush, rect);
       // The visible row is mapped through the first shown line to a document line. Rows past the
       // last line only get the background.
-      int line = this.GetContext().jyv().kvf(this.GetContext().jyv().hvd(this.GetContext().eku()) + row);
-      if (line < this.GetContext().jyv().hvb())
+      int line = this.GetContext().GetDocument().GetLogicalLine(this.GetContext().GetDocument().GetVisibleLine(this.GetContext().eku()) + row);
+      if (line < this.GetContext().GetDocument().hvb())
         graphics.DrawString((line + 1).ToString(), FontCache.GetFont(style.Bold, style.Italic), textBrush, (RectangleF) rect, this.stringFormat);
     }
   }
@@ -204,44 +204,44 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
     EditorMouseHandler handler = this.mouseDownHandler;
     if (handler != null)
       handler(this, location, buttons);
-    this.GetContext().jyp().anf(EditorCommand.Lines);
+    this.GetContext().GetSelection().anf(EditorCommand.Lines);
     CellPosition anchor;
     int row = this.GetContext().jzg(location.Y);
     bool altPressed = (Control.ModifierKeys & Keys.Alt) != 0;
     // Clicks outside the document's lines change no selection.
-    if (row < 0 || row >= this.GetContext().jyv().hvb())
+    if (row < 0 || row >= this.GetContext().GetDocument().hvb())
       return;
     // Shift extends the selection from the current caret to the clicked line instead of starting a
     // new one.
     if ((Control.ModifierKeys & Keys.Shift) != 0)
     {
-      // When jkh() is true or the click is on the caret's row, the click is passed on as an
+      // When HasSelection() is true or the click is on the caret's row, the click is passed on as an
       // ordinary mouse event instead.
-      if (!this.GetContext().jyp().jkh() && row != this.GetContext().jyq().kfx().Row)
+      if (!this.GetContext().GetSelection().HasSelection() && row != this.GetContext().GetCaret().GetCaretPosition().Row)
       {
-        if (row >= this.GetContext().jyq().kfx().Row)
+        if (row >= this.GetContext().GetCaret().GetCaretPosition().Row)
         {
-          anchor = this.GetContext().jyq().kfx();
+          anchor = this.GetContext().GetCaret().GetCaretPosition();
           // A whole line ends at column 0 of the next line. The last line has no next line, so it
           // ends one past its length instead.
-          if (row < this.GetContext().jyv().hvb() - 1)
+          if (row < this.GetContext().GetDocument().hvb() - 1)
           {
-            this.GetContext().jyp().anf(anchor, new CellPosition(0, row + 1), altPressed);
-            this.GetContext().jyq().fox(new CellPosition(0, row + 1));
+            this.GetContext().GetSelection().anf(anchor, new CellPosition(0, row + 1), altPressed);
+            this.GetContext().GetCaret().SetCaretPosition(new CellPosition(0, row + 1));
           }
           else
           {
-            this.GetContext().jyp().anf(anchor, new CellPosition(this.GetContext().jyv().hvb(row).PageSize() + 1, row), altPressed);
-            this.GetContext().jyq().fox(new CellPosition(this.GetContext().jyv().hvb(row).PageSize() + 1, row));
+            this.GetContext().GetSelection().anf(anchor, new CellPosition(this.GetContext().GetDocument().hvb(row).PageSize() + 1, row), altPressed);
+            this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().hvb(row).PageSize() + 1, row));
           }
         }
         else
         {
           // Extending upward keeps the caret's anchor and moves the caret to the start of the
           // clicked line.
-          anchor = this.GetContext().jyq().kfx();
-          this.GetContext().jyp().anf(anchor, new CellPosition(0, row), altPressed);
-          this.GetContext().jyq().fox(new CellPosition(0, row));
+          anchor = this.GetContext().GetCaret().GetCaretPosition();
+          this.GetContext().GetSelection().anf(anchor, new CellPosition(0, row), altPressed);
+          this.GetContext().GetCaret().SetCaretPosition(new CellPosition(0, row));
         }
       }
       else
@@ -257,15 +257,15 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       // line.
       this.GetContext().eks(location);
       anchor = new CellPosition(0, row);
-      if (row < this.GetContext().jyv().hvb() - 1)
+      if (row < this.GetContext().GetDocument().hvb() - 1)
       {
-        this.GetContext().jyp().anf(anchor, new CellPosition(anchor.Column, anchor.Row + 1), altPressed);
-        this.GetContext().jyq().fox(new CellPosition(anchor.Column, anchor.Row + 1));
+        this.GetContext().GetSelection().anf(anchor, new CellPosition(anchor.Column, anchor.Row + 1), altPressed);
+        this.GetContext().GetCaret().SetCaretPosition(new CellPosition(anchor.Column, anchor.Row + 1));
       }
       else
       {
-        this.GetContext().jyp().anf(new CellPosition(0, row), new CellPosition(this.GetContext().jyv().hvb(row).PageSize() + 1, anchor.Row), altPressed);
-        this.GetContext().jyq().fox(new CellPosition(this.GetContext().jyv().hvb(row).PageSize() + 1, anchor.Row));
+        this.GetContext().GetSelection().anf(new CellPosition(0, row), new CellPosition(this.GetContext().GetDocument().hvb(row).PageSize() + 1, anchor.Row), altPressed);
+        this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().hvb(row).PageSize() + 1, anchor.Row));
       }
     }
   }

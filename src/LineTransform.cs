@@ -5,24 +5,24 @@ public abstract class LineTransform : EditAction {
    protected EditorContext editor;
 
    public override void Execute(EditorContext context) {
-      if (context.jyl()) {
+      if (context.IsReadOnly()) {
          return;
       }
 
       editor = context;
-      context.jzj();
-      context.jyv().kuo().kro();
+      context.BeginUpdate();
+      context.GetDocument().GetUndoStack().BeginBatch();
       // With a selection, only its start row through its end row are transformed. Otherwise every
       // line is transformed.
-      if (context.jyp().jkh()) {
-         TransformLines(context.jyv(), context.jyp().jjy().Row, context.jyp().ang().Row);
+      if (context.GetSelection().HasSelection()) {
+         TransformLines(context.GetDocument(), context.GetSelection().GetStart().Row, context.GetSelection().ang().Row);
       } else {
-         TransformLines(context.jyv(), 0, context.jyv().hvb() - 1);
+         TransformLines(context.GetDocument(), 0, context.GetDocument().hvb() - 1);
       }
 
-      context.jyv().kuo().krq();
-      context.jyq().kfy();
-      context.jzk();
+      context.GetDocument().GetUndoStack().EndBatch();
+      context.GetCaret().ValidateCaret();
+      context.EndUpdate();
       context.Refresh();
    }
 

@@ -92,10 +92,6 @@ public sealed partial class CaretController : IDisposable
     public void SetPosition(CellPosition position) => SetCaretPosition(position);
     public void MoveTo(CellPosition position) => SetCaretPosition(position);
     public void SetLocation(CellPosition position) => SetCaretPosition(position);
-    public CellPosition kfx() => GetCaretPosition();
-    public void fox(CellPosition position) => SetCaretPosition(position);
-    public int foy() => GetLine();
-    public int fpa() => GetOffset();
     public IndentMode GetMode() => GetCaretStyle();
 
     /// <summary>
@@ -111,8 +107,6 @@ public sealed partial class CaretController : IDisposable
         ClampCaret();
         UpdateCaret();
     }
-
-    public void kfy() => ValidateCaret();
 
     public int GetOffset() => editor.GetDocument().GetOffset(GetCaretPosition());
 

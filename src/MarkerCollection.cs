@@ -118,8 +118,6 @@ public sealed class MarkerCollection
 		OnRemoved(new DiagnosticArgs(e));
 	}
 
-	public void eqs(CaretTracker e) { RemoveItem(e); }
-
 	public void RemoveWhere(Predicate<CaretTracker> match)
 	{
 		for (int i = 0; i < items.Count; i++)

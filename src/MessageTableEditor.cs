@@ -30,12 +30,12 @@ internal sealed class MessageTableEditor : TextEditorPanel {
    protected override void OnLoadBytes() {
       baseText = null;
       // With no entry or no original payload, there is no comparison base.
-      if (GetCurrentEntry() == null || GetCurrentEntry().kka() == null) {
+      if (GetCurrentEntry() == null || GetCurrentEntry().GetCachedBytes() == null) {
          return;
       }
 
       try {
-         baseText = BuildText(true, GetCurrentEntry().kka());
+         baseText = BuildText(true, GetCurrentEntry().GetCachedBytes());
       } catch (Exception) {
          baseText = null;
       }

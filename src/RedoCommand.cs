@@ -14,9 +14,9 @@ public sealed partial class RedoCommand : CaretSyncAction
     {
         // Captures the value before the base action runs so ang receives both the old and the new
         // value.
-        CellPosition oldClientSize = context.jyq().kfx();
+        CellPosition oldClientSize = context.GetCaret().GetCaretPosition();
         base.Execute(context);
         context.eks(false);
-        context.jyp().ang(oldClientSize, context.jyq().kfx(), false);
+        context.GetSelection().ang(oldClientSize, context.GetCaret().GetCaretPosition(), false);
     }
 }

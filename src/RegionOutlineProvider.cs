@@ -27,7 +27,7 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
         for (int line = 0; line < buffer.hvb(); line++)
         {
             TextBlock block = buffer.hvb(line);
-            int length = buffer.kuv();
+            int length = buffer.GetLength();
             int position = block.CurrentPage();
             while (position < length)
             {
@@ -41,7 +41,7 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
             int indent = position - block.CurrentPage();
             if (buffer.hva(position) == '#')
             {
-                string text = buffer.kva(position, block.PageSize() - indent);
+                string text = buffer.GetText(position, block.PageSize() - indent);
                 if (text.StartsWith(StringTable.epw(2070971132))) openLines.Push(line);
                 if (text.StartsWith(StringTable.epw(2070971106)) && openLines.Count > 0)
                 {

@@ -9,20 +9,20 @@ public sealed class ReplaceTextAction : EditAction
 {
 	public override void Execute(EditorContext context)
 	{
-		bool flag = context.jyl();
+		bool flag = context.IsReadOnly();
 		if (flag)
 		{
 			return;
 		}
 		string startText = null;
-		if (context.jyv().kuu().GetAttributes().ContainsKey(StringTable.epw(2070970589)))
+		if (context.GetDocument().GetHighlighter().GetAttributes().ContainsKey(StringTable.epw(2070970589)))
 		{
-			startText = context.jyv().kuu().GetAttributes()[StringTable.epw(2070970589)].ToString();
+			startText = context.GetDocument().GetHighlighter().GetAttributes()[StringTable.epw(2070970589)].ToString();
 		}
 		string endText = null;
-		if (context.jyv().kuu().GetAttributes().ContainsKey(StringTable.epw(2070970613)))
+		if (context.GetDocument().GetHighlighter().GetAttributes().ContainsKey(StringTable.epw(2070970613)))
 		{
-			endText = context.jyv().kuu().GetAttributes()[StringTable.epw(2070970613)].ToString();
+			endText = context.GetDocument().GetHighlighter().GetAttributes()[StringTable.epw(2070970613)].ToString();
 		}
 		// Both markers must be set and non-empty, or the action does nothing.
 		if (startText == null || startText.Length == 0 || endText == null || endText.Length == 0)
@@ -31,28 +31,28 @@ public sealed class ReplaceTextAction : EditAction
 		}
 		int num;
 		int num2;
-		if (context.jyp().jkh())
+		if (context.GetSelection().HasSelection())
 		{
-			num = Math.Min(context.jyp().jjz(), context.jyp().jke());
-			num2 = Math.Max(context.jyp().jjz(), context.jyp().jke());
+			num = Math.Min(context.GetSelection().GetStartIndex(), context.GetSelection().GetEndIndex());
+			num2 = Math.Max(context.GetSelection().GetStartIndex(), context.GetSelection().GetEndIndex());
 		}
 		else
 		{
-			num = context.jyq().fpa();
+			num = context.GetCaret().GetOffset();
 			num2 = num;
 		}
-		VersionKey match = ReplaceTextAction.FindMatch(context.jyv(), startText, endText, num, num2);
-		context.jyv().kuo().kro();
+		VersionKey match = ReplaceTextAction.FindMatch(context.GetDocument(), startText, endText, num, num2);
+		context.GetDocument().GetUndoStack().BeginBatch();
 		if (match != null)
 		{
-			this.RemoveMatch(context.jyv(), match);
+			this.RemoveMatch(context.GetDocument(), match);
 		}
-		else if (context.jyp().jkh())
+		else if (context.GetSelection().HasSelection())
 		{
-			this.WrapRange(context.jyv(), num, num2, startText, endText);
+			this.WrapRange(context.GetDocument(), num, num2, startText, endText);
 		}
-		context.jyv().kuo().krq();
-		context.jyv().kuz();
+		context.GetDocument().GetUndoStack().EndBatch();
+		context.GetDocument().CommitUpdate();
 		context.eks(false);
 	}
 
@@ -62,13 +62,13 @@ public sealed class ReplaceTextAction : EditAction
 	/// </summary>
 	public static VersionKey FindMatch(TextBuffer buffer, string startText, string endText, int start, int end)
 	{
-		if (buffer.kuv() == 0)
+		if (buffer.GetLength() == 0)
 		{
 			return null;
 		}
 		int num = -1;
 		int num2 = -1;
-		string text = buffer.kva(start, end - start);
+		string text = buffer.GetText(start, end - start);
 		if ((num = text.IndexOf(startText)) >= 0)
 		{
 			num += start;
@@ -88,11 +88,11 @@ public sealed class ReplaceTextAction : EditAction
 		if (num == -1)
 		{
 			int num3 = end + startText.Length - 1;
-			if (num3 > buffer.kuv())
+			if (num3 > buffer.GetLength())
 			{
-				num3 = buffer.kuv();
+				num3 = buffer.GetLength();
 			}
-			string text2 = buffer.kva(0, num3);
+			string text2 = buffer.GetText(0, num3);
 			num = text2.LastIndexOf(startText);
 			// A start marker before the range is ignored if an end marker closes it before the
 			// range begins.
@@ -108,7 +108,7 @@ public sealed class ReplaceTextAction : EditAction
 			{
 				num4 = start;
 			}
-			num2 = buffer.kva(num4, buffer.kuv() - num4).IndexOf(endText);
+			num2 = buffer.GetText(num4, buffer.GetLength() - num4).IndexOf(endText);
 			if (num2 >= 0)
 			{
 				num2 += num4;

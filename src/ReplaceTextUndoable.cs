@@ -15,7 +15,7 @@ public sealed class ReplaceTextUndoable : IHistory {
       }
 
       // offset may equal the length, which means an insert at the end.
-      if (offset < 0 || offset > buffer.kuv()) {
+      if (offset < 0 || offset > buffer.GetLength()) {
          throw new ArgumentOutOfRangeException(StringTable.LookupString(2070975873));
       }
 
@@ -27,16 +27,16 @@ public sealed class ReplaceTextUndoable : IHistory {
 
    public void Undo() {
       // hns is cleared for the replace and set again afterwards.
-      buffer.kuo().hns = false;
+      buffer.GetUndoStack().hns = false;
       // Removes exactly newText.Length characters, so the buffer must hold newText at offset, as
       // it does after Redo.
       buffer.hva(offset, newText.Length, oldText);
-      buffer.kuo().hns = true;
+      buffer.GetUndoStack().hns = true;
    }
 
    public void Redo() {
-      buffer.kuo().hns = false;
+      buffer.GetUndoStack().hns = false;
       buffer.hva(offset, oldText.Length, newText);
-      buffer.kuo().hns = true;
+      buffer.GetUndoStack().hns = true;
    }
 }

@@ -275,25 +275,25 @@ public static class ResourceEditorFactory
     }
 
     /// <summary>
-    /// Returns null when there is no module, when kiy() is true, or when the name is empty. Null
+    /// Returns null when there is no module, when IsOrdinal() is true, or when the name is empty. Null
     /// matches no name in the comparisons.
     /// </summary>
     private static string GetUpperTypeName(ResourceEntry5 x)
     {
-        if (x == null || x.GetModule() == null || x.GetModule().kiy() || string.IsNullOrEmpty(x.GetModule().ghp()))
+        if (x == null || x.GetModule() == null || x.GetModule().IsOrdinal() || string.IsNullOrEmpty(x.GetModule().GetStringName()))
         {
             return null;
         }
-        return x.GetModule().ghp().ToUpperInvariant();
+        return x.GetModule().GetStringName().ToUpperInvariant();
     }
 
     private static string GetResourceNameText(ResourceEntry5 x)
     {
-        if (x.GetResourceName() == null || x.GetResourceName().kiy())
+        if (x.GetResourceName() == null || x.GetResourceName().IsOrdinal())
         {
             return null;
         }
-        return x.GetResourceName().ghp();
+        return x.GetResourceName().GetStringName();
     }
 
     /// <summary>

@@ -211,7 +211,7 @@ public sealed partial class ResourceEditorPanel : BinaryDocumentView {
         _toolBarPreview.Items.Add(ddButtonSame);
         _toolBarPreview.Items.Add(new ToolStripSeparator());
 
-        _toolBarPreview.Items.Add(new ToolStripButton(LocalizedStrings.avw(), IconCache.dem(), delete_Click) { ToolTipText = LocalizedStrings.bcu(), DisplayStyle = ToolStripItemDisplayStyle.Image });
+        _toolBarPreview.Items.Add(new ToolStripButton(LocalizedStrings.avw(), IconCache.GetDeleteIcon(), delete_Click) { ToolTipText = LocalizedStrings.bcu(), DisplayStyle = ToolStripItemDisplayStyle.Image });
         _toolStripLabelInfo.Alignment = ToolStripItemAlignment.Right;
         _toolStripLabelInfo.ForeColor = ThemeManager.GetDisabledTextColor();
         _toolBarPreview.Items.Add(_toolStripLabelInfo);
@@ -411,8 +411,8 @@ public sealed partial class ResourceEditorPanel : BinaryDocumentView {
         state.Owner = this;
         state.OpenMenuItem = new ToolStripMenuItem(LocalizedStrings.apl(), IconCache.GetCrosshairIcon(), state.OnOpenClick) { ShortcutKeyDisplayString = StringTable.epw(2071058269) };
         state.ImportMenuItem = new ToolStripMenuItem(LocalizedStrings.apm(), IconCache.GetGridIcon(), state.OnImportClick) { ShortcutKeyDisplayString = StringTable.epw(2071058242) };
-        state.ExportMenuItem = new ToolStripMenuItem(LocalizedStrings.apn(), IconCache.dek(), state.OnExportClick) { ShortcutKeyDisplayString = StringTable.epw(2071058295) };
-        state.CopyMenuItem = new ToolStripMenuItem(LocalizedStrings.biv(), IconCache.dem(), state.OnCopyClick) { ShortcutKeyDisplayString = StringTable.epw(2071058276) };
+        state.ExportMenuItem = new ToolStripMenuItem(LocalizedStrings.apn(), IconCache.GetSaveIcon(), state.OnExportClick) { ShortcutKeyDisplayString = StringTable.epw(2071058295) };
+        state.CopyMenuItem = new ToolStripMenuItem(LocalizedStrings.biv(), IconCache.GetDeleteIcon(), state.OnCopyClick) { ShortcutKeyDisplayString = StringTable.epw(2071058276) };
         state.RenameMenuItem = new ToolStripMenuItem(LocalizedStrings.apq(), null, state.OnRenameClick) { ShortcutKeyDisplayString = StringTable.epw(2071058286) };
         state.PreviousMenuItem = new ToolStripMenuItem(LocalizedStrings.bcs(), IconCache.GetSettingsIcon(), state.OnPreviousClick);
         state.NextMenuItem = new ToolStripMenuItem(LocalizedStrings.bct(), IconCache.GetUserIcon(), state.OnNextClick);
@@ -435,7 +435,7 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
     {
         // Only handles the key when focus is inside this panel and a dialog is loaded; returning
         // false lets the host route it elsewhere.
-        if (!TextFinder.IsControlWithin(this, focusControl) || _dialogResourceItem == null || _dialogResourceItem.dij() == null) { return false; }
+        if (!TextFinder.IsControlWithin(this, focusControl) || _dialogResourceItem == null || _dialogResourceItem.GetData() == null) { return false; }
         HandleEditMenuSelection(window, toAdd);
         return true;
     }
@@ -444,17 +444,17 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
     {
         var state = new PropertyPickerState();
         state.Owner = this;
-        state.CurrentResource = _dialogResourceItem.dij();
+        state.CurrentResource = _dialogResourceItem.GetData();
         var strList = new List<string>();
         // Entry 0 is the dialog itself, so every control sits one position after its list index in
         // this picker.
-        strList.Add((state.CurrentResource is DialogTemplate ? StringTable.epw(2071056513) : StringTable.epw(2071056531)) + state.CurrentResource.keu());
-        foreach (DialogItemRecord item in state.CurrentResource.ket())
+        strList.Add((state.CurrentResource is DialogTemplate ? StringTable.epw(2071056513) : StringTable.epw(2071056531)) + state.CurrentResource.GetCaption());
+        foreach (DialogItemRecord item in state.CurrentResource.GetControls())
             strList.Add(ValueConversions.GetUpperText(item) + StringTable.epw(2071040393) + ValueConversions.GetIntValue(item).ToString(CultureInfo.InvariantCulture) + StringTable.epw(2071040393) + ValueConversions.GetLinkedName(item));
         int num = 0;
         if (_dialogEditor.GetFocusedItem() != null)
         {
-            int num2 = state.CurrentResource.ket().IndexOf(_dialogEditor.GetFocusedItem());
+            int num2 = state.CurrentResource.GetControls().IndexOf(_dialogEditor.GetFocusedItem());
             if (num2 >= 0)
             {
                 // Starts the search at the focused control, shifted by one for the leading dialog
@@ -483,7 +483,7 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         // Passes true only when a document was already shown, so the first load and later reloads
         // are handled differently by the canvas.
         bool shouldNotShowSomePanels = _dialogEditor.GetDocument() != null;
-        _dialogEditor.SetDocument(_dialogResourceItem.dij(), shouldNotShowSomePanels);
+        _dialogEditor.SetDocument(_dialogResourceItem.GetData(), shouldNotShowSomePanels);
         UpdateProperties();
     }
 
@@ -530,8 +530,8 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         // "added" counts items beyond the reference list and "removed" counts reference items
         // beyond the current list. Example: 12 current and 10 reference gives 2 added, 0 removed,
         // and only indices 0 to 9 are compared for changes.
-        diff.OriginalNodes = _dialogResourceItem.dij().ket();
-        diff.EditedNodes = _motherDialogItem.dij().ket();
+        diff.OriginalNodes = _dialogResourceItem.GetData().GetControls();
+        diff.EditedNodes = _motherDialogItem.GetData().GetControls();
         // Items are matched by position only, so reordering controls reports every shifted index
         // as changed rather than as a move.
         int changed = Enumerable.Range(0, Math.Min(diff.OriginalNodes.Count, diff.EditedNodes.Count)).Count(new Func<int, bool>(diff.IsChanged));
@@ -562,19 +562,19 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
 
     private bool IsDialogHeaderUnchanged()
     {
-        DialogBase current = _dialogResourceItem.dij();
-        DialogBase original = _motherDialogItem.dij();
+        DialogBase current = _dialogResourceItem.GetData();
+        DialogBase original = _motherDialogItem.GetData();
         return current.GetX() == original.GetX()
             && current.GetY() == original.GetY()
             && current.GetWidth() == original.GetWidth()
             && current.GetHeight() == original.GetHeight()
             && current.GetStyle() == original.GetStyle()
             && current.GetExStyle() == original.GetExStyle()
-            && current.keu() == original.keu()
-            && current.ffw() == original.ffw()
-            && current.ffx() == original.ffx()
-            && ValueConversions.GetNameText(current.kes()) == ValueConversions.GetNameText(original.kes())
-            && ValueConversions.GetNameText(current.kev()) == ValueConversions.GetNameText(original.kev());
+            && current.GetCaption() == original.GetCaption()
+            && current.GetFontName() == original.GetFontName()
+            && current.GetFontSize() == original.GetFontSize()
+            && ValueConversions.GetNameText(current.GetMenu()) == ValueConversions.GetNameText(original.GetMenu())
+            && ValueConversions.GetNameText(current.GetWindowClass()) == ValueConversions.GetNameText(original.GetWindowClass());
     }
 
     private ItemState GetItemState(int index)
@@ -585,14 +585,14 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         {
             return ItemState.Unchanged;
         }
-        List<DialogItemRecord> originalItems = _motherDialogItem.dij().ket();
+        List<DialogItemRecord> originalItems = _motherDialogItem.GetData().GetControls();
         // Any index past the end of the reference list is reported as added, matching the
         // positional comparison in UpdateInfoLabel.
         if (index >= originalItems.Count)
         {
             return ItemState.Added;
         }
-        if (!ValueConversions.ValuesEqual(_dialogResourceItem.dij().ket()[index], originalItems[index]))
+        if (!ValueConversions.ValuesEqual(_dialogResourceItem.GetData().GetControls()[index], originalItems[index]))
         {
             return ItemState.Modified;
         }
@@ -671,7 +671,7 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         }
         // The new control gets the next free identifier from the canvas, so dropping several
         // controls does not duplicate ids.
-        DialogItemRecord item = template.BuildItem(ValueConversions.IsAbhValue(_dialogResourceItem.dij()), location, _dialogEditor.NextFreeId());
+        DialogItemRecord item = template.BuildItem(ValueConversions.IsAbhValue(_dialogResourceItem.GetData()), location, _dialogEditor.NextFreeId());
         _dialogEditor.AddItems(new DialogItemRecord[] { item });
         _dialogEditor.Focus();
     }
@@ -697,9 +697,9 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         {
             // With nothing selected the grid edits the dialog itself, choosing the extended
             // properties type when the dialog is a DialogTemplate.
-            _propertyGrid.SelectedObject = _dialogResourceItem.dij() is DialogTemplate
-                ? new DialogExProperties(this, (DialogTemplate)_dialogResourceItem.dij())
-                : (object)new DialogProperties(this, _dialogResourceItem.dij());
+            _propertyGrid.SelectedObject = _dialogResourceItem.GetData() is DialogTemplate
+                ? new DialogExProperties(this, (DialogTemplate)_dialogResourceItem.GetData())
+                : (object)new DialogProperties(this, _dialogResourceItem.GetData());
         }
         else
         {
@@ -732,7 +732,7 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         }
         if (list.Count == 0)
         {
-            _propertyGridLabel.Text = (_dialogResourceItem.dij() is DialogTemplate ? StringTable.epw(2071046117) : StringTable.epw(2071046128)) + StringTable.epw(2071040393) + GetCurrentEntry().GetResourceName()?.ToString();
+            _propertyGridLabel.Text = (_dialogResourceItem.GetData() is DialogTemplate ? StringTable.epw(2071046117) : StringTable.epw(2071046128)) + StringTable.epw(2071040393) + GetCurrentEntry().GetResourceName()?.ToString();
         }
         else if (list.Count == 1)
         {
@@ -751,16 +751,16 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
 
         // Lookup is by position in the current list, so after a reorder this returns whatever
         // reference item now sits at that index, and null for indices beyond the reference list.
-        int location = _dialogResourceItem.dij().ket().IndexOf(controlItem);
-        if (location < 0 || location >= _motherDialogItem.dij().ket().Count) { return null; }
-        return _motherDialogItem.dij().ket()[location];
+        int location = _dialogResourceItem.GetData().GetControls().IndexOf(controlItem);
+        if (location < 0 || location >= _motherDialogItem.GetData().GetControls().Count) { return null; }
+        return _motherDialogItem.GetData().GetControls()[location];
     }
 
     internal DialogBase GetOriginalResource()
     {
         if (_motherDialogItem != null)
         {
-            return _motherDialogItem.dij();
+            return _motherDialogItem.GetData();
         }
         return null;
     }
@@ -769,7 +769,7 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
     {
         if (_dialogResourceItem != null)
         {
-            return _dialogResourceItem.dij().ket().IndexOf(controlItem);
+            return _dialogResourceItem.GetData().GetControls().IndexOf(controlItem);
         }
         return -1;
     }

@@ -84,9 +84,6 @@ public sealed class ResourceEntry5 {
 	public byte[] GetOriginalData() {
 		return GetCachedBytes();
 	}
-	public byte[] kka() {
-		return GetCachedBytes();
-	}
 	private void SetCachedBytes(byte[] x) {
 		cachedBytes = x;
 	}

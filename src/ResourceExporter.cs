@@ -1218,19 +1218,19 @@ public static class ResourceExporter
         public override void Execute(
             EditorContext context)
         {
-            if (context.jyl())
+            if (context.IsReadOnly())
             {
                 return;
             }
 
-            if (context.jyv().kuu().juw().ContainsKey(
+            if (context.GetDocument().GetHighlighter().juw().ContainsKey(
                 StringTable.epw(2070970595)))
             {
                 new TrimLinePrefixAction().Execute(context);
             }
-            else if (context.jyv().kuu().juw().ContainsKey(
+            else if (context.GetDocument().GetHighlighter().juw().ContainsKey(
                          StringTable.epw(2070970589)) &&
-                     context.jyv().kuu().juw().ContainsKey(
+                     context.GetDocument().GetHighlighter().juw().ContainsKey(
                          StringTable.epw(2070970589)))
             {
                 new ReplaceTextAction().Execute(context);

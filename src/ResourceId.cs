@@ -61,11 +61,6 @@ public sealed class ResourceId
         return this.name == null;
     }
 
-    public bool kiy()
-    {
-        return IsOrdinal();
-    }
-
     public int GetOrdinal()
     {
         return (int)this.ordinal;
@@ -74,11 +69,6 @@ public sealed class ResourceId
     public string GetStringName()
     {
         return this.name;
-    }
-
-    public string ghp()
-    {
-        return GetStringName();
     }
 
     /// <summary>

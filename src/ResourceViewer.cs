@@ -808,9 +808,9 @@ public sealed class ResourceViewer : UserControl {
 	}
 	void ShowText(string text, string mimeType) {
 		imageStrip.Clear();
-		textView.kzt().hva(ExtensionRegistry.GetInstance().FindByName(mimeType) ??
+		textView.GetDocument().hva(ExtensionRegistry.GetInstance().FindByName(mimeType) ??
 			ExtensionRegistry.GetInstance().FindByName(StringTable.epw(2071053810)));
-		textView.kzt().hva(text);
+		textView.GetDocument().hva(text);
 		textShown = true;
 		ApplyWordWrap();
 	}
@@ -1079,11 +1079,11 @@ public sealed class ResourceViewer : UserControl {
 		imageStrip.SelectionChanged += new EventHandler(OnImageSelectionChanged);
 		imageStrip.FileDropped += new EventHandler<string>(OnNavigateRequested);
 		textView.Dock = DockStyle.Fill;
-		textView.ixf(true);
-		textView.ixj(false);
-		textView.ixg(false);
-		textView.ixh(false);
-		textView.ixk(false);
+		textView.SetReadOnly(true);
+		textView.SetShowSpaces(false);
+		textView.SetShowTabs(false);
+		textView.SetShowEolMarker(false);
+		textView.SetShowVerticalRuler(false);
 		textView.Font = new Font(StringTable.epw(2071064257), 9.75f);
 		textOverlay = new TextOverlay(textView, true);
 		messageLabel.Dock = DockStyle.Fill;
@@ -1135,7 +1135,7 @@ public sealed class ResourceViewer : UserControl {
 		previewToolbar.Items.Add(seekHost);
 		timeLabel = previewToolbar.AddLabel(StringTable.epw(2071034470));
 		testDialogButton = previewToolbar.AddButton(LocalizedStrings.axs(), IconCache.GetTableIcon(), new EventHandler(OnTestDialogClick), LocalizedStrings.axt());
-		openExternalButton = previewToolbar.AddButton(LocalizedStrings.axu(), IconCache.der(), new EventHandler(OnOpenExternalClick), LocalizedStrings.axv());
+		openExternalButton = previewToolbar.AddButton(LocalizedStrings.axu(), IconCache.GetImageM(), new EventHandler(OnOpenExternalClick), LocalizedStrings.axv());
 		findTextButton = previewToolbar.AddButton(LocalizedStrings.avy(), IconCache.GetWarningIcon(), new EventHandler(OnFindTextClick), LocalizedStrings.bmw());
 		findTextButton.Visible = false;
 		wordWrapButton = previewToolbar.AddCheckButton(LocalizedStrings.axw(), null, new EventHandler(OnWordWrapClick), LocalizedStrings.axx());

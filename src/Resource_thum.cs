@@ -437,7 +437,7 @@ public sealed class XmlFormatter : SelectionEditAction
     /// </summary>
     protected override void ApplyToRange(TextBuffer buffer, int start, int length)
     {
-        string text = buffer.kva(start, length);
+        string text = buffer.GetText(start, length);
         string formatted;
         try
         {
@@ -651,7 +651,7 @@ public sealed partial class HighlightEngine
         for (int index = 0; index < buffer.hvb(); index++)
         {
             TextBlock previousLine = (index > 0) ? buffer.hvb(index - 1) : null;
-            if (index >= buffer.kup().Count)
+            if (index >= buffer.GetBlocks().Count)
             {
                 break;
             }
@@ -671,7 +671,7 @@ public sealed partial class HighlightEngine
                     dwu = null;
                 }
             }
-            currentLine = buffer.kup()[index];
+            currentLine = buffer.GetBlocks()[index];
             if (currentLine.PageSize() == -1)
             {
                 return;
@@ -688,7 +688,7 @@ public sealed partial class HighlightEngine
             currentLine.SetFormatting((dwu != null && !dwu.IsEmpty()) ? dwu : null);
         }
         buffer.hva(new EditRequest(RangeKind.WholeTextArea));
-        buffer.kuz();
+        buffer.CommitUpdate();
         currentLine = null;
     }
     /// <summary>
@@ -713,7 +713,7 @@ public sealed partial class HighlightEngine
                 dwu = null;
             }
         }
-        currentLine = buffer.kup()[index];
+        currentLine = buffer.GetBlocks()[index];
         if (currentLine.PageSize() == -1)
         {
             return false;
@@ -845,7 +845,7 @@ public sealed partial class HighlightEngine
         }
         Dictionary<TextBlock, bool> visited = new Dictionary<TextBlock, bool>();
         bool fullRefresh = false;
-        int lineCount = buffer.kup().Count;
+        int lineCount = buffer.GetBlocks().Count;
         foreach (TextBlock line in lines)
         {
             if (!visited.ContainsKey(line))
@@ -878,7 +878,7 @@ public sealed partial class HighlightEngine
                 buffer.hva(new EditRequest(RangeKind.SingleLine, line.GetLength()));
             }
         }
-        buffer.kuz();
+        buffer.CommitUpdate();
         currentLine = null;
     }
     private void UpdateContext()
@@ -1370,7 +1370,7 @@ public sealed partial class HighlightEngine
                                 }
                                 stringBuilder2.Append(pattern[i++]);
                             }
-                            if (line.CurrentPage() + offset + position + stringBuilder2.Length >= buffer.kuv())
+                            if (line.CurrentPage() + offset + position + stringBuilder2.Length >= buffer.GetLength())
                             {
                                 break;
                             }

@@ -10,9 +10,9 @@ public sealed class SelectMatchingAction : EditAction
 
     public override void Execute(EditorContext context)
     {
-        context.jyv().kuw().RemoveWhere(predicate);
+        context.GetDocument().GetBookmarks().RemoveWhere(predicate);
 
-        context.jyv().hva(new EditRequest(RangeKind.WholeTextArea));
-        context.jyv().kuz();
+        context.GetDocument().hva(new EditRequest(RangeKind.WholeTextArea));
+        context.GetDocument().CommitUpdate();
     }
 }

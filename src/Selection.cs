@@ -276,14 +276,9 @@ public sealed class Selection : IDisposable
 	public void anf(CellPosition a, CellPosition b, bool rectangle) { SelectRange(a, b, rectangle); }
 	public void ang(CellPosition a, CellPosition b, bool rectangle) { SetRange(a, b, rectangle); }
 	public void anf(EditorCommand value) { SetMode(value); }
-	public bool jkh() { return HasSelection(); }
-	public CellPosition jjy() { return GetStart(); }
 	public CellPosition ang() { return GetEnd(); }
-	public int jjz() { return GetStartIndex(); }
 	public int GetStartOffset() { return GetStartIndex(); }
-	public int jke() { return GetEndIndex(); }
 	public int GetEndOffset() { return GetEndIndex(); }
-	public int anh() { return GetLength(); }
 	public void Reset() { ClearSelection(); }
 
 	/// <summary>

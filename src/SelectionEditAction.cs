@@ -9,25 +9,25 @@ public abstract class SelectionEditAction : EditAction
 
     public override void Execute(EditorContext x)
     {
-        // When jyl() is true, nothing runs and Context is left unchanged.
-        if (x.jyl())
+        // When IsReadOnly() is true, nothing runs and Context is left unchanged.
+        if (x.IsReadOnly())
         {
             return;
         }
         Context = x;
-        // jzj() and jzk() bracket the range edit. Refresh happens only after both.
-        x.jzj();
-        if (x.jyp().jkh())
+        // BeginUpdate() and EndUpdate() bracket the range edit. Refresh happens only after both.
+        x.BeginUpdate();
+        if (x.GetSelection().HasSelection())
         {
-            ApplyToRange(x.jyv(), x.jyp().jjz(), x.jyp().anh());
+            ApplyToRange(x.GetDocument(), x.GetSelection().GetStartIndex(), x.GetSelection().GetLength());
         }
         else
         {
-            // The whole buffer is edited, from offset 0 up to kuv().
-            ApplyToRange(x.jyv(), 0, x.jyv().kuv());
+            // The whole buffer is edited, from offset 0 up to GetLength().
+            ApplyToRange(x.GetDocument(), 0, x.GetDocument().GetLength());
         }
-        x.jyq().kfy();
-        x.jzk();
+        x.GetCaret().ValidateCaret();
+        x.EndUpdate();
         x.Refresh();
     }
 

@@ -10,8 +10,8 @@ public sealed class SingleLineEditAction : EditAction
     }
     public override void Execute(EditorContext textEditor)
     {
-        textEditor.jyv().kuw().ToggleItem(textEditor.jyq().kfx());
-        textEditor.jyv().hva(new EditRequest(RangeKind.SingleLine, textEditor.jyq().foy()));
-        textEditor.jyv().kuz();
+        textEditor.GetDocument().GetBookmarks().ToggleItem(textEditor.GetCaret().GetCaretPosition());
+        textEditor.GetDocument().hva(new EditRequest(RangeKind.SingleLine, textEditor.GetCaret().GetLine()));
+        textEditor.GetDocument().CommitUpdate();
     }
 }

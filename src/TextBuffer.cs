@@ -44,10 +44,8 @@ public sealed class TextBuffer
 	public FoldingManager GetRangeManager() { return foldingManager; }
 	public FoldingManager GetOutline() { return foldingManager; }
 	public FoldingManager GetRanges() { return foldingManager; }
-	public FoldingManager kut() { return foldingManager; }
 
 	public MarkerCollection GetBookmarks() { return bookmarks; }
-	public MarkerCollection kuw() { return bookmarks; }
 
 	public SpanIndex GetMarkers() { return markers; }
 
@@ -55,10 +53,8 @@ public sealed class TextBuffer
 	public UndoRedoStack GetHistory() { return undoStack; }
 	public UndoRedoStack GetUndoGroup() { return undoStack; }
 	public UndoRedoStack GetUndoManager() { return undoStack; }
-	public UndoRedoStack kuo() { return undoStack; }
 
 	public HighlightEngine GetHighlighter() { return lineModel.GetListener(); }
-	public HighlightEngine kuu() { return GetHighlighter(); }
 
 	/// <summary> Sets the highlighter; a new one highlights every line at once. </summary>
 	public void SetHighlighter(HighlightEngine value) { lineModel.SetListener(value); }
@@ -66,7 +62,6 @@ public sealed class TextBuffer
 	public void hva(HighlightEngine value) { SetHighlighter(value); }
 
 	public ITextScanner GetTarget() { return indenter; }
-	public ITextScanner kus() { return indenter; }
 	public ITextScanner GetIndenter() { return indenter; }
 
 	public bool IsReadOnly() { return readOnly; }
@@ -76,7 +71,6 @@ public sealed class TextBuffer
 	#region Text
 	public string GetTextContent() { return content.ToString(); }
 	public string GetText() { return GetTextContent(); }
-	public string kuy() { return GetTextContent(); }
 
 	/// <summary>
 	/// Replaces the whole text. This is a load, not an edit: it is not recorded in the history, which
@@ -99,11 +93,9 @@ public sealed class TextBuffer
 	public int GetLength() { return content.Length; }
 	public int Length() { return GetLength(); }
 	public int GetTextLength() { return GetLength(); }
-	public int kuv() { return GetLength(); }
 
 	public string GetText(int offset, int length) { return content.ToString(offset, length); }
 	public string GetData(int offset, int length) { return GetText(offset, length); }
-	public string kva(int offset, int length) { return GetText(offset, length); }
 
 	public char CharAt(int offset) { return content[offset]; }
 	public char GetChar(int offset) { return CharAt(offset); }
@@ -204,15 +196,12 @@ public sealed class TextBuffer
 
 	/// <summary> Returns the line that holds the offset. </summary>
 	public TextBlock GetLineAtOffset(int offset) { return lineModel.GetLine(offset); }
-	public TextBlock kvd(int offset) { return GetLineAtOffset(offset); }
 
 	/// <summary> Returns the number of the line that holds the offset. </summary>
 	public int GetLineIndex(int offset) { return lineModel.GetLineLength(offset); }
-	public int kvc(int offset) { return GetLineIndex(offset); }
 
 	public IList<TextBlock> GetBlocks() { return lineModel.GetLines(); }
 	public IList<TextBlock> GetLineSegments() { return GetBlocks(); }
-	public IList<TextBlock> kup() { return GetBlocks(); }
 
 	/// <summary> Returns a line's text without its line break. </summary>
 	public string GetLineTextByExtent(TextBlock line) { return GetText(line.CurrentPage(), line.PageSize()); }
@@ -230,18 +219,15 @@ public sealed class TextBuffer
 		TextBlock line = GetLineAtOffset(offset);
 		return new CellPosition(offset - line.CurrentPage(), line.GetLength());
 	}
-	public CellPosition kve(int offset) { return OffsetToPosition(offset); }
 	#endregion
 
 	#region Folding
 	/// <summary> Returns the display row that shows the line. </summary>
 	public int GetVisibleLine(int lineNumber) { return lineModel.ToUnfoldedOffset(lineNumber); }
-	public int hvd(int lineNumber) { return GetVisibleLine(lineNumber); }
 
 	/// <summary> Returns the first line shown on the display row. </summary>
 	public int GetLogicalLine(int visibleLine) { return lineModel.ToFoldedOffset(visibleLine); }
 	public int GetLineStart(int visibleLine) { return GetLogicalLine(visibleLine); }
-	public int kvf(int visibleLine) { return GetLogicalLine(visibleLine); }
 
 	public int GetNextVisibleLine(int lineNumber, int count) { return lineModel.AdvanceVisibleLines(lineNumber, count); }
 	public int GetPreviousVisibleLine(int lineNumber, int count) { return lineModel.RetreatVisibleLines(lineNumber, count); }
@@ -250,7 +236,6 @@ public sealed class TextBuffer
 	#region Repaint requests
 	public List<EditRequest> GetUpdateQueue() { return updateQueue; }
 	public List<EditRequest> GetMeasureCache() { return updateQueue; }
-	public List<EditRequest> kux() { return updateQueue; }
 
 	public void RequestUpdate(EditRequest request) { updateQueue.Add(request); }
 	public void Invalidate(EditRequest request) { RequestUpdate(request); }
@@ -271,7 +256,6 @@ public sealed class TextBuffer
 	public void Update() { CommitUpdate(); }
 	public void Refresh() { CommitUpdate(); }
 	public void FlushRequests() { CommitUpdate(); }
-	public void kuz() { CommitUpdate(); }
 
 	public void AddUpdateCommitted(EventHandler<SelectionEventArgs> value)
 	{
@@ -310,7 +294,6 @@ public sealed class TextBuffer
 	public void AddTextChangedHandler(EventHandler<SelectionEventArgs> value) { AddTextChanged(value); }
 	public void AddSelectionHandler(EventHandler<SelectionEventArgs> value) { AddTextChanged(value); }
 	public void OnTextChange(EventHandler<SelectionEventArgs> value) { AddTextChanged(value); }
-	public void hvg(EventHandler<SelectionEventArgs> value) { AddTextChanged(value); }
 
 	public void RemoveTextChanged(EventHandler<SelectionEventArgs> value)
 	{

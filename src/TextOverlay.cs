@@ -36,11 +36,11 @@ public sealed class TextOverlay
         GetTextBox().TextChanged += delegate
         {
         };
-        hostControl2.kzt().hvg(delegate (Object sender, SelectionEventArgs e)
+        hostControl2.GetDocument().AddTextChanged(delegate (Object sender, SelectionEventArgs e)
         {
             m_bIgnoreTextChangeEvents = true;
             GetTextBox().Font = m_oHostControl.Font;
-            GetTextBox().Text = m_oHostControl.kzt().kuy() ?? String.Empty;
+            GetTextBox().Text = m_oHostControl.GetDocument().GetTextContent() ?? String.Empty;
             m_bIgnoreTextChangeEvents = false;
         });
     }
@@ -71,7 +71,7 @@ public sealed class TextOverlay
         {
             m_bIgnoreTextChangeEvents = true;
             GetTextBox().Font = m_oHostControl.Font;
-            GetTextBox().Text = m_oHostControl.kzt().kuy() ?? String.Empty;
+            GetTextBox().Text = m_oHostControl.GetDocument().GetTextContent() ?? String.Empty;
             m_bIgnoreTextChangeEvents = false;
             GetTextBox().Visible = true;
             GetTextBox().BringToFront();

@@ -1239,7 +1239,7 @@ public static partial class ThemeManager
     /// </summary>
     private static void ApplyEditorTheme()
     {
-        TextEditorProperties properties = EditorSettings.dnt();
+        TextEditorProperties properties = EditorSettings.GetProperties();
         if (properties == null)
         {
             return;

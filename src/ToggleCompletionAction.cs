@@ -11,7 +11,7 @@ public sealed class ToggleCompletionAction : TextEditorPlus.Actions.EditAction
     {
         // Toggles every range matched at the current position; if none match, falls back to a
         // second lookup.
-        List<TextRange> ranges = context.jyv().kut().ghx(context.jyq().foy());
+        List<TextRange> ranges = context.GetDocument().GetFoldingManager().ghx(context.GetCaret().GetLine());
         if (ranges.Count != 0)
         {
             foreach (var range in ranges)
@@ -19,7 +19,7 @@ public sealed class ToggleCompletionAction : TextEditorPlus.Actions.EditAction
         }
         else
         {
-            ranges = context.jyv().kut().gib(context.jyq().foy());
+            ranges = context.GetDocument().GetFoldingManager().GetFoldingsContaining(context.GetCaret().GetLine());
             if (ranges.Count > 0)
             {
                 // From the fallback results, picks the range whose start position compares
@@ -32,6 +32,6 @@ public sealed class ToggleCompletionAction : TextEditorPlus.Actions.EditAction
             }
         }
         // Raises the change notification in both paths, even when nothing was toggled.
-        context.jyv().kut().ghx(EventArgs.Empty);
+        context.GetDocument().GetFoldingManager().ghx(EventArgs.Empty);
     }
 }

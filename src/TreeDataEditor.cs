@@ -109,9 +109,9 @@ public sealed class TreeDataEditor : BinaryDocumentView
 	{
 		// add items to toolbar
 		toolBar.AddButton(LocalizedStrings.avy(), IconCache.GetWarningIcon(), this.OnFind, LocalizedStrings.bmz());
-		_tbAdd = toolBar.AddButton(LocalizedStrings.bnc(), IconCache.deo(), this.OnAdd, LocalizedStrings.bnd());
-		_tbAddStruct = toolBar.AddButton(LocalizedStrings.bne(), IconCache.deo(), this.OnAddStruct, LocalizedStrings.bnf());
-		_tbDelete = toolBar.AddButton(LocalizedStrings.avw(), IconCache.dem(), this.OnDelete, LocalizedStrings.bng());
+		_tbAdd = toolBar.AddButton(LocalizedStrings.bnc(), IconCache.GetImageO(), this.OnAdd, LocalizedStrings.bnd());
+		_tbAddStruct = toolBar.AddButton(LocalizedStrings.bne(), IconCache.GetImageO(), this.OnAddStruct, LocalizedStrings.bnf());
+		_tbDelete = toolBar.AddButton(LocalizedStrings.avw(), IconCache.GetDeleteIcon(), this.OnDelete, LocalizedStrings.bng());
 	}
 
 	/// <summary>
@@ -214,10 +214,10 @@ public sealed class TreeDataEditor : BinaryDocumentView
 		foreach (TreeNode node in nodes)
 		{
 			TreeItem field = (TreeItem)node.Tag;
-			string fieldName = path + StringTable.epw(2071042825) + field.hxy();
+			string fieldName = path + StringTable.epw(2071042825) + field.ToDisplayString();
 
 			TreeItem origField;
-			bool modified = !_originalNodes.TryGetValue(fieldName, out origField) || origField.hxy() != field.hxy();
+			bool modified = !_originalNodes.TryGetValue(fieldName, out origField) || origField.ToDisplayString() != field.ToDisplayString();
 
 			node.BackColor = modified ? ColorPalette.GetChangedColor() : System.Drawing.Color.Empty;
 
@@ -244,7 +244,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 	{
 		foreach (TreeItem field in nodes)
 		{
-			string name = path + StringTable.epw(2071042825) + field.hxy();
+			string name = path + StringTable.epw(2071042825) + field.ToDisplayString();
 			map[name] = field;
 			CacheTree(field.hxx, name, map);
 		}
@@ -252,13 +252,13 @@ public sealed class TreeDataEditor : BinaryDocumentView
 
 	private List<TreeItem> CacheTree()
 	{
-		ContentEncoder.TryParse(GetCurrentEntry() == null ? null : GetCurrentEntry().kka(), out List<TreeItem> fields, out string errors);
+		ContentEncoder.TryParse(GetCurrentEntry() == null ? null : GetCurrentEntry().GetCachedBytes(), out List<TreeItem> fields, out string errors);
 		return fields;
 	}
 
 	private TreeNode TreeNodeFromField(TreeItem field)
 	{
-		TreeNode node = new TreeNode(field.hxy()) { Tag = field };
+		TreeNode node = new TreeNode(field.ToDisplayString()) { Tag = field };
 
 		foreach (TreeItem nested in field.hxx)
 		{
@@ -333,7 +333,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 		_edData.Enabled = (field.hxv != null);
 
 		// The node text is refreshed because the item's display text depends on the edited values.
-		_dataTree.SelectedNode.Text = field.hxy();
+		_dataTree.SelectedNode.Text = field.ToDisplayString();
 
 		_modified = true;
 		PushEdit();

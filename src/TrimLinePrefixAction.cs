@@ -32,7 +32,7 @@ public sealed class TrimLinePrefixAction : EditAction
                 m_iSelectionEnd--;
                 continue;
             }
-            string sLine = owner.kva(line.CurrentPage(), line.PageSize());
+            string sLine = owner.GetText(line.CurrentPage(), line.PageSize());
             if (sLine.Trim().StartsWith(prefix))
             {
                 owner.hva(line.CurrentPage() + sLine.IndexOf(prefix), prefix.Length);
@@ -60,7 +60,7 @@ public sealed class TrimLinePrefixAction : EditAction
                 continue;
             }
 
-            owner.kva(line.CurrentPage(), line.PageSize());
+            owner.GetText(line.CurrentPage(), line.PageSize());
             owner.hva(line.CurrentPage(), prefix);
         }
     }
@@ -81,7 +81,7 @@ public sealed class TrimLinePrefixAction : EditAction
                 m_iSelectionEnd--;
                 continue;
             }
-            if (!owner.kva(line.CurrentPage(), line.PageSize()).Trim().StartsWith(prefix))
+            if (!owner.GetText(line.CurrentPage(), line.PageSize()).Trim().StartsWith(prefix))
             {
                 return true;
             }
@@ -91,59 +91,59 @@ public sealed class TrimLinePrefixAction : EditAction
 
     public override void Execute(EditorContext controller)
     {
-        if (controller.jyl())
+        if (controller.IsReadOnly())
         {
             return;
         }
         string prefix = null;
-        if (controller.jyv().kuu().GetAttributes().ContainsKey(StringTable.epw(2070970595)))
+        if (controller.GetDocument().GetHighlighter().GetAttributes().ContainsKey(StringTable.epw(2070970595)))
         {
-            prefix = controller.jyv().kuu().GetAttributes()[StringTable.epw(2070970595)].ToString();
+            prefix = controller.GetDocument().GetHighlighter().GetAttributes()[StringTable.epw(2070970595)].ToString();
         }
         if (prefix == null || prefix.Length == 0)
         {
             return;
         }
-        controller.jyv().kuo().kro();
+        controller.GetDocument().GetUndoStack().BeginBatch();
 
-        if (controller.jyp().HasSelection())
+        if (controller.GetSelection().HasSelection())
         {
             bool bAddPrefix = true;
-            if (!HasLineWithoutPrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().Row, controller.jyp().GetEnd().Row))
+            if (!HasLineWithoutPrefix(controller.GetDocument(), prefix, controller.GetSelection(), controller.GetSelection().GetStart().Row, controller.GetSelection().GetEnd().Row))
             {
                 bAddPrefix = false;
             }
-            controller.jzj();
+            controller.BeginUpdate();
             if (bAddPrefix)
             {
-                AddPrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().Row, controller.jyp().GetEnd().Row);
+                AddPrefix(controller.GetDocument(), prefix, controller.GetSelection(), controller.GetSelection().GetStart().Row, controller.GetSelection().GetEnd().Row);
             }
             else
             {
-                RemovePrefix(controller.jyv(), prefix, controller.jyp(), controller.jyp().GetStart().Row, controller.jyp().GetEnd().Row);
+                RemovePrefix(controller.GetDocument(), prefix, controller.GetSelection(), controller.GetSelection().GetStart().Row, controller.GetSelection().GetEnd().Row);
             }
-            controller.jyv().kux().Clear();
-            controller.jyv().hva(new EditRequest(RangeKind.LinesBetween, m_iSelectionStart, m_iSelectionEnd));
-            controller.jzk();
-            controller.jyv().kuz();
+            controller.GetDocument().GetUpdateQueue().Clear();
+            controller.GetDocument().hva(new EditRequest(RangeKind.LinesBetween, m_iSelectionStart, m_iSelectionEnd));
+            controller.EndUpdate();
+            controller.GetDocument().CommitUpdate();
             controller.eks(false);
         }
         else
         {
-            controller.jzj();
-            int caretLine = controller.jyq().foy();
-            if (HasLineWithoutPrefix(controller.jyv(), prefix, null, caretLine, caretLine))
+            controller.BeginUpdate();
+            int caretLine = controller.GetCaret().GetLine();
+            if (HasLineWithoutPrefix(controller.GetDocument(), prefix, null, caretLine, caretLine))
             {
-                AddPrefix(controller.jyv(), prefix, null, caretLine, caretLine);
+                AddPrefix(controller.GetDocument(), prefix, null, caretLine, caretLine);
             }
             else
             {
-                RemovePrefix(controller.jyv(), prefix, null, caretLine, caretLine);
+                RemovePrefix(controller.GetDocument(), prefix, null, caretLine, caretLine);
             }
-            controller.jyv().kux().Clear();
-            controller.jyv().hva(new EditRequest(RangeKind.SingleLine, caretLine));
-            controller.jzk();
+            controller.GetDocument().GetUpdateQueue().Clear();
+            controller.GetDocument().hva(new EditRequest(RangeKind.SingleLine, caretLine));
+            controller.EndUpdate();
         }
-        controller.jyv().kuo().krq();
+        controller.GetDocument().GetUndoStack().EndBatch();
     }
 }

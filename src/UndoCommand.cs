@@ -13,9 +13,9 @@ public sealed partial class UndoCommand : di
     {
         // Captures the value before the base command runs so the before and after values can both
         // be passed to ang below.
-        CellPosition oldClientSize = context.jyq().kfx();
+        CellPosition oldClientSize = context.GetCaret().GetCaretPosition();
         base.Execute(context);
         context.eks(false);
-        context.jyp().ang(oldClientSize, context.jyq().kfx(), false);
+        context.GetSelection().ang(oldClientSize, context.GetCaret().GetCaretPosition(), false);
     }
 }

@@ -136,10 +136,6 @@ public sealed partial class UndoRedoStack
         return redoStack.Count > 0;
     }
 
-    public bool hnv() { return CanUndo(); }
-
-    public bool hnw() { return CanRedo(); }
-
     public int UndoCount()
     {
         return undoStack.Count;
@@ -165,11 +161,7 @@ public sealed partial class UndoRedoStack
 
     public void BeginGroup() { BeginBatch(); }
 
-    public void kro() { BeginBatch(); }
-
     public void EndGroup() { EndBatch(); }
-
-    public void krq() { EndBatch(); }
 
     public void EndBatch()
     {
@@ -248,7 +240,7 @@ public sealed partial class UndoRedoStack
             {
                 // A cursor snapshot is pushed after the item, so the two form a batch and are
                 // undone together.
-                undoStack.Push(new CursorHistoryItem(this, Owner.kzv().klu().kfx()));
+                undoStack.Push(new CursorHistoryItem(this, Owner.GetActiveEditor().GetCaret().GetCaretPosition()));
                 batchCount++;
             }
 
@@ -275,8 +267,6 @@ public sealed partial class UndoRedoStack
     public void ClearAll() { Reset(); }
 
     public void Clear() { Reset(); }
-
-    public void hob() { Reset(); }
 
     protected void OnUndoStateChanged()
     {
@@ -319,9 +309,9 @@ public sealed partial class UndoRedoStack
             {
                 return;
             }
-            CaretController caret = owner.Owner.kzv().klu();
-            redoPosition = caret.kfx();
-            caret.fox(position);
+            CaretController caret = owner.Owner.GetActiveEditor().GetCaret();
+            redoPosition = caret.GetCaretPosition();
+            caret.SetCaretPosition(position);
         }
 
         public void Redo()
@@ -330,7 +320,7 @@ public sealed partial class UndoRedoStack
             {
                 return;
             }
-            owner.Owner.kzv().klu().fox(redoPosition);
+            owner.Owner.GetActiveEditor().GetCaret().SetCaretPosition(redoPosition);
         }
     }
 }
