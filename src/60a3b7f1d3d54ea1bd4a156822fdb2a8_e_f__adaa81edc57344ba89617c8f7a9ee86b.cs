@@ -1323,6 +1323,6 @@ public sealed class TitleCaseFormatter : SelectionEditAction
 				stringBuilder[i + 1] = char.ToUpper(stringBuilder[i + 1]);
 			}
 		}
-		x.hva(y, @as, stringBuilder.ToString());
+		x.ReplaceText(y, @as, stringBuilder.ToString());
 	}
 }

@@ -19,36 +19,36 @@ public sealed class BackspaceAction : EditAction
             {
                 context.BeginUpdate();
                 var line = context.GetDocument().GetLineIndex(context.GetCaret().GetOffset());
-                var lineStart = context.GetDocument().hvb(line).CurrentPage();
+                var lineStart = context.GetDocument().GetLine(line).CurrentPage();
                 // A cursor at the start of a line deletes the line break, joining it onto the
                 // previous line.
                 if (lineStart == context.GetCaret().GetOffset())
                 {
                     // Join lines - move back to the end of the previous one.
-                    var previous = context.GetDocument().hvb(line - 1);
-                    _ = context.GetDocument().hvb();
+                    var previous = context.GetDocument().GetLine(line - 1);
+                    _ = context.GetDocument().GetLineCount();
                     var joinOffset = previous.CurrentPage()
                         + previous.PageSize();
                     var column = previous.PageSize();
                     // Removes everything between the previous line's end and this line's start,
                     // that is, the line delimiter.
-                    context.GetDocument().hva(joinOffset, lineStart - joinOffset);
+                    context.GetDocument().Remove(joinOffset, lineStart - joinOffset);
                     context.GetCaret().SetCaretPosition(new CellPosition(column, line - 1));
                     // Every line below the join shifts, so the repaint runs from the previous line
                     // to the end.
-                    context.GetDocument().hva(new EditRequest(RangeKind.PositionToEnd, new CellPosition(0, line - 1)));
+                    context.GetDocument().RequestUpdate(new EditRequest(RangeKind.PositionToEnd, new CellPosition(0, line - 1)));
                 }
                 else
                 {
                     // Remove character before the cursor
                     var offset = context.GetCaret().GetOffset() - 1;
                     context.GetCaret().SetCaretPosition(context.GetDocument().OffsetToPosition(offset));
-                    context.GetDocument().hva(offset, 1);
+                    context.GetDocument().Remove(offset, 1);
                     // Only the rest of the current line changes, so the repaint covers from the
                     // cursor column to line end.
-                    context.GetDocument().hva(
+                    context.GetDocument().RequestUpdate(
                         new EditRequest(RangeKind.PositionToLineEnd,
-                        new CellPosition(context.GetCaret().GetOffset() - context.GetDocument().hvb(line).CurrentPage(), line)));
+                        new CellPosition(context.GetCaret().GetOffset() - context.GetDocument().GetLine(line).CurrentPage(), line)));
                 }
                 context.EndUpdate();
             }

@@ -18,7 +18,7 @@ public sealed class BackspaceAction2 : EditAction {
       if (context.GetCaret().GetOffset() > line.CurrentPage()) {
          runStart = SourceTextHelper.SkipRunBackward(context.GetDocument(), context.GetCaret().GetOffset());
          if (runStart < context.GetCaret().GetOffset() && !context.IsReadOnly()) {
-            context.GetDocument().hva(runStart, context.GetCaret().GetOffset() - runStart);
+            context.GetDocument().Remove(runStart, context.GetCaret().GetOffset() - runStart);
             context.GetCaret().SetCaretPosition(context.GetDocument().OffsetToPosition(runStart));
          }
       }
@@ -29,11 +29,11 @@ public sealed class BackspaceAction2 : EditAction {
          int lineNumber = context.GetDocument().GetLineIndex(context.GetCaret().GetOffset());
          // The first line has nothing to join.
          if (lineNumber > 0) {
-            TextBlock previous = context.GetDocument().hvb(lineNumber - 1);
+            TextBlock previous = context.GetDocument().GetLine(lineNumber - 1);
             previousEnd = previous.CurrentPage() + previous.PageSize();
             int length = context.GetCaret().GetOffset() - previousEnd;
             if (!context.IsReadOnly()) {
-               context.GetDocument().hva(previousEnd, length);
+               context.GetDocument().Remove(previousEnd, length);
                context.GetCaret().SetCaretPosition(context.GetDocument().OffsetToPosition(previousEnd));
             }
          }
@@ -42,7 +42,7 @@ public sealed class BackspaceAction2 : EditAction {
       context.SetDesiredColumn();
       context.EndUpdate();
       // Repaints from the caret's line to the end because a join shifts every following line.
-      context.GetDocument().hva(new EditRequest(RangeKind.PositionToEnd, new CellPosition(0, context.GetDocument().GetLineIndex(context.GetCaret().GetOffset()))));
+      context.GetDocument().RequestUpdate(new EditRequest(RangeKind.PositionToEnd, new CellPosition(0, context.GetDocument().GetLineIndex(context.GetCaret().GetOffset()))));
       context.GetDocument().CommitUpdate();
    }
 }

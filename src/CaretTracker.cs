@@ -50,7 +50,7 @@ public sealed class CaretTracker
  {
  // Row and column are clamped into the document, so an out-of-range position attaches to the last
  // line or line end instead of throwing.
- TextBlock line = document.hvb(Math.Max(0, Math.Min(position.RowIndex, document.hvb() - 1)));
+ TextBlock line = document.GetLine(Math.Max(0, Math.Min(position.RowIndex, document.GetLineCount() - 1)));
  SetAttachedCursor(line.CreateMarker(Math.Max(0, Math.Min(position.ColumnIndex, line.PageSize()))));
  GetAttachedCursor().SetAnnotation(EventKind.Caret);
  GetAttachedCursor().AddChanged(new EventHandler(OnAttachedCursorChanged));
@@ -123,7 +123,7 @@ public sealed class CaretTracker
  singleLine = value;
  if (document != null)
  {
- document.hva(new EditRequest(RangeKind.SingleLine, GetColumn()));
+ document.RequestUpdate(new EditRequest(RangeKind.SingleLine, GetColumn()));
  document.CommitUpdate();
  }
  OnSingleLineChanged(EventArgs.Empty);

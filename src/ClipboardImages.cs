@@ -17,20 +17,10 @@ public static class ClipboardImages
 		Clipboard.SetText(text);
 	}
 
-	public static void bwk(string text)
-	{
-		SetText(text);
-	}
-
 	/// <summary>The clipboard gets its own copy, so the caller may dispose the bitmap.</summary>
 	public static void SetImage(Bitmap image)
 	{
 		Clipboard.SetImage(new Bitmap(image));
-	}
-
-	public static void bwk(Bitmap image)
-	{
-		SetImage(image);
 	}
 
 	public static bool ContainsImage()

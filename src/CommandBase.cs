@@ -10,7 +10,7 @@ public class CommandBase : EditAction {
       TextBlock line;
       CellPosition position;
       TextRange match;
-      line = context.GetDocument().hvb(context.GetCaret().GetLine());
+      line = context.GetDocument().GetLine(context.GetCaret().GetLine());
       position = context.GetCaret().GetCaretPosition();
       List<TextRange> ranges = context.GetDocument().GetFoldingManager().GetFoldedFoldingsStartingAt(position.Row);
       match = null;
@@ -27,7 +27,7 @@ public class CommandBase : EditAction {
          position.Column = match.GetEndColumn();
       } else if (position.Column < line.PageSize() || EditorSettings.GetProperties().AllowCaretBeyondEOL) {
          position.Column = position.Column + 1;
-      } else if (position.Row + 1 < context.GetDocument().hvb()) {
+      } else if (position.Row + 1 < context.GetDocument().GetLineCount()) {
          position.Row = position.Row + 1;
          position.Column = 0;
       }

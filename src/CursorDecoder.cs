@@ -547,8 +547,8 @@ public sealed class SelectionRestoreCommand2 : CommandBase
         // alongside the new selection.
         var selection = context.GetCaret().GetCaretPosition();
         base.Execute(context);
-        context.eks(false);
-        context.GetSelection().ang(selection, context.GetCaret().GetCaretPosition(), false);
+        context.SetExtending(false);
+        context.GetSelection().SetRange(selection, context.GetCaret().GetCaretPosition(), false);
     }
 }
 
@@ -610,7 +610,7 @@ public sealed class SourceTextHelper
         // loop needs beginning - 1 > 0.
         while (!stop && beginning - 1 > 0)
         {
-            switch (businessLogic.hva(beginning - 1))
+            switch (businessLogic.CharAt(beginning - 1))
             {
                 case '\n':
                 case '\r':
@@ -641,7 +641,7 @@ public sealed class SourceTextHelper
                 case '>':
                     // ">" continues the expression only as part of "->"; both characters are
                     // skipped.
-                    if (businessLogic.hva(beginning - 2) != '-')
+                    if (businessLogic.CharAt(beginning - 2) != '-')
                     {
                         stop = true;
                         continue;
@@ -651,13 +651,13 @@ public sealed class SourceTextHelper
                     continue;
 
                 default:
-                    if (char.IsWhiteSpace(businessLogic.hva(beginning - 1)))
+                    if (char.IsWhiteSpace(businessLogic.CharAt(beginning - 1)))
                     {
                         beginning--;
                         continue;
                     }
 
-                    if (!IsWordChar(businessLogic.hva(beginning - 1)))
+                    if (!IsWordChar(businessLogic.CharAt(beginning - 1)))
                     {
                         stop = true;
                         continue;
@@ -665,7 +665,7 @@ public sealed class SourceTextHelper
 
                     int charBeginning;
                     for (charBeginning = beginning - 1;
-                         charBeginning > 0 && IsWordChar(businessLogic.hva(charBeginning - 1));
+                         charBeginning > 0 && IsWordChar(businessLogic.CharAt(charBeginning - 1));
                          charBeginning--)
                     {
                     }
@@ -720,7 +720,7 @@ public sealed class SourceTextHelper
 
     public static int SkipWhitespace(TextBuffer source, int position)
     {
-        while (position < source.GetLength() && char.IsWhiteSpace(source.hva(position)))
+        while (position < source.GetLength() && char.IsWhiteSpace(source.CharAt(position)))
         {
             position++;
         }
@@ -736,7 +736,7 @@ public sealed class SourceTextHelper
     {
         var portion = source.GetLineAtOffset(position);
         var end = portion.CurrentPage() + portion.PageSize();
-        while (position < end && IsWordChar(source.hva(position)))
+        while (position < end && IsWordChar(source.CharAt(position)))
         {
             position++;
         }
@@ -748,7 +748,7 @@ public sealed class SourceTextHelper
     {
         var portion = source.GetLineAtOffset(position);
         var start = portion.CurrentPage();
-        while (position > start && IsWordChar(source.hva(position - 1)))
+        while (position > start && IsWordChar(source.CharAt(position - 1)))
         {
             position--;
         }
@@ -760,15 +760,15 @@ public sealed class SourceTextHelper
     {
         var portion = source.GetLineAtOffset(position);
         var end = portion.CurrentPage() + portion.PageSize();
-        var sourceType = ClassifyChar(source.hva(position));
-        while (position < end && ClassifyChar(source.hva(position)) == sourceType)
+        var sourceType = ClassifyChar(source.CharAt(position));
+        while (position < end && ClassifyChar(source.CharAt(position)) == sourceType)
         {
             position++;
         }
 
         // After the run, trailing whitespace is skipped, so the next call starts on the following
         // run.
-        while (position < end && ClassifyChar(source.hva(position)) == CharClass.Whitespace)
+        while (position < end && ClassifyChar(source.CharAt(position)) == CharClass.Whitespace)
         {
             position++;
         }
@@ -781,9 +781,9 @@ public sealed class SourceTextHelper
         if (position > 0)
         {
             var portion = source.GetLineAtOffset(position);
-            var sourceType = ClassifyChar(source.hva(position - 1));
+            var sourceType = ClassifyChar(source.CharAt(position - 1));
             var start = portion.CurrentPage();
-            while (position > start && ClassifyChar(source.hva(position - 1)) == sourceType)
+            while (position > start && ClassifyChar(source.CharAt(position - 1)) == sourceType)
             {
                 position--;
             }
@@ -792,8 +792,8 @@ public sealed class SourceTextHelper
             // backward step lands at the start of the previous word.
             if (sourceType == CharClass.Whitespace && position > start)
             {
-                sourceType = ClassifyChar(source.hva(position - 1));
-                while (position > start && ClassifyChar(source.hva(position - 1)) == sourceType)
+                sourceType = ClassifyChar(source.CharAt(position - 1));
+                while (position > start && ClassifyChar(source.CharAt(position - 1)) == sourceType)
                 {
                     position--;
                 }
@@ -805,7 +805,7 @@ public sealed class SourceTextHelper
 
     public static string GetLineText(TextBuffer p, int a)
     {
-        var portion = p.hvb(a);
+        var portion = p.GetLine(a);
         return p.GetText(portion.CurrentPage(), portion.PageSize());
     }
 
@@ -821,7 +821,7 @@ public sealed class SourceTextHelper
 
     public static bool IsLineBlank(TextBuffer source, int position)
     {
-        return IsSpanBlank(source, source.hvb(position));
+        return IsSpanBlank(source, source.GetLine(position));
     }
 
     public static bool IsSpanBlank(TextBuffer source, TextBlock p)
@@ -830,7 +830,7 @@ public sealed class SourceTextHelper
              idx < p.CurrentPage() + p.PageSize();
              idx++)
         {
-            if (!char.IsWhiteSpace(source.hva(idx)))
+            if (!char.IsWhiteSpace(source.CharAt(idx)))
             {
                 return false;
             }
@@ -848,14 +848,14 @@ public sealed class SourceTextHelper
     {
         // The last character of the buffer is never a valid start, and the end scan also stops
         // before it.
-        if (position < 0 || position >= source.GetLength() - 1 || !IsDottedNameChar(source.hva(position)))
+        if (position < 0 || position >= source.GetLength() - 1 || !IsDottedNameChar(source.CharAt(position)))
             return string.Empty;
 
         var begin = position;
         var end = position;
-        while (begin > 0 && IsDottedNameChar(source.hva(begin - 1)))
+        while (begin > 0 && IsDottedNameChar(source.CharAt(begin - 1)))
             begin--;
-        while (end < source.GetLength() - 1 && IsDottedNameChar(source.hva(end + 1)))
+        while (end < source.GetLength() - 1 && IsDottedNameChar(source.CharAt(end + 1)))
             end++;
         return source.GetText(begin, end - begin + 1);
     }

@@ -16,11 +16,11 @@ public class CursorDownAction : EditAction
  CellPosition position = context.GetCaret().GetCaretPosition();
  int offset = position.Row;
  int lineIndex = context.GetDocument().GetVisibleLine(offset);
- if (lineIndex < context.GetDocument().GetVisibleLine(context.GetDocument().hvb()))
+ if (lineIndex < context.GetDocument().GetVisibleLine(context.GetDocument().GetLineCount()))
  {
  // The target Y is the top of the next line: text origin plus (lineIndex + 1) line heights minus
  // the scroll offset.
- Point location = new Point(context.GetColumnX(offset, position.Column), context.eks().Y + (lineIndex + 1) * context.GetLineHeight() - context.GetScrollPosition().Y);
+ Point location = new Point(context.GetColumnX(offset, position.Column), context.GetTextArea().Y + (lineIndex + 1) * context.GetLineHeight() - context.GetScrollPosition().Y);
  context.GetCaret().SetCaretPosition(context.jzn(location));
  context.SetCaretToDesiredColumn();
  }

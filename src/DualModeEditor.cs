@@ -144,7 +144,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  originalData = data;
  hexEditor.LoadData(data, GetCurrentEntry().GetCachedBytes());
  string text;
- bool isText = ResourceTypeResolver.dnd(data, out text, out encoding);
+ bool isText = ResourceTypeResolver.TryDecode(data, out text, out encoding);
  // Data that cannot be decoded as text forces hex mode whatever the previous mode was.
  if (!isText)
  {
@@ -156,11 +156,11 @@ public sealed class DualModeEditor : BinaryDocumentView
  // "ab\0\0" the count is 2 and the editor shows "ab".
  trailingNullCount = text.Length - text.TrimEnd(new char[1]).Length;
  originalText = text.TrimEnd(new char[1]);
- textEditor.GetDocument().hva(originalText);
+ textEditor.GetDocument().SetTextContent(originalText);
  textEditor.GetDocument().GetUndoStack().Reset();
  string trimmed = originalText.TrimStart();
  string syntaxName = (trimmed.StartsWith("<?xml") ? (trimmed.StartsWith("<?xml version=\"1.0\" encoding=\"utf-16\"?>") ? "XML (UTF-16)" : "XML (UTF-8)") : "Plain Text");
- textEditor.GetDocument().hva(ExtensionRegistry.GetInstance().FindByName(syntaxName) ?? ExtensionRegistry.GetInstance().FindByName("Plain Text"));
+ textEditor.GetDocument().SetHighlighter(ExtensionRegistry.GetInstance().FindByName(syntaxName) ?? ExtensionRegistry.GetInstance().FindByName("Plain Text"));
  }
  else
  {
@@ -185,7 +185,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  {
  // Appends back the trailing nulls removed on load, so the encoded length matches the original
  // padding.
- return ResourceTypeResolver.dnd(textEditor.GetDocument().GetTextContent() + new string('\0', trailingNullCount), encoding);
+ return ResourceTypeResolver.Encode(textEditor.GetDocument().GetTextContent() + new string('\0', trailingNullCount), encoding);
  }
  return hexEditor.GetData();
  }
@@ -205,7 +205,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  string text;
  Encoding textEncoding;
  // If the current bytes no longer decode as text, the switch is undone and the button unchecked.
- if (!ResourceTypeResolver.dnd(data, out text, out textEncoding))
+ if (!ResourceTypeResolver.TryDecode(data, out text, out textEncoding))
  {
  textMode = false;
  textModeButton.Checked = false;
@@ -215,13 +215,13 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  encoding = textEncoding;
  trailingNullCount = text.Length - text.TrimEnd(new char[1]).Length;
- textEditor.GetDocument().hva(text.TrimEnd(new char[1]));
+ textEditor.GetDocument().SetTextContent(text.TrimEnd(new char[1]));
  textEditor.GetDocument().GetUndoStack().Reset();
  string loadedText;
  Encoding loadedEncoding;
  // The baseline for change detection is the loaded bytes, not the edited ones, so text edits made
  // in hex mode still count as changes.
- originalText = (ResourceTypeResolver.dnd(originalData, out loadedText, out loadedEncoding) ? loadedText.TrimEnd(new char[1]) : null);
+ originalText = (ResourceTypeResolver.TryDecode(originalData, out loadedText, out loadedEncoding) ? loadedText.TrimEnd(new char[1]) : null);
  }
  else
  {
@@ -322,7 +322,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  string text;
  Encoding textEncoding;
- textModeButton.Enabled = originalData != null && ResourceTypeResolver.dnd(originalData, out text, out textEncoding);
+ textModeButton.Enabled = originalData != null && ResourceTypeResolver.TryDecode(originalData, out text, out textEncoding);
  textModeButton.Checked = textMode;
  }
  private void OnHexDataChanged(object sender, EventArgs e)

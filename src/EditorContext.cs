@@ -108,8 +108,6 @@ public sealed class EditorContext : Control
 		return new Rectangle(left, 0, Math.Max(0, ClientSize.Width - left), ClientSize.Height);
 	}
 
-	public Rectangle eks() => GetTextArea();
-
 	public Point GetTextOrigin() => GetTextArea().Location;
 
 	/// <summary>
@@ -258,8 +256,6 @@ public sealed class EditorContext : Control
 	{
 		autoClearSelection = value;
 	}
-
-	public void eks(bool value) => SetExtending(value);
 
 	/// <summary>
 	/// False skips the next scroll to the caret, for actions that scroll the view themselves.

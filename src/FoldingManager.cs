@@ -91,7 +91,6 @@ public sealed class FoldingManager
 		}
 		return result;
 	}
-	public List<TextRange> ghx(int line) { return GetFoldingsStartingAt(line); }
 
 	/// <summary> Returns the folded ranges that start on the line. </summary>
 	public List<TextRange> GetFoldedFoldingsStartingAt(int line)
@@ -176,7 +175,6 @@ public sealed class FoldingManager
 		document.CommitUpdate();
 	}
 	public void RaiseFoldingsChanged(EventArgs e) { NotifyRangesChanged(e); }
-	public void ghx(EventArgs e) { NotifyRangesChanged(e); }
 
 	/// <summary>
 	/// Moves the ranges with the edit, so a rebuilt range still finds its old self and keeps its

@@ -8,13 +8,13 @@ public sealed class IndentFormatter : LineTransform
     {
         for (int line = lastLine; line >= firstLine; line--)
         {
-            TextBlock block = buffer.hvb(line);
+            TextBlock block = buffer.GetLine(line);
             if (block.PageSize() > 0)
             {
                 // Lines are processed from last to first, so each replacement leaves the offsets
                 // of earlier lines valid.
                 string text = SourceTextHelper.IndentToTabs(buffer.GetText(block.CurrentPage(), block.PageSize()), EditorSettings.GetProperties().TabIndent);
-                buffer.hva(block.CurrentPage(), block.PageSize(), text);
+                buffer.ReplaceText(block.CurrentPage(), block.PageSize(), text);
             }
         }
     }

@@ -43,7 +43,7 @@ public sealed class IndexSet
         {
             var index = GetIndices()[i];
             // Valid indexes run from zero up to one less than the count the text reports.
-            if (index < 0 || index >= text.hvb())
+            if (index < 0 || index >= text.GetLineCount())
             {
                 GetIndices().RemoveAt(i);
                 // Steps back so the element that moved into the freed slot is checked too.

@@ -27,14 +27,14 @@ public sealed class InsertTextCommand : IHistory
     public void Undo()
     {
         m_oBuffer.GetUndoStack().hns = false;
-        m_oBuffer.hva(m_oOffset, m_oToInsert);
+        m_oBuffer.Insert(m_oOffset, m_oToInsert);
         m_oBuffer.GetUndoStack().hns = true;
     }
 
     public void Redo()
     {
         m_oBuffer.GetUndoStack().hns = false;
-        m_oBuffer.hva(m_oOffset, m_oToInsert.Length);
+        m_oBuffer.Remove(m_oOffset, m_oToInsert.Length);
         m_oBuffer.GetUndoStack().hns = true;
     }
 }

@@ -156,7 +156,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
   /// 12345 lines gives floor(log10)+1 = 5 cells and 99 lines gives 3. A height of -1 leaves the
   /// height unfixed.
   /// </summary>
-  public Size GetSize() => new Size(this.GetContext().GetCharWidth() * Math.Max(3, (int) Math.Log10((double) this.GetContext().GetDocument().hvb()) + 1), -1);
+  public Size GetSize() => new Size(this.GetContext().GetCharWidth() * Math.Max(3, (int) Math.Log10((double) this.GetContext().GetDocument().GetLineCount()) + 1), -1);
 
   public bool IsVisible() => EditorSettings.GetProperties().ShowLineNumbers;
 
@@ -192,7 +192,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       // The visible row is mapped through the first shown line to a document line. Rows past the
       // last line only get the background.
       int line = this.GetContext().GetDocument().GetLogicalLine(this.GetContext().GetDocument().GetVisibleLine(this.GetContext().eku()) + row);
-      if (line < this.GetContext().GetDocument().hvb())
+      if (line < this.GetContext().GetDocument().GetLineCount())
         graphics.DrawString((line + 1).ToString(), FontCache.GetFont(style.Bold, style.Italic), textBrush, (RectangleF) rect, this.stringFormat);
     }
   }
@@ -204,12 +204,12 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
     EditorMouseHandler handler = this.mouseDownHandler;
     if (handler != null)
       handler(this, location, buttons);
-    this.GetContext().GetSelection().anf(EditorCommand.Lines);
+    this.GetContext().GetSelection().SetMode(EditorCommand.Lines);
     CellPosition anchor;
     int row = this.GetContext().jzg(location.Y);
     bool altPressed = (Control.ModifierKeys & Keys.Alt) != 0;
     // Clicks outside the document's lines change no selection.
-    if (row < 0 || row >= this.GetContext().GetDocument().hvb())
+    if (row < 0 || row >= this.GetContext().GetDocument().GetLineCount())
       return;
     // Shift extends the selection from the current caret to the clicked line instead of starting a
     // new one.
@@ -224,15 +224,15 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
           anchor = this.GetContext().GetCaret().GetCaretPosition();
           // A whole line ends at column 0 of the next line. The last line has no next line, so it
           // ends one past its length instead.
-          if (row < this.GetContext().GetDocument().hvb() - 1)
+          if (row < this.GetContext().GetDocument().GetLineCount() - 1)
           {
-            this.GetContext().GetSelection().anf(anchor, new CellPosition(0, row + 1), altPressed);
+            this.GetContext().GetSelection().SelectRange(anchor, new CellPosition(0, row + 1), altPressed);
             this.GetContext().GetCaret().SetCaretPosition(new CellPosition(0, row + 1));
           }
           else
           {
-            this.GetContext().GetSelection().anf(anchor, new CellPosition(this.GetContext().GetDocument().hvb(row).PageSize() + 1, row), altPressed);
-            this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().hvb(row).PageSize() + 1, row));
+            this.GetContext().GetSelection().SelectRange(anchor, new CellPosition(this.GetContext().GetDocument().GetLine(row).PageSize() + 1, row), altPressed);
+            this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().GetLine(row).PageSize() + 1, row));
           }
         }
         else
@@ -240,7 +240,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
           // Extending upward keeps the caret's anchor and moves the caret to the start of the
           // clicked line.
           anchor = this.GetContext().GetCaret().GetCaretPosition();
-          this.GetContext().GetSelection().anf(anchor, new CellPosition(0, row), altPressed);
+          this.GetContext().GetSelection().SelectRange(anchor, new CellPosition(0, row), altPressed);
           this.GetContext().GetCaret().SetCaretPosition(new CellPosition(0, row));
         }
       }
@@ -257,15 +257,15 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       // line.
       this.GetContext().eks(location);
       anchor = new CellPosition(0, row);
-      if (row < this.GetContext().GetDocument().hvb() - 1)
+      if (row < this.GetContext().GetDocument().GetLineCount() - 1)
       {
-        this.GetContext().GetSelection().anf(anchor, new CellPosition(anchor.Column, anchor.Row + 1), altPressed);
+        this.GetContext().GetSelection().SelectRange(anchor, new CellPosition(anchor.Column, anchor.Row + 1), altPressed);
         this.GetContext().GetCaret().SetCaretPosition(new CellPosition(anchor.Column, anchor.Row + 1));
       }
       else
       {
-        this.GetContext().GetSelection().anf(new CellPosition(0, row), new CellPosition(this.GetContext().GetDocument().hvb(row).PageSize() + 1, anchor.Row), altPressed);
-        this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().hvb(row).PageSize() + 1, anchor.Row));
+        this.GetContext().GetSelection().SelectRange(new CellPosition(0, row), new CellPosition(this.GetContext().GetDocument().GetLine(row).PageSize() + 1, anchor.Row), altPressed);
+        this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().GetLine(row).PageSize() + 1, anchor.Row));
       }
     }
   }

@@ -15,9 +15,9 @@ public abstract class LineTransform : EditAction {
       // With a selection, only its start row through its end row are transformed. Otherwise every
       // line is transformed.
       if (context.GetSelection().HasSelection()) {
-         TransformLines(context.GetDocument(), context.GetSelection().GetStart().Row, context.GetSelection().ang().Row);
+         TransformLines(context.GetDocument(), context.GetSelection().GetStart().Row, context.GetSelection().GetEnd().Row);
       } else {
-         TransformLines(context.GetDocument(), 0, context.GetDocument().hvb() - 1);
+         TransformLines(context.GetDocument(), 0, context.GetDocument().GetLineCount() - 1);
       }
 
       context.GetDocument().GetUndoStack().EndBatch();

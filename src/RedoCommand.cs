@@ -16,7 +16,7 @@ public sealed partial class RedoCommand : CaretSyncAction
         // value.
         CellPosition oldClientSize = context.GetCaret().GetCaretPosition();
         base.Execute(context);
-        context.eks(false);
-        context.GetSelection().ang(oldClientSize, context.GetCaret().GetCaretPosition(), false);
+        context.SetExtending(false);
+        context.GetSelection().SetRange(oldClientSize, context.GetCaret().GetCaretPosition(), false);
     }
 }

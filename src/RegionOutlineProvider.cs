@@ -24,14 +24,14 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
     {
         System.Collections.Generic.List<TextRange> regions = new System.Collections.Generic.List<TextRange>();
         System.Collections.Generic.Stack<int> openLines = new System.Collections.Generic.Stack<int>();
-        for (int line = 0; line < buffer.hvb(); line++)
+        for (int line = 0; line < buffer.GetLineCount(); line++)
         {
-            TextBlock block = buffer.hvb(line);
+            TextBlock block = buffer.GetLine(line);
             int length = buffer.GetLength();
             int position = block.CurrentPage();
             while (position < length)
             {
-                char c = buffer.hva(position);
+                char c = buffer.CharAt(position);
                 if (c == ' ' || c == '\t') position++;
                 else break;
             }
@@ -39,7 +39,7 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
             if (position == length) break;
 
             int indent = position - block.CurrentPage();
-            if (buffer.hva(position) == '#')
+            if (buffer.CharAt(position) == '#')
             {
                 string text = buffer.GetText(position, block.PageSize() - indent);
                 if (text.StartsWith(StringTable.epw(2070971132))) openLines.Push(line);
@@ -48,7 +48,7 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
                     int startLine = openLines.Pop();
                     // The region runs from the end of the opening line to the closing line, at
                     // indent + 10 characters.
-                    regions.Add(new TextRange(buffer, startLine, buffer.hvb(startLine).PageSize(), line, indent + 10));
+                    regions.Add(new TextRange(buffer, startLine, buffer.GetLine(startLine).PageSize(), line, indent + 10));
                 }
             }
         }

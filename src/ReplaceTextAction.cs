@@ -53,7 +53,7 @@ public sealed class ReplaceTextAction : EditAction
 		}
 		context.GetDocument().GetUndoStack().EndBatch();
 		context.GetDocument().CommitUpdate();
-		context.eks(false);
+		context.SetExtending(false);
 	}
 
 	/// <summary>
@@ -125,14 +125,14 @@ public sealed class ReplaceTextAction : EditAction
 	{
 		// The end marker is inserted first so that the start offset is still valid; inserting at
 		// start first would shift end.
-		buffer.hva(end, endText);
-		buffer.hva(start, startText);
+		buffer.Insert(end, endText);
+		buffer.Insert(start, startText);
 	}
 
 	private void RemoveMatch(TextBuffer buffer, VersionKey match)
 	{
 		// The later (end) marker is removed first so that the start offset stays valid.
-		buffer.hva(match.GetMinor(), match.GetCategory().Length);
-		buffer.hva(match.GetMajor(), match.GetTitle().Length);
+		buffer.Remove(match.GetMinor(), match.GetCategory().Length);
+		buffer.Remove(match.GetMajor(), match.GetTitle().Length);
 	}
 }

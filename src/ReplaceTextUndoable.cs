@@ -30,13 +30,13 @@ public sealed class ReplaceTextUndoable : IHistory {
       buffer.GetUndoStack().hns = false;
       // Removes exactly newText.Length characters, so the buffer must hold newText at offset, as
       // it does after Redo.
-      buffer.hva(offset, newText.Length, oldText);
+      buffer.ReplaceText(offset, newText.Length, oldText);
       buffer.GetUndoStack().hns = true;
    }
 
    public void Redo() {
       buffer.GetUndoStack().hns = false;
-      buffer.hva(offset, oldText.Length, newText);
+      buffer.ReplaceText(offset, oldText.Length, newText);
       buffer.GetUndoStack().hns = true;
    }
 }

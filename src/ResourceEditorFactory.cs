@@ -302,7 +302,7 @@ public static class ResourceEditorFactory
     /// </summary>
     private static IDocumentSource CreateEditorByContent(ResourceEntry5 x)
     {
-        switch (ResourceTypeResolver.dnd(GetResourceNameText(x), x.GetData(), out string _))
+        switch (ResourceTypeResolver.Resolve(GetResourceNameText(x), x.GetData(), out string _))
         {
             case ResolveResult.eql:
                 return new TextEditorPanel(StringTable.epw(2071063566), true);
@@ -319,7 +319,7 @@ public static class ResourceEditorFactory
     /// </summary>
     private static bool HasDetectedContent(ResourceEntry5 x)
     {
-        return ResourceTypeResolver.dnd(GetResourceNameText(x), x.GetData(), out string _) != ResolveResult.eqn;
+        return ResourceTypeResolver.Resolve(GetResourceNameText(x), x.GetData(), out string _) != ResolveResult.eqn;
     }
 
     /// <summary>

@@ -908,7 +908,7 @@ public static class ResourceExporter
                     // instead of copying nothing.
                     using var bitmap = ResourceImageHelper.LoadBitmap(entry)
                                   ?? throw new InvalidDataException(LocalizedStrings.bba());
-                    ClipboardImages.bwk(bitmap);
+                    ClipboardImages.SetImage(bitmap);
                     return;
                 }
 
@@ -918,7 +918,7 @@ public static class ResourceExporter
                 // Entries that are neither renderable nor have info text copy nothing.
                 if (text != null)
                 {
-                    ClipboardImages.bwk(text);
+                    ClipboardImages.SetText(text);
                 }
             }
             catch (Exception ex)
@@ -1223,14 +1223,14 @@ public static class ResourceExporter
                 return;
             }
 
-            if (context.GetDocument().GetHighlighter().juw().ContainsKey(
+            if (context.GetDocument().GetHighlighter().GetAttributes().ContainsKey(
                 StringTable.epw(2070970595)))
             {
                 new TrimLinePrefixAction().Execute(context);
             }
-            else if (context.GetDocument().GetHighlighter().juw().ContainsKey(
+            else if (context.GetDocument().GetHighlighter().GetAttributes().ContainsKey(
                          StringTable.epw(2070970589)) &&
-                     context.GetDocument().GetHighlighter().juw().ContainsKey(
+                     context.GetDocument().GetHighlighter().GetAttributes().ContainsKey(
                          StringTable.epw(2070970589)))
             {
                 new ReplaceTextAction().Execute(context);

@@ -144,14 +144,14 @@ public static partial class ResourceInfoCache
                 category = StringTable.epw(2071063566);
                 subtype = StringTable.epw(2071003994);
                 isSpecialType = true;
-                return ResourceTypeResolver.dnd(item.GetData(), out detectedEncoding).TrimEnd('\0');
+                return ResourceTypeResolver.Decode(item.GetData(), out detectedEncoding).TrimEnd('\0');
             }
             case Win32Resources.ResourceTypes.RT_HTML:
             {
                 category = StringTable.epw(2071047822);
                 subtype = StringTable.epw(2071003990);
                 isSpecialType = true;
-                return ResourceTypeResolver.dnd(item.GetData(), out detectedEncoding).TrimEnd('\0');
+                return ResourceTypeResolver.Decode(item.GetData(), out detectedEncoding).TrimEnd('\0');
             }
             case Win32Resources.ResourceTypes.RT_CURSOR:
             case Win32Resources.ResourceTypes.RT_BITMAP:
@@ -167,7 +167,7 @@ public static partial class ResourceInfoCache
             default:
             {
                 string decoded;
-                ResolveResult renderType = ResourceTypeResolver.dnd(item.GetResourceName() != null && !item.GetResourceName().IsOrdinal() ? item.GetResourceName().GetStringName() : null, item.GetData(), out decoded);
+                ResolveResult renderType = ResourceTypeResolver.Resolve(item.GetResourceName() != null && !item.GetResourceName().IsOrdinal() ? item.GetResourceName().GetStringName() : null, item.GetData(), out decoded);
                 switch (renderType)
                 {
                     case ResolveResult.Manifest:

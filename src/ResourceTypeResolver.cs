@@ -154,11 +154,4 @@ public static class ResourceTypeResolver {
       return controlCount * 100 <= trimmed.Length;
    }
 
-   public static bool dnd(byte[] data, out string text, out Encoding encoding) => TryDecode(data, out text, out encoding);
-
-   public static ResolveResult dnd(string name, byte[] data, out string text) => Resolve(name, data, out text);
-
-   public static byte[] dnd(string text, Encoding encoding) => Encode(text, encoding);
-
-   public static string dnd(byte[] data, out Encoding encoding) => Decode(data, out encoding);
 }

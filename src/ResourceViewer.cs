@@ -808,9 +808,9 @@ public sealed class ResourceViewer : UserControl {
 	}
 	void ShowText(string text, string mimeType) {
 		imageStrip.Clear();
-		textView.GetDocument().hva(ExtensionRegistry.GetInstance().FindByName(mimeType) ??
+		textView.GetDocument().SetHighlighter(ExtensionRegistry.GetInstance().FindByName(mimeType) ??
 			ExtensionRegistry.GetInstance().FindByName(StringTable.epw(2071053810)));
-		textView.GetDocument().hva(text);
+		textView.GetDocument().SetTextContent(text);
 		textShown = true;
 		ApplyWordWrap();
 	}

@@ -447,7 +447,7 @@ public sealed class XmlFormatter : SelectionEditAction
         {
             formatted = text;
         }
-        buffer.hva(start, length, formatted);
+        buffer.ReplaceText(start, length, formatted);
     }
 }
 public sealed partial class HighlightEngine
@@ -500,10 +500,6 @@ public sealed partial class HighlightEngine
     public Dictionary<string, string> GetAttributes()
     {
         return attributes;
-    }
-    public Dictionary<string, string> juw()
-    {
-        return GetAttributes();
     }
     private void SetAttributes(Dictionary<string, string> value)
     {
@@ -648,9 +644,9 @@ public sealed partial class HighlightEngine
         {
             return;
         }
-        for (int index = 0; index < buffer.hvb(); index++)
+        for (int index = 0; index < buffer.GetLineCount(); index++)
         {
-            TextBlock previousLine = (index > 0) ? buffer.hvb(index - 1) : null;
+            TextBlock previousLine = (index > 0) ? buffer.GetLine(index - 1) : null;
             if (index >= buffer.GetBlocks().Count)
             {
                 break;
@@ -687,7 +683,7 @@ public sealed partial class HighlightEngine
             // the reference comparisons in HighlightLine rely on.
             currentLine.SetFormatting((dwu != null && !dwu.IsEmpty()) ? dwu : null);
         }
-        buffer.hva(new EditRequest(RangeKind.WholeTextArea));
+        buffer.RequestUpdate(new EditRequest(RangeKind.WholeTextArea));
         buffer.CommitUpdate();
         currentLine = null;
     }
@@ -700,7 +696,7 @@ public sealed partial class HighlightEngine
     {
         currentLineIndex = index;
         bool changed = false;
-        TextBlock previousLine = (index > 0) ? buffer.hvb(index - 1) : null;
+        TextBlock previousLine = (index > 0) ? buffer.GetLine(index - 1) : null;
         dwu = ((previousLine != null && previousLine.GetFormatting() != null) ? previousLine.GetFormatting().CopyStack() : null);
         if (dwu != null)
         {
@@ -869,13 +865,13 @@ public sealed partial class HighlightEngine
         // line by line.
         if (fullRefresh || lines.Count > 20)
         {
-            buffer.hva(new EditRequest(RangeKind.WholeTextArea));
+            buffer.RequestUpdate(new EditRequest(RangeKind.WholeTextArea));
         }
         else
         {
             foreach (TextBlock line in lines)
             {
-                buffer.hva(new EditRequest(RangeKind.SingleLine, line.GetLength()));
+                buffer.RequestUpdate(new EditRequest(RangeKind.SingleLine, line.GetLength()));
             }
         }
         buffer.CommitUpdate();
@@ -904,7 +900,7 @@ public sealed partial class HighlightEngine
         int start = currentLine.CurrentPage();
         for (i = 0; i < length; i++)
         {
-            char c = buffer.hva(start + i);
+            char c = buffer.CharAt(start + i);
             switch (c)
             {
                 case ' ':
@@ -962,7 +958,7 @@ public sealed partial class HighlightEngine
             {
                 if (currentRule != null && currentRule.GetEndChars() != null && currentRule.GetEndChars().Length == 1 && separator == currentRule.GetEndChars()[0])
                 {
-                    if (i + 1 < length && buffer.hva(start + i + 1) == separator)
+                    if (i + 1 < length && buffer.CharAt(start + i + 1) == separator)
                     {
                         tokenLength += 2;
                         this.dxh(buffer, ref pendingStyle, list);
@@ -987,19 +983,19 @@ public sealed partial class HighlightEngine
                 // Numbers are only recognised outside blocks and at a token start. This covers hex
                 // with 0x, decimals, fractions, an exponent with an optional sign, the F/M/D
                 // suffixes, and for integers U, L, UL or LU; for example, "1.5e-3f" is one span.
-                if (char.IsDigit(c) || (c == '.' && i + 1 < length && char.IsDigit(buffer.hva(start + i + 1))))
+                if (char.IsDigit(c) || (c == '.' && i + 1 < length && char.IsDigit(buffer.CharAt(start + i + 1))))
                 {
                     if (tokenLength == 0)
                     {
                         bool isHex = false;
                         bool isReal = false;
-                        if (c == '0' && i + 1 < length && char.ToUpper(buffer.hva(start + i + 1)) == 'X')
+                        if (c == '0' && i + 1 < length && char.ToUpper(buffer.CharAt(start + i + 1)) == 'X')
                         {
                             tokenLength++;
                             i++;
                             tokenLength++;
                             isHex = true;
-                            while (i + 1 < length && StringTable.epw(2070973900).IndexOf(char.ToUpper(buffer.hva(start + i + 1))) != -1)
+                            while (i + 1 < length && StringTable.epw(2070973900).IndexOf(char.ToUpper(buffer.CharAt(start + i + 1))) != -1)
                             {
                                 i++;
                                 tokenLength++;
@@ -1008,34 +1004,34 @@ public sealed partial class HighlightEngine
                         else
                         {
                             tokenLength++;
-                            while (i + 1 < length && char.IsDigit(buffer.hva(start + i + 1)))
+                            while (i + 1 < length && char.IsDigit(buffer.CharAt(start + i + 1)))
                             {
                                 i++;
                                 tokenLength++;
                             }
                         }
-                        if (!isHex && i + 1 < length && buffer.hva(start + i + 1) == '.')
+                        if (!isHex && i + 1 < length && buffer.CharAt(start + i + 1) == '.')
                         {
                             isReal = true;
                             i++;
                             tokenLength++;
-                            while (i + 1 < length && char.IsDigit(buffer.hva(start + i + 1)))
+                            while (i + 1 < length && char.IsDigit(buffer.CharAt(start + i + 1)))
                             {
                                 i++;
                                 tokenLength++;
                             }
                         }
-                        if (i + 1 < length && char.ToUpper(buffer.hva(start + i + 1)) == 'E')
+                        if (i + 1 < length && char.ToUpper(buffer.CharAt(start + i + 1)) == 'E')
                         {
                             isReal = true;
                             i++;
                             tokenLength++;
-                            if (i + 1 < length && (buffer.hva(start + i + 1) == '+' || buffer.hva(currentLine.CurrentPage() + i + 1) == '-'))
+                            if (i + 1 < length && (buffer.CharAt(start + i + 1) == '+' || buffer.CharAt(currentLine.CurrentPage() + i + 1) == '-'))
                             {
                                 i++;
                                 tokenLength++;
                             }
-                            while (i + 1 < currentLine.PageSize() && char.IsDigit(buffer.hva(start + i + 1)))
+                            while (i + 1 < currentLine.PageSize() && char.IsDigit(buffer.CharAt(start + i + 1)))
                             {
                                 i++;
                                 tokenLength++;
@@ -1043,7 +1039,7 @@ public sealed partial class HighlightEngine
                         }
                         if (i + 1 < currentLine.PageSize())
                         {
-                            char suffix = char.ToUpper(buffer.hva(start + i + 1));
+                            char suffix = char.ToUpper(buffer.CharAt(start + i + 1));
                             if (suffix == 'F' || suffix == 'M' || suffix == 'D')
                             {
                                 isReal = true;
@@ -1054,17 +1050,17 @@ public sealed partial class HighlightEngine
                         if (!isReal)
                         {
                             bool isUnsigned = false;
-                            if (i + 1 < length && char.ToUpper(buffer.hva(start + i + 1)) == 'U')
+                            if (i + 1 < length && char.ToUpper(buffer.CharAt(start + i + 1)) == 'U')
                             {
                                 i++;
                                 tokenLength++;
                                 isUnsigned = true;
                             }
-                            if (i + 1 < length && char.ToUpper(buffer.hva(start + i + 1)) == 'L')
+                            if (i + 1 < length && char.ToUpper(buffer.CharAt(start + i + 1)) == 'L')
                             {
                                 i++;
                                 tokenLength++;
-                                if (!isUnsigned && i + 1 < length && char.ToUpper(buffer.hva(start + i + 1)) == 'U')
+                                if (!isUnsigned && i + 1 < length && char.ToUpper(buffer.CharAt(start + i + 1)) == 'U')
                                 {
                                     i++;
                                     tokenLength++;
@@ -1262,7 +1258,7 @@ public sealed partial class HighlightEngine
                 char c = pattern[i];
                 if (c == '@')
                 {
-                    stringBuilder.Append(buffer.hva(line.CurrentPage() + offset + position));
+                    stringBuilder.Append(buffer.CharAt(line.CurrentPage() + offset + position));
                 }
                 else if (c == '!')
                 {
@@ -1279,11 +1275,11 @@ public sealed partial class HighlightEngine
             }
             else
             {
-                if (pattern[i] != buffer.hva(line.CurrentPage() + offset + position))
+                if (pattern[i] != buffer.CharAt(line.CurrentPage() + offset + position))
                 {
                     break;
                 }
-                stringBuilder.Append(buffer.hva(line.CurrentPage() + offset + position));
+                stringBuilder.Append(buffer.CharAt(line.CurrentPage() + offset + position));
             }
         }
         return stringBuilder.ToString();
@@ -1322,7 +1318,7 @@ public sealed partial class HighlightEngine
                             int j;
                             for (j = 0; j < stringBuilder.Length; j++)
                             {
-                                char c = ignoreCase ? char.ToUpperInvariant(buffer.hva(line.CurrentPage() + offset - stringBuilder.Length + j)) : buffer.hva(line.CurrentPage() + offset - stringBuilder.Length + j);
+                                char c = ignoreCase ? char.ToUpperInvariant(buffer.CharAt(line.CurrentPage() + offset - stringBuilder.Length + j)) : buffer.CharAt(line.CurrentPage() + offset - stringBuilder.Length + j);
                                 char c2 = ignoreCase ? char.ToUpperInvariant(stringBuilder[j]) : stringBuilder[j];
                                 if (c != c2)
                                 {
@@ -1339,7 +1335,7 @@ public sealed partial class HighlightEngine
                         }
                     case '@':
                         {
-                            if (offset + position < line.PageSize() && '@' == buffer.hva(line.CurrentPage() + offset + position))
+                            if (offset + position < line.PageSize() && '@' == buffer.CharAt(line.CurrentPage() + offset + position))
                             {
                                 break;
                             }
@@ -1351,7 +1347,7 @@ public sealed partial class HighlightEngine
                             {
                                 break;
                             }
-                            char c3 = buffer.hva(line.CurrentPage() + offset + position);
+                            char c3 = buffer.CharAt(line.CurrentPage() + offset + position);
                             if (char.IsWhiteSpace(c3) || char.IsPunctuation(c3))
                             {
                                 break;
@@ -1377,7 +1373,7 @@ public sealed partial class HighlightEngine
                             int k;
                             for (k = 0; k < stringBuilder2.Length; k++)
                             {
-                                char c4 = ignoreCase ? char.ToUpperInvariant(buffer.hva(line.CurrentPage() + offset + position + k)) : buffer.hva(line.CurrentPage() + offset + position + k);
+                                char c4 = ignoreCase ? char.ToUpperInvariant(buffer.CharAt(line.CurrentPage() + offset + position + k)) : buffer.CharAt(line.CurrentPage() + offset + position + k);
                                 char c5 = ignoreCase ? char.ToUpperInvariant(stringBuilder2[k]) : stringBuilder2[k];
                                 if (c4 != c5)
                                 {
@@ -1404,7 +1400,7 @@ public sealed partial class HighlightEngine
                 {
                     return false;
                 }
-                char c6 = ignoreCase ? char.ToUpperInvariant(buffer.hva(line.CurrentPage() + offset + position)) : buffer.hva(line.CurrentPage() + offset + position);
+                char c6 = ignoreCase ? char.ToUpperInvariant(buffer.CharAt(line.CurrentPage() + offset + position)) : buffer.CharAt(line.CurrentPage() + offset + position);
                 char c7 = ignoreCase ? char.ToUpperInvariant(pattern[i]) : pattern[i];
                 if (c6 != c7)
                 {

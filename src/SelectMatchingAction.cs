@@ -12,7 +12,7 @@ public sealed class SelectMatchingAction : EditAction
     {
         context.GetDocument().GetBookmarks().RemoveWhere(predicate);
 
-        context.GetDocument().hva(new EditRequest(RangeKind.WholeTextArea));
+        context.GetDocument().RequestUpdate(new EditRequest(RangeKind.WholeTextArea));
         context.GetDocument().CommitUpdate();
     }
 }

@@ -273,10 +273,6 @@ public sealed class Selection : IDisposable
 
 	public void SetSelection(CellPosition a, CellPosition b, bool rectangle) { SelectRange(a, b, rectangle); }
 	public void Select(CellPosition a, CellPosition b, bool rectangle) { SelectRange(a, b, rectangle); }
-	public void anf(CellPosition a, CellPosition b, bool rectangle) { SelectRange(a, b, rectangle); }
-	public void ang(CellPosition a, CellPosition b, bool rectangle) { SetRange(a, b, rectangle); }
-	public void anf(EditorCommand value) { SetMode(value); }
-	public CellPosition ang() { return GetEnd(); }
 	public int GetStartOffset() { return GetStartIndex(); }
 	public int GetEndOffset() { return GetEndIndex(); }
 	public void Reset() { ClearSelection(); }

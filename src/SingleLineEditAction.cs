@@ -11,7 +11,7 @@ public sealed class SingleLineEditAction : EditAction
     public override void Execute(EditorContext textEditor)
     {
         textEditor.GetDocument().GetBookmarks().ToggleItem(textEditor.GetCaret().GetCaretPosition());
-        textEditor.GetDocument().hva(new EditRequest(RangeKind.SingleLine, textEditor.GetCaret().GetLine()));
+        textEditor.GetDocument().RequestUpdate(new EditRequest(RangeKind.SingleLine, textEditor.GetCaret().GetLine()));
         textEditor.GetDocument().CommitUpdate();
     }
 }

@@ -59,7 +59,6 @@ public sealed class TextBuffer
 	/// <summary> Sets the highlighter; a new one highlights every line at once. </summary>
 	public void SetHighlighter(HighlightEngine value) { lineModel.SetListener(value); }
 	public void SetSyntax(HighlightEngine value) { SetHighlighter(value); }
-	public void hva(HighlightEngine value) { SetHighlighter(value); }
 
 	public ITextScanner GetTarget() { return indenter; }
 	public ITextScanner GetIndenter() { return indenter; }
@@ -88,7 +87,6 @@ public sealed class TextBuffer
 		CommitUpdate();
 	}
 	public void SetText(string value) { SetTextContent(value); }
-	public void hva(string value) { SetTextContent(value); }
 
 	public int GetLength() { return content.Length; }
 	public int Length() { return GetLength(); }
@@ -100,7 +98,6 @@ public sealed class TextBuffer
 	public char CharAt(int offset) { return content[offset]; }
 	public char GetChar(int offset) { return CharAt(offset); }
 	public char GetCharAt(int offset) { return CharAt(offset); }
-	public char hva(int offset) { return CharAt(offset); }
 
 	public void Insert(int offset, string text)
 	{
@@ -110,7 +107,6 @@ public sealed class TextBuffer
 		undoStack.Record(new InsertTextAction(this, offset, text));
 	}
 	public void InsertText(int offset, string text) { Insert(offset, text); }
-	public void hva(int offset, string text) { Insert(offset, text); }
 
 	public void Remove(int offset, int length)
 	{
@@ -123,7 +119,6 @@ public sealed class TextBuffer
 	}
 	public void SetData(int offset, int length) { Remove(offset, length); }
 	public void DeleteText(int offset, int length) { Remove(offset, length); }
-	public void hva(int offset, int length) { Remove(offset, length); }
 
 	public void ReplaceText(int offset, int length, string text)
 	{
@@ -137,7 +132,6 @@ public sealed class TextBuffer
 	public void ReplaceTextByLength(int offset, int length, string text) { ReplaceText(offset, length, text); }
 	public void SetData(int offset, int length, string text) { ReplaceText(offset, length, text); }
 	public void SetCharacter(int offset, int length, string text) { ReplaceText(offset, length, text); }
-	public void hva(int offset, int length, string text) { ReplaceText(offset, length, text); }
 
 	/// <summary>
 	/// Changes the text first, so the line model and its highlighter read the new text, then tells
@@ -183,7 +177,6 @@ public sealed class TextBuffer
 	public int GetLineCount() { return lineModel.LineCount(); }
 	public int LineCount() { return GetLineCount(); }
 	public int DocumentLines() { return GetLineCount(); }
-	public int hvb() { return GetLineCount(); }
 	public int GetLastLineIndex() { return GetLineCount() - 1; }
 
 	public TextBlock GetLine(int lineNumber) { return lineModel.GetLineAt(lineNumber); }
@@ -191,7 +184,6 @@ public sealed class TextBuffer
 	public TextBlock GetLineClass(int lineNumber) { return GetLine(lineNumber); }
 	public TextBlock GetBlock(int lineNumber) { return GetLine(lineNumber); }
 	public TextBlock StoredLines(int lineNumber) { return GetLine(lineNumber); }
-	public TextBlock hvb(int lineNumber) { return GetLine(lineNumber); }
 	public TextBlock GetLineSegment(int lineNumber) { return GetLine(lineNumber); }
 
 	/// <summary> Returns the line that holds the offset. </summary>
@@ -242,7 +234,6 @@ public sealed class TextBuffer
 	public void AddRequest(EditRequest request) { RequestUpdate(request); }
 	public void PostRequest(EditRequest request) { RequestUpdate(request); }
 	public void ProcessRequest(EditRequest request) { RequestUpdate(request); }
-	public void hva(EditRequest request) { RequestUpdate(request); }
 
 	/// <summary>
 	/// Tells the views to apply the queued requests; the view that drains the queue clears it.

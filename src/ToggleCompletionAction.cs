@@ -11,7 +11,7 @@ public sealed class ToggleCompletionAction : TextEditorPlus.Actions.EditAction
     {
         // Toggles every range matched at the current position; if none match, falls back to a
         // second lookup.
-        List<TextRange> ranges = context.GetDocument().GetFoldingManager().ghx(context.GetCaret().GetLine());
+        List<TextRange> ranges = context.GetDocument().GetFoldingManager().GetFoldingsStartingAt(context.GetCaret().GetLine());
         if (ranges.Count != 0)
         {
             foreach (var range in ranges)
@@ -32,6 +32,6 @@ public sealed class ToggleCompletionAction : TextEditorPlus.Actions.EditAction
             }
         }
         // Raises the change notification in both paths, even when nothing was toggled.
-        context.GetDocument().GetFoldingManager().ghx(EventArgs.Empty);
+        context.GetDocument().GetFoldingManager().NotifyRangesChanged(EventArgs.Empty);
     }
 }

@@ -25,7 +25,7 @@ public sealed class TrimLinePrefixAction : EditAction
         m_iSelectionEnd = iLineEnd;
         for (int i = iLineEnd; i >= iLineStart; --i)
         {
-            TextBlock line = owner.hvb(i);
+            TextBlock line = owner.GetLine(i);
             if (selection != null && i == iLineEnd && line.CurrentPage() == selection.GetStartIndex() + selection.GetLength())
             {
                 // the last line starts right after the selection, so it is left alone
@@ -35,7 +35,7 @@ public sealed class TrimLinePrefixAction : EditAction
             string sLine = owner.GetText(line.CurrentPage(), line.PageSize());
             if (sLine.Trim().StartsWith(prefix))
             {
-                owner.hva(line.CurrentPage() + sLine.IndexOf(prefix), prefix.Length);
+                owner.Remove(line.CurrentPage() + sLine.IndexOf(prefix), prefix.Length);
             }
         }
     }
@@ -51,7 +51,7 @@ public sealed class TrimLinePrefixAction : EditAction
         m_iSelectionEnd = iLineEnd;
         for (int i = iLineEnd; i >= iLineStart; --i)
         {
-            TextBlock line = owner.hvb(i);
+            TextBlock line = owner.GetLine(i);
 
             if (selection != null && i == iLineEnd && line.CurrentPage() == selection.GetStartIndex() + selection.GetLength())
             {
@@ -61,7 +61,7 @@ public sealed class TrimLinePrefixAction : EditAction
             }
 
             owner.GetText(line.CurrentPage(), line.PageSize());
-            owner.hva(line.CurrentPage(), prefix);
+            owner.Insert(line.CurrentPage(), prefix);
         }
     }
 
@@ -75,7 +75,7 @@ public sealed class TrimLinePrefixAction : EditAction
     {
         for (int i = iLineEnd; i >= iLineStart; --i)
         {
-            TextBlock line = owner.hvb(i);
+            TextBlock line = owner.GetLine(i);
             if (selection != null && i == iLineEnd && line.CurrentPage() == selection.GetStartIndex() + selection.GetLength())
             {
                 m_iSelectionEnd--;
@@ -123,10 +123,10 @@ public sealed class TrimLinePrefixAction : EditAction
                 RemovePrefix(controller.GetDocument(), prefix, controller.GetSelection(), controller.GetSelection().GetStart().Row, controller.GetSelection().GetEnd().Row);
             }
             controller.GetDocument().GetUpdateQueue().Clear();
-            controller.GetDocument().hva(new EditRequest(RangeKind.LinesBetween, m_iSelectionStart, m_iSelectionEnd));
+            controller.GetDocument().RequestUpdate(new EditRequest(RangeKind.LinesBetween, m_iSelectionStart, m_iSelectionEnd));
             controller.EndUpdate();
             controller.GetDocument().CommitUpdate();
-            controller.eks(false);
+            controller.SetExtending(false);
         }
         else
         {
@@ -141,7 +141,7 @@ public sealed class TrimLinePrefixAction : EditAction
                 RemovePrefix(controller.GetDocument(), prefix, null, caretLine, caretLine);
             }
             controller.GetDocument().GetUpdateQueue().Clear();
-            controller.GetDocument().hva(new EditRequest(RangeKind.SingleLine, caretLine));
+            controller.GetDocument().RequestUpdate(new EditRequest(RangeKind.SingleLine, caretLine));
             controller.EndUpdate();
         }
         controller.GetDocument().GetUndoStack().EndBatch();

@@ -15,7 +15,7 @@ public sealed partial class UndoCommand : di
         // be passed to ang below.
         CellPosition oldClientSize = context.GetCaret().GetCaretPosition();
         base.Execute(context);
-        context.eks(false);
-        context.GetSelection().ang(oldClientSize, context.GetCaret().GetCaretPosition(), false);
+        context.SetExtending(false);
+        context.GetSelection().SetRange(oldClientSize, context.GetCaret().GetCaretPosition(), false);
     }
 }
