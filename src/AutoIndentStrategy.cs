@@ -116,10 +116,10 @@ public sealed class AutoIndentStrategy : ITextScanner
                 // Trailing blanks of the new text. For text "  foo  ": the trimmed text is "foo"
                 // (3), i is 2, so insertLength is 7 - 3 - 2 = 2.
                 int insertLength = text.Length - actualIndentationCharacters.Length - i;
-                int lineStartOffset = segment.CurrentPage();
+                int lineStartOffset = segment.GetOffset();
                 // The tail is replaced first because index was measured on the original line.
                 // Editing the head first would shift the tail's offset.
-                buffer.ReplaceTextByLength(lineStartOffset + index + actualIndentationCharacters.Length, segment.PageSize() - index - actualIndentationCharacters.Length, text.Substring(text.Length - insertLength));
+                buffer.ReplaceTextByLength(lineStartOffset + index + actualIndentationCharacters.Length, segment.GetTextLength() - index - actualIndentationCharacters.Length, text.Substring(text.Length - insertLength));
                 buffer.ReplaceTextByLength(lineStartOffset, index, text.Substring(0, i));
             }
             finally
@@ -130,7 +130,7 @@ public sealed class AutoIndentStrategy : ITextScanner
         else
         {
             // Taken when the trimmed text is empty or not found; the whole line is overwritten.
-            buffer.ReplaceTextByLength(segment.CurrentPage(), segment.PageSize(), text);
+            buffer.ReplaceTextByLength(segment.GetOffset(), segment.GetTextLength(), text);
         }
     }
 

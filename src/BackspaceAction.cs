@@ -19,7 +19,7 @@ public sealed class BackspaceAction : EditAction
             {
                 context.BeginUpdate();
                 var line = context.GetDocument().GetLineIndex(context.GetCaret().GetOffset());
-                var lineStart = context.GetDocument().GetLine(line).CurrentPage();
+                var lineStart = context.GetDocument().GetLine(line).GetOffset();
                 // A cursor at the start of a line deletes the line break, joining it onto the
                 // previous line.
                 if (lineStart == context.GetCaret().GetOffset())
@@ -27,9 +27,9 @@ public sealed class BackspaceAction : EditAction
                     // Join lines - move back to the end of the previous one.
                     var previous = context.GetDocument().GetLine(line - 1);
                     _ = context.GetDocument().GetLineCount();
-                    var joinOffset = previous.CurrentPage()
-                        + previous.PageSize();
-                    var column = previous.PageSize();
+                    var joinOffset = previous.GetOffset()
+                        + previous.GetTextLength();
+                    var column = previous.GetTextLength();
                     // Removes everything between the previous line's end and this line's start,
                     // that is, the line delimiter.
                     context.GetDocument().Remove(joinOffset, lineStart - joinOffset);
@@ -48,7 +48,7 @@ public sealed class BackspaceAction : EditAction
                     // cursor column to line end.
                     context.GetDocument().RequestUpdate(
                         new EditRequest(RangeKind.PositionToLineEnd,
-                        new CellPosition(context.GetCaret().GetOffset() - context.GetDocument().GetLine(line).CurrentPage(), line)));
+                        new CellPosition(context.GetCaret().GetOffset() - context.GetDocument().GetLine(line).GetOffset(), line)));
                 }
                 context.EndUpdate();
             }

@@ -15,7 +15,7 @@ public sealed class BackspaceAction2 : EditAction {
       TextBlock line = context.GetDocument().GetLineAtOffset(context.GetCaret().GetOffset());
       // If the caret is past the line start, the run found by SkipRunBackward is removed as one
       // span.
-      if (context.GetCaret().GetOffset() > line.CurrentPage()) {
+      if (context.GetCaret().GetOffset() > line.GetOffset()) {
          runStart = SourceTextHelper.SkipRunBackward(context.GetDocument(), context.GetCaret().GetOffset());
          if (runStart < context.GetCaret().GetOffset() && !context.IsReadOnly()) {
             context.GetDocument().Remove(runStart, context.GetCaret().GetOffset() - runStart);
@@ -25,12 +25,12 @@ public sealed class BackspaceAction2 : EditAction {
 
       // If the caret is at the line start, it joins with the previous line by deleting from that
       // line's end (start plus length) to the caret.
-      else if (context.GetCaret().GetOffset() == line.CurrentPage()) {
+      else if (context.GetCaret().GetOffset() == line.GetOffset()) {
          int lineNumber = context.GetDocument().GetLineIndex(context.GetCaret().GetOffset());
          // The first line has nothing to join.
          if (lineNumber > 0) {
             TextBlock previous = context.GetDocument().GetLine(lineNumber - 1);
-            previousEnd = previous.CurrentPage() + previous.PageSize();
+            previousEnd = previous.GetOffset() + previous.GetTextLength();
             int length = context.GetCaret().GetOffset() - previousEnd;
             if (!context.IsReadOnly()) {
                context.GetDocument().Remove(previousEnd, length);

@@ -58,7 +58,7 @@ public class BinaryDocumentView : UserControl, IDocumentSource {
 			cachedResource = null;
 			if (GetCurrentEntry()!=null && GetCurrentEntry().GetCachedBytes()!=null) {
 				try {
-					cachedResource = ResourceFactory.CreateResourceFromData(GetCurrentEntry().GetModule(), GetCurrentEntry().GetName(), GetCurrentEntry().GetLanguageId(), GetCurrentEntry().GetCachedBytes(), GetCurrentEntry().GetProject().GetEntryAdder());
+					cachedResource = ResourceFactory.CreateResourceFromData(GetCurrentEntry().GetTypeId(), GetCurrentEntry().GetName(), GetCurrentEntry().GetOriginalLanguageId(), GetCurrentEntry().GetCachedBytes(), GetCurrentEntry().GetProject().GetEntryAdder());
 				} catch (SearchException) {
 					cachedResource = null;
 				}
@@ -242,7 +242,7 @@ public class BinaryDocumentView : UserControl, IDocumentSource {
 	protected T LoadAs<T>(byte[] x) where T : ResourceEntry2 {
 		// Unlike LoadResource, this uses the current (possibly renamed) name and language, and
 		// SearchException is passed to the caller.
-		return (T)(ResourceFactory.CreateResourceFromData(GetCurrentEntry().GetModule(), GetCurrentEntry().GetResourceName(), GetCurrentEntry().GetResourceId(), x, GetCurrentEntry().GetProject().GetEntryAdder()));
+		return (T)(ResourceFactory.CreateResourceFromData(GetCurrentEntry().GetTypeId(), GetCurrentEntry().GetResourceName(), GetCurrentEntry().GetLanguage(), x, GetCurrentEntry().GetProject().GetEntryAdder()));
 	}
 	/// <summary>リソースのバイト列が変更された時に発生するイベントを発行します。</summary>
 	protected void RaiseContentChanged() {

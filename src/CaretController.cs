@@ -121,14 +121,14 @@ public sealed partial class CaretController : IDisposable
     public CellPosition ClampPosition(CellPosition position)
     {
         // Rows are clamped to the range 0 to last line, and a document with no lines still gives
-        // row 0. int.MaxValue columns are always capped at the line's PageSize(). Other columns
+        // row 0. int.MaxValue columns are always capped at the line's GetTextLength(). Other columns
         // are capped only when the caret may not go past the end of line.
         int row = Math.Max(0, Math.Min(editor.GetDocument().GetLineCount() - 1, position.Row));
         int col = Math.Max(0, position.Column);
         if (col == int.MaxValue || !EditorSettings.GetProperties().AllowCaretBeyondEOL)
         {
             TextBlock block = editor.GetDocument().GetLine(row);
-            col = Math.Min(col, block.PageSize());
+            col = Math.Min(col, block.GetTextLength());
         }
         return new CellPosition(col, row);
     }
@@ -140,7 +140,7 @@ public sealed partial class CaretController : IDisposable
         if (column == int.MaxValue || !EditorSettings.GetProperties().AllowCaretBeyondEOL)
         {
             TextBlock block = editor.GetDocument().GetLine(line);
-            column = Math.Min(column, block.PageSize());
+            column = Math.Min(column, block.GetTextLength());
         }
     }
 

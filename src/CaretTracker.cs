@@ -51,7 +51,7 @@ public sealed class CaretTracker
  // Row and column are clamped into the document, so an out-of-range position attaches to the last
  // line or line end instead of throwing.
  TextBlock line = document.GetLine(Math.Max(0, Math.Min(position.RowIndex, document.GetLineCount() - 1)));
- SetAttachedCursor(line.CreateMarker(Math.Max(0, Math.Min(position.ColumnIndex, line.PageSize()))));
+ SetAttachedCursor(line.CreateMarker(Math.Max(0, Math.Min(position.ColumnIndex, line.GetTextLength()))));
  GetAttachedCursor().SetAnnotation(EventKind.Caret);
  GetAttachedCursor().AddChanged(new EventHandler(OnAttachedCursorChanged));
  }

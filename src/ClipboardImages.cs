@@ -45,9 +45,9 @@ public static class ClipboardImages
 			writer.Write(resources.Count);
 			foreach (ResourceEntry5 resource in resources)
 			{
-				WriteId(writer, resource.GetModule());
+				WriteId(writer, resource.GetTypeId());
 				WriteId(writer, resource.GetResourceName());
-				writer.Write(resource.GetResourceId());
+				writer.Write(resource.GetLanguage());
 				byte[] data = resource.GetData() ?? new byte[0];
 				writer.Write(data.Length);
 				writer.Write(data);

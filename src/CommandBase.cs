@@ -25,7 +25,7 @@ public class CommandBase : EditAction {
       if (match != null) {
          position.Row = match.GetEndLine();
          position.Column = match.GetEndColumn();
-      } else if (position.Column < line.PageSize() || EditorSettings.GetProperties().AllowCaretBeyondEOL) {
+      } else if (position.Column < line.GetTextLength() || EditorSettings.GetProperties().AllowCaretBeyondEOL) {
          position.Column = position.Column + 1;
       } else if (position.Row + 1 < context.GetDocument().GetLineCount()) {
          position.Row = position.Row + 1;

@@ -735,7 +735,7 @@ public sealed class SourceTextHelper
     public static int SkipWordForward(TextBuffer source, int position)
     {
         var portion = source.GetLineAtOffset(position);
-        var end = portion.CurrentPage() + portion.PageSize();
+        var end = portion.GetOffset() + portion.GetTextLength();
         while (position < end && IsWordChar(source.CharAt(position)))
         {
             position++;
@@ -747,7 +747,7 @@ public sealed class SourceTextHelper
     public static int SkipWordBackward(TextBuffer source, int position)
     {
         var portion = source.GetLineAtOffset(position);
-        var start = portion.CurrentPage();
+        var start = portion.GetOffset();
         while (position > start && IsWordChar(source.CharAt(position - 1)))
         {
             position--;
@@ -759,7 +759,7 @@ public sealed class SourceTextHelper
     public static int SkipRunForward(TextBuffer source, int position)
     {
         var portion = source.GetLineAtOffset(position);
-        var end = portion.CurrentPage() + portion.PageSize();
+        var end = portion.GetOffset() + portion.GetTextLength();
         var sourceType = ClassifyChar(source.CharAt(position));
         while (position < end && ClassifyChar(source.CharAt(position)) == sourceType)
         {
@@ -782,7 +782,7 @@ public sealed class SourceTextHelper
         {
             var portion = source.GetLineAtOffset(position);
             var sourceType = ClassifyChar(source.CharAt(position - 1));
-            var start = portion.CurrentPage();
+            var start = portion.GetOffset();
             while (position > start && ClassifyChar(source.CharAt(position - 1)) == sourceType)
             {
                 position--;
@@ -806,7 +806,7 @@ public sealed class SourceTextHelper
     public static string GetLineText(TextBuffer p, int a)
     {
         var portion = p.GetLine(a);
-        return p.GetText(portion.CurrentPage(), portion.PageSize());
+        return p.GetText(portion.GetOffset(), portion.GetTextLength());
     }
 
     public static int FindMatchingBracket(TextBuffer source, int position, char open, char close)
@@ -826,8 +826,8 @@ public sealed class SourceTextHelper
 
     public static bool IsSpanBlank(TextBuffer source, TextBlock p)
     {
-        for (var idx = p.CurrentPage();
-             idx < p.CurrentPage() + p.PageSize();
+        for (var idx = p.GetOffset();
+             idx < p.GetOffset() + p.GetTextLength();
              idx++)
         {
             if (!char.IsWhiteSpace(source.CharAt(idx)))

@@ -8,7 +8,7 @@ public sealed class DeleteToLineEnd : EditAction
         TextBlock block = context.GetDocument().GetLine(line);
         // Count is the line end offset minus the caret offset; at or past the line end it is zero
         // or less and nothing is deleted.
-        int count = block.CurrentPage() + block.PageSize() - context.GetCaret().GetOffset();
+        int count = block.GetOffset() + block.GetTextLength() - context.GetCaret().GetOffset();
         if (count > 0 && !context.IsReadOnly())
         {
             context.GetDocument().DeleteText(context.GetCaret().GetOffset(), count);

@@ -21,7 +21,7 @@ public static partial class DelphiFormReader
     public static bool IsFormResource(ResourceEntry5 entry)
     {
         Win32Resources.ResourceTypes type;
-        return entry != null && entry.GetModule() != null && entry.GetModule().TryGetResourceType(out type)
+        return entry != null && entry.GetTypeId() != null && entry.GetTypeId().TryGetResourceType(out type)
             && type == Win32Resources.ResourceTypes.RT_RCDATA && HasFormSignature(entry.GetData());
     }
 

@@ -10,7 +10,7 @@ public sealed class DialogTemplate : DialogBase
 {
     private NativeStructs.DIALOGEXTEMPLATE template;
     private byte charSet;
-    private ushort pointSize;
+    private ushort fontWeight;
     private bool italic;
 
     public DialogTemplate()
@@ -113,15 +113,15 @@ public sealed class DialogTemplate : DialogBase
         }
     }
 
-    public ushort PointSize
+    public ushort FontWeight
     {
         get
         {
-            return pointSize;
+            return fontWeight;
         }
         set
         {
-            pointSize = value;
+            fontWeight = value;
         }
     }
 
@@ -168,7 +168,7 @@ public sealed class DialogTemplate : DialogBase
         // test so the two stay in step.
         if ((Style & 64u) > 0u || (Style & 72u) == 72u)
         {
-            PointSize = (ushort)Marshal.ReadInt16(ptr);
+            FontWeight = (ushort)Marshal.ReadInt16(ptr);
             ptr = new IntPtr(ptr.ToInt64() + 2L);
             Italic = Marshal.ReadByte(ptr) > 0;
             ptr = new IntPtr(ptr.ToInt64() + 1L);
@@ -209,7 +209,7 @@ public sealed class DialogTemplate : DialogBase
 
         if ((Style & 64u) > 0u || (Style & 72u) == 72u)
         {
-            writer.Write(PointSize);
+            writer.Write(FontWeight);
             writer.Write((byte)(Italic ? 1 : 0));
             writer.Write(CharSet);
             writer.Write(Encoding.Unicode.GetBytes(GetFontName() ?? string.Empty));

@@ -607,13 +607,13 @@ public sealed class DocumentHost : UserControl
 		
 		foreach (TextBlock line in GetDocument().GetLineSegments())
 		{
-			stream.Write(GetDocument().GetText(line.CurrentPage(), line.PageSize()));
-			if (line.GetEndIndex() > 0) 
+			stream.Write(GetDocument().GetText(line.GetOffset(), line.GetTextLength()));
+			if (line.GetBreakLength() > 0) 
 			{
 				// Every delimiter starting with '\r' or '\n', "\r\n" included, is written as the
 				// configured LineTerminator, so mixed endings are saved as one kind. Any other
 				// character here throws.
-				switch (GetDocument().GetCharAt(line.CurrentPage() + line.PageSize()))
+				switch (GetDocument().GetCharAt(line.GetOffset() + line.GetTextLength()))
 				{
 					case '\n':
 					case '\r':

@@ -46,12 +46,12 @@ public class EditAction2 : EditAction
 		context.BeginUpdate();
 		int row = context.GetCaret().GetLine();
 		TextBlock line = document.GetLine(row);
-		if (context.GetCaret().GetColumn() >= line.PageSize())
+		if (context.GetCaret().GetColumn() >= line.GetTextLength())
 		{
 			if (row + 1 < document.GetLineCount())
 			{
 				TextBlock next = document.GetLine(row + 1);
-				document.Remove(offset, next.CurrentPage() - offset);
+				document.Remove(offset, next.GetOffset() - offset);
 				document.RequestUpdate(new EditRequest(RangeKind.PositionToEnd, new CellPosition(0, row)));
 			}
 		}

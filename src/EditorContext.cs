@@ -169,7 +169,7 @@ public sealed class EditorContext : Control
 		int visual = 0;
 		for (int i = 0; i < column; i++)
 		{
-			if (i < block.PageSize() && GetDocument().GetCharAt(block.CurrentPage() + i) == '\t')
+			if (i < block.GetTextLength() && GetDocument().GetCharAt(block.GetOffset() + i) == '\t')
 			{
 				visual = (visual / tab + 1) * tab;
 			}
@@ -204,7 +204,7 @@ public sealed class EditorContext : Control
 		int line = GetLineAtY(y);
 		if (line >= GetDocument().GetLineCount())
 		{
-			return new CellPosition(GetDocument().GetLine(GetDocument().GetLineCount() - 1).PageSize(), GetDocument().GetLineCount() - 1);
+			return new CellPosition(GetDocument().GetLine(GetDocument().GetLineCount() - 1).GetTextLength(), GetDocument().GetLineCount() - 1);
 		}
 		TextBlock block = GetDocument().GetLine(line);
 		int target = x + scrollPosition.X;
@@ -212,9 +212,9 @@ public sealed class EditorContext : Control
 		int tab = Math.Max(1, EditorSettings.GetProperties().TabIndent);
 		int column = 0;
 		int visual = 0;
-		while (column < block.PageSize())
+		while (column < block.GetTextLength())
 		{
-			int next = GetDocument().GetCharAt(block.CurrentPage() + column) == '\t' ? (visual / tab + 1) * tab : visual + 1;
+			int next = GetDocument().GetCharAt(block.GetOffset() + column) == '\t' ? (visual / tab + 1) * tab : visual + 1;
 			// A click past the middle of a character puts the caret after it.
 			if (target < (visual + next) * cell / 2)
 			{
@@ -223,7 +223,7 @@ public sealed class EditorContext : Control
 			visual = next;
 			column++;
 		}
-		if (column == block.PageSize() && EditorSettings.GetProperties().AllowCaretBeyondEOL)
+		if (column == block.GetTextLength() && EditorSettings.GetProperties().AllowCaretBeyondEOL)
 		{
 			int beyond = (target - visual * cell + cell / 2) / cell;
 			column += Math.Max(0, beyond);
@@ -293,7 +293,7 @@ public sealed class EditorContext : Control
 		int line = caret.GetLine();
 		int column = 0;
 		TextBlock block = GetDocument().GetLine(line);
-		while (column < block.PageSize() && GetVisualColumn(line, column + 1) <= desiredColumn)
+		while (column < block.GetTextLength() && GetVisualColumn(line, column + 1) <= desiredColumn)
 		{
 			column++;
 		}
@@ -333,7 +333,7 @@ public sealed class EditorContext : Control
 			if (caret.GetCaretStyle() == IndentMode.Overwrite)
 			{
 				TextBlock block = GetDocument().GetLine(line);
-				int replaced = Math.Min(text.Length, block.CurrentPage() + block.PageSize() - offset);
+				int replaced = Math.Min(text.Length, block.GetOffset() + block.GetTextLength() - offset);
 				GetDocument().ReplaceText(offset, Math.Max(0, replaced), text);
 			}
 			else
@@ -705,19 +705,19 @@ public sealed class EditorContext : Control
 		TextEditorProperties properties = EditorSettings.GetProperties();
 		TextBuffer document = GetDocument();
 		TextBlock block = document.GetLine(line);
-		string text = document.GetText(block.CurrentPage(), block.PageSize());
+		string text = document.GetText(block.GetOffset(), block.GetTextLength());
 		if (properties.LineViewerStyle == LineViewerStyle.FullRow && line == caret.GetLine())
 		{
 			g.FillRectangle(GraphicsCache.GetBrush(properties.CaretLineColor.Color), lineRect);
 		}
-		foreach (HighlightSpan span in document.GetMarkers().GetSpansInRange(block.CurrentPage(), Math.Max(1, block.PageSize())))
+		foreach (HighlightSpan span in document.GetMarkers().GetSpansInRange(block.GetOffset(), Math.Max(1, block.GetTextLength())))
 		{
 			// Marker spans shade the columns they cover, at least one cell on an empty line.
-			int from = Math.Max(0, span.CurrentPage() - block.CurrentPage());
-			int to = Math.Max(from + 1, Math.Min(block.PageSize(), span.CurrentPage() + span.PageSize() - block.CurrentPage()));
+			int from = Math.Max(0, span.GetOffset() - block.GetOffset());
+			int to = Math.Max(from + 1, Math.Min(block.GetTextLength(), span.GetOffset() + span.GetLength() - block.GetOffset()));
 			int left = GetVisualColumn(line, from) * GetCharWidth() - scrollPosition.X;
 			int right = GetVisualColumn(line, to) * GetCharWidth() - scrollPosition.X;
-			if (to > block.PageSize())
+			if (to > block.GetTextLength())
 			{
 				right = left + GetCharWidth();
 			}
@@ -727,8 +727,8 @@ public sealed class EditorContext : Control
 		int selectionEnd = -1;
 		if (selection.HasSelection())
 		{
-			selectionStart = Math.Min(selection.GetStartIndex(), selection.GetEndIndex()) - block.CurrentPage();
-			selectionEnd = Math.Max(selection.GetStartIndex(), selection.GetEndIndex()) - block.CurrentPage();
+			selectionStart = Math.Min(selection.GetStartIndex(), selection.GetEndIndex()) - block.GetOffset();
+			selectionEnd = Math.Max(selection.GetStartIndex(), selection.GetEndIndex()) - block.GetOffset();
 		}
 		Color[] colors = new Color[text.Length];
 		bool[] bold = new bool[text.Length];
@@ -960,13 +960,13 @@ public sealed class EditorContext : Control
 	private void SelectWordAt(CellPosition position)
 	{
 		TextBlock block = GetDocument().GetLine(position.Row);
-		int start = Math.Min(position.Column, block.PageSize());
+		int start = Math.Min(position.Column, block.GetTextLength());
 		int end = start;
-		while (start > 0 && IsWordChar(GetDocument().GetCharAt(block.CurrentPage() + start - 1)))
+		while (start > 0 && IsWordChar(GetDocument().GetCharAt(block.GetOffset() + start - 1)))
 		{
 			start--;
 		}
-		while (end < block.PageSize() && IsWordChar(GetDocument().GetCharAt(block.CurrentPage() + end)))
+		while (end < block.GetTextLength() && IsWordChar(GetDocument().GetCharAt(block.GetOffset() + end)))
 		{
 			end++;
 		}

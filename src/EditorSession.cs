@@ -86,7 +86,7 @@ public sealed class EditorSession : Panel
 				longestLine = 0;
 				for (int line = 0; line < document.GetLineCount(); line++)
 				{
-					longestLine = Math.Max(longestLine, document.GetLine(line).PageSize());
+					longestLine = Math.Max(longestLine, document.GetLine(line).GetTextLength());
 				}
 				measuredLength = document.GetLength();
 				measuredLines = document.GetLineCount();

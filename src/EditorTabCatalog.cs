@@ -50,7 +50,7 @@ internal static class EditorTabCatalog
 
     public static string EntryFilterKey(ResourceEntry5 entry)
     {
-        return entry.GetModule().GetDisplayName();
+        return entry.GetTypeId().GetDisplayName();
     }
 
     /// <summary>

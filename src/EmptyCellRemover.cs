@@ -15,7 +15,7 @@ public sealed class EmptyCellRemover : SelectionEditAction
         for (int index = first; index <= last; index++)
         {
             TextBlock line = editor.GetLineClass(index);
-            values.Add(editor.GetData(line.CurrentPage(), line.PageSize()));
+            values.Add(editor.GetData(line.GetOffset(), line.GetTextLength()));
         }
 
         // The last value is never examined, so an empty final line survives. The index steps back
@@ -32,14 +32,14 @@ public sealed class EmptyCellRemover : SelectionEditAction
         for (int index = 0; index < values.Count; index++)
         {
             TextBlock line = editor.GetLineClass(first + index);
-            editor.SetData(line.CurrentPage(), line.PageSize(), values[index].ToString());
+            editor.SetData(line.GetOffset(), line.GetTextLength(), values[index].ToString());
         }
 
         // Each step clears the first line after the kept values; these lines are not refetched.
         for (int index = first + values.Count; index <= last; index++)
         {
             TextBlock line = editor.GetLineClass(first + values.Count);
-            editor.SetData(line.CurrentPage(), line.GetStartIndex());
+            editor.SetData(line.GetOffset(), line.GetTotalLength());
         }
     }
 }

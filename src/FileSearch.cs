@@ -397,9 +397,9 @@ public static partial class FileSearch
 	public static void SetIconFromFile(ResourceEntry5 target, string path)
 	{
 		bool flag;
-		if (!FileSearch.IsIconGroupType(target.GetModule(), out flag))
+		if (!FileSearch.IsIconGroupType(target.GetTypeId(), out flag))
 		{
-			target.SetData(FileSearch.ConvertResourceFile(target.GetModule(), path));
+			target.SetData(FileSearch.ConvertResourceFile(target.GetTypeId(), path));
 			return;
 		}
 		List<IconImage2> list = FileSearch.LoadIconImages(path, flag);
@@ -413,15 +413,15 @@ public static partial class FileSearch
 				ushort id = num;
 				// A member is marked only if no other live group of the same type still lists its id,
 				// so members shared by several groups are kept.
-				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry != target && entry.GetModule().Equals(target.GetModule()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
+				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry != target && entry.GetTypeId().Equals(target.GetTypeId()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
 				// Looks in the group's own language first, then in any language.
-				ResourceEntry5 resourceData = resourceDocument.FindEntry(type, new ResourceId((uint)id), target.GetResourceId()) ?? resourceDocument.FindEntry(type, new ResourceId((uint)id), default(ushort?));
+				ResourceEntry5 resourceData = resourceDocument.FindEntry(type, new ResourceId((uint)id), target.GetLanguage()) ?? resourceDocument.FindEntry(type, new ResourceId((uint)id), default(ushort?));
 				if (!flag2 && resourceData != null)
 				{
 					resourceData.Mark();
 				}
 			}
-			List<KeyValuePair<ushort, IconImage2>> list2 = FileSearch.BuildIconEntries(resourceDocument, list, flag, target.GetResourceId());
+			List<KeyValuePair<ushort, IconImage2>> list2 = FileSearch.BuildIconEntries(resourceDocument, list, flag, target.GetLanguage());
 			target.SetData(IconCodec.WriteIconFile(list2, flag));
 		}
 		finally
@@ -467,7 +467,7 @@ public static partial class FileSearch
 	public static void CopyIconResources(ResourceEntry5 target, ResourceEntry5 source)
 	{
 		bool flag;
-		if (!FileSearch.IsIconGroupType(target.GetModule(), out flag))
+		if (!FileSearch.IsIconGroupType(target.GetTypeId(), out flag))
 		{
 			target.SetData(source.GetData());
 			return;
@@ -481,14 +481,14 @@ public static partial class FileSearch
 			foreach (ushort num in IconCodec.ReadGroupIconIds(target.GetData()))
 			{
 				ushort id = num;
-				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry != target && entry.GetModule().Equals(target.GetModule()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
-				ResourceEntry5 resourceData = resourceDocument.FindEntry(type, new ResourceId((uint)id), target.GetResourceId()) ?? resourceDocument.FindEntry(type, new ResourceId((uint)id), default(ushort?));
+				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry != target && entry.GetTypeId().Equals(target.GetTypeId()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
+				ResourceEntry5 resourceData = resourceDocument.FindEntry(type, new ResourceId((uint)id), target.GetLanguage()) ?? resourceDocument.FindEntry(type, new ResourceId((uint)id), default(ushort?));
 				if (!flag2 && resourceData != null)
 				{
 					resourceData.Mark();
 				}
 			}
-			List<KeyValuePair<ushort, IconImage2>> list2 = FileSearch.BuildIconEntries(resourceDocument, list, flag, target.GetResourceId());
+			List<KeyValuePair<ushort, IconImage2>> list2 = FileSearch.BuildIconEntries(resourceDocument, list, flag, target.GetLanguage());
 			target.SetData(IconCodec.WriteIconFile(list2, flag));
 		}
 		finally
@@ -528,7 +528,7 @@ public static partial class FileSearch
 		List<IconImage2> list = new List<IconImage2>();
 		foreach (ushort num in IconCodec.ReadGroupIconIds(group.GetData()))
 		{
-			ResourceEntry5 resourceData = group.GetProject().FindEntry(type, new ResourceId((uint)num), group.GetResourceId()) ?? group.GetProject().FindEntry(type, new ResourceId((uint)num), default(ushort?));
+			ResourceEntry5 resourceData = group.GetProject().FindEntry(type, new ResourceId((uint)num), group.GetLanguage()) ?? group.GetProject().FindEntry(type, new ResourceId((uint)num), default(ushort?));
 			if (resourceData == null)
 			{
 				throw new InvalidOperationException(StringTable.epw(2071029461) + num.ToString(CultureInfo.InvariantCulture) + StringTable.epw(2071029466));
@@ -564,7 +564,7 @@ public static partial class FileSearch
 	public static void DeleteIconResources(ResourceEntry5 target)
 	{
 		bool flag;
-		if (!FileSearch.IsIconGroupType(target.GetModule(), out flag))
+		if (!FileSearch.IsIconGroupType(target.GetTypeId(), out flag))
 		{
 			target.Mark();
 			return;
@@ -589,8 +589,8 @@ public static partial class FileSearch
 			foreach (ushort num in list)
 			{
 				ushort id = num;
-				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry.GetModule().Equals(target.GetModule()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
-				ResourceEntry5 resourceData = resourceDocument.FindEntry(type, new ResourceId((uint)id), target.GetResourceId()) ?? resourceDocument.FindEntry(type, new ResourceId((uint)id), default(ushort?));
+				bool flag2 = Enumerable.Any<ResourceEntry5>(resourceDocument.GetLiveEntries(), (ResourceEntry5 entry) => entry.GetTypeId().Equals(target.GetTypeId()) && IconCodec.ReadGroupIconIds(entry.GetData()).Contains(id));
+				ResourceEntry5 resourceData = resourceDocument.FindEntry(type, new ResourceId((uint)id), target.GetLanguage()) ?? resourceDocument.FindEntry(type, new ResourceId((uint)id), default(ushort?));
 				if (!flag2 && resourceData != null)
 				{
 					resourceData.Mark();

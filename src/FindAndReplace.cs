@@ -74,7 +74,7 @@ public sealed class SpanIndex
             {
                 HighlightSpan cur = storedResults[i];
                 // Both ends are inclusive, so GetEnd is the offset of the span's last character.
-                if (cur.CurrentPage() <= characterOffset && characterOffset <= cur.GetEnd())
+                if (cur.GetOffset() <= characterOffset && characterOffset <= cur.GetEnd())
                 {
                     toReturn.Add(cur);
                 }
@@ -100,7 +100,7 @@ public sealed class SpanIndex
             HighlightSpan cur = storedResults[i];
             // A span matches if it contains either end of the range, or if either of its ends lies
             // inside the range.
-            if ((cur.CurrentPage() <= characterOffset && characterOffset <= cur.GetEnd()) || (cur.CurrentPage() <= lastCharacter && lastCharacter <= cur.GetEnd()) || (characterOffset <= cur.CurrentPage() && cur.CurrentPage() <= lastCharacter || characterOffset <= cur.GetEnd() && cur.GetEnd() <= lastCharacter))
+            if ((cur.GetOffset() <= characterOffset && characterOffset <= cur.GetEnd()) || (cur.GetOffset() <= lastCharacter && lastCharacter <= cur.GetEnd()) || (characterOffset <= cur.GetOffset() && cur.GetOffset() <= lastCharacter || characterOffset <= cur.GetEnd() && cur.GetEnd() <= lastCharacter))
             {
                 toReturn.Add(cur);
             }
@@ -119,7 +119,7 @@ public sealed class SpanIndex
             return new List<HighlightSpan>();
         }
         TextBlock anchor = parent.StoredLines(position.Row);
-        return GetSpansAtOffset(anchor.CurrentPage() + position.Column);
+        return GetSpansAtOffset(anchor.GetOffset() + position.Column);
     }
 
     private void ResultStoreOnTextChange(object sender, SelectionEventArgs e)

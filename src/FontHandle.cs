@@ -116,7 +116,7 @@ public sealed class FontHandle : IDisposable
 		{
 			if (content is DialogTemplate template)
 			{
-				fontWeight = template.PointSize;
+				fontWeight = template.FontWeight;
 				fontItalic = (byte)(template.Italic ? 1 : 0);
 				fontCharSet = template.CharSet;
 			}

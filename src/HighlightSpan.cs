@@ -19,13 +19,13 @@ public sealed class HighlightSpan : IPagedSource
 		this.color = color;
 	}
 
-	public int CurrentPage() { return offset; }
+	public int GetOffset() { return offset; }
 
-	public void CurrentPage(int value) { offset = value; }
+	public void SetOffset(int value) { offset = value; }
 
-	public int PageSize() { return length; }
+	public int GetLength() { return length; }
 
-	public void PageSize(int value) { length = value; }
+	public void SetLength(int value) { length = value; }
 
 	/// <summary> Offset of the last character of the span. </summary>
 	public int GetEnd() { return offset + length - 1; }

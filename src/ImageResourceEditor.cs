@@ -824,7 +824,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
                 // The new member gets a free id of the matching type (cursor or icon) and is added
                 // under the group's own id.
                 ushort id = document.GetNextFreeId(GetImageType());
-                ResourceEntry5 resource = document.AddEntry(GetImageType(), new ResourceId((uint)id), GetCurrentEntry().GetResourceId(), EncodeEntryData(created));
+                ResourceEntry5 resource = document.AddEntry(GetImageType(), new ResourceId((uint)id), GetCurrentEntry().GetLanguage(), EncodeEntryData(created));
                 List<ItemEntry> entries = new List<ItemEntry>(iconInfos);
                 entries.Add(new ItemEntry { Code = id, Definition = created, Owner = resource });
                 // Entries are sorted largest first before the group is written, so the new size

@@ -9,12 +9,12 @@ public sealed class IndentFormatter : LineTransform
         for (int line = lastLine; line >= firstLine; line--)
         {
             TextBlock block = buffer.GetLine(line);
-            if (block.PageSize() > 0)
+            if (block.GetTextLength() > 0)
             {
                 // Lines are processed from last to first, so each replacement leaves the offsets
                 // of earlier lines valid.
-                string text = SourceTextHelper.IndentToTabs(buffer.GetText(block.CurrentPage(), block.PageSize()), EditorSettings.GetProperties().TabIndent);
-                buffer.ReplaceText(block.CurrentPage(), block.PageSize(), text);
+                string text = SourceTextHelper.IndentToTabs(buffer.GetText(block.GetOffset(), block.GetTextLength()), EditorSettings.GetProperties().TabIndent);
+                buffer.ReplaceText(block.GetOffset(), block.GetTextLength(), text);
             }
         }
     }

@@ -231,8 +231,8 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
           }
           else
           {
-            this.GetContext().GetSelection().SelectRange(anchor, new CellPosition(this.GetContext().GetDocument().GetLine(row).PageSize() + 1, row), altPressed);
-            this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().GetLine(row).PageSize() + 1, row));
+            this.GetContext().GetSelection().SelectRange(anchor, new CellPosition(this.GetContext().GetDocument().GetLine(row).GetTextLength() + 1, row), altPressed);
+            this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().GetLine(row).GetTextLength() + 1, row));
           }
         }
         else
@@ -264,8 +264,8 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       }
       else
       {
-        this.GetContext().GetSelection().SelectRange(new CellPosition(0, row), new CellPosition(this.GetContext().GetDocument().GetLine(row).PageSize() + 1, anchor.Row), altPressed);
-        this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().GetLine(row).PageSize() + 1, anchor.Row));
+        this.GetContext().GetSelection().SelectRange(new CellPosition(0, row), new CellPosition(this.GetContext().GetDocument().GetLine(row).GetTextLength() + 1, anchor.Row), altPressed);
+        this.GetContext().GetCaret().SetCaretPosition(new CellPosition(this.GetContext().GetDocument().GetLine(row).GetTextLength() + 1, anchor.Row));
       }
     }
   }

@@ -324,7 +324,7 @@ public sealed class MainForm : Form
         tabResources.SelectedTab = page;
 
         content.ExpandFirstNode();
-        resource.SaveAsync();
+        resource.FillInfoCacheAsync();
 
         if (resourceFilename.Length > 0)
         {
@@ -779,9 +779,9 @@ public sealed class MainForm : Form
         {
             ResourceId name = entry.GetResourceName();
             SetStatusLabel(statusSubitems, String.Format(LocalizedStrings.StatusEntry(),
-                ResourceNames.GetTypeName(entry.GetModule()),
+                ResourceNames.GetTypeName(entry.GetTypeId()),
                 name.IsOrdinal() ? name.GetOrdinal().ToString() : StringTable.Get(2071040139) + name.GetStringName() + StringTable.Get(2071040139),
-                ResourceNames.GetLanguageName(entry.GetResourceId()),
+                ResourceNames.GetLanguageName(entry.GetLanguage()),
                 entry.GetData().Length));
         }
         else if (content.GetSelectedType() != null)

@@ -78,7 +78,7 @@ internal sealed class MessageTableEditor : TextEditorPanel {
       }
 
       ResourceId id = original ? GetCurrentEntry().GetName() : GetCurrentEntry().GetResourceName();
-      ushort language = original ? GetCurrentEntry().GetLanguageId() : GetCurrentEntry().GetResourceId();
-      return ResourceTextWriter.DescribeResource(ResourceFactory.CreateResourceFromData(GetCurrentEntry().GetModule(), id, language, data, GetCurrentEntry().GetProject().GetEntryAdder()));
+      ushort language = original ? GetCurrentEntry().GetOriginalLanguageId() : GetCurrentEntry().GetLanguage();
+      return ResourceTextWriter.DescribeResource(ResourceFactory.CreateResourceFromData(GetCurrentEntry().GetTypeId(), id, language, data, GetCurrentEntry().GetProject().GetEntryAdder()));
    }
 }

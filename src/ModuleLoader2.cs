@@ -29,7 +29,7 @@ public sealed partial class ModuleLoader2
 
     public IEnumerable<ResourceId> GetDistinctKeys()
     {
-        return entries.Select(item => item.GetSource()).Distinct();
+        return entries.Select(item => item.GetTypeId()).Distinct();
     }
 
     public LoadFlags GetKind()
@@ -356,7 +356,7 @@ public sealed partial class ModuleLoader2
         for (int i = 0; i < state.records.Count; i++)
         {
             RecordBlock record = state.records[i];
-            entries.Add(new RecordBlock(record.GetSource(), record.GetTarget(), record.GetKind(), state.results[i]));
+            entries.Add(new RecordBlock(record.GetTypeId(), record.GetName(), record.GetLanguage(), state.results[i]));
         }
     }
 
@@ -397,9 +397,9 @@ public sealed partial class ModuleLoader2
         RecordBlock fallback = null;
         foreach (RecordBlock candidate in entries)
         {
-            if (candidate.GetSource().Equals(type) && candidate.GetTarget().Equals(name))
+            if (candidate.GetTypeId().Equals(type) && candidate.GetName().Equals(name))
             {
-                if (!language.HasValue || candidate.GetKind() == language.Value)
+                if (!language.HasValue || candidate.GetLanguage() == language.Value)
                 {
                     return candidate;
                 }
@@ -454,7 +454,7 @@ public sealed partial class ModuleLoader2
         public void LoadEntry(int index)
         {
             RecordBlock record = records[index];
-            results[index] = ReadResourceData(handle, record.GetSource(), record.GetTarget(), record.GetKind());
+            results[index] = ReadResourceData(handle, record.GetTypeId(), record.GetName(), record.GetLanguage());
             System.Threading.Interlocked.Increment(ref counter);
         }
     }

@@ -30,7 +30,7 @@ public class MoveCaretAction : EditAction
 		else if (position.Row > 0)
 		{
 			int line = context.GetDocument().GetLogicalLine(context.GetDocument().GetVisibleLine(position.Row) - 1);
-			position = new CellPosition(context.GetDocument().GetLine(line).PageSize(), line);
+			position = new CellPosition(context.GetDocument().GetLine(line).GetTextLength(), line);
 		}
 		context.GetCaret().SetPosition(position);
 		context.SetDesiredColumn();

@@ -22,7 +22,7 @@ public sealed class MoveToEndOfLineAction : EditAction2
 		int caretOffset = textBoxEdit.GetCaret().GetOffset();
 		TextBlock block = textBoxEdit.GetDocument().GetLineAtOffset(caretOffset);
 		// At the block's end the base action runs instead of deleting.
-		if (caretOffset == block.CurrentPage() + block.PageSize())
+		if (caretOffset == block.GetOffset() + block.GetTextLength())
 		{
 			base.Execute(textBoxEdit);
 		}

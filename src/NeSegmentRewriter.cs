@@ -40,10 +40,10 @@ public static partial class NeSegmentRewriter
         // being shifted over them.
         foreach (RecordBlock old in existing)
         {
-            if (old.GetLevel() >= 0 && old.GetVersion() > 0)
+            if (old.GetFileOffset() >= 0 && old.GetFileLength() > 0)
             {
-                if (!oldSizes.ContainsKey(old.GetLevel())) oldSizes[old.GetLevel()] = old.GetVersion();
-                oldData.Add(new Interval(old.GetLevel(), old.GetLevel() + old.GetVersion()));
+                if (!oldSizes.ContainsKey(old.GetFileOffset())) oldSizes[old.GetFileOffset()] = old.GetFileLength();
+                oldData.Add(new Interval(old.GetFileOffset(), old.GetFileOffset() + old.GetFileLength()));
             }
         }
 
@@ -86,7 +86,7 @@ public static partial class NeSegmentRewriter
         // Payloads without a known old offset stay at -1 until the second pass.
         for (int i = 0; i < resources.Count; i++)
         {
-            int oldOffset = resources[i].GetLevel();
+            int oldOffset = resources[i].GetFileOffset();
             if (oldOffset >= 0 && oldSizes.TryGetValue(oldOffset, out int oldSize) && oldSize > 0)
             {
                 previous[i] = new Interval(oldOffset, oldOffset + oldSize);
@@ -159,7 +159,7 @@ public static partial class NeSegmentRewriter
             int groupIndex = -1;
             for (int j = 0; j < groupTypes.Count; j++)
             {
-                if (groupTypes[j].Equals(resource.GetSource()))
+                if (groupTypes[j].Equals(resource.GetTypeId()))
                 {
                     groupIndex = j;
                     break;
@@ -168,7 +168,7 @@ public static partial class NeSegmentRewriter
 
             if (groupIndex < 0)
             {
-                groupTypes.Add(resource.GetSource());
+                groupTypes.Add(resource.GetTypeId());
                 groups.Add(new System.Collections.Generic.List<IndexedResource>());
                 groupIndex = groups.Count - 1;
             }
@@ -194,7 +194,7 @@ public static partial class NeSegmentRewriter
         {
             typeIds[i] = EncodeResourceId(groupTypes[i], namesOffset, names, nameOffsets);
             foreach (IndexedResource item in groups[i])
-                nameIds.Add(EncodeResourceId(item.Resource.GetTarget(), namesOffset, names, nameOffsets));
+                nameIds.Add(EncodeResourceId(item.Resource.GetName(), namesOffset, names, nameOffsets));
         }
 
         byte[] table = new byte[namesOffset + names.Count];
@@ -216,17 +216,17 @@ public static partial class NeSegmentRewriter
                 // filled in after placement.
                 relocations.Add(new RelocationEntry { DataOffset = position, DataLength = position + 2, ItemIndex = item.Index });
                 position += 4;
-                ushort flags = item.Resource.GetGroup();
+                ushort flags = item.Resource.GetNeFlags();
                 // Flags of zero on a resource that has no prior placement default to 48.
-                if (flags == 0 && item.Resource.GetLevel() < 0) flags = 48;
+                if (flags == 0 && item.Resource.GetFileOffset() < 0) flags = 48;
                 WriteUInt16(table, position, flags);
                 position += 2;
                 WriteUInt16(table, position, nameIds[nameIndex]);
                 position += 2;
                 nameIndex++;
-                WriteUInt16(table, position, item.Resource.GetFlagsLow());
+                WriteUInt16(table, position, item.Resource.GetNeHandle());
                 position += 2;
-                WriteUInt16(table, position, item.Resource.GetFlagsHigh());
+                WriteUInt16(table, position, item.Resource.GetNeUsage());
                 position += 2;
             }
         }

@@ -149,10 +149,10 @@ internal static class PeImageRewriter
     {
         // Three-level tree: type, then name, then items; names sort before IDs, as the directory
         // format needs.
-        var types = resources.GroupBy(resource => resource.GetSource()).OrderBy(group => group.Key, KeyComparer.Instance)
+        var types = resources.GroupBy(resource => resource.GetTypeId()).OrderBy(group => group.Key, KeyComparer.Instance)
             .Select(group => new Pair<ResourceId, List<Pair2<ResourceId, List<RecordBlock>>>>(group.Key, group
-                .GroupBy(resource => resource.GetTarget()).OrderBy(subgroup => subgroup.Key, KeyComparer.Instance)
-                .Select(subgroup => new Pair2<ResourceId, List<RecordBlock>>(subgroup.Key, subgroup.OrderBy(resource => resource.GetKind()).ToList()))
+                .GroupBy(resource => resource.GetName()).OrderBy(subgroup => subgroup.Key, KeyComparer.Instance)
+                .Select(subgroup => new Pair2<ResourceId, List<RecordBlock>>(subgroup.Key, subgroup.OrderBy(resource => resource.GetLanguage()).ToList()))
                 .ToList()))
             .ToList();
 
@@ -211,7 +211,7 @@ internal static class PeImageRewriter
                 WriteDirectoryHeader(writer, 0, entry.Second.Count);
                 foreach (var item in entry.Second)
                 {
-                    writer.Write((uint)item.GetKind());
+                    writer.Write((uint)item.GetLanguage());
                     writer.Write((uint)dataEntryOffset);
                     dataEntryOffset += 16;
                     items.Add(item);

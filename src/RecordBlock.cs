@@ -8,88 +8,88 @@ public sealed class RecordBlock
 
     private readonly object payloadLock = new object();
 
-    private readonly ResourceId source;
+    private readonly ResourceId typeId;
 
-    private readonly ResourceId target;
+    private readonly ResourceId name;
 
-    private readonly ushort kind;
+    private readonly ushort language;
 
-    private readonly ushort sequence;
+    private readonly ushort memoryFlags;
 
-    private readonly uint timestamp;
+    private readonly uint dataVersion;
 
-    private readonly uint offset;
+    private readonly uint version;
 
-    private readonly uint identifier;
+    private readonly uint characteristics;
 
     private readonly ItemFlags category;
 
-    private readonly ushort group;
+    private readonly ushort neFlags;
 
-    private readonly ushort flagsLow;
+    private readonly ushort neHandle;
 
-    private readonly ushort flagsHigh;
+    private readonly ushort neUsage;
 
-    private readonly int level;
+    private readonly int fileOffset;
 
-    private readonly int version;
+    private readonly int fileLength;
 
-    public RecordBlock(ResourceId source, ResourceId target, ushort kind, byte[] payload)
-        : this(source, target, kind, payload, 0, 0u, 0u, 0u, default(ItemFlags))
+    public RecordBlock(ResourceId typeId, ResourceId name, ushort language, byte[] payload)
+        : this(typeId, name, language, payload, 0, 0u, 0u, 0u, default(ItemFlags))
     {
     }
 
-    public RecordBlock(ResourceId source, ResourceId target, ushort kind, byte[] payload, ItemFlags category)
-        : this(source, target, kind, payload, 0, 0u, 0u, 0u, category)
+    public RecordBlock(ResourceId typeId, ResourceId name, ushort language, byte[] payload, ItemFlags category)
+        : this(typeId, name, language, payload, 0, 0u, 0u, 0u, category)
     {
     }
 
-    public RecordBlock(ResourceId source, ResourceId target, ushort kind, byte[] payload, ushort sequence, uint timestamp, uint offset, uint identifier)
-        : this(source, target, kind, payload, sequence, timestamp, offset, identifier, default(ItemFlags))
+    public RecordBlock(ResourceId typeId, ResourceId name, ushort language, byte[] payload, ushort memoryFlags, uint dataVersion, uint version, uint characteristics)
+        : this(typeId, name, language, payload, memoryFlags, dataVersion, version, characteristics, default(ItemFlags))
     {
     }
 
     /// <summary>
     /// Group, both flag words and version default to 0, but level defaults to -1.
     /// </summary>
-    public RecordBlock(ResourceId source, ResourceId target, ushort kind, byte[] payload, ushort sequence, uint timestamp, uint offset, uint identifier, ItemFlags category)
-        : this(source, target, kind, payload, sequence, timestamp, offset, identifier, category, 0, 0, 0, -1, 0)
+    public RecordBlock(ResourceId typeId, ResourceId name, ushort language, byte[] payload, ushort memoryFlags, uint dataVersion, uint version, uint characteristics, ItemFlags category)
+        : this(typeId, name, language, payload, memoryFlags, dataVersion, version, characteristics, category, 0, 0, 0, -1, 0)
     {
     }
 
-    public RecordBlock(ResourceId source, ResourceId target, ushort kind, byte[] payload, ushort group, ushort flagsLow, ushort flagsHigh, int level, int version)
-        : this(source, target, kind, payload, 0, 0u, 0u, 0u, default(ItemFlags), group, flagsLow, flagsHigh, level, version)
+    public RecordBlock(ResourceId typeId, ResourceId name, ushort language, byte[] payload, ushort neFlags, ushort neHandle, ushort neUsage, int fileOffset, int fileLength)
+        : this(typeId, name, language, payload, 0, 0u, 0u, 0u, default(ItemFlags), neFlags, neHandle, neUsage, fileOffset, fileLength)
     {
     }
 
-    public RecordBlock(ResourceId source, ResourceId target, ushort kind, byte[] payload, ItemFlags category, ushort group, ushort flagsLow, ushort flagsHigh, int level, int version)
-        : this(source, target, kind, payload, 0, 0u, 0u, 0u, category, group, flagsLow, flagsHigh, level, version)
+    public RecordBlock(ResourceId typeId, ResourceId name, ushort language, byte[] payload, ItemFlags category, ushort neFlags, ushort neHandle, ushort neUsage, int fileOffset, int fileLength)
+        : this(typeId, name, language, payload, 0, 0u, 0u, 0u, category, neFlags, neHandle, neUsage, fileOffset, fileLength)
     {
     }
 
-    private RecordBlock(ResourceId source, ResourceId target, ushort kind, byte[] payload, ushort sequence, uint timestamp, uint offset, uint identifier, ItemFlags category, ushort group, ushort flagsLow, ushort flagsHigh, int level, int version)
+    private RecordBlock(ResourceId typeId, ResourceId name, ushort language, byte[] payload, ushort memoryFlags, uint dataVersion, uint version, uint characteristics, ItemFlags category, ushort neFlags, ushort neHandle, ushort neUsage, int fileOffset, int fileLength)
     {
-        this.source = source ?? throw new ArgumentNullException(StringTable.Get(2071042998));
-        this.target = target ?? throw new ArgumentNullException(StringTable.Get(2071043001));
-        this.kind = kind;
+        this.typeId = typeId ?? throw new ArgumentNullException(StringTable.Get(2071042998));
+        this.name = name ?? throw new ArgumentNullException(StringTable.Get(2071043001));
+        this.language = language;
         // A null payload becomes an empty array, so a block made with a byte array never returns
         // null content.
         this.payload = payload ?? new byte[0];
-        this.sequence = sequence;
-        this.timestamp = timestamp;
-        this.offset = offset;
-        this.identifier = identifier;
-        this.category = category;
-        this.group = group;
-        this.flagsLow = flagsLow;
-        this.flagsHigh = flagsHigh;
-        this.level = level;
+        this.memoryFlags = memoryFlags;
+        this.dataVersion = dataVersion;
         this.version = version;
+        this.characteristics = characteristics;
+        this.category = category;
+        this.neFlags = neFlags;
+        this.neHandle = neHandle;
+        this.neUsage = neUsage;
+        this.fileOffset = fileOffset;
+        this.fileLength = fileLength;
     }
 
-    internal static RecordBlock Create(ResourceId source, ResourceId target, ushort kind, MappedBuffer buffer, int start, int length, ItemFlags category, ushort sequence, uint timestamp, uint offset, uint identifier, ushort group, ushort flagsLow, ushort flagsHigh, int level, int version)
+    internal static RecordBlock Create(ResourceId typeId, ResourceId name, ushort language, MappedBuffer buffer, int start, int length, ItemFlags category, ushort memoryFlags, uint dataVersion, uint version, uint characteristics, ushort neFlags, ushort neHandle, ushort neUsage, int fileOffset, int fileLength)
     {
-        RecordBlock block = new RecordBlock(source, target, kind, new byte[0], sequence, timestamp, offset, identifier, category, group, flagsLow, flagsHigh, level, version);
+        RecordBlock block = new RecordBlock(typeId, name, language, new byte[0], memoryFlags, dataVersion, version, characteristics, category, neFlags, neHandle, neUsage, fileOffset, fileLength);
         // A slice is kept only for a non-empty range when category is the default; otherwise the
         // block keeps the empty array set by the constructor, and buffer, start and length go
         // unused.
@@ -104,19 +104,19 @@ public sealed class RecordBlock
         return block;
     }
 
-    public ResourceId GetSource()
+    public ResourceId GetTypeId()
     {
-        return source;
+        return typeId;
     }
 
-    public ResourceId GetTarget()
+    public ResourceId GetName()
     {
-        return target;
+        return name;
     }
 
-    public ushort GetKind()
+    public ushort GetLanguage()
     {
-        return kind;
+        return language;
     }
 
     /// <summary>
@@ -149,24 +149,24 @@ public sealed class RecordBlock
         }
     }
 
-    public ushort GetSequence()
+    public ushort GetMemoryFlags()
     {
-        return sequence;
+        return memoryFlags;
     }
 
-    public uint GetTimestamp()
+    public uint GetDataVersion()
     {
-        return timestamp;
+        return dataVersion;
     }
 
-    public uint GetOffset()
+    public uint GetVersion()
     {
-        return offset;
+        return version;
     }
 
-    public uint GetIdentifier()
+    public uint GetCharacteristics()
     {
-        return identifier;
+        return characteristics;
     }
 
     public ItemFlags GetCategory()
@@ -174,33 +174,33 @@ public sealed class RecordBlock
         return category;
     }
 
-    public ushort GetGroup()
+    public ushort GetNeFlags()
     {
-        return group;
+        return neFlags;
     }
 
-    public ushort GetFlagsLow()
+    public ushort GetNeHandle()
     {
-        return flagsLow;
+        return neHandle;
     }
 
-    public ushort GetFlagsHigh()
+    public ushort GetNeUsage()
     {
-        return flagsHigh;
+        return neUsage;
     }
 
-    public int GetLevel()
+    public int GetFileOffset()
     {
-        return level;
+        return fileOffset;
     }
 
-    public int GetVersion()
+    public int GetFileLength()
     {
-        return version;
+        return fileLength;
     }
 
     public override string ToString()
     {
-        return string.Format(StringTable.Get(2071042988), (object)GetSource().GetDisplayName(), (object)GetTarget(), (object)GetKind());
+        return string.Format(StringTable.Get(2071042988), (object)GetTypeId().GetDisplayName(), (object)GetName(), (object)GetLanguage());
     }
 }

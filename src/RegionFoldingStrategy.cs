@@ -26,8 +26,8 @@ public sealed class RegionFoldingStrategy : IOutlineSource
 				{
 					// A fold covers the blocks between one header and the next, starting on the
 					// line after the previous header.
-					start = buffer.GetBlocks()[lastHeader + 1].CurrentPage();
-					ranges.Add(new TextRange(buffer, start, block.CurrentPage() - start - 1, StringTable.Get(2071065979), false));
+					start = buffer.GetBlocks()[lastHeader + 1].GetOffset();
+					ranges.Add(new TextRange(buffer, start, block.GetOffset() - start - 1, StringTable.Get(2071065979), false));
 				}
 				lastHeader = i;
 			}
@@ -36,7 +36,7 @@ public sealed class RegionFoldingStrategy : IOutlineSource
 		// follows it.
 		if (lastHeader != -1 && lastHeader + 1 < buffer.GetBlocks().Count)
 		{
-			start = buffer.GetBlocks()[lastHeader + 1].CurrentPage();
+			start = buffer.GetBlocks()[lastHeader + 1].GetOffset();
 			ranges.Add(new TextRange(buffer, start, buffer.GetLength() - start - 1, StringTable.Get(2071065979), false));
 		}
 		return ranges;
@@ -52,7 +52,7 @@ public sealed class RegionFoldingStrategy : IOutlineSource
 			// Whitespace is skipped up to the buffer end, not the line end, so a blank line scans
 			// into the following lines.
 			int end = buffer.GetLength();
-			int offset = block.CurrentPage();
+			int offset = block.GetOffset();
 			while (offset < end)
 			{
 				char c = buffer.GetChar(offset);
@@ -65,10 +65,10 @@ public sealed class RegionFoldingStrategy : IOutlineSource
 			if (offset == end)
 				break;
 
-			int column = offset - block.CurrentPage();
+			int column = offset - block.GetOffset();
 			if (buffer.GetChar(offset) == '#')
 			{
-				string text = buffer.GetText(offset, block.PageSize() - column);
+				string text = buffer.GetText(offset, block.GetTextLength() - column);
 				// Opening markers are stacked so nested regions pair with the nearest unclosed
 				// opener.
 				if (text.StartsWith(StringTable.Get(2070971132)))
@@ -79,7 +79,7 @@ public sealed class RegionFoldingStrategy : IOutlineSource
 					int startLine = openLines.Pop();
 					// The fold runs from the end of the opening line to the closing marker's
 					// column plus 10.
-					ranges.Add(new TextRange(buffer, startLine, buffer.GetLine(startLine).PageSize(), line, column + 10));
+					ranges.Add(new TextRange(buffer, startLine, buffer.GetLine(startLine).GetTextLength(), line, column + 10));
 				}
 			}
 		}

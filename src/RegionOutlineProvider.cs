@@ -28,7 +28,7 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
         {
             TextBlock block = buffer.GetLine(line);
             int length = buffer.GetLength();
-            int position = block.CurrentPage();
+            int position = block.GetOffset();
             while (position < length)
             {
                 char c = buffer.CharAt(position);
@@ -38,17 +38,17 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
             // Stops the scan entirely once whitespace runs to the end of the buffer.
             if (position == length) break;
 
-            int indent = position - block.CurrentPage();
+            int indent = position - block.GetOffset();
             if (buffer.CharAt(position) == '#')
             {
-                string text = buffer.GetText(position, block.PageSize() - indent);
+                string text = buffer.GetText(position, block.GetTextLength() - indent);
                 if (text.StartsWith(StringTable.epw(2070971132))) openLines.Push(line);
                 if (text.StartsWith(StringTable.epw(2070971106)) && openLines.Count > 0)
                 {
                     int startLine = openLines.Pop();
                     // The region runs from the end of the opening line to the closing line, at
                     // indent + 10 characters.
-                    regions.Add(new TextRange(buffer, startLine, buffer.GetLine(startLine).PageSize(), line, indent + 10));
+                    regions.Add(new TextRange(buffer, startLine, buffer.GetLine(startLine).GetTextLength(), line, indent + 10));
                 }
             }
         }

@@ -38,7 +38,7 @@ public abstract class ResourceDataEntry : ResourceEntry2
 	/// <summary>
 	/// The id of the single image resource this entry points at.
 	/// </summary>
-	public ushort GetSizeForWin32()
+	public ushort GetImageId()
 	{
 		return this.id;
 	}

@@ -246,7 +246,7 @@ public sealed partial class ResourceDocument
         bool hasSecondary = false;
         foreach (RecordBlock record in loader.GetEntries())
         {
-            document._entries.Add(new ResourceEntry5(document, record.GetSource(), record.GetTarget(), record.GetKind(), record.GetPayload(), false, false, record.GetSequence(), record.GetTimestamp(), record.GetOffset(), record.GetIdentifier(), record.GetCategory(), record.GetGroup(), record.GetFlagsLow(), record.GetFlagsHigh(), record.GetLevel()));
+            document._entries.Add(new ResourceEntry5(document, record.GetTypeId(), record.GetName(), record.GetLanguage(), record.GetPayload(), false, false, record.GetMemoryFlags(), record.GetDataVersion(), record.GetVersion(), record.GetCharacteristics(), record.GetCategory(), record.GetNeFlags(), record.GetNeHandle(), record.GetNeUsage(), record.GetFileOffset()));
             if (record.GetCategory() == ItemFlags.None)
             {
                 hasPrimary = true;
@@ -355,16 +355,16 @@ public sealed partial class ResourceDocument
         {
             // Marked entries and entries missing a type or name stay out of the index, so
             // FindEntry never returns them.
-            if (!entry.IsMarked() && entry.GetModule() != null && entry.GetResourceName() != null)
+            if (!entry.IsMarked() && entry.GetTypeId() != null && entry.GetResourceName() != null)
             {
-                ResourceKey key = new ResourceKey(entry.GetModule(), entry.GetResourceName(), entry.GetResourceId());
+                ResourceKey key = new ResourceKey(entry.GetTypeId(), entry.GetResourceName(), entry.GetLanguage());
                 // When keys collide, the first entry in list order wins and later duplicates are
                 // not indexed.
                 if (!_entriesByKey.ContainsKey(key))
                 {
                     _entriesByKey.Add(key, entry);
                 }
-                ResourceNameKey nameKey = new ResourceNameKey(entry.GetModule(), entry.GetResourceName());
+                ResourceNameKey nameKey = new ResourceNameKey(entry.GetTypeId(), entry.GetResourceName());
                 if (!_entriesByName.ContainsKey(nameKey))
                 {
                     _entriesByName.Add(nameKey, entry);
@@ -379,17 +379,17 @@ public sealed partial class ResourceDocument
         _entriesByName = null;
     }
 
-    public void SaveAsync()
+    public void FillInfoCacheAsync()
     {
-        SaveRequest request = new SaveRequest();
+        InfoCacheFillRequest request = new InfoCacheFillRequest();
         lock (_syncLock)
         {
-            // The entries are copied under the lock so the background save works on a fixed list
+            // The entries are copied under the lock so the background fill works on a fixed list
             // while edits continue.
             request.Entries = _entries.ToList();
         }
         request.Releaser = EventSuspension.Suspend();
-        // The save uses between 1 and 2 threads: a setting of 0 gives 1, and 8 gives 2.
+        // The fill uses between 1 and 2 threads: a setting of 0 gives 1, and 8 gives 2.
         request.ThreadCount = Math.Max(1, Math.Min(2, AppSettings.Current.ThreadCount));
         Task.Run(new Action(request.Run));
     }
@@ -866,7 +866,7 @@ public sealed partial class ResourceDocument
                     {
                         used[match] = true;
                         RecordBlock record = records[match];
-                        entry.SetLayout(record.GetLevel(), record.GetGroup(), record.GetFlagsLow(), record.GetFlagsHigh());
+                        entry.SetLayout(record.GetFileOffset(), record.GetNeFlags(), record.GetNeHandle(), record.GetNeUsage());
                     }
                 }
             }
@@ -876,7 +876,7 @@ public sealed partial class ResourceDocument
 
     private static bool Matches(ResourceEntry5 entry, RecordBlock record)
     {
-        return entry.GetModule().Equals(record.GetSource()) && entry.GetResourceName().Equals(record.GetTarget()) && entry.GetResourceId() == record.GetKind();
+        return entry.GetTypeId().Equals(record.GetTypeId()) && entry.GetResourceName().Equals(record.GetName()) && entry.GetLanguage() == record.GetLanguage();
     }
 
     private static string DescribeImageError(ImageErrorCode code)
@@ -926,7 +926,7 @@ public sealed partial class ResourceDocument
                 {
                     version = 48;
                 }
-                records.Add(new RecordBlock(entry.GetModule(), entry.GetResourceName(), entry.GetResourceId(), entry.GetData(), version, entry.GetGroup(), entry.GetPriority(), entry.IsDetached2() ? -1 : entry.GetOrdinal(), 0));
+                records.Add(new RecordBlock(entry.GetTypeId(), entry.GetResourceName(), entry.GetLanguage(), entry.GetData(), version, entry.GetGroup(), entry.GetPriority(), entry.IsDetached2() ? -1 : entry.GetOrdinal(), 0));
             }
         }
         return records;
@@ -1005,7 +1005,7 @@ public sealed partial class ResourceDocument
             {
                 if (!entry.IsMarked() && !entry.IsLocked2())
                 {
-                    records.Add(new RecordBlock(entry.GetModule(), entry.GetResourceName(), entry.GetResourceId(), entry.GetData(), entry.GetFlags(), entry.GetSize(), entry.GetOffset(), entry.GetChecksum()));
+                    records.Add(new RecordBlock(entry.GetTypeId(), entry.GetResourceName(), entry.GetLanguage(), entry.GetData(), entry.GetFlags(), entry.GetSize(), entry.GetOffset(), entry.GetChecksum()));
                 }
             }
         }
@@ -1039,11 +1039,11 @@ public sealed partial class ResourceDocument
         List<ResourceEntry5> persisted = System.Linq.Enumerable.Where(_entries, DelegateCache.PersistedEntryFilter ?? (DelegateCache.PersistedEntryFilter = new Func<ResourceEntry5, bool>(DelegateCache.Shared.MatchesPersisted))).ToList();
         foreach (ResourceEntry5 entry in System.Linq.Enumerable.Where(persisted, DelegateCache.EntryMetadataFilter ?? (DelegateCache.EntryMetadataFilter = new Func<ResourceEntry5, bool>(DelegateCache.Shared.MatchesMetadata))))
         {
-            updater.AddResource(entry.GetModule(), entry.GetName(), entry.GetLanguageId());
+            updater.AddResource(entry.GetTypeId(), entry.GetName(), entry.GetOriginalLanguageId());
         }
         foreach (ResourceEntry5 entry in System.Linq.Enumerable.Where(persisted, DelegateCache.EntryDataFilter ?? (DelegateCache.EntryDataFilter = new Func<ResourceEntry5, bool>(DelegateCache.Shared.MatchesData))))
         {
-            updater.AddResource(entry.GetModule(), entry.GetResourceName(), entry.GetResourceId(), entry.GetData());
+            updater.AddResource(entry.GetTypeId(), entry.GetResourceName(), entry.GetLanguage(), entry.GetData());
         }
         return updater;
     }
@@ -1255,7 +1255,7 @@ public sealed partial class ResourceDocument
         }
     }
 
-    private sealed partial class SaveRequest
+    private sealed partial class InfoCacheFillRequest
     {
         public List<ResourceEntry5> Entries;
         public int ThreadCount;
@@ -1282,7 +1282,7 @@ public sealed partial class ResourceDocument
         // Only ordinal names of the target type take part in the next free id.
         internal bool Matches(ResourceEntry5 entry)
         {
-            return entry.GetModule().Equals(target) && entry.GetResourceName().IsOrdinal();
+            return entry.GetTypeId().Equals(target) && entry.GetResourceName().IsOrdinal();
         }
     }
 

@@ -49,9 +49,9 @@ public static class ResourceEditorFactory
         }
         // An unknown type that cannot be turned into a resource falls back to the generic editor,
         // with a message naming the type.
-        if (ResourceFactory.IsUnknownResource(x.GetModule()) && x.TryGetResource() == null)
+        if (ResourceFactory.IsUnknownResource(x.GetTypeId()) && x.TryGetResource() == null)
         {
-            y = string.Format(LocalizedStrings.brk(), ResourceNames.GetTypeName(x.GetModule()));
+            y = string.Format(LocalizedStrings.brk(), ResourceNames.GetTypeName(x.GetTypeId()));
             return new DualModeEditor();
         }
         // Standard resource types are mapped before any checks on type name or content.
@@ -130,7 +130,7 @@ public static class ResourceEditorFactory
         {
             return false;
         }
-        if (ResourceFactory.IsUnknownResource(x.GetModule()) && x.TryGetResource() == null)
+        if (ResourceFactory.IsUnknownResource(x.GetTypeId()) && x.TryGetResource() == null)
         {
             return false;
         }
@@ -186,7 +186,7 @@ public static class ResourceEditorFactory
         {
             return true;
         }
-        if (ResourceFactory.IsUnknownResource(x.GetModule()) && x.TryGetResource() == null)
+        if (ResourceFactory.IsUnknownResource(x.GetTypeId()) && x.TryGetResource() == null)
         {
             return false;
         }
@@ -280,11 +280,11 @@ public static class ResourceEditorFactory
     /// </summary>
     private static string GetUpperTypeName(ResourceEntry5 x)
     {
-        if (x == null || x.GetModule() == null || x.GetModule().IsOrdinal() || string.IsNullOrEmpty(x.GetModule().GetStringName()))
+        if (x == null || x.GetTypeId() == null || x.GetTypeId().IsOrdinal() || string.IsNullOrEmpty(x.GetTypeId().GetStringName()))
         {
             return null;
         }
-        return x.GetModule().GetStringName().ToUpperInvariant();
+        return x.GetTypeId().GetStringName().ToUpperInvariant();
     }
 
     private static string GetResourceNameText(ResourceEntry5 x)

@@ -614,7 +614,7 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
         var type = new ResourceId(icon ? Win32Resources.ResourceTypes.RT_GROUP_ICON : Win32Resources.ResourceTypes.RT_BITMAP);
         // The bitmap or icon is looked up in the dialog's own language first, then in any
         // language.
-        ResourceEntry5 image = document.FindEntry(type, id, entry.GetResourceId());
+        ResourceEntry5 image = document.FindEntry(type, id, entry.GetLanguage());
         if (image == null)
         {
             image = document.FindEntry(type, id, null);

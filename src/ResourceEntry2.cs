@@ -238,10 +238,9 @@ public abstract class ResourceEntry2
 					byte[] p = resourceData.GetUnmanagedData() == null
 						? null
 						: resourceData.GetUnmanagedData().ToBytes();
-					// Data entries pass GetSizeForWin32 as the name handle instead of the resource
-					// name.
+					// Data entries pass their image id as the name handle.
 					if (!Win32Resources.UpdateResource(hUpdate, resourceData.GetResourceType().GetHandle(),
-						new IntPtr((int)resourceData.GetSizeForWin32()), resourceData.GetLanguage(), p,
+						new IntPtr((int)resourceData.GetImageId()), resourceData.GetLanguage(), p,
 						(uint)(p == null ? 0 : p.Length)))
 						throw new Win32Exception(Marshal.GetLastWin32Error());
 				}

@@ -61,7 +61,7 @@ public sealed class ResourceEntry5 {
 	private void SetProject(ResourceDocument x) {
 		project = x;
 	}
-	public ResourceId GetModule() {
+	public ResourceId GetTypeId() {
 		return module;
 	}
 	private void SetModule(ResourceId x) {
@@ -70,7 +70,7 @@ public sealed class ResourceEntry5 {
 	public ResourceId GetResourceName() {
 		return state.Name;
 	}
-	public ushort GetResourceId() {
+	public ushort GetLanguage() {
 		return state.LanguageId;
 	}
 	/// <summary>リソースのバイト列を取得します。</summary>
@@ -93,7 +93,7 @@ public sealed class ResourceEntry5 {
 	private void SetName(ResourceId x) {
 		originalName = x;
 	}
-	public ushort GetLanguageId() {
+	public ushort GetOriginalLanguageId() {
 		return originalLanguageId;
 	}
 	private void SetLanguageId(ushort x) {
@@ -178,7 +178,7 @@ public sealed class ResourceEntry5 {
 	public bool IsRenamed() {
 		// A detached entry is never reported as renamed; its changes count through the detached
 		// flag instead.
-		return !IsDetached2() && (!GetName().Equals(state.Name) || GetLanguageId()!=state.LanguageId);
+		return !IsDetached2() && (!GetName().Equals(state.Name) || GetOriginalLanguageId()!=state.LanguageId);
 	}
 	public bool HasDataChanged() {
 		// The reference check comes first so that identical arrays skip the byte comparison.
@@ -224,7 +224,7 @@ public sealed class ResourceEntry5 {
 	}
 	public Win32Resources.ResourceTypes GetResourceType() {
 		Win32Resources.ResourceTypes result;
-		GetModule().TryGetResourceType(out result);
+		GetTypeId().TryGetResourceType(out result);
 		return result;
 	}
 	/// <summary>リソースのバイト列を設定します。</summary>
@@ -254,9 +254,9 @@ public sealed class ResourceEntry5 {
 			return;
 		// Renaming onto a name and language already used by another entry in the same module is
 		// rejected.
-		ResourceEntry5 entry = GetProject().FindEntry(GetModule(), x, new ushort?(y));
+		ResourceEntry5 entry = GetProject().FindEntry(GetTypeId(), x, new ushort?(y));
 		if (entry!=null && entry!=this) {
-			throw new InvalidOperationException(string.Format(StringTable.Get(2071003276), ResourceNames.GetTypeName(GetModule()), x, y));
+			throw new InvalidOperationException(string.Format(StringTable.Get(2071003276), ResourceNames.GetTypeName(GetTypeId()), x, y));
 		}
 		ResourceState newState = state;
 		newState.Name = x;
@@ -292,7 +292,7 @@ public sealed class ResourceEntry5 {
 		} else {
 			newState.Data = GetCachedBytes();
 			newState.Name = GetName();
-			newState.LanguageId = GetLanguageId();
+			newState.LanguageId = GetOriginalLanguageId();
 			newState.Marked = false;
 		}
 		if (StatesEqual(newState, state))
@@ -319,7 +319,7 @@ public sealed class ResourceEntry5 {
 			// thrown again until the state changes or ClearCache runs.
 			if (resource==null && error==null) {
 				try {
-					resource = ResourceFactory.CreateResourceFromData(GetModule(), state.Name, state.LanguageId, state.Data, this.GetProject().GetEntryAdder());
+					resource = ResourceFactory.CreateResourceFromData(GetTypeId(), state.Name, state.LanguageId, state.Data, this.GetProject().GetEntryAdder());
 				} catch (SearchException ex) {
 					error = ex;
 				}
@@ -389,7 +389,7 @@ public sealed class ResourceEntry5 {
 	}
 	/// <summary>リソースの情報を表す文字列を返します。</summary>
 	public override string ToString() {
-		return string.Format(StringTable.Get(2071042988), ResourceNames.GetTypeName(GetModule()), GetResourceName(), GetResourceId());
+		return string.Format(StringTable.Get(2071042988), ResourceNames.GetTypeName(GetTypeId()), GetResourceName(), GetLanguage());
 	}
 	/// <summary>
 	/// This is a value type, so copying the state field gives an independent snapshot for the undo

@@ -40,12 +40,12 @@ public static class ResourceExporter
 
                 // The language line is written only for entries with a nonzero id, split into its
                 // low and high parts.
-                if (entry.GetResourceId() != 0)
+                if (entry.GetLanguage() != 0)
                 {
                     script.AppendFormat(CultureInfo.InvariantCulture, 
                         StringTable.epw(2071029756), 
-                        BinaryHelpers.GetLowBits(entry.GetResourceId()),
-                        BinaryHelpers.GetHighBits(entry.GetResourceId()));
+                        BinaryHelpers.GetLowBits(entry.GetLanguage()),
+                        BinaryHelpers.GetHighBits(entry.GetLanguage()));
                 }
 
                 // Types that can be described as text go into the script inline and no data file
@@ -89,7 +89,7 @@ public static class ResourceExporter
 
             foreach (var entry in resources)
             {
-                if (entry == null || !IsGroupType(entry.GetModule(), out bool isCursor))
+                if (entry == null || !IsGroupType(entry.GetTypeId(), out bool isCursor))
                 {
                     continue;
                 }
@@ -125,7 +125,7 @@ public static class ResourceExporter
 
         private static string GetMemberKey(ResourceEntry5 entry)
         {
-            if (!entry.GetModule().TryGetResourceType(out var type) || 
+            if (!entry.GetTypeId().TryGetResourceType(out var type) || 
                 !entry.GetResourceName().IsOrdinal())
             {
                 // Entries that are not ordinal icons or cursors get an empty key. Keys built from
@@ -163,7 +163,7 @@ public static class ResourceExporter
 
         private static byte[] GetExportBytes(ResourceEntry5 entry)
         {
-            if (!entry.GetModule().TryGetResourceType(out var type))
+            if (!entry.GetTypeId().TryGetResourceType(out var type))
             {
                 return entry.GetData();
             }
@@ -206,7 +206,7 @@ public static class ResourceExporter
             {
                 // A member with the group's own language is preferred. If there is none, a member
                 // of any language with that id is used.
-                var member = entry.GetProject().FindEntry(memberType, new ResourceId((uint)memberId), entry.GetResourceId()) ??
+                var member = entry.GetProject().FindEntry(memberType, new ResourceId((uint)memberId), entry.GetLanguage()) ??
                              entry.GetProject().FindEntry(memberType, new ResourceId((uint)memberId), null);
                 if (member == null)
                 {
@@ -277,9 +277,9 @@ public static class ResourceExporter
         /// </summary>
         private static string BuildFileName(ResourceEntry5 entry)
         {
-            var typePart = !entry.GetModule().IsOrdinal()
-                ? entry.GetModule().GetStringName()
-                : entry.GetModule().GetOrdinal().ToString(
+            var typePart = !entry.GetTypeId().IsOrdinal()
+                ? entry.GetTypeId().GetStringName()
+                : entry.GetTypeId().GetOrdinal().ToString(
                     CultureInfo.InvariantCulture);
             var namePart = !entry.GetResourceName().IsOrdinal()
                 ? entry.GetResourceName().GetStringName()
@@ -295,14 +295,14 @@ public static class ResourceExporter
             }
 
             return typePart + StringTable.epw(2071064489) + namePart + StringTable.epw(2071064489) +
-                   entry.GetResourceId().ToString(
+                   entry.GetLanguage().ToString(
                        CultureInfo.InvariantCulture) +
                    GetFileExtension(entry);
         }
 
         private static string GetFileExtension(ResourceEntry5 entry)
         {
-            if (!entry.GetModule().TryGetResourceType(out var type))
+            if (!entry.GetTypeId().TryGetResourceType(out var type))
             {
                 return StringTable.epw(2071064302);
             }
@@ -329,9 +329,9 @@ public static class ResourceExporter
         /// </summary>
         private static string GetTypeKeyword(ResourceEntry5 entry)
         {
-            if (!entry.GetModule().TryGetResourceType(out var type))
+            if (!entry.GetTypeId().TryGetResourceType(out var type))
             {
-                return FormatId(entry.GetModule());
+                return FormatId(entry.GetTypeId());
             }
             switch (type)
             {
@@ -361,9 +361,9 @@ public static class ResourceExporter
                     return StringTable.epw(2071047909);
                 default:
                 {
-                    return !entry.GetModule().IsOrdinal()
-                        ? FormatId(entry.GetModule())
-                        : entry.GetModule().GetOrdinal().ToString(
+                    return !entry.GetTypeId().IsOrdinal()
+                        ? FormatId(entry.GetTypeId())
+                        : entry.GetTypeId().GetOrdinal().ToString(
                             CultureInfo.InvariantCulture);
                 }
             }
@@ -568,7 +568,7 @@ public static class ResourceExporter
 
                 try
                 {
-                    var block = new RecordBlock(entry.GetModule(), entry.GetResourceName(), entry.GetResourceId(),
+                    var block = new RecordBlock(entry.GetTypeId(), entry.GetResourceName(), entry.GetLanguage(),
                                          entry.GetData());
                     ResourceWriter.WriteFile(dialog.FileName, new[] { block });
                 }
@@ -604,7 +604,7 @@ public static class ResourceExporter
                         try
                         {
                             var typeFolder = Path.Combine(folder,
-                                SanitizeFileName(ResourceNames.GetResourceLabel(entry.GetModule())));
+                                SanitizeFileName(ResourceNames.GetResourceLabel(entry.GetTypeId())));
                             Directory.CreateDirectory(typeFolder);
                             // This set is created anew for each entry. Name clashes with earlier
                             // entries are caught only by the file-exists check in GetUniquePath.
@@ -618,7 +618,7 @@ public static class ResourceExporter
                                  IconCodec.kal(entry.GetCachedBytes())) ||
                                 (entry.IsRenamed() &&
                                  ResourceInfoCache.iyn(
-                                     entry.GetLanguageId(),
+                                     entry.GetOriginalLanguageId(),
                                      out _) != null))
                             {
                                 if (entry.HasDataChanged() && entry.GetCachedBytes() != null)
@@ -639,7 +639,7 @@ public static class ResourceExporter
                                 }
 
                                 var images = ResourceInfoCache.iyn(
-                                    entry.GetLanguageId(),
+                                    entry.GetOriginalLanguageId(),
                                     out _) ??
                                           new byte[][] { };
                                 // An empty image list is treated as a failure for this entry and
@@ -724,7 +724,7 @@ public static class ResourceExporter
                     foreach (var entry in resources)
                     {
                         if (entry == null ||
-                            !entry.GetModule().IsOrdinal() ||
+                            !entry.GetTypeId().IsOrdinal() ||
                             !ResourceTextWriter.IsResourceTypeSupported(entry.GetResourceType()) ||
                             entry.GetResourceType() ==
                             Win32Resources.ResourceTypes.RT_MESSAGETABLE)
@@ -738,7 +738,7 @@ public static class ResourceExporter
                         try
                         {
                             File.WriteAllText(
-                                GetUniquePath(folder, entry.GetModule().GetOrdinal() +
+                                GetUniquePath(folder, entry.GetTypeId().GetOrdinal() +
                                                StringTable.epw(2071035184),
                                     StringTable.epw(2071055029),
                                     new HashSet<string>(
@@ -977,7 +977,7 @@ public static class ResourceExporter
                                 {
                                     var typeFolder = Path.Combine(
                                         folderDialog.SelectedPath,
-                                        SanitizeFileName(ResourceNames.GetResourceLabel(entry.GetModule())));
+                                        SanitizeFileName(ResourceNames.GetResourceLabel(entry.GetTypeId())));
                                     Directory.CreateDirectory(typeFolder);
                                     var usedPaths =
                                         new HashSet<string>(
@@ -999,7 +999,7 @@ public static class ResourceExporter
                                     if (entry.IsRenamed())
                                     {
                                         var images = ResourceInfoCache.iyn(
-                                            entry.GetLanguageId(),
+                                            entry.GetOriginalLanguageId(),
                                             out _) ??
                                                  new byte[][] { };
                                         if (images.Length ==
@@ -1101,7 +1101,7 @@ public static class ResourceExporter
         {
             var text = new StringBuilder();
             text.AppendLine(string.Format(
-                LocalizedStrings.bbb(), ResourceNames.GetResourceLabel(entry.GetModule())));
+                LocalizedStrings.bbb(), ResourceNames.GetResourceLabel(entry.GetTypeId())));
             text.AppendLine(string.Format(
                 LocalizedStrings.bbc(),
                 entry.GetResourceName().IsOrdinal()
@@ -1112,7 +1112,7 @@ public static class ResourceExporter
                       entry.GetResourceName().GetStringName() +
                       StringTable.epw(2071040139)));
             text.AppendLine(string.Format(
-                LocalizedStrings.bbd(), ResourceNames.GetLanguageName(entry.GetResourceId()), entry.GetResourceId()));
+                LocalizedStrings.bbd(), ResourceNames.GetLanguageName(entry.GetLanguage()), entry.GetLanguage()));
             text.AppendLine(string.Format(
                 LocalizedStrings.bbe(), entry.GetData().Length));
             // The cached size is shown only when the data has changed.
@@ -1125,7 +1125,7 @@ public static class ResourceExporter
             if (entry.IsRenamed())
             {
                 text.AppendLine(string.Format(
-                    LocalizedStrings.bbg(), entry.GetName(), entry.GetLanguageId()));
+                    LocalizedStrings.bbg(), entry.GetName(), entry.GetOriginalLanguageId()));
             }
 
             var state = entry.IsDetached2()
@@ -1143,7 +1143,7 @@ public static class ResourceExporter
             text.AppendLine();
             var resource = entry.TryGetResource();
             // The resource class name is shown only for types the factory treats as unknown.
-            if (ResourceFactory.IsUnknownResource(entry.GetModule()))
+            if (ResourceFactory.IsUnknownResource(entry.GetTypeId()))
             {
                 text.AppendLine(string.Format(
                     LocalizedStrings.bbj(), resource == null

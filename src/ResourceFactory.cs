@@ -128,6 +128,6 @@ public static class ResourceFactory
 
     public static ResourceEntry2 CreateResourceFromEntry(RecordBlock entry, CipherHandler context)
     {
-        return CreateResourceFromData(entry.GetSource(), entry.GetTarget(), entry.GetKind(), entry.GetPayload(), context);
+        return CreateResourceFromData(entry.GetTypeId(), entry.GetName(), entry.GetLanguage(), entry.GetPayload(), context);
     }
 }

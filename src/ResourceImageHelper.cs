@@ -285,7 +285,7 @@ public static class ResourceImageHelper
 
         foreach (ushort id in IconCodec.ReadGroupIconIds(value.GetData()))
         {
-            ResourceEntry5 child = value.GetProject().FindEntry(resourceType, new ResourceId((uint)id), value.GetResourceId()) ?? value.GetProject().FindEntry(resourceType, new ResourceId((uint)id), null);
+            ResourceEntry5 child = value.GetProject().FindEntry(resourceType, new ResourceId((uint)id), value.GetLanguage()) ?? value.GetProject().FindEntry(resourceType, new ResourceId((uint)id), null);
             if (child is null)
             {
                 continue;
@@ -488,13 +488,13 @@ public static class ResourceImageHelper
                  {
                      CommandDescriptor mainTask = FindExportAction(value, formatName);
 
-                     string folder = Path.Combine(workingPath, ResourceNames.GetTypeName(value.GetModule()));
+                     string folder = Path.Combine(workingPath, ResourceNames.GetTypeName(value.GetTypeId()));
                      Directory.CreateDirectory(folder);
 
                      // File names come from the type folder, the formatted name and id, and the
                      // chosen command's extension. Entries that map to the same name overwrite
                      // each other.
-                     fileName = Path.Combine(folder, ResourceNames.FormatResourceId(value.GetResourceName(), value.GetResourceId()) + mainTask.GetTooltip());
+                     fileName = Path.Combine(folder, ResourceNames.FormatResourceId(value.GetResourceName(), value.GetLanguage()) + mainTask.GetTooltip());
 
                      mainTask.GetHandler()(value, fileName);
                      Interlocked.Increment(ref handled);

@@ -42,7 +42,7 @@ public static partial class ResourceInfoCache
 			}
 		}
 		File.WriteAllBytes(path, entry.GetData());
-		ImageCache[entry.GetLanguageId()] = images;
+		ImageCache[entry.GetOriginalLanguageId()] = images;
 	}
 
 	private static byte[][] GetImages(ResourceEntry5 entry)
@@ -56,7 +56,7 @@ public static partial class ResourceInfoCache
 		var images = new System.Collections.Generic.List<byte[]>();
 		foreach (ushort id in ids)
 		{
-			ResourceEntry5 member = entry.GetProject().FindEntry(memberType, new ResourceId((uint)id), entry.GetResourceId()) ?? entry.GetProject().FindEntry(memberType, new ResourceId((uint)id), null);
+			ResourceEntry5 member = entry.GetProject().FindEntry(memberType, new ResourceId((uint)id), entry.GetLanguage()) ?? entry.GetProject().FindEntry(memberType, new ResourceId((uint)id), null);
 			if (member != null)
 			{
 				images.Add(member.GetData());

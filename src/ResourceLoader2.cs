@@ -17,7 +17,7 @@ public static class ResourceLoader2
     public static ResourceEntry5 PickResource(IWin32Window owner, string path, ResourceId type)
     {
         ResourceDocument document = ResourceDocument.OpenDocument(path, LoadFlags.Default);
-        List<ResourceEntry5> candidates = document.GetLiveEntries().Where(entry => type == null || type.Equals(entry.GetModule())).ToList();
+        List<ResourceEntry5> candidates = document.GetLiveEntries().Where(entry => type == null || type.Equals(entry.GetTypeId())).ToList();
         if (candidates.Count == 0)
         {
             MessageBox.Show(owner, LocalizedStrings.PickResourceNone(), Path.GetFileName(path), MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -68,7 +68,7 @@ public static class ResourceLoader2
 
         public override string ToString()
         {
-            return ResourceNames.GetTypeName(this.Entry.GetModule()) + StringTable.Get(2071040393) + ResourceNames.FormatResourceId(this.Entry.GetResourceName(), this.Entry.GetResourceId());
+            return ResourceNames.GetTypeName(this.Entry.GetTypeId()) + StringTable.Get(2071040393) + ResourceNames.FormatResourceId(this.Entry.GetResourceName(), this.Entry.GetLanguage());
         }
     }
 }

@@ -237,15 +237,15 @@ public static class ResourceNames
 			: entry.GetResourceName().GetOrdinal().ToString();
 		// Ordinal types use their enum name with a prefix removed and lowercased; named types use
 		// their name as is.
-		string type = entry.GetModule().IsOrdinal()
+		string type = entry.GetTypeId().IsOrdinal()
 			? entry.GetResourceType().ToString().Replace(StringTable.Get(2071006388), string.Empty).ToLowerInvariant()
-			: entry.GetModule().GetStringName();
+			: entry.GetTypeId().GetStringName();
 		// Invalid path characters in both parts become '_' so the result is usable as a file name.
 		foreach (char invalid in Path.GetInvalidFileNameChars())
 		{
 			name = name.Replace(invalid, '_');
 			type = type.Replace(invalid, '_');
 		}
-		return string.Format(StringTable.Get(2071006398), type, name, entry.GetResourceId());
+		return string.Format(StringTable.Get(2071006398), type, name, entry.GetLanguage());
 	}
 }

@@ -614,7 +614,7 @@ public static partial class ResourceTextWriter
                     DialogTemplate dialogEx = dialog as DialogTemplate;
                     if(dialogEx != null && this.TakeComma())
                     {
-                        dialogEx.PointSize = (ushort)this.ReadExpression();
+                        dialogEx.FontWeight = (ushort)this.ReadExpression();
                         if(this.TakeComma())
                         {
                             dialogEx.Italic = this.ReadExpression() != 0;
@@ -1004,7 +1004,7 @@ public static partial class ResourceTextWriter
             ResourceId name = this.ReadHeader(2071049606, 0, out isOther);
             VersionResource resource = new VersionResource();
             resource.SetResourceName(name);
-            VersionInfoBlock info = resource.GetStringFileInfo();
+            VersionInfoBlock info = resource.GetFixedFileInfo();
             while(!this.IsBegin())
             {
                 if(this.TakeKeyword(2071049649))

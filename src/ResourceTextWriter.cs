@@ -198,7 +198,7 @@ public static partial class ResourceTextWriter
             stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071040107), dialog.GetFontSize(), StringPage.EscapeString(dialog.GetFontName() ?? string.Empty));
             if(dialogEx != null)
             {
-                stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071046942), dialogEx.PointSize, dialogEx.Italic ? 0x01 : 0x00, dialogEx.CharSet);
+                stringBuilder.AppendFormat(CultureInfo.InvariantCulture, StringTable.GetResourceString(2071046942), dialogEx.FontWeight, dialogEx.Italic ? 0x01 : 0x00, dialogEx.CharSet);
             }
             stringBuilder.AppendLine();
         }
@@ -443,7 +443,7 @@ public static partial class ResourceTextWriter
     {
         StringBuilder stringBuilder = new StringBuilder();
         stringBuilder.Append(ResourceTextWriter.FormatName(instance.GetResourceName())).AppendLine(StringTable.GetResourceString(2071049606));
-        VersionInfoBlock fixedInfo = instance.GetStringFileInfo();
+        VersionInfoBlock fixedInfo = instance.GetFixedFileInfo();
         if(fixedInfo != null)
         {
             stringBuilder.AppendLine(StringTable.GetResourceString(2071049649) + fixedInfo.FileVersion().Replace('.', ','));

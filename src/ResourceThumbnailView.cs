@@ -47,7 +47,7 @@ public sealed class ResourceThumbnailView : ListView
         BeginUpdate();
         foreach (ResourceEntry5 entry in items)
         {
-            ListViewItem item = new ListViewItem(ResourceNames.FormatResourceId(entry.GetResourceName(), entry.GetResourceId()), 0) { Tag = entry };
+            ListViewItem item = new ListViewItem(ResourceNames.FormatResourceId(entry.GetResourceName(), entry.GetLanguage()), 0) { Tag = entry };
             Items.Add(item);
             pendingItems.Add(item);
         }

@@ -275,13 +275,13 @@ public static class ResourceTool
 
         if (FileSearch.IsSupportedFile(sourcePath) || sourcePath.EndsWith(StringTable.epw(2071003387), StringComparison.OrdinalIgnoreCase))
         {
-            List<ResourceEntry5> sourceEntries = OpenSource(sourcePath).GetLiveEntries().Where(l => specifier.Matches(l.GetModule(), l.GetResourceName(), l.GetResourceId())).ToList();
+            List<ResourceEntry5> sourceEntries = OpenSource(sourcePath).GetLiveEntries().Where(l => specifier.Matches(l.GetTypeId(), l.GetResourceName(), l.GetLanguage())).ToList();
             // Icon and cursor images named by a selected group are skipped on their own, since
             // copying the group brings its images along.
             HashSet<string> groupMembers = GetGroupMemberKeys(sourceEntries);
             foreach (ResourceEntry5 entry in sourceEntries)
             {
-                if (!groupMembers.Contains(GetMemberKey(entry))) changed |= ApplyResource(document, command, entry.GetModule(), entry.GetResourceName(), entry.GetResourceId(), entry, null, log);
+                if (!groupMembers.Contains(GetMemberKey(entry))) changed |= ApplyResource(document, command, entry.GetTypeId(), entry.GetResourceName(), entry.GetLanguage(), entry, null, log);
             }
             return changed;
         }
@@ -331,7 +331,7 @@ public static class ResourceTool
 
     private static bool DeleteResources(ResourceDocument document, ResourceIdentifierParser specifier, OutputLog log)
     {
-        List<ResourceEntry5> entries = document.GetLiveEntries().Where(l => specifier.Matches(l.GetModule(), l.GetResourceName(), l.GetResourceId())).ToList();
+        List<ResourceEntry5> entries = document.GetLiveEntries().Where(l => specifier.Matches(l.GetTypeId(), l.GetResourceName(), l.GetLanguage())).ToList();
         // Deleting, moving or extracting nothing is an error rather than a silent success.
         if (entries.Count == 0) throw new InvalidOperationException(StringTable.epw(2071024369));
         foreach (ResourceEntry5 entry in entries)
@@ -339,7 +339,7 @@ public static class ResourceTool
             // An entry already marked, for example as an image removed with its group earlier in
             // this loop, is not deleted again.
             if (entry.IsMarked()) continue;
-            log.WriteLine(StringTable.epw(2071024149) + Describe(entry.GetModule(), entry.GetResourceName(), entry.GetResourceId()));
+            log.WriteLine(StringTable.epw(2071024149) + Describe(entry.GetTypeId(), entry.GetResourceName(), entry.GetLanguage()));
             FileSearch.DeleteIconResources(entry);
         }
         // Always reports a change once at least one entry matched.
@@ -348,34 +348,34 @@ public static class ResourceTool
 
     private static bool ChangeLanguage(ResourceDocument document, ResourceIdentifierParser specifier, ushort language, OutputLog log)
     {
-        List<ResourceEntry5> entries = document.GetLiveEntries().Where(l => specifier.Matches(l.GetModule(), l.GetResourceName(), l.GetResourceId())).ToList();
+        List<ResourceEntry5> entries = document.GetLiveEntries().Where(l => specifier.Matches(l.GetTypeId(), l.GetResourceName(), l.GetLanguage())).ToList();
         if (entries.Count == 0) throw new InvalidOperationException(StringTable.epw(2071024369));
 
         HashSet<ResourceKey> targets = new HashSet<ResourceKey>();
         foreach (ResourceEntry5 entry in entries)
         {
             // Entries already in the target language are neither checked nor moved.
-            if (entry.GetResourceId() == language) continue;
+            if (entry.GetLanguage() == language) continue;
             // Two matched entries that differ only by language would both land on the same target
             // key; this catches that duplicate.
-            if (!targets.Add(new ResourceKey(entry.GetModule(), entry.GetResourceName(), language))) throw new InvalidOperationException(Describe(entry.GetModule(), entry.GetResourceName(), language) + StringTable.epw(2071024298));
-            ResourceEntry5 existing = document.FindEntry(entry.GetModule(), entry.GetResourceName(), language);
+            if (!targets.Add(new ResourceKey(entry.GetTypeId(), entry.GetResourceName(), language))) throw new InvalidOperationException(Describe(entry.GetTypeId(), entry.GetResourceName(), language) + StringTable.epw(2071024298));
+            ResourceEntry5 existing = document.FindEntry(entry.GetTypeId(), entry.GetResourceName(), language);
             // An entry already holding the target key that is not the one being moved would be
             // overwritten, so it is refused.
-            if (existing != null && !ReferenceEquals(existing, entry)) throw new InvalidOperationException(Describe(entry.GetModule(), entry.GetResourceName(), language) + StringTable.epw(2071024298));
+            if (existing != null && !ReferenceEquals(existing, entry)) throw new InvalidOperationException(Describe(entry.GetTypeId(), entry.GetResourceName(), language) + StringTable.epw(2071024298));
         }
 
         bool changed = false;
         // The list is copied because renames change the document's entries while this loop runs.
         foreach (ResourceEntry5 entry in entries.ToList())
         {
-            if (entry.IsMarked() || entry.GetResourceId() == language) continue;
+            if (entry.IsMarked() || entry.GetLanguage() == language) continue;
 
-            ushort oldLanguage = entry.GetResourceId();
+            ushort oldLanguage = entry.GetLanguage();
             bool isCursor;
-            bool isGroup = IsGroupType(entry.GetModule(), out isCursor);
+            bool isGroup = IsGroupType(entry.GetTypeId(), out isCursor);
             entry.Rename(entry.GetResourceName(), language);
-            log.WriteLine(StringTable.epw(2071024132) + Describe(entry.GetModule(), entry.GetResourceName(), language));
+            log.WriteLine(StringTable.epw(2071024132) + Describe(entry.GetTypeId(), entry.GetResourceName(), language));
             changed = true;
 
             if (!isGroup) continue;
@@ -386,11 +386,11 @@ public static class ResourceTool
                 // A member that is itself among the matched entries and not yet moved will be
                 // renamed by its own turn of the outer loop, so it is skipped here to avoid
                 // renaming it twice.
-                bool pending = document.GetLiveEntries().Any(l => IsPendingChange(entries, l, language) && memberType.Equals(l.GetModule()) && l.GetResourceName().IsOrdinal() && l.GetResourceName().GetOrdinal() == memberId);
+                bool pending = document.GetLiveEntries().Any(l => IsPendingChange(entries, l, language) && memberType.Equals(l.GetTypeId()) && l.GetResourceName().IsOrdinal() && l.GetResourceName().GetOrdinal() == memberId);
                 // The member is looked up under the group's old language, read before the rename
                 // above.
                 ResourceEntry5 member = document.FindEntry(memberType, new ResourceId((uint)memberId), oldLanguage);
-                if (pending || member == null || member.GetResourceId() == language) continue;
+                if (pending || member == null || member.GetLanguage() == language) continue;
 
                 ResourceId memberName = new ResourceId((uint)memberId);
                 // Member targets share the same set as the first pass, so a member that collides
@@ -406,19 +406,19 @@ public static class ResourceTool
         return changed;
     }
 
-    private static bool IsPendingChange(List<ResourceEntry5> entries, ResourceEntry5 entry, ushort language) => entries.Contains(entry) && entry.GetResourceId() != language;
+    private static bool IsPendingChange(List<ResourceEntry5> entries, ResourceEntry5 entry, ushort language) => entries.Contains(entry) && entry.GetLanguage() != language;
 
     private static void ExtractResources(ResourceDocument document, ResourceIdentifierParser specifier, string outputPath, OutputLog log)
     {
         if (string.IsNullOrEmpty(outputPath)) throw new FormatException(StringTable.epw(2071024180));
-        List<ResourceEntry5> entries = document.GetLiveEntries().Where(l => specifier.Matches(l.GetModule(), l.GetResourceName(), l.GetResourceId())).ToList();
+        List<ResourceEntry5> entries = document.GetLiveEntries().Where(l => specifier.Matches(l.GetTypeId(), l.GetResourceName(), l.GetLanguage())).ToList();
         if (entries.Count == 0) throw new InvalidOperationException(StringTable.epw(2071024369));
         string fullPath = Path.GetFullPath(outputPath);
         // A path with no extension is treated as a directory even when it does not exist yet.
         bool isDirectory = Directory.Exists(fullPath) || string.IsNullOrEmpty(Path.GetExtension(fullPath));
 
         if (fullPath.EndsWith(StringTable.epw(2071003387), StringComparison.OrdinalIgnoreCase)) { WriteResourceScript(entries, fullPath, log); return; }
-        if (fullPath.EndsWith(StringTable.epw(2071048408), StringComparison.OrdinalIgnoreCase)) { ResourceWriter.WriteFile(fullPath, entries.Select(u => new RecordBlock(u.GetModule(), u.GetResourceName(), u.GetResourceId(), u.GetData()))); log.WriteLine(StringTable.epw(2071023898) + fullPath); return; }
+        if (fullPath.EndsWith(StringTable.epw(2071048408), StringComparison.OrdinalIgnoreCase)) { ResourceWriter.WriteFile(fullPath, entries.Select(u => new RecordBlock(u.GetTypeId(), u.GetResourceName(), u.GetLanguage(), u.GetData()))); log.WriteLine(StringTable.epw(2071023898) + fullPath); return; }
         if (isDirectory)
         {
             Directory.CreateDirectory(fullPath);
@@ -449,7 +449,7 @@ public static class ResourceTool
     private static byte[] GetExportData(ResourceEntry5 entry)
     {
         Win32Resources.ResourceTypes type;
-        if (!entry.GetModule().TryGetResourceType(out type)) return entry.GetData();
+        if (!entry.GetTypeId().TryGetResourceType(out type)) return entry.GetData();
 
         // Bitmap resources are stored without a file header; one is added so the export opens as a
         // bitmap file, and data that cannot be wrapped is written as is.
@@ -472,7 +472,7 @@ public static class ResourceTool
             // A member is looked up first in the group's own language, then in any language, so a
             // group whose images sit under another language still exports them; members found in
             // neither are left out of the file.
-            ResourceEntry5 image = group.GetProject().FindEntry(imageType, new ResourceId((uint)imageId), group.GetResourceId()) ?? group.GetProject().FindEntry(imageType, new ResourceId((uint)imageId), null);
+            ResourceEntry5 image = group.GetProject().FindEntry(imageType, new ResourceId((uint)imageId), group.GetLanguage()) ?? group.GetProject().FindEntry(imageType, new ResourceId((uint)imageId), null);
             if (image != null) images.Add(isCursor ? IconCodec.ParseCursorEntry(image.GetData()) : new IconImage2 { fmz = image.GetData() });
         }
 
@@ -514,16 +514,16 @@ public static class ResourceTool
 
     private static string GetExportFileName(ResourceEntry5 entry)
     {
-        string type = entry.GetModule().IsOrdinal() ? entry.GetModule().GetOrdinal().ToString(CultureInfo.InvariantCulture) : entry.GetModule().GetStringName();
+        string type = entry.GetTypeId().IsOrdinal() ? entry.GetTypeId().GetOrdinal().ToString(CultureInfo.InvariantCulture) : entry.GetTypeId().GetStringName();
         string name = entry.GetResourceName().IsOrdinal() ? entry.GetResourceName().GetOrdinal().ToString(CultureInfo.InvariantCulture) : entry.GetResourceName().GetStringName();
         foreach (char invalid in Path.GetInvalidFileNameChars()) { name = name.Replace(invalid, '_'); type = type.Replace(invalid, '_'); }
-        return type + StringTable.epw(2071064489) + name + StringTable.epw(2071064489) + entry.GetResourceId().ToString(CultureInfo.InvariantCulture) + GetExportExtension(entry);
+        return type + StringTable.epw(2071064489) + name + StringTable.epw(2071064489) + entry.GetLanguage().ToString(CultureInfo.InvariantCulture) + GetExportExtension(entry);
     }
 
     private static string GetExportExtension(ResourceEntry5 entry)
     {
         Win32Resources.ResourceTypes type;
-        if (!entry.GetModule().TryGetResourceType(out type)) return StringTable.epw(2071064302);
+        if (!entry.GetTypeId().TryGetResourceType(out type)) return StringTable.epw(2071064302);
         switch (type)
         {
             case Win32Resources.ResourceTypes.RT_BITMAP: return StringTable.epw(2071061250);
@@ -541,7 +541,7 @@ public static class ResourceTool
         foreach (ResourceEntry5 entry in entries)
         {
             bool isCursor;
-            if (!IsGroupType(entry.GetModule(), out isCursor)) continue;
+            if (!IsGroupType(entry.GetTypeId(), out isCursor)) continue;
             Win32Resources.ResourceTypes memberType = isCursor ? Win32Resources.ResourceTypes.RT_CURSOR : Win32Resources.ResourceTypes.RT_ICON;
             foreach (ushort memberId in IconCodec.ReadGroupIconIds(entry.GetData())) keys.Add(((int)memberType).ToString(CultureInfo.InvariantCulture) + StringTable.epw(2071024560) + memberId.ToString(CultureInfo.InvariantCulture));
         }
@@ -551,7 +551,7 @@ public static class ResourceTool
     private static string GetMemberKey(ResourceEntry5 entry)
     {
         Win32Resources.ResourceTypes type;
-        if (!entry.GetModule().TryGetResourceType(out type) || !entry.GetResourceName().IsOrdinal()) return string.Empty;
+        if (!entry.GetTypeId().TryGetResourceType(out type) || !entry.GetResourceName().IsOrdinal()) return string.Empty;
         if (type != Win32Resources.ResourceTypes.RT_ICON && type != Win32Resources.ResourceTypes.RT_CURSOR) return string.Empty;
         return ((int)type).ToString(CultureInfo.InvariantCulture) + StringTable.epw(2071024560) + entry.GetResourceName().GetOrdinal().ToString(CultureInfo.InvariantCulture);
     }

@@ -362,7 +362,7 @@ public sealed class ResourceTreePanel : UserControl
 
         // For a resource node the result is the type of that resource, so a resource selection
         // also counts as selecting its type here.
-        return item == null ? this.tree.SelectedNode.Tag as ResourceId : item.GetModule();
+        return item == null ? this.tree.SelectedNode.Tag as ResourceId : item.GetTypeId();
     }
 
     /// <summary>
@@ -384,7 +384,7 @@ public sealed class ResourceTreePanel : UserControl
         {
             // Filters the live document entries instead of the tree children, so the result does
             // not depend on what the tree currently shows.
-            return this.GetDocument().GetLiveEntries().Where(resource => resource.GetModule().Equals(selectedType)).ToList();
+            return this.GetDocument().GetLiveEntries().Where(resource => resource.GetTypeId().Equals(selectedType)).ToList();
         }
 
         return new List<ResourceEntry5>();
@@ -937,7 +937,7 @@ public sealed class ResourceTreePanel : UserControl
         {
             // Same name: ordered by the value from GetResourceId, which is also used as the
             // language elsewhere.
-            return x.GetResourceId().CompareTo(y.GetResourceId());
+            return x.GetLanguage().CompareTo(y.GetLanguage());
         }
 
         return result;
@@ -968,11 +968,11 @@ public sealed class ResourceTreePanel : UserControl
             {
                 List<ResourceEntry5> resources;
 
-                if (!resourcesByType.TryGetValue(resource.GetModule(), out resources))
+                if (!resourcesByType.TryGetValue(resource.GetTypeId(), out resources))
                 {
                     resources = new List<ResourceEntry5>();
-                    resourcesByType[resource.GetModule()] = resources;
-                    types.Add(resource.GetModule());
+                    resourcesByType[resource.GetTypeId()] = resources;
+                    types.Add(resource.GetTypeId());
                 }
 
                 resources.Add(resource);
@@ -1171,7 +1171,7 @@ public sealed class ResourceTreePanel : UserControl
         int imageIndex;
         Win32Resources.ResourceTypes type;
 
-        if (!resource.GetModule().TryGetResourceType(out type) || !_imageIndicesByResourceType.TryGetValue(type, out imageIndex))
+        if (!resource.GetTypeId().TryGetResourceType(out type) || !_imageIndicesByResourceType.TryGetValue(type, out imageIndex))
         {
             // Index 8 is the fallback for named types and for types missing from the table.
             return 8;
@@ -1185,7 +1185,7 @@ public sealed class ResourceTreePanel : UserControl
     /// </summary>
     private TreeNode buildNodeView(ResourceEntry5 resource)
     {
-        TreeNode parent = this.getOrCreateTypeNode(resource.GetModule());
+        TreeNode parent = this.getOrCreateTypeNode(resource.GetTypeId());
 
         int imageIndex = getImageIndexForResourceType(resource);
 
@@ -1257,7 +1257,7 @@ public sealed class ResourceTreePanel : UserControl
     {
         // Locked resources show only their name, since for them the formatted id with language is
         // not used.
-        string label = node.IsLocked2() ? node.GetResourceName().GetStringName() : ResourceNames.FormatResourceId(node.GetResourceName(), node.GetResourceId());
+        string label = node.IsLocked2() ? node.GetResourceName().GetStringName() : ResourceNames.FormatResourceId(node.GetResourceName(), node.GetLanguage());
 
         if (AppSettings.Current.ShowTreeImageSize)
         {
@@ -1327,7 +1327,7 @@ public sealed class ResourceTreePanel : UserControl
 
         // Type nodes aggregate the state of their children and of removed resources of the type.
         return node.Nodes.Cast<TreeNode>().Any(child => child.Tag is ResourceEntry5 && ((ResourceEntry5)child.Tag).IsChanged())
-            || this.GetDocument().GetEntries().Any(entry => entry.IsMarked() && entry.GetModule().Equals(type));
+            || this.GetDocument().GetEntries().Any(entry => entry.IsMarked() && entry.GetTypeId().Equals(type));
     }
 
     private void onTreeDrawNode(object sender, DrawTreeNodeEventArgs e)
@@ -1588,7 +1588,7 @@ public sealed class ResourceTreePanel : UserControl
             // afterwards to show the asterisk for pending removals.
             this.removeTreeNode(node);
 
-            TreeNode typeNode = this.findTypeNode(node.GetModule());
+            TreeNode typeNode = this.findTypeNode(node.GetTypeId());
 
             if (typeNode != null)
             {
@@ -1921,7 +1921,7 @@ public sealed class ResourceTreePanel : UserControl
         if (resource != null)
         {
             entry.resource = resource;
-            entry.type = resource.GetModule();
+            entry.type = resource.GetTypeId();
         }
         else
         {
@@ -2066,7 +2066,7 @@ public sealed class ResourceTreePanel : UserControl
     {
         // Refreshes only when the gallery of the changed resource's type is on screen, and only
         // once per posted refresh.
-        if (isGalleryRefreshPosted || !this.IsHandleCreated || !viewer.IsGalleryShown() || !IsTypeSelected() || !resource.GetModule().Equals(tree.SelectedNode.Tag as ResourceId))
+        if (isGalleryRefreshPosted || !this.IsHandleCreated || !viewer.IsGalleryShown() || !IsTypeSelected() || !resource.GetTypeId().Equals(tree.SelectedNode.Tag as ResourceId))
         {
             return;
         }
@@ -2874,12 +2874,12 @@ public sealed class ResourceTreePanel : UserControl
     {
         if (GetSelectedResource() != null)
         {
-            return GetSelectedResource().GetResourceId();
+            return GetSelectedResource().GetLanguage();
         }
 
         // Uses the most common language in the document; an empty document gets 1033.
         return this.GetDocument().GetLiveEntries()
-            .GroupBy(resource => resource.GetResourceId())
+            .GroupBy(resource => resource.GetLanguage())
             .OrderByDescending(group => group.Count())
             .Select(group => group.Key)
             .DefaultIfEmpty((ushort)1033)
@@ -2934,9 +2934,9 @@ public sealed class ResourceTreePanel : UserControl
                 return null;
             }
 
-            string description = string.Format(LocalizedStrings.AddResourceMessage(), ResourceNames.GetTypeName(source.GetModule()) + StringTable.Get(2071040393) + source.GetResourceName()?.ToString(), source.GetData().Length);
+            string description = string.Format(LocalizedStrings.AddResourceMessage(), ResourceNames.GetTypeName(source.GetTypeId()) + StringTable.Get(2071040393) + source.GetResourceName()?.ToString(), source.GetData().Length);
 
-            using (ResourceDialog dialog = new ResourceDialog(LocalizedStrings.AddResourceTitle(), description, source.GetModule(), true, new ResourceId((uint)this.GetDocument().GetNextFreeId(source.GetModule())), source.GetResourceId(), this.validateNewResourceId))
+            using (ResourceDialog dialog = new ResourceDialog(LocalizedStrings.AddResourceTitle(), description, source.GetTypeId(), true, new ResourceId((uint)this.GetDocument().GetNextFreeId(source.GetTypeId())), source.GetLanguage(), this.validateNewResourceId))
             {
                 if (dialog.ShowDialog(getDialogOwner()) != DialogResult.OK)
                 {
@@ -3071,7 +3071,7 @@ public sealed class ResourceTreePanel : UserControl
         {
             using (OpenFileDialog dialog = new OpenFileDialog())
             {
-                dialog.Title = string.Format(LocalizedStrings.ReplaceFileTitle(), ResourceNames.GetTypeName(resource.GetModule()) + StringTable.Get(2071040393) + ResourceNames.FormatResourceId(resource.GetResourceName(), resource.GetResourceId()));
+                dialog.Title = string.Format(LocalizedStrings.ReplaceFileTitle(), ResourceNames.GetTypeName(resource.GetTypeId()) + StringTable.Get(2071040393) + ResourceNames.FormatResourceId(resource.GetResourceName(), resource.GetLanguage()));
                 dialog.Filter = FileSearch.ResourceFileFilter();
 
                 if (ResourceImageHelper.CanRender(resource))
@@ -3094,9 +3094,9 @@ public sealed class ResourceTreePanel : UserControl
         {
             // For image types a supported file lets one resource be picked from it instead of
             // using the raw bytes.
-            if (FileSearch.IsSupportedFile(path) && FileSearch.IsImageResourceType(resource.GetModule()))
+            if (FileSearch.IsSupportedFile(path) && FileSearch.IsImageResourceType(resource.GetTypeId()))
             {
-                ResourceEntry5 source = ResourceLoader2.PickResource(getDialogOwner(), path, resource.GetModule());
+                ResourceEntry5 source = ResourceLoader2.PickResource(getDialogOwner(), path, resource.GetTypeId());
 
                 if (source == null)
                 {
@@ -3137,7 +3137,7 @@ public sealed class ResourceTreePanel : UserControl
             return existing == null || existing == resource ? null : LocalizedStrings.ResourceExistsMessage();
         };
 
-        using (ResourceDialog dialog = new ResourceDialog(LocalizedStrings.RenameTitle(), null, resource.GetModule(), false, resource.GetResourceName(), resource.GetResourceId(), validator))
+        using (ResourceDialog dialog = new ResourceDialog(LocalizedStrings.RenameTitle(), null, resource.GetTypeId(), false, resource.GetResourceName(), resource.GetLanguage(), validator))
         {
             if (dialog.ShowDialog(getDialogOwner()) != DialogResult.OK)
             {

@@ -123,7 +123,7 @@ public sealed class ResourceUpdater
         {
             // Entries match on type, name and language; only the first match is replaced or
             // removed.
-            int num = list.FindIndex((RecordBlock m) => entry.resourceType == m.GetSource() && entry.resourceName == m.GetTarget() && entry.languageId == m.GetKind());
+            int num = list.FindIndex((RecordBlock m) => entry.resourceType == m.GetTypeId() && entry.resourceName == m.GetName() && entry.languageId == m.GetLanguage());
             if (entry.data == null || entry.data.Length == 0)
             {
                 if (num >= 0)

@@ -597,7 +597,7 @@ public sealed class ResourceViewer : UserControl {
 		ResourceKind kind = MediaSniffer.DetectFormat(current.GetData());
 		// Media detection is skipped when the module is treated as unknown and a parsed resource
 		// object exists; that case falls through to the later checks.
-		bool hasEditor = kind != ResourceKind.None && ResourceFactory.IsUnknownResource(current.GetModule()) && current.TryGetResource() != null;
+		bool hasEditor = kind != ResourceKind.None && ResourceFactory.IsUnknownResource(current.GetTypeId()) && current.TryGetResource() != null;
 		if (kind != ResourceKind.None && !hasEditor) {
 			if (MediaSniffer.IsKnownFormat(kind) || kind == ResourceKind.Midi) {
 				ShowMedia(current, kind);
@@ -672,11 +672,11 @@ public sealed class ResourceViewer : UserControl {
 		var text = ResourceInfoCache.GetInfoDetailed(entry, out string mimeType, out string unused, out bool editable);
 		if (text != null) {
 			return new LoadResult { Content = text, MimeType = mimeType, IsDialog = entry.GetResourceType() == Win32Resources.ResourceTypes.RT_DIALOG, CanEdit = editable };
-		} else if (ResourceFactory.IsUnknownResource(entry.GetModule())) {
+		} else if (ResourceFactory.IsUnknownResource(entry.GetTypeId())) {
 			var result = new LoadResult();
 			// The hex dump text is built from the data bytes with the arguments 4 and 5000 passed
 			// through to GetText.
-			result.Content = StringTable.epw(2071034867) + LocalizedStrings.bss() + StringTable.epw(2071034853) + ResourceNames.GetTypeName(entry.GetModule()) + StringTable.epw(2071035149) + ResourceInfoCache.GetText(entry.GetData(), 4, 5000);
+			result.Content = StringTable.epw(2071034867) + LocalizedStrings.bss() + StringTable.epw(2071034853) + ResourceNames.GetTypeName(entry.GetTypeId()) + StringTable.epw(2071035149) + ResourceInfoCache.GetText(entry.GetData(), 4, 5000);
 			result.MimeType = StringTable.epw(2071053810);
 			return result;
 		} else {
@@ -1262,7 +1262,7 @@ public sealed class ResourceViewer : UserControl {
 			// A snapshot is recorded before UpdateVisibleTabs, which may now leave out the editor
 			// page for this resource.
 			ResourceEditorFactory.RecordSnapshot(resource);
-			string message = string.Format(LocalizedStrings.ayi(), ResourceNames.GetTypeName(resource.GetModule()), ex.Message);
+			string message = string.Format(LocalizedStrings.ayi(), ResourceNames.GetTypeName(resource.GetTypeId()), ex.Message);
 			UpdateVisibleTabs();
 			SelectTabKind(2);
 			if (!hexLoaded) LoadHex();

@@ -28,15 +28,15 @@ public static class ResourceWriter
     private static void WriteEntry(BinaryWriter writer, RecordBlock record)
     {
         byte[] data = record.GetPayload();
-        byte[] names = EncodeNames(record.GetSource(), record.GetTarget());
+        byte[] names = EncodeNames(record.GetTypeId(), record.GetName());
         writer.Write((uint)data.Length);
         writer.Write((uint)(8 + names.Length + 16));
         writer.Write(names);
-        writer.Write(record.GetTimestamp());
-        writer.Write(record.GetSequence());
-        writer.Write(record.GetKind());
-        writer.Write(record.GetOffset());
-        writer.Write(record.GetIdentifier());
+        writer.Write(record.GetDataVersion());
+        writer.Write(record.GetMemoryFlags());
+        writer.Write(record.GetLanguage());
+        writer.Write(record.GetVersion());
+        writer.Write(record.GetCharacteristics());
         writer.Write(data);
         // Each entry starts on a DWORD boundary.
         while ((writer.BaseStream.Position & 3) != 0)

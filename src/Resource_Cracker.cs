@@ -74,7 +74,7 @@ public sealed class IndentSelectionAction : TextEditorPlus.Actions.EditAction
             }
             else
             {
-                x.InsertText(han.CurrentPage(), v);
+                x.InsertText(han.GetOffset(), v);
             }
         }
     }

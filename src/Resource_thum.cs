@@ -668,7 +668,7 @@ public sealed partial class HighlightEngine
                 }
             }
             currentLine = buffer.GetBlocks()[index];
-            if (currentLine.PageSize() == -1)
+            if (currentLine.GetTextLength() == -1)
             {
                 return;
             }
@@ -710,7 +710,7 @@ public sealed partial class HighlightEngine
             }
         }
         currentLine = buffer.GetBlocks()[index];
-        if (currentLine.PageSize() == -1)
+        if (currentLine.GetTextLength() == -1)
         {
             return false;
         }
@@ -848,7 +848,7 @@ public sealed partial class HighlightEngine
             {
                 // GetLength is used here as the line's index in the buffer; -1 means the line is
                 // no longer present.
-                int index = line.GetLength();
+                int index = line.GetLineNumber();
                 bool changed = true;
                 if (index != -1)
                 {
@@ -871,7 +871,7 @@ public sealed partial class HighlightEngine
         {
             foreach (TextBlock line in lines)
             {
-                buffer.RequestUpdate(new EditRequest(RangeKind.SingleLine, line.GetLength()));
+                buffer.RequestUpdate(new EditRequest(RangeKind.SingleLine, line.GetLineNumber()));
             }
         }
         buffer.CommitUpdate();
@@ -896,8 +896,8 @@ public sealed partial class HighlightEngine
         outputOffset = 0;
         tokenLength = 0;
         UpdateContext();
-        int length = currentLine.PageSize();
-        int start = currentLine.CurrentPage();
+        int length = currentLine.GetTextLength();
+        int start = currentLine.GetOffset();
         for (i = 0; i < length; i++)
         {
             char c = buffer.CharAt(start + i);
@@ -1026,18 +1026,18 @@ public sealed partial class HighlightEngine
                             isReal = true;
                             i++;
                             tokenLength++;
-                            if (i + 1 < length && (buffer.CharAt(start + i + 1) == '+' || buffer.CharAt(currentLine.CurrentPage() + i + 1) == '-'))
+                            if (i + 1 < length && (buffer.CharAt(start + i + 1) == '+' || buffer.CharAt(currentLine.GetOffset() + i + 1) == '-'))
                             {
                                 i++;
                                 tokenLength++;
                             }
-                            while (i + 1 < currentLine.PageSize() && char.IsDigit(buffer.CharAt(start + i + 1)))
+                            while (i + 1 < currentLine.GetTextLength() && char.IsDigit(buffer.CharAt(start + i + 1)))
                             {
                                 i++;
                                 tokenLength++;
                             }
                         }
-                        if (i + 1 < currentLine.PageSize())
+                        if (i + 1 < currentLine.GetTextLength())
                         {
                             char suffix = char.ToUpper(buffer.CharAt(start + i + 1));
                             if (suffix == 'F' || suffix == 'M' || suffix == 'D')
@@ -1145,7 +1145,7 @@ public sealed partial class HighlightEngine
             if (currentContext != null && c < '\u0100' && currentContext.AllowedChars[c])
             {
                 this.dxh(buffer, ref pendingStyle, list);
-                if (outputOffset + tokenLength + 1 < currentLine.PageSize())
+                if (outputOffset + tokenLength + 1 < currentLine.GetTextLength())
                 {
                     tokenLength++;
                     this.dxh(buffer, ref pendingStyle, list);
@@ -1172,7 +1172,7 @@ public sealed partial class HighlightEngine
         {
             return context.owner.RenderLineStyle(buffer, line, start, length);
         }
-        return context.ElementsByName[buffer.GetText(line.CurrentPage() + start, length)] as CellStyle;
+        return context.ElementsByName[buffer.GetText(line.GetOffset() + start, length)] as CellStyle;
     }
     /// <summary>
     /// Emits the pending token as a span. Its style is the one a preceding "next" marker left in
@@ -1186,7 +1186,7 @@ public sealed partial class HighlightEngine
         {
             return;
         }
-        string word = buffer.GetText(currentLine.CurrentPage() + outputOffset, tokenLength);
+        string word = buffer.GetText(currentLine.GetOffset() + outputOffset, tokenLength);
         XmlEntry previousMarker = currentContext != null ? currentContext.ReferencesById[word] as XmlEntry : null;
         if (previousMarker != null)
         {
@@ -1244,7 +1244,7 @@ public sealed partial class HighlightEngine
         StringBuilder stringBuilder = new StringBuilder();
         for (int i = 0; i < pattern.Length; i++, position++)
         {
-            if (offset + position >= line.PageSize())
+            if (offset + position >= line.GetTextLength())
             {
                 break;
             }
@@ -1258,7 +1258,7 @@ public sealed partial class HighlightEngine
                 char c = pattern[i];
                 if (c == '@')
                 {
-                    stringBuilder.Append(buffer.CharAt(line.CurrentPage() + offset + position));
+                    stringBuilder.Append(buffer.CharAt(line.GetOffset() + offset + position));
                 }
                 else if (c == '!')
                 {
@@ -1275,11 +1275,11 @@ public sealed partial class HighlightEngine
             }
             else
             {
-                if (pattern[i] != buffer.CharAt(line.CurrentPage() + offset + position))
+                if (pattern[i] != buffer.CharAt(line.GetOffset() + offset + position))
                 {
                     break;
                 }
-                stringBuilder.Append(buffer.CharAt(line.CurrentPage() + offset + position));
+                stringBuilder.Append(buffer.CharAt(line.GetOffset() + offset + position));
             }
         }
         return stringBuilder.ToString();
@@ -1318,7 +1318,7 @@ public sealed partial class HighlightEngine
                             int j;
                             for (j = 0; j < stringBuilder.Length; j++)
                             {
-                                char c = ignoreCase ? char.ToUpperInvariant(buffer.CharAt(line.CurrentPage() + offset - stringBuilder.Length + j)) : buffer.CharAt(line.CurrentPage() + offset - stringBuilder.Length + j);
+                                char c = ignoreCase ? char.ToUpperInvariant(buffer.CharAt(line.GetOffset() + offset - stringBuilder.Length + j)) : buffer.CharAt(line.GetOffset() + offset - stringBuilder.Length + j);
                                 char c2 = ignoreCase ? char.ToUpperInvariant(stringBuilder[j]) : stringBuilder[j];
                                 if (c != c2)
                                 {
@@ -1335,7 +1335,7 @@ public sealed partial class HighlightEngine
                         }
                     case '@':
                         {
-                            if (offset + position < line.PageSize() && '@' == buffer.CharAt(line.CurrentPage() + offset + position))
+                            if (offset + position < line.GetTextLength() && '@' == buffer.CharAt(line.GetOffset() + offset + position))
                             {
                                 break;
                             }
@@ -1343,11 +1343,11 @@ public sealed partial class HighlightEngine
                         }
                     case 'C':
                         {
-                            if (offset + position == 0 || offset + position >= line.PageSize())
+                            if (offset + position == 0 || offset + position >= line.GetTextLength())
                             {
                                 break;
                             }
-                            char c3 = buffer.CharAt(line.CurrentPage() + offset + position);
+                            char c3 = buffer.CharAt(line.GetOffset() + offset + position);
                             if (char.IsWhiteSpace(c3) || char.IsPunctuation(c3))
                             {
                                 break;
@@ -1366,14 +1366,14 @@ public sealed partial class HighlightEngine
                                 }
                                 stringBuilder2.Append(pattern[i++]);
                             }
-                            if (line.CurrentPage() + offset + position + stringBuilder2.Length >= buffer.GetLength())
+                            if (line.GetOffset() + offset + position + stringBuilder2.Length >= buffer.GetLength())
                             {
                                 break;
                             }
                             int k;
                             for (k = 0; k < stringBuilder2.Length; k++)
                             {
-                                char c4 = ignoreCase ? char.ToUpperInvariant(buffer.CharAt(line.CurrentPage() + offset + position + k)) : buffer.CharAt(line.CurrentPage() + offset + position + k);
+                                char c4 = ignoreCase ? char.ToUpperInvariant(buffer.CharAt(line.GetOffset() + offset + position + k)) : buffer.CharAt(line.GetOffset() + offset + position + k);
                                 char c5 = ignoreCase ? char.ToUpperInvariant(stringBuilder2[k]) : stringBuilder2[k];
                                 if (c4 != c5)
                                 {
@@ -1396,11 +1396,11 @@ public sealed partial class HighlightEngine
             }
             else
             {
-                if (offset + position >= line.PageSize())
+                if (offset + position >= line.GetTextLength())
                 {
                     return false;
                 }
-                char c6 = ignoreCase ? char.ToUpperInvariant(buffer.CharAt(line.CurrentPage() + offset + position)) : buffer.CharAt(line.CurrentPage() + offset + position);
+                char c6 = ignoreCase ? char.ToUpperInvariant(buffer.CharAt(line.GetOffset() + offset + position)) : buffer.CharAt(line.GetOffset() + offset + position);
                 char c7 = ignoreCase ? char.ToUpperInvariant(pattern[i]) : pattern[i];
                 if (c6 != c7)
                 {

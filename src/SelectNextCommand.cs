@@ -12,7 +12,7 @@ public class SelectNextCommand : EditAction
 		int offset = context.GetCaret().GetOffset();
 		TextBlock line = document.GetLineAtOffset(offset);
 		CellPosition position;
-		if (offset >= line.CurrentPage() + line.PageSize())
+		if (offset >= line.GetOffset() + line.GetTextLength())
 		{
 			int row = context.GetCaret().GetLine();
 			if (row + 1 >= document.GetLineCount())

@@ -164,11 +164,11 @@ public sealed class Selection : IDisposable
 				TextBlock line = document.GetLine(row);
 				// Columns are clamped to the line length, so short lines contribute a shorter or
 				// empty piece.
-				int from = Math.Min(firstColumn, line.PageSize());
-				int to = Math.Min(lastColumn, line.PageSize());
+				int from = Math.Min(firstColumn, line.GetTextLength());
+				int to = Math.Min(lastColumn, line.GetTextLength());
 				if (to > from)
 				{
-					stringBuilder.Append(document.GetText(line.CurrentPage() + from, to - from));
+					stringBuilder.Append(document.GetText(line.GetOffset() + from, to - from));
 				}
 				// Rows are joined with "\n"; no break follows the last row.
 				if (row != lastRow)
@@ -345,7 +345,7 @@ public sealed class Selection : IDisposable
 		{
 			return new CellPosition(0, offset + 1);
 		}
-		return new CellPosition(this.document.GetLine(this.document.GetLineCount() - 1).PageSize() + 1, offset);
+		return new CellPosition(this.document.GetLine(this.document.GetLineCount() - 1).GetTextLength() + 1, offset);
 	}
 	#endregion
 
@@ -378,7 +378,7 @@ public sealed class Selection : IDisposable
 		if (location.RowIndex >= this.document.GetLineCount())
 		{
 			location.RowIndex = this.document.GetLineCount() - 1;
-			location.ColumnIndex = this.document.GetLine(this.document.GetLineCount() - 1).PageSize();
+			location.ColumnIndex = this.document.GetLine(this.document.GetLineCount() - 1).GetTextLength();
 		}
 		this.SetStart(location);
 		rectangle = false;
@@ -435,11 +435,11 @@ public sealed class Selection : IDisposable
 			for (int i = lastRow; i >= firstRow && i < this.document.GetLineCount(); i--)
 			{
 				TextBlock line = this.document.GetLine(i);
-				int from = Math.Min(firstColumn, line.PageSize());
-				int to = Math.Min(lastColumn, line.PageSize());
+				int from = Math.Min(firstColumn, line.GetTextLength());
+				int to = Math.Min(lastColumn, line.GetTextLength());
 				if (to > from)
 				{
-					this.document.Remove(line.CurrentPage() + from, to - from);
+					this.document.Remove(line.GetOffset() + from, to - from);
 				}
 			}
 		}
@@ -514,7 +514,7 @@ public sealed class Selection : IDisposable
 					int from = this.GetStart().Column;
 					// On the first row of a multi-line selection the range runs one past the line
 					// length.
-					int to = (lastRow == x) ? this.GetEnd().Column : line.PageSize() + 1;
+					int to = (lastRow == x) ? this.GetEnd().Column : line.GetTextLength() + 1;
 					result = new GridPosition(from, to);
 				}
 				if (result == null && lastRow == x)

@@ -414,7 +414,7 @@ public sealed class SettingsEditorPanel : BinaryDocumentView
 	protected override void OnBytesLoaded(Byte[] data)
 	{
 		VersionResource res = this.LoadAs<VersionResource>(data);
-		VersionInfoBlock info = res.GetStringFileInfo();
+		VersionInfoBlock info = res.GetFixedFileInfo();
 		this.fileVersionBox.Text = info.FileVersion();
 		this.productVersionBox.Text = info.ProductVersion();
 		this.flagsMaskBox.Text = "0x" + info.FileFlagsMask().ToString("X8");
@@ -475,7 +475,7 @@ public sealed class SettingsEditorPanel : BinaryDocumentView
 		// rewrite.
 		VersionResource res = this.LoadAs<VersionResource>(this.GetCurrentEntry().GetData());
 
-		VersionInfoBlock info = res.GetStringFileInfo();
+		VersionInfoBlock info = res.GetFixedFileInfo();
 		info.SetFileVersion(this.ParseVersion(this.fileVersionBox));
 		info.SetProductVersion(this.ParseVersion(this.productVersionBox));
 		info.SetFileFlagsMask(this.ParseField(this.flagsMaskBox, this.flagsMaskBox.Text));
@@ -560,7 +560,7 @@ public sealed class SettingsEditorPanel : BinaryDocumentView
 	protected override void OnContentUpdated()
 	{
 		VersionResource res = this.LoadResource() as VersionResource;
-		VersionInfoBlock info = res == null ? null : res.GetStringFileInfo();
+		VersionInfoBlock info = res == null ? null : res.GetFixedFileInfo();
 
 		this.MarkControl(this.fileVersionBox, info == null || this.fileVersionBox.Text != info.FileVersion());
 		this.MarkControl(this.productVersionBox, info == null || this.productVersionBox.Text != info.ProductVersion());

@@ -93,7 +93,7 @@ public sealed class StringTableEditor3 : BinaryDocumentView
 	protected override byte[] ReadOriginalBytes()
 	{
 		StringPage packedStrings = new StringPage(this.GetCurrentEntry().GetName());
-		packedStrings.SetLanguage(this.GetCurrentEntry().GetResourceId());
+		packedStrings.SetLanguage(this.GetCurrentEntry().GetLanguage());
 		StringPage unpackedStrings = this.LoadResource() as StringPage;
 		packedStrings.SetStringsLoaded(unpackedStrings != null ? unpackedStrings.IsStringsLoaded() : (this.GetCurrentEntry().GetProject().GetSource() == LoadFlags.Packed));
 		foreach (DataGridViewRow datagridRow in this.grid.Rows)

@@ -79,7 +79,7 @@ public class StyledSpan
         {
             // The start is relative to the line, so it is added to the line's CurrentPage to get a
             // buffer position.
-            return buffer.GetData(line.CurrentPage() + GetStart(), GetLength());
+            return buffer.GetData(line.GetOffset() + GetStart(), GetLength());
         }
         return string.Empty;
     }

@@ -26,21 +26,21 @@ public sealed class TextBlock
 	#region Position and length
 
 	/// <summary> Offset of the line's first character in the document. </summary>
-	public int CurrentPage() { return OrderedItemList.GetPosition(Cursor.Inner.node); }
+	public int GetOffset() { return OrderedItemList.GetPosition(Cursor.Inner.node); }
 
 	/// <summary> Length of the line without its line break. </summary>
-	public int PageSize() { return totalLength - breakLength; }
+	public int GetTextLength() { return totalLength - breakLength; }
 
-	public int GetStartIndex() { return totalLength; }
+	public int GetTotalLength() { return totalLength; }
 
-	public void SetStartIndex(int value) { totalLength = value; }
+	public void SetTotalLength(int value) { totalLength = value; }
 
-	public int GetEndIndex() { return breakLength; }
+	public int GetBreakLength() { return breakLength; }
 
-	public void SetEndIndex(int value) { breakLength = value; }
+	public void SetBreakLength(int value) { breakLength = value; }
 
 	/// <summary> Number of the line in the document, -1 once the line was removed. </summary>
-	public int GetLength()
+	public int GetLineNumber()
 	{
 		if (deleted)
 			return -1;
@@ -156,7 +156,7 @@ public sealed class TextBlock
 	{
 		if (markers == null)
 			return;
-		int length = PageSize();
+		int length = GetTextLength();
 		for (int i = 0; i < markers.Count; i++)
 		{
 			TextSegment marker = markers[i];

@@ -156,18 +156,18 @@ public sealed class TextBuffer
 		int delta = (e.Content ?? string.Empty).Length - e.TotalLines;
 		foreach (T span in spans)
 		{
-			int start = span.CurrentPage();
-			int end = start + span.PageSize();
+			int start = span.GetOffset();
+			int end = start + span.GetLength();
 			if (start >= removedEnd)
 			{
-				span.CurrentPage(start + delta);
+				span.SetOffset(start + delta);
 			}
 			else if (end > e.Offset)
 			{
 				int newStart = Math.Min(start, e.Offset);
 				int newEnd = end >= removedEnd ? end + delta : e.Offset;
-				span.CurrentPage(newStart);
-				span.PageSize(Math.Max(1, newEnd - newStart));
+				span.SetOffset(newStart);
+				span.SetLength(Math.Max(1, newEnd - newStart));
 			}
 		}
 	}
@@ -190,26 +190,26 @@ public sealed class TextBuffer
 	public TextBlock GetLineAtOffset(int offset) { return lineModel.GetLine(offset); }
 
 	/// <summary> Returns the number of the line that holds the offset. </summary>
-	public int GetLineIndex(int offset) { return lineModel.GetLineLength(offset); }
+	public int GetLineIndex(int offset) { return lineModel.GetLineIndex(offset); }
 
 	public IList<TextBlock> GetBlocks() { return lineModel.GetLines(); }
 	public IList<TextBlock> GetLineSegments() { return GetBlocks(); }
 
 	/// <summary> Returns a line's text without its line break. </summary>
-	public string GetLineTextByExtent(TextBlock line) { return GetText(line.CurrentPage(), line.PageSize()); }
+	public string GetLineTextByExtent(TextBlock line) { return GetText(line.GetOffset(), line.GetTextLength()); }
 
 	public int GetOffset(CellPosition position)
 	{
 		if (position.Row >= GetLineCount())
 			return GetLength();
 		TextBlock line = GetLine(position.Row);
-		return line.CurrentPage() + Math.Min(line.PageSize(), position.Column);
+		return line.GetOffset() + Math.Min(line.GetTextLength(), position.Column);
 	}
 
 	public CellPosition OffsetToPosition(int offset)
 	{
 		TextBlock line = GetLineAtOffset(offset);
-		return new CellPosition(offset - line.CurrentPage(), line.GetLength());
+		return new CellPosition(offset - line.GetOffset(), line.GetLineNumber());
 	}
 	#endregion
 

@@ -177,7 +177,7 @@ public sealed partial class TextBuffer2
 	/// <summary>
 	/// Returns the length value of the line at the specified position.
 	/// </summary>
-	public int GetLineLength(int index) { return GetLine(index).GetLength(); }
+	public int GetLineIndex(int index) { return GetLine(index).GetLineNumber(); }
 
 	/// <summary>
 	/// Returns the line that holds the specified position.
@@ -231,9 +231,8 @@ public sealed partial class TextBuffer2
 	/// </param>
 	public void ReplaceText(int index, int count, string content)
 	{
-		// Despite the name, this holds the result of GetLineLength at the edit offset and is
-		// passed on as the first line to rehighlight.
-		int linesCount = GetLineLength(index);
+		// The line at the edit offset, passed on as the first line to rehighlight.
+		int firstLine = GetLineIndex(index);
 		int firstLinesCount = LineCount();
 		DrawState removedLines;
 		removedLines = default(DrawState);
@@ -244,7 +243,7 @@ public sealed partial class TextBuffer2
 		InsertCore(index, content ?? string.Empty);
 		// Rehighlights at least one line plus every line added by the insert; a net loss of lines
 		// still counts as one.
-		NotifyHighlighter(linesCount, 1 + Math.Max(0, LineCount() - lastLinesCount));
+		NotifyHighlighter(firstLine, 1 + Math.Max(0, LineCount() - lastLinesCount));
 
 		if (removedLines.Entries != null)
 		{
@@ -257,7 +256,7 @@ public sealed partial class TextBuffer2
 		// Count change is measured against the count before the delete, so a delete and insert of
 		// equal line counts raise no event.
 		if (LineCount() != firstLinesCount)
-			OnLinesCountChanged(new SelectionChangedEventArgs(editor, linesCount, LineCount() - firstLinesCount));
+			OnLinesCountChanged(new SelectionChangedEventArgs(editor, firstLine, LineCount() - firstLinesCount));
 	}
 
 	/// <summary>
@@ -427,17 +426,17 @@ public sealed partial class TextBuffer2
 
 		OrderedItemList.OrderedItemListEnumerator linesEnumerator = lines.GetEnumeratorFromPosition(index);
 		node = linesEnumerator.Current;
-		lineStart = node.CurrentPage();
+		lineStart = node.GetOffset();
 		// Range ends inside the first line, so only that line's length changes.
-		if (index + count < lineStart + node.GetStartIndex())
+		if (index + count < lineStart + node.GetTotalLength())
 		{
 			// simple case: the lines do not change number, just lengths
 			node.RemoveRange(ref section, index - lineStart, count);
-			OnLineChanged(node, node.GetStartIndex() - count);
+			OnLineChanged(node, node.GetTotalLength() - count);
 			return;
 		}
 		// Characters from index to the end of the first line.
-		charactersInFirstLine = lineStart + node.GetStartIndex() - index;
+		charactersInFirstLine = lineStart + node.GetTotalLength() - index;
 		node.RemoveRange(ref section, index - lineStart, charactersInFirstLine);
 
 		// Line holding the end of the deleted range.
@@ -445,17 +444,17 @@ public sealed partial class TextBuffer2
 		if (lineNode == node)
 		{
 			// another easy case: we delete a part of a line
-			OnLineChanged(node, node.GetStartIndex() - count);
+			OnLineChanged(node, node.GetTotalLength() - count);
 			return;
 		}
 		// Characters of the last line that follow the deleted range; they are kept and appended to
 		// the first line.
-		charactersInLastLine = lineNode.CurrentPage() + lineNode.GetStartIndex() - (index + count);
-		lineNode.RemoveRange(ref section, 0, lineNode.GetStartIndex() - charactersInLastLine);
+		charactersInLastLine = lineNode.GetOffset() + lineNode.GetTotalLength() - (index + count);
+		lineNode.RemoveRange(ref section, 0, lineNode.GetTotalLength() - charactersInLastLine);
 		node.AppendFrom(lineNode, index - lineStart);
-		OnLineChanged(node, node.GetStartIndex() - charactersInFirstLine + charactersInLastLine);
+		OnLineChanged(node, node.GetTotalLength() - charactersInFirstLine + charactersInLastLine);
 		// Merged line takes the line ending of the last line.
-		node.SetEndIndex(lineNode.GetEndIndex());
+		node.SetBreakLength(lineNode.GetBreakLength());
 		linesEnumerator.MoveNext();
 		// Removes every line after the first up to and including the last; markers of each are
 		// cleared into section before it is dropped.
@@ -482,27 +481,27 @@ public sealed partial class TextBuffer2
 		// simple case: no line breaks -> just insert all text into the line
 		if (lineEnding == null)
 		{
-			node.ShiftMarkers(index - node.CurrentPage(), text.Length);
-			OnLineChanged(node, node.GetStartIndex() + text.Length);
+			node.ShiftMarkers(index - node.GetOffset(), text.Length);
+			OnLineChanged(node, node.GetTotalLength() + text.Length);
 			return;
 		}
 
 		// first fix up the line itself
 		TextBlock firstLine = node;
 		// First line only grows by the text before the first line break.
-		firstLine.ShiftMarkers(index - firstLine.CurrentPage(), lineEnding.Start);
+		firstLine.ShiftMarkers(index - firstLine.GetOffset(), lineEnding.Start);
 		int start = 0;
 
 		while (lineEnding != null)
 		{
 			// Offset just past this line break.
 			int lineEnd = index + lineEnding.Start + lineEnding.Length;
-			int lineStart = node.CurrentPage();
+			int lineStart = node.GetOffset();
 			// Characters of the original line after the insertion point, moved to the new line.
-			int remainingLength = lineStart + node.GetStartIndex() - (index + start);
+			int remainingLength = lineStart + node.GetTotalLength() - (index + start);
 			lines.MoveItem(node, lineEnd - lineStart);
 			TextBlock remainingLine = lines.CloneItemAt(node, remainingLength);
-			node.SetEndIndex(lineEnding.Length);
+			node.SetBreakLength(lineEnding.Length);
 			node = remainingLine;
 			start = lineEnding.Start + lineEnding.Length;
 			lineEnding = FindLineEnding(text, start);
@@ -513,7 +512,7 @@ public sealed partial class TextBuffer2
 		if (start != text.Length)
 		{
 			node.ShiftMarkers(0, text.Length - start);
-			OnLineChanged(node, node.GetStartIndex() + text.Length - start);
+			OnLineChanged(node, node.GetTotalLength() + text.Length - start);
 		}
 	}
 
@@ -523,7 +522,7 @@ public sealed partial class TextBuffer2
 	private void OnLineChanged(TextBlock line, int newLength)
 	{
 		// No length change means no reposition and no event.
-		int delta = newLength - line.GetStartIndex();
+		int delta = newLength - line.GetTotalLength();
 		if (delta == 0)
 			return;
 

@@ -241,7 +241,7 @@ public partial class TextEditorPanel : BinaryDocumentView
             {
                 TextBlock line = buffer.GetLine(i);
                 // A length of at least 1 keeps empty changed lines visible.
-                buffer.GetMarkers().Add(new HighlightSpan(line.CurrentPage(), Math.Max(1, line.PageSize()), HighlightStyle.Background, ColorPalette.GetChangedColor()));
+                buffer.GetMarkers().Add(new HighlightSpan(line.GetOffset(), Math.Max(1, line.GetTextLength()), HighlightStyle.Background, ColorPalette.GetChangedColor()));
             }
         }
 

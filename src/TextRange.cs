@@ -58,8 +58,8 @@ public sealed class TextRange : IPagedSource, IComparable
         this.tag = tag;
         // Example: a start line at offset 10 with column 3 gives offset 13; an end line at 40 with
         // column 5 gives length 32.
-        this.offset = startBlock.CurrentPage() + Math.Min(startColumn, startBlock.PageSize());
-        this.length = endBlock.CurrentPage() + Math.Min(endColumn, endBlock.PageSize()) - this.offset;
+        this.offset = startBlock.GetOffset() + Math.Min(startColumn, startBlock.GetTextLength());
+        this.length = endBlock.GetOffset() + Math.Min(endColumn, endBlock.GetTextLength()) - this.offset;
         this.SetPinned(pinned);
     }
 
@@ -82,7 +82,7 @@ public sealed class TextRange : IPagedSource, IComparable
         }
 
         line = buffer.GetLineIndex(position);
-        column = position - buffer.GetLine(line).CurrentPage();
+        column = position - buffer.GetLine(line).GetOffset();
     }
 
     public ItemStatus GetKind()
@@ -135,12 +135,12 @@ public sealed class TextRange : IPagedSource, IComparable
         return this.endColumn;
     }
 
-    public int CurrentPage()
+    public int GetOffset()
     {
         return this.offset;
     }
 
-    public void CurrentPage(int value)
+    public void SetOffset(int value)
     {
         // Moving the offset invalidates both the start and end caches, while a length change
         // below only affects the end.
@@ -149,12 +149,12 @@ public sealed class TextRange : IPagedSource, IComparable
         this.endLine = -1;
     }
 
-    public int PageSize()
+    public int GetLength()
     {
         return this.length;
     }
 
-    public void PageSize(int value)
+    public void SetLength(int value)
     {
         this.length = value;
         this.endLine = -1;

@@ -59,7 +59,7 @@ public sealed class TextSegment
     public int Length()
     {
         // The length always equals the whole block's length, not a stored value.
-        return GetLine().GetLength();
+        return GetLine().GetLineNumber();
     }
 
     /// <summary>
@@ -82,7 +82,7 @@ public sealed class TextSegment
 
     public int GetEndOffset()
     {
-        return GetLine().CurrentPage() + GetOffset();
+        return GetLine().GetOffset() + GetOffset();
     }
 
     public EventKind GetAnnotation()

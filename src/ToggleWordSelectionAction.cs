@@ -24,12 +24,12 @@ public class ToggleWordSelectionAction : EditAction
 				}
 				else
 				{
-					position.Column = line.PageSize();
+					position.Column = line.GetTextLength();
 				}
 			}
 			else
 			{
-				int firstTextColumn = SourceTextHelper.SkipWhitespace(context.GetDocument(), line.CurrentPage()) - line.CurrentPage();
+				int firstTextColumn = SourceTextHelper.SkipWhitespace(context.GetDocument(), line.GetOffset()) - line.GetOffset();
 				if (position.Column == firstTextColumn)
 				{
 					position.Column = 0;

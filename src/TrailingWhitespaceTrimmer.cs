@@ -9,15 +9,15 @@ public sealed class TrailingWhitespaceTrimmer : LineTransform {
 		for (int i = endLine; i>=startLine; i--) {
 			TextBlock block = buffer.GetLine(i);
 			int num = 0;
-			int num2 = block.CurrentPage()+block.PageSize()-1;
-			// Example: with CurrentPage 10, PageSize 5 and two trailing spaces, characters 13 and
+			int num2 = block.GetOffset()+block.GetTextLength()-1;
+			// Example: with offset 10, text length 5 and two trailing spaces, characters 13 and
 			// 14 are removed.
-			while (num2>=block.CurrentPage() && char.IsWhiteSpace(buffer.GetChar(num2))) {
+			while (num2>=block.GetOffset() && char.IsWhiteSpace(buffer.GetChar(num2))) {
 				num++;
 				num2--;
 			}
 			if (num>0) {
-				buffer.Remove(block.CurrentPage()+block.PageSize()-num, num);
+				buffer.Remove(block.GetOffset()+block.GetTextLength()-num, num);
 			}
 		}
 	}

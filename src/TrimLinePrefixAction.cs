@@ -26,16 +26,16 @@ public sealed class TrimLinePrefixAction : EditAction
         for (int i = iLineEnd; i >= iLineStart; --i)
         {
             TextBlock line = owner.GetLine(i);
-            if (selection != null && i == iLineEnd && line.CurrentPage() == selection.GetStartIndex() + selection.GetLength())
+            if (selection != null && i == iLineEnd && line.GetOffset() == selection.GetStartIndex() + selection.GetLength())
             {
                 // the last line starts right after the selection, so it is left alone
                 m_iSelectionEnd--;
                 continue;
             }
-            string sLine = owner.GetText(line.CurrentPage(), line.PageSize());
+            string sLine = owner.GetText(line.GetOffset(), line.GetTextLength());
             if (sLine.Trim().StartsWith(prefix))
             {
-                owner.Remove(line.CurrentPage() + sLine.IndexOf(prefix), prefix.Length);
+                owner.Remove(line.GetOffset() + sLine.IndexOf(prefix), prefix.Length);
             }
         }
     }
@@ -53,15 +53,15 @@ public sealed class TrimLinePrefixAction : EditAction
         {
             TextBlock line = owner.GetLine(i);
 
-            if (selection != null && i == iLineEnd && line.CurrentPage() == selection.GetStartIndex() + selection.GetLength())
+            if (selection != null && i == iLineEnd && line.GetOffset() == selection.GetStartIndex() + selection.GetLength())
             {
                 // the last line starts right after the selection, so it is left alone
                 m_iSelectionEnd--;
                 continue;
             }
 
-            owner.GetText(line.CurrentPage(), line.PageSize());
-            owner.Insert(line.CurrentPage(), prefix);
+            owner.GetText(line.GetOffset(), line.GetTextLength());
+            owner.Insert(line.GetOffset(), prefix);
         }
     }
 
@@ -76,12 +76,12 @@ public sealed class TrimLinePrefixAction : EditAction
         for (int i = iLineEnd; i >= iLineStart; --i)
         {
             TextBlock line = owner.GetLine(i);
-            if (selection != null && i == iLineEnd && line.CurrentPage() == selection.GetStartIndex() + selection.GetLength())
+            if (selection != null && i == iLineEnd && line.GetOffset() == selection.GetStartIndex() + selection.GetLength())
             {
                 m_iSelectionEnd--;
                 continue;
             }
-            if (!owner.GetText(line.CurrentPage(), line.PageSize()).Trim().StartsWith(prefix))
+            if (!owner.GetText(line.GetOffset(), line.GetTextLength()).Trim().StartsWith(prefix))
             {
                 return true;
             }

@@ -10,7 +10,7 @@ using System.Text;
 public sealed class VersionResource : ResourceEntry2
 {
     private RecordBase vsHeader = new RecordBase("VS_VERSION_INFO");
-    private VersionInfoBlock ffi = new VersionInfoBlock();
+    private VersionInfoBlock fixedFileInfo = new VersionInfoBlock();
     private OrderedDictionary fields = new OrderedDictionary();
 
     public VersionResource(IntPtr hModule, IntPtr hResInfo, ResourceId lpszType, ResourceId resourceName, ushort wLanguage, int Size)
@@ -23,7 +23,7 @@ public sealed class VersionResource : ResourceEntry2
     {
         // For a new resource, the header length starts as the size of the fixed info alone,
         // because there are no children yet.
-        vsHeader.SetHeader(new Win32Resources.RESOURCE_HEADER(ffi.ByteSize()));
+        vsHeader.SetHeader(new Win32Resources.RESOURCE_HEADER(fixedFileInfo.ByteSize()));
     }
 
     public RecordBase GetHeader()
@@ -31,9 +31,9 @@ public sealed class VersionResource : ResourceEntry2
         return vsHeader;
     }
 
-    public VersionInfoBlock GetStringFileInfo()
+    public VersionInfoBlock GetFixedFileInfo()
     {
-        return ffi;
+        return fixedFileInfo;
     }
 
     /// <summary>
@@ -54,8 +54,8 @@ public sealed class VersionResource : ResourceEntry2
         IntPtr curPos = vsHeader.ReadFromNative(lpData);
         if (vsHeader.GetHeader().wValueLength != 0)
         {
-            ffi = new VersionInfoBlock();
-            ffi.LoadFromPointer(curPos);
+            fixedFileInfo = new VersionInfoBlock();
+            fixedFileInfo.LoadFromPointer(curPos);
         }
         // Children start at the next 4-byte boundary after the fixed info, since wValueLength
         // counts only the value bytes and not the padding after them.
@@ -88,41 +88,41 @@ public sealed class VersionResource : ResourceEntry2
 
     public string GetStringValue()
     {
-        return ffi.FileVersion();
+        return fixedFileInfo.FileVersion();
     }
 
     public void SetStringValue(string value)
     {
-        ffi.SetFileVersion(value);
+        fixedFileInfo.SetFileVersion(value);
     }
 
     public uint GetVersionNumber()
     {
-        return ffi.FileFlags();
+        return fixedFileInfo.FileFlags();
     }
 
     public void SetVersionNumber(uint value)
     {
-        ffi.SetFileFlags(value);
+        fixedFileInfo.SetFileFlags(value);
     }
 
     public string GetLanguage2()
     {
-        return ffi.ProductVersion();
+        return fixedFileInfo.ProductVersion();
     }
 
     public void SetLanguage(string value)
     {
-        ffi.SetProductVersion(value);
+        fixedFileInfo.SetProductVersion(value);
     }
 
     internal override void WriteToStream(System.IO.BinaryWriter binWriter)
     {
         Int64 rPos = binWriter.BaseStream.Position;
         vsHeader.WriteTo(binWriter);
-        if (ffi != null)
+        if (fixedFileInfo != null)
         {
-            ffi.WriteTo(binWriter);
+            fixedFileInfo.WriteTo(binWriter);
         }
         foreach (System.Collections.DictionaryEntry entry in fields)
         {
@@ -153,9 +153,9 @@ public sealed class VersionResource : ResourceEntry2
     public override string ToString()
     {
         StringBuilder data = new StringBuilder();
-        if (ffi != null)
+        if (fixedFileInfo != null)
         {
-            data.Append(ffi.ToString());
+            data.Append(fixedFileInfo.ToString());
         }
         data.AppendLine("BEGIN");
         foreach (System.Collections.DictionaryEntry dataLines in fields)

@@ -10,13 +10,13 @@ public sealed class WhitespaceTrimmer : LineTransform
         {
             TextBlock block = buffer.GetBlock(line);
             int count = 0;
-            for (int position = block.CurrentPage(); position < block.CurrentPage() + block.PageSize() && char.IsWhiteSpace(buffer.GetChar(position)); position++)
+            for (int position = block.GetOffset(); position < block.GetOffset() + block.GetTextLength() && char.IsWhiteSpace(buffer.GetChar(position)); position++)
             {
                 count++;
             }
             if (count > 0)
             {
-                buffer.Remove(block.CurrentPage(), count);
+                buffer.Remove(block.GetOffset(), count);
             }
         }
     }

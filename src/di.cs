@@ -16,7 +16,7 @@ public class di : EditAction
 				break;
 			}
 		}
-		CellPosition position = new CellPosition(context.GetDocument().GetLine(line).PageSize(), line);
+		CellPosition position = new CellPosition(context.GetDocument().GetLine(line).GetTextLength(), line);
 		if (position != context.GetCaret().GetPosition())
 		{
 			context.GetCaret().SetPosition(position);

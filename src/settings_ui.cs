@@ -272,7 +272,7 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
                     }
                     // Subtracting each item's start value finds the first node whose running sum
                     // passes the position.
-                    num -= node.Value.Item.GetStartIndex();
+                    num -= node.Value.Item.GetTotalLength();
                     if (num < 0)
                     {
                         break;
@@ -295,7 +295,7 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
                 {
                     num += node.Previous.Parent.Value.SubtreeLength;
                 }
-                num += node.Previous.Value.Item.GetStartIndex();
+                num += node.Previous.Value.Item.GetTotalLength();
             }
             node = node.Previous;
         }
@@ -325,7 +325,7 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
         TreeNode2<OrderedItemList.TreeNodeValue> node = item.Cursor.Inner.node;
         // After changing the start value, the node's stored sums must be refreshed or position
         // lookups go wrong.
-        item.SetStartIndex(startIndex);
+        item.SetTotalLength(startIndex);
         OrderedItemList.NodeComparer comparer = default(OrderedItemList.NodeComparer);
         comparer.UpdateNode(node);
     }
@@ -338,8 +338,8 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
     public TextBlock CloneItemAt(TextBlock item, int startIndex)
     {
         TextBlock clone = new TextBlock();
-        clone.SetStartIndex(startIndex);
-        clone.SetEndIndex(item.GetEndIndex());
+        clone.SetTotalLength(startIndex);
+        clone.SetBreakLength(item.GetBreakLength());
         clone.Cursor = this.InsertItemAfter(item.Cursor.Inner.node, clone);
         return clone;
     }
@@ -390,7 +390,7 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
 
     public int IndexOf(TextBlock item)
     {
-        int num = item.GetLength();
+        int num = item.GetLineNumber();
         // The item's length value is used as its candidate index and only accepted if the item at
         // that index is the same object.
         if (num < 0 || num >= this.Count || (object)item != (object)this[num])
@@ -410,8 +410,8 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
         // Clear leaves one zero-length item, so the list is never empty and Count is at least one.
         this.tree.Clear();
         TextBlock item = new TextBlock();
-        item.SetStartIndex(0);
-        item.SetEndIndex(0);
+        item.SetTotalLength(0);
+        item.SetBreakLength(0);
         this.tree.Add(new OrderedItemList.TreeNodeValue(item));
         item.Cursor = this.GetEnumeratorAt(0);
     }
@@ -532,7 +532,7 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
     {
         public int Compare(OrderedItemList.TreeNodeValue x, OrderedItemList.TreeNodeValue y)
         {
-            return x.Item.CurrentPage().CompareTo(y.Item.CurrentPage());
+            return x.Item.GetOffset().CompareTo(y.Item.GetOffset());
         }
 
         public bool AreEqual(OrderedItemList.TreeNodeValue x, OrderedItemList.TreeNodeValue y)
@@ -556,7 +556,7 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
         public void Refresh(TreeNode2<OrderedItemList.TreeNodeValue> node)
         {
             int count = 1;
-            int length = node.Value.Item.GetStartIndex();
+            int length = node.Value.Item.GetTotalLength();
             if (node.Parent != null)
             {
                 count += node.Parent.Value.SubtreeCount;
@@ -595,12 +595,12 @@ internal sealed partial class OrderedItemList : IList<TextBlock>, ICollection<Te
         {
             this.Item = item;
             this.SubtreeCount = 1;
-            this.SubtreeLength = item.GetStartIndex();
+            this.SubtreeLength = item.GetTotalLength();
         }
 
         public override string ToString()
         {
-            return StringTable.Get(2070974019) + this.SubtreeCount.ToString() + StringTable.Get(2070974072) + this.SubtreeLength.ToString() + StringTable.Get(2070974356) + this.Item.GetLength().ToString() + StringTable.Get(2070974347) + this.Item.CurrentPage().ToString() + StringTable.Get(2070974382) + this.Item.GetStartIndex().ToString() + StringTable.Get(2070974414) + this.Item.GetEndIndex().ToString() + StringTable.Get(2071051878);
+            return StringTable.Get(2070974019) + this.SubtreeCount.ToString() + StringTable.Get(2070974072) + this.SubtreeLength.ToString() + StringTable.Get(2070974356) + this.Item.GetLineNumber().ToString() + StringTable.Get(2070974347) + this.Item.GetOffset().ToString() + StringTable.Get(2070974382) + this.Item.GetTotalLength().ToString() + StringTable.Get(2070974414) + this.Item.GetBreakLength().ToString() + StringTable.Get(2071051878);
         }
     }
 }

@@ -39,7 +39,7 @@ public class CodecTests
         BinaryEntry translations = Assert.IsType<BinaryEntry>(version["VarFileInfo"]);
         Assert.Equal(Path.GetFileName(typeof(ResourceFactory).Assembly.Location) + "\0", strings.GetFirstTable()["OriginalFilename"]);
         Assert.Equal(strings.GetFirstTable().GetMajorVersion(), translations.FirstEntry().GetCodePages().Keys.Single());
-        Assert.Equal(0xFEEF04BDu, version.GetStringFileInfo().FileInfo().dwSignature);
+        Assert.Equal(0xFEEF04BDu, version.GetFixedFileInfo().FileInfo().dwSignature);
     }
 
     [Fact]
@@ -73,7 +73,7 @@ public class CodecTests
         Assert.Equal("OK", dialog.GetControls()[0].Primary().GetStringName());
         if (dialog is DialogTemplate ex)
         {
-            Assert.Equal(new object[] { (ushort)400, false, (byte)1 }, new object[] { ex.PointSize, ex.Italic, ex.CharSet });
+            Assert.Equal(new object[] { (ushort)400, false, (byte)1 }, new object[] { ex.FontWeight, ex.Italic, ex.CharSet });
         }
     }
 
@@ -151,7 +151,7 @@ public class CodecTests
             ? (ResourceDataEntry)Decode<CursorGroupResource>(Win32Resources.ResourceTypes.RT_GROUP_CURSOR, data).GetEntries().Single()
             : Decode<GroupIconResource>(Win32Resources.ResourceTypes.RT_GROUP_ICON, data).GetEntries().Single();
 
-        Assert.Equal(7, entry.GetSizeForWin32());
+        Assert.Equal(7, entry.GetImageId());
         Assert.Equal(image.Length + (cursor ? 4 : 0), (int)entry.GetBytesInRes());
     }
 

@@ -64,7 +64,7 @@ public class CommandLineTests : IDisposable
         Assert.Equal(0, ResourceTool.Run(new[] { Option(2071025420, script), Option(2071025463, PathOf("out.res")), Option(2071025449, S(2071023689)), Option(2071025473, PathOf("log.txt")) }));
 
         var expected = ResourceTextWriter.ListResources(File.ReadAllText(script), folder).Select(r => r.GetResourceType() + "/" + r.GetResourceName() + "/" + r.GetLanguageId() + "/" + Convert.ToBase64String(r.GetData()));
-        var opened = ResourceDocument.OpenDocument(PathOf("out.res"), LoadFlags.None).GetLiveEntries().Select(e => e.GetModule() + "/" + e.GetResourceName() + "/" + e.GetResourceId() + "/" + Convert.ToBase64String(e.GetData()));
+        var opened = ResourceDocument.OpenDocument(PathOf("out.res"), LoadFlags.None).GetLiveEntries().Select(e => e.GetTypeId() + "/" + e.GetResourceName() + "/" + e.GetLanguage() + "/" + Convert.ToBase64String(e.GetData()));
         Assert.Equal(expected, opened);
         Assert.Equal(S(2071023898) + PathOf("out.res"), Log("log.txt").Last());
     }

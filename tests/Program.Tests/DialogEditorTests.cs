@@ -108,7 +108,7 @@ public class DialogEditorTests
 
     private static DialogBase Decode(ResourceEntry5 entry, byte[] data)
     {
-        return ((DialogTemplate2)ResourceFactory.CreateResourceFromData(entry.GetModule(), entry.GetResourceName(), 1033, data, null)).GetData();
+        return ((DialogTemplate2)ResourceFactory.CreateResourceFromData(entry.GetTypeId(), entry.GetResourceName(), 1033, data, null)).GetData();
     }
 
     [Fact]

@@ -44,7 +44,7 @@ public class DocumentTests : IDisposable
         Assert.Equal("VS_VERSION_INFO", Encoding.Unicode.GetString(version, 6, 30));
 
         string[] names = typeof(ResourceDocument).Assembly.GetManifestResourceNames();
-        List<ResourceEntry5> embedded = document.GetEntries().Where(e => PeResourceHelper.IsExpectedKey(e.GetModule())).ToList();
+        List<ResourceEntry5> embedded = document.GetEntries().Where(e => PeResourceHelper.IsExpectedKey(e.GetTypeId())).ToList();
         Assert.Equal(names.OrderBy(n => n), embedded.Select(e => e.GetResourceName().GetStringName()).OrderBy(n => n));
         Assert.All(embedded, e => Assert.True(e.IsLocked2()));
         Assert.True(document.AllowsBinaryEdit());
@@ -207,7 +207,7 @@ public class DocumentTests : IDisposable
 
     private static string Describe(ResourceEntry5 entry)
     {
-        return entry.GetModule() + "/" + entry.GetResourceName() + "/" + entry.GetResourceId() + "/" + Convert.ToBase64String(entry.GetData());
+        return entry.GetTypeId() + "/" + entry.GetResourceName() + "/" + entry.GetLanguage() + "/" + Convert.ToBase64String(entry.GetData());
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ public class EditorTests
 
     private static T Decode<T>(ResourceEntry5 entry, byte[] data) where T : ResourceEntry2
     {
-        return (T)ResourceFactory.CreateResourceFromData(entry.GetModule(), entry.GetResourceName(), 1033, data, null);
+        return (T)ResourceFactory.CreateResourceFromData(entry.GetTypeId(), entry.GetResourceName(), 1033, data, null);
     }
 
     [Fact]

@@ -69,9 +69,9 @@ public class MainWindowTests : IDisposable
         List<ResourceEntry5> entries = panel.GetDocument().GetLiveEntries().ToList();
 
         TreeView tree = panel.GetTreeView();
-        Assert.Equal(entries.Select(e => e.GetModule()).Distinct().Count(), tree.Nodes.Count);
+        Assert.Equal(entries.Select(e => e.GetTypeId()).Distinct().Count(), tree.Nodes.Count);
         Assert.All(entries, e => Assert.NotNull(NodeOf(panel, e)));
-        Assert.All(tree.Nodes.Cast<TreeNode>(), type => Assert.All(type.Nodes.Cast<TreeNode>(), node => Assert.Equal(type.Tag, ((ResourceEntry5)node.Tag).GetModule())));
+        Assert.All(tree.Nodes.Cast<TreeNode>(), type => Assert.All(type.Nodes.Cast<TreeNode>(), node => Assert.Equal(type.Tag, ((ResourceEntry5)node.Tag).GetTypeId())));
     }
 
     [Fact]
@@ -82,7 +82,7 @@ public class MainWindowTests : IDisposable
         panel.SelectResource(version);
 
         // What Resource > Rename does once its dialog is confirmed.
-        version.Rename(new ResourceId(7u), version.GetResourceId());
+        version.Rename(new ResourceId(7u), version.GetLanguage());
         Application.DoEvents();
         Assert.EndsWith("*", NodeOf(panel, version).Text);
 

@@ -113,13 +113,13 @@ public class ScriptTests
     public void VersionStatementBuildsTheVersionBytes()
     {
         VersionResource version = new VersionResource();
-        Win32Resources.VS_FIXEDFILEINFO info = version.GetStringFileInfo().FileInfo();
+        Win32Resources.VS_FIXEDFILEINFO info = version.GetFixedFileInfo().FileInfo();
         info.dwFileVersionMS = 0x10002;
         info.dwFileVersionLS = 0x30004;
         info.dwFileFlagsMask = 0x3F;
         info.dwFileOS = 0x40004;
         info.dwFileType = 1;
-        version.GetStringFileInfo().SetFileInfo(info);
+        version.GetFixedFileInfo().SetFileInfo(info);
         PrimaryEntry strings = new PrimaryEntry();
         ConfigurationBlock table = new ConfigurationBlock("040904b0");
         table["CompanyName"] = "Acme";

@@ -17,13 +17,13 @@ public class TextBufferTests
     {
         TextBuffer buffer = Load("one\ntwo\r\nthree");
         Assert.Equal(3, buffer.GetLineCount());
-        Assert.Equal(2, buffer.GetLine(1).GetEndIndex());
+        Assert.Equal(2, buffer.GetLine(1).GetBreakLength());
 
         buffer.Insert(3, "X\nY");
         Assert.Equal("oneX\nY\ntwo\r\nthree", buffer.GetTextContent());
         Assert.Equal(4, buffer.GetLineCount());
         Assert.Equal("Y", buffer.GetLineTextByExtent(buffer.GetLine(1)));
-        Assert.Equal(7, buffer.GetLine(2).CurrentPage());
+        Assert.Equal(7, buffer.GetLine(2).GetOffset());
         Assert.Equal(2, buffer.GetLineIndex(8));
         CellPosition position = buffer.OffsetToPosition(13);
         Assert.Equal(1, position.Column);
@@ -34,12 +34,12 @@ public class TextBufferTests
         buffer.Remove(4, 8);
         Assert.Equal("oneXthree", buffer.GetTextContent());
         Assert.Equal(1, buffer.GetLineCount());
-        Assert.Equal(0, buffer.GetLine(0).GetEndIndex());
+        Assert.Equal(0, buffer.GetLine(0).GetBreakLength());
 
         buffer.ReplaceText(3, 1, "\r\n\n");
         Assert.Equal(3, buffer.GetLineCount());
         Assert.Equal("three", buffer.GetLineTextByExtent(buffer.GetLine(2)));
-        Assert.Equal(6, buffer.GetLine(2).CurrentPage());
+        Assert.Equal(6, buffer.GetLine(2).GetOffset());
     }
 
     [Fact]
@@ -113,12 +113,12 @@ public class TextBufferTests
         Assert.Equal(4, bookmark.GetColumn());
         Assert.Equal(2, bookmark.GetRow());
 
-        buffer.Remove(0, buffer.GetLine(1).CurrentPage());
+        buffer.Remove(0, buffer.GetLine(1).GetOffset());
         Assert.Equal(3, bookmark.GetColumn());
 
         // Removing the bookmark's line removes the bookmark.
         TextBlock line = buffer.GetLine(3);
-        buffer.Remove(line.CurrentPage() - 1, line.GetStartIndex());
+        buffer.Remove(line.GetOffset() - 1, line.GetTotalLength());
         Assert.Empty(buffer.GetBookmarks().GetItems());
     }
 
@@ -130,13 +130,13 @@ public class TextBufferTests
         buffer.GetMarkers().Add(hit);
 
         buffer.Insert(0, "please ");
-        Assert.Equal(16, hit.CurrentPage());
+        Assert.Equal(16, hit.GetOffset());
         Assert.Contains(hit, buffer.GetMarkers().GetSpansAtOffset(19));
 
         // Text removed over the span's start leaves what is left of it.
         buffer.Remove(12, 6);
-        Assert.Equal(12, hit.CurrentPage());
-        Assert.Equal(2, hit.PageSize());
+        Assert.Equal(12, hit.GetOffset());
+        Assert.Equal(2, hit.GetLength());
         Assert.Empty(buffer.GetMarkers().GetSpansAtOffset(15));
     }
 
@@ -167,9 +167,9 @@ public class TextBufferTests
         for (int i = 0; i < lines.Length; i++)
         {
             TextBlock line = buffer.GetLine(i);
-            Assert.Equal(i, line.GetLength());
+            Assert.Equal(i, line.GetLineNumber());
             Assert.Equal(lines[i], buffer.GetLineTextByExtent(line));
-            Assert.Same(line, buffer.GetLineAtOffset(line.CurrentPage()));
+            Assert.Same(line, buffer.GetLineAtOffset(line.GetOffset()));
         }
     }
 }

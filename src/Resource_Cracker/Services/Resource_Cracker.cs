@@ -81,7 +81,7 @@ interface ICipherTransform : IDisposable { void Initialize(bool p0, CipherOption
 interface IEditorSession { bool IsDirty(); object GetState(); void Commit(); }
 interface IReleasable { void Release(); }
 public delegate byte[] CipherHandler(ResourceId p0, ResourceId p1, ushort p2);
-public interface IPagedSource { int CurrentPage(); void CurrentPage(int p0); int PageSize(); void PageSize(int p0); }
+public interface IPagedSource { int GetOffset(); void SetOffset(int p0); int GetLength(); void SetLength(int p0); }
 
 namespace Resource_Cracker.Services
 {

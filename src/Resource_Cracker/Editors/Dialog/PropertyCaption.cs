@@ -258,13 +258,13 @@ namespace Resource_Cracker.Editors.Dialog
 		[LocalizedCategory("Category_Font")]
 		public ushort Weight
 		{
-			get { return m_templateEx.PointSize; }
-			set { m_templateEx.PointSize = value; }
+			get { return m_templateEx.FontWeight; }
+			set { m_templateEx.FontWeight = value; }
 		}
 
 		private bool WeightModified()
 		{
-			return MatchingDlg == null || MatchingDlg.PointSize != m_templateEx.PointSize;
+			return MatchingDlg == null || MatchingDlg.FontWeight != m_templateEx.FontWeight;
 		}
 
 		[LocalizedCategory("Category_Font")]
