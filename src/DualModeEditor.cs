@@ -49,7 +49,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  hexEditor.SetFont(AppSettings.CreateFont(settings.HexFontName, settings.HexFontSize, StringTable.epw(2071064257)));
  hexEditor.SetBytesPerLine(settings.HexBytesPerLine);
  hexEditor.SetGroupSize(settings.HexGroupSize);
- hexEditor.SetUpperCase(settings.HexShowChanges);
+ hexEditor.SetChangesVisible(settings.HexShowChanges);
  }
  public override void Save(ToolStripBar bar)
  {
@@ -89,7 +89,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  if (!textMode)
  {
- return hexEditor.CanEditSelection();
+ return hexEditor.CanUndo();
  }
  return textEditor.GetDocument().GetUndoStack().CanUndo();
  }
@@ -101,7 +101,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  // With the overlay text box visible redo is unavailable; in hex mode the check uses CanCopy.
  if (!textMode || textOverlay != null && textOverlay.IsTextBoxVisible())
  {
- return !textMode && hexEditor.CanCopy();
+ return !textMode && hexEditor.CanRedo();
  }
  return textEditor.GetDocument().GetUndoStack().CanRedo();
  }
@@ -291,7 +291,7 @@ public sealed class DualModeEditor : BinaryDocumentView
  }
  private void ApplyBytes(byte[] data)
  {
- IByteStream stream = hexEditor.GetEditor().kvr();
+ IByteStream stream = hexEditor.GetEditor().GetByteProvider();
  // Writes only bytes that differ within the shared length, leaving unchanged bytes out of the edit
  // record.
  for (long count = Math.Min(stream.Length, data.Length), i = 0; i < count; i++)

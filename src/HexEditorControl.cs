@@ -27,22 +27,22 @@ public sealed partial class HexEditorControl : UserControl
     {
         hexBox.Dock = DockStyle.Fill;
         hexBox.Font = new Font(StringTable.epw(2071064257), 9.75f);
-        hexBox.ibt(true);
-        hexBox.ibt(16);
-        hexBox.ibx(true);
-        hexBox.iby(true);
-        hexBox.ibu(true);
-        hexBox.ica(true);
-        hexBox.ibs(BorderStyle.None);
+        hexBox.SetScrollBarVisible(true);
+        hexBox.SetBytesPerLine(16);
+        hexBox.SetLineInfoVisible(true);
+        hexBox.SetStringViewVisible(true);
+        hexBox.SetColumnInfoVisible(true);
+        hexBox.SetShadowSelectionVisible(true);
+        hexBox.SetBorderStyle(BorderStyle.None);
 
         // The theme is applied before the handler is registered so the first paint already uses
         // the current colours.
         ApplyTheme();
         ThemeManager.AddThemeChangedHandler(OnThemeChanged);
 
-        hexBox.iby(OnSelectionStartChanged);
-        hexBox.ica(OnSelectionLengthChanged);
-        hexBox.ibs(OnCaretChanged);
+        hexBox.AddSelectionStartChangedHandler(OnSelectionStartChanged);
+        hexBox.AddSelectionLengthChangedHandler(OnSelectionLengthChanged);
+        hexBox.AddCaretChangedHandler(OnCaretChanged);
         ApplyLanguage();
 
         LocalizationHelper.AddCultureChangedHandler(OnCultureChanged);
@@ -73,11 +73,11 @@ public sealed partial class HexEditorControl : UserControl
     {
         hexBox.BackColor = ThemeManager.GetBackgroundColor();
         hexBox.ForeColor = ThemeManager.GetTextColor();
-        hexBox.ibu(ThemeManager.GetSelectionColor());
-        hexBox.ibv(ThemeManager.GetSelectionTextColor());
-        hexBox.ibt(ThemeManager.GetHighlightBlue());
-        hexBox.ibw(ThemeManager.GetErrorColor());
-        hexBox.ibx(ThemeManager.GetCautionBackColor());
+        hexBox.SetSelectionBackColor(ThemeManager.GetSelectionColor());
+        hexBox.SetSelectionForeColor(ThemeManager.GetSelectionTextColor());
+        hexBox.SetInfoForeColor(ThemeManager.GetHighlightBlue());
+        hexBox.SetChangedForeColor(ThemeManager.GetErrorColor());
+        hexBox.SetShadowSelectionColor(ThemeManager.GetCautionBackColor());
         BackColor = ThemeManager.GetBackgroundColor();
     }
 
@@ -87,10 +87,10 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     private void ApplyLanguage()
     {
-        hexBox.kvv().CutMenuItemText = LocalizedStrings.apl();
-        hexBox.kvv().CopyMenuItemText = LocalizedStrings.apm();
-        hexBox.kvv().PasteMenuItemText = LocalizedStrings.apn();
-        hexBox.kvv().SelectAllMenuItemText = LocalizedStrings.apq();
+        hexBox.GetBuiltInMenu().CutMenuItemText = LocalizedStrings.apl();
+        hexBox.GetBuiltInMenu().CopyMenuItemText = LocalizedStrings.apm();
+        hexBox.GetBuiltInMenu().PasteMenuItemText = LocalizedStrings.apn();
+        hexBox.GetBuiltInMenu().SelectAllMenuItemText = LocalizedStrings.apq();
     }
 
     /// <summary>
@@ -242,7 +242,7 @@ public sealed partial class HexEditorControl : UserControl
     {
         // The selection start is kept so the view can return to the same offset after the data is
         // swapped.
-        long oldPosition = hexBox.kwi();
+        long oldPosition = hexBox.GetSelectionStart();
         if (byteProvider != null)
         {
             // The handler is detached from the old provider so it no longer raises change events
@@ -252,15 +252,15 @@ public sealed partial class HexEditorControl : UserControl
         // Null data becomes an empty array so the provider always has an array.
         byteProvider = new UndoableByteBuffer(data != null ? data : new byte[0], readOnlyData);
         byteProvider.SubscribeChanged(OnByteProviderChanged);
-        hexBox.ibs((IByteStream)byteProvider);
+        hexBox.SetByteProvider((IByteStream)byteProvider);
         AddCustomMenuItem();
 
         // The old position is restored only if it still lies inside the new data; position 0 needs
         // no restore.
         if (oldPosition > 0 && oldPosition < byteProvider.Length)
         {
-            hexBox.ibs(oldPosition, 0);
-            hexBox.ibu(oldPosition);
+            hexBox.SetSelection(oldPosition, 0);
+            hexBox.ScrollToByte(oldPosition);
         }
         dataChanged?.Invoke(this, EventArgs.Empty);
     }
@@ -338,12 +338,12 @@ public sealed partial class HexEditorControl : UserControl
         return byteProvider != null && byteProvider.IsModified();
     }
 
-    public bool CanEditSelection()
+    public bool CanUndo()
     {
         return byteProvider != null && byteProvider.CanUndo();
     }
 
-    public bool CanCopy()
+    public bool CanRedo()
     {
         return byteProvider != null && byteProvider.CanRedo();
     }
@@ -367,20 +367,20 @@ public sealed partial class HexEditorControl : UserControl
     }
 
     /// <summary>
-    /// Gets value if caret is visible.
+    /// Gets whether the view is read-only.
     /// </summary>
-    public bool IsCaretVisible()
+    public bool IsReadOnly()
     {
-        return hexBox.kwt();
+        return hexBox.IsReadOnly();
     }
 
     /// <summary>
-    /// Sets value if caret is visible.
+    /// Sets whether the view is read-only.
     /// </summary>
     /// <param name="value"></param>
-    public void SetCaretVisible(bool value)
+    public void SetReadOnly(bool value)
     {
-        hexBox.ibs(value);
+        hexBox.SetReadOnly(value);
     }
 
     /// <summary>
@@ -388,7 +388,7 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     public bool IsGroupingEnabled()
     {
-        return hexBox.kxg();
+        return hexBox.IsGroupSeparatorVisible();
     }
 
     /// <summary>
@@ -397,7 +397,7 @@ public sealed partial class HexEditorControl : UserControl
     /// <param name="value"></param>
     public void SetGroupingEnabled(bool value)
     {
-        hexBox.icb(value);
+        hexBox.SetGroupSeparatorVisible(value);
     }
 
     /// <summary>
@@ -405,7 +405,7 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     public int GetBytesPerLine()
     {
-        return hexBox.kvq();
+        return hexBox.GetBytesPerLine();
     }
 
     /// <summary>
@@ -413,7 +413,7 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     public void SetBytesPerLine(int value)
     {
-        hexBox.ibt(value);
+        hexBox.SetBytesPerLine(value);
     }
 
     /// <summary>
@@ -437,7 +437,7 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     public int GetGroupSize()
     {
-        return hexBox.kvz();
+        return hexBox.GetGroupSize();
     }
 
     /// <summary>
@@ -445,25 +445,25 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     public void SetGroupSize(int value)
     {
-        hexBox.ibu(value);
+        hexBox.SetGroupSize(value);
     }
 
     /// <summary>
-    /// Gets if hex characters are upper case.
+    /// Gets whether changed bytes are shown in their colour.
     /// </summary>
     /// <returns></returns>
-    public bool IsUpperCase()
+    public bool AreChangesVisible()
     {
-        return hexBox.kxe();
+        return hexBox.AreChangesVisible();
     }
 
     /// <summary>
-    /// Sets if hex characters are upper case.
+    /// Sets whether changed bytes are shown in their colour.
     /// </summary>
     /// <param name="value"></param>
-    public void SetUpperCase(bool value)
+    public void SetChangesVisible(bool value)
     {
-        hexBox.ibz(value);
+        hexBox.SetChangesVisible(value);
     }
 
     /// <summary>
@@ -471,7 +471,7 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     public long GetSelectionStart()
     {
-        return hexBox.kwi();
+        return hexBox.GetSelectionStart();
     }
 
     /// <summary>
@@ -479,7 +479,7 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     public long GetSelectionLength()
     {
-        return hexBox.kwm();
+        return hexBox.GetSelectionLength();
     }
 
     /// <summary>
@@ -490,14 +490,14 @@ public sealed partial class HexEditorControl : UserControl
     {
         byte[] bytes = GetData();
         // With no selection the whole contents are returned, not an empty array.
-        if (hexBox.kwm() <= 0)
+        if (hexBox.GetSelectionLength() <= 0)
         {
             return bytes;
         }
 
-        byte[] result = new byte[hexBox.kwm()];
+        byte[] result = new byte[hexBox.GetSelectionLength()];
         // Copies from the selection start; assumes start plus length lies inside the data.
-        Array.Copy(bytes, hexBox.kwi(), result, 0, result.Length);
+        Array.Copy(bytes, hexBox.GetSelectionStart(), result, 0, result.Length);
         return result;
     }
 
@@ -506,10 +506,10 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     public string GetStatusText()
     {
-        string result = string.Format(LocalizedStrings.ayn(), hexBox.kwi());
-        if (hexBox.kwm() > 0)
+        string result = string.Format(LocalizedStrings.ayn(), hexBox.GetSelectionStart());
+        if (hexBox.GetSelectionLength() > 0)
         {
-            result += StringTable.epw(2071033446) + string.Format(LocalizedStrings.ayo(), hexBox.kwm());
+            result += StringTable.epw(2071033446) + string.Format(LocalizedStrings.ayo(), hexBox.GetSelectionLength());
         }
         result += StringTable.epw(2071033446) + string.Format(LocalizedStrings.ayq(), GetDataLength());
         if (byteProvider != null && byteProvider.IsModified())
@@ -535,11 +535,11 @@ public sealed partial class HexEditorControl : UserControl
         // Clamps the start to 0..length-1 and the length to what remains; for example with 10
         // bytes, index 12 and length 5 gives index 9 and length 1.
         byteIndex = System.Math.Max(0, System.Math.Min(byteProvider.Length - 1, byteIndex));
-        hexBox.ibs(byteIndex, System.Math.Max(0, System.Math.Min(length, byteProvider.Length - byteIndex)));
+        hexBox.SetSelection(byteIndex, System.Math.Max(0, System.Math.Min(length, byteProvider.Length - byteIndex)));
         // The caret is first moved to the selection end so the whole range scrolls into view, then
         // back to the start.
-        hexBox.ibu(byteIndex + System.Math.Max(0, length - 1));
-        hexBox.ibu(byteIndex);
+        hexBox.ScrollToByte(byteIndex + System.Math.Max(0, length - 1));
+        hexBox.ScrollToByte(byteIndex);
         hexBox.Focus();
     }
 
@@ -548,42 +548,42 @@ public sealed partial class HexEditorControl : UserControl
     /// </summary>
     public void SelectAllBytes()
     {
-        hexBox.ica();
-    }
-
-    public void CutSelection()
-    {
-        hexBox.ici();
+        hexBox.SelectAll();
     }
 
     public void CopySelection()
     {
-        hexBox.icm();
+        hexBox.CopySelection();
     }
 
-    public void PasteSelection()
+    public void CopySelectionAsHex()
     {
-        hexBox.icj();
+        hexBox.CopySelectionAsHex();
     }
 
-    public void DeleteSelection()
+    public void CutSelection()
     {
-        hexBox.ick();
+        hexBox.CutSelection();
+    }
+
+    public void PasteClipboard()
+    {
+        hexBox.PasteClipboard();
     }
 
     /// <summary>
-    /// Gets if paste operation is in HexBox.
+    /// Gets whether there is a selection to copy.
     /// </summary>
     /// <returns></returns>
-    public bool CanPaste()
+    public bool CanCopy()
     {
-        return hexBox.kvx();
+        return hexBox.HasSelection();
     }
 
-    public bool CanDeleteSelection()
+    public bool CanPaste()
     {
-        // Deletion needs a selection and is refused while the caret is shown.
-        return !hexBox.kwt() && hexBox.kwl();
+        // Pasting is refused while the view is read-only.
+        return !hexBox.IsReadOnly() && hexBox.CanPaste();
     }
 
     #region Event handlers

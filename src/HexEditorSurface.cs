@@ -52,46 +52,46 @@ public sealed class HexEditorSurface : Control
     }
 
     #region Settings
-    public void ibs(BorderStyle value) { borderStyle = value; Invalidate(); }
-    public void ibt(bool value) { scrollBar.Visible = value; UpdateScrollBar(); }
-    public void ibx(bool value) { lineInfoVisible = value; Invalidate(); }
-    public void iby(bool value) { stringViewVisible = value; Invalidate(); }
-    public void ibu(bool value) { columnInfoVisible = value; UpdateScrollBar(); }
-    public void ica(bool value) { shadowSelectionVisible = value; Invalidate(); }
+    public void SetBorderStyle(BorderStyle value) { borderStyle = value; Invalidate(); }
+    public void SetScrollBarVisible(bool value) { scrollBar.Visible = value; UpdateScrollBar(); }
+    public void SetLineInfoVisible(bool value) { lineInfoVisible = value; Invalidate(); }
+    public void SetStringViewVisible(bool value) { stringViewVisible = value; Invalidate(); }
+    public void SetColumnInfoVisible(bool value) { columnInfoVisible = value; UpdateScrollBar(); }
+    public void SetShadowSelectionVisible(bool value) { shadowSelectionVisible = value; Invalidate(); }
 
     /// <summary>Read-only: typing, cut, paste and delete do nothing.</summary>
-    public void ibs(bool value) { readOnly = value; Invalidate(); }
-    public bool kwt() => readOnly;
+    public void SetReadOnly(bool value) { readOnly = value; Invalidate(); }
+    public bool IsReadOnly() => readOnly;
 
-    public void icb(bool value) { groupSeparatorVisible = value; Invalidate(); }
-    public bool kxg() => groupSeparatorVisible;
+    public void SetGroupSeparatorVisible(bool value) { groupSeparatorVisible = value; Invalidate(); }
+    public bool IsGroupSeparatorVisible() => groupSeparatorVisible;
 
     /// <summary>Shows bytes the provider reports as changed (IOffsetValidator) in their colour.</summary>
-    public void ibz(bool value) { changesVisible = value; Invalidate(); }
-    public bool kxe() => changesVisible;
+    public void SetChangesVisible(bool value) { changesVisible = value; Invalidate(); }
+    public bool AreChangesVisible() => changesVisible;
 
-    public void ibt(int value) { bytesPerLine = Math.Max(1, value); UpdateScrollBar(); ibu(caret); }
-    public int kvq() => bytesPerLine;
+    public void SetBytesPerLine(int value) { bytesPerLine = Math.Max(1, value); UpdateScrollBar(); ScrollToByte(caret); }
+    public int GetBytesPerLine() => bytesPerLine;
 
-    public void ibu(int value) { groupSize = Math.Max(1, value); Invalidate(); }
-    public int kvz() => groupSize;
+    public void SetGroupSize(int value) { groupSize = Math.Max(1, value); Invalidate(); }
+    public int GetGroupSize() => groupSize;
 
-    public void ibt(Color value) { infoForeColor = value; Invalidate(); }
-    public void ibu(Color value) { selectionBackColor = value; Invalidate(); }
-    public void ibv(Color value) { selectionForeColor = value; Invalidate(); }
-    public void ibw(Color value) { changedForeColor = value; Invalidate(); }
-    public void ibx(Color value) { shadowSelectionColor = value; Invalidate(); }
+    public void SetInfoForeColor(Color value) { infoForeColor = value; Invalidate(); }
+    public void SetSelectionBackColor(Color value) { selectionBackColor = value; Invalidate(); }
+    public void SetSelectionForeColor(Color value) { selectionForeColor = value; Invalidate(); }
+    public void SetChangedForeColor(Color value) { changedForeColor = value; Invalidate(); }
+    public void SetShadowSelectionColor(Color value) { shadowSelectionColor = value; Invalidate(); }
 
-    public void iby(EventHandler value) { selectionStartChanged += value; }
-    public void ica(EventHandler value) { selectionLengthChanged += value; }
-    public void ibs(EventHandler value) { caretChanged += value; }
+    public void AddSelectionStartChangedHandler(EventHandler value) { selectionStartChanged += value; }
+    public void AddSelectionLengthChangedHandler(EventHandler value) { selectionLengthChanged += value; }
+    public void AddCaretChangedHandler(EventHandler value) { caretChanged += value; }
 
-    public BuiltInContextMenu kvv() => builtInMenu;
+    public BuiltInContextMenu GetBuiltInMenu() => builtInMenu;
     #endregion
 
-    public IByteStream kvr() => byteProvider;
+    public IByteStream GetByteProvider() => byteProvider;
 
-    public void ibs(IByteStream value)
+    public void SetByteProvider(IByteStream value)
     {
         if (byteProvider != null)
         {
@@ -110,19 +110,19 @@ public sealed class HexEditorSurface : Control
 
     private long DataLength() => byteProvider == null ? 0 : byteProvider.Length;
 
-    public long kwi() => Math.Min(anchor, caret);
+    public long GetSelectionStart() => Math.Min(anchor, caret);
 
-    public long kwm() => Math.Abs(caret - anchor);
+    public long GetSelectionLength() => Math.Abs(caret - anchor);
 
     /// <summary>Selects length bytes from start; the caret goes to the selection's end.</summary>
-    public void ibs(long start, long length)
+    public void SetSelection(long start, long length)
     {
         anchor = Math.Max(0, Math.Min(start, DataLength()));
         SetCaret(anchor + Math.Max(0, length), true);
     }
 
     /// <summary>Scrolls so that the line holding the byte at index is visible.</summary>
-    public void ibu(long index)
+    public void ScrollToByte(long index)
     {
         long line = index / bytesPerLine;
         if (line < topLine)
@@ -136,20 +136,20 @@ public sealed class HexEditorSurface : Control
         UpdateScrollBar();
     }
 
-    public void ica()
+    public void SelectAll()
     {
         anchor = 0;
         SetCaret(DataLength(), true);
     }
 
-    public bool kvx() => byteProvider != null && kwm() > 0;
+    public bool HasSelection() => byteProvider != null && GetSelectionLength() > 0;
 
-    public bool kwl() => byteProvider != null && !readOnly && byteProvider.SupportsInsertBytes() && (Clipboard.ContainsData(BinaryFormat) || Clipboard.ContainsText());
+    public bool CanPaste() => byteProvider != null && !readOnly && byteProvider.SupportsInsertBytes() && (Clipboard.ContainsData(BinaryFormat) || Clipboard.ContainsText());
 
     /// <summary>Copy: the selection as bytes and as Latin-1 text.</summary>
-    public void ici()
+    public void CopySelection()
     {
-        if (!kvx())
+        if (!HasSelection())
         {
             return;
         }
@@ -161,20 +161,20 @@ public sealed class HexEditorSurface : Control
     }
 
     /// <summary>Cut: copy, then delete the selection.</summary>
-    public void icj()
+    public void CutSelection()
     {
-        if (!kvx() || readOnly || !byteProvider.SupportsDeleteBytes())
+        if (!HasSelection() || readOnly || !byteProvider.SupportsDeleteBytes())
         {
             return;
         }
-        ici();
+        CopySelection();
         DeleteSelection();
     }
 
     /// <summary>Paste: the clipboard's bytes (or its text as Latin-1) replace the selection.</summary>
-    public void ick()
+    public void PasteClipboard()
     {
-        if (!kwl())
+        if (!CanPaste())
         {
             return;
         }
@@ -188,20 +188,20 @@ public sealed class HexEditorSurface : Control
         {
             data = Encoding.GetEncoding(28591).GetBytes(Clipboard.GetText());
         }
-        if (kwm() > 0 && byteProvider.SupportsDeleteBytes())
+        if (GetSelectionLength() > 0 && byteProvider.SupportsDeleteBytes())
         {
             DeleteSelection();
         }
-        long start = kwi();
+        long start = GetSelectionStart();
         byteProvider.WriteBytes(start, data);
         anchor = start + data.Length;
         SetCaret(start + data.Length, false);
     }
 
     /// <summary>Copies the selection as hex text, bytes separated by spaces.</summary>
-    public void icm()
+    public void CopySelectionAsHex()
     {
-        if (!kvx())
+        if (!HasSelection())
         {
             return;
         }
@@ -215,18 +215,18 @@ public sealed class HexEditorSurface : Control
 
     private byte[] SelectedBytes()
     {
-        byte[] data = new byte[kwm()];
+        byte[] data = new byte[GetSelectionLength()];
         for (int i = 0; i < data.Length; i++)
         {
-            data[i] = byteProvider.ReadByte(kwi() + i);
+            data[i] = byteProvider.ReadByte(GetSelectionStart() + i);
         }
         return data;
     }
 
     private void DeleteSelection()
     {
-        long start = kwi();
-        byteProvider.WriteInt64(start, kwm());
+        long start = GetSelectionStart();
+        byteProvider.WriteInt64(start, GetSelectionLength());
         anchor = start;
         SetCaret(start, false);
     }
@@ -237,8 +237,8 @@ public sealed class HexEditorSurface : Control
     /// </summary>
     private void SetCaret(long position, bool extend)
     {
-        long oldStart = kwi();
-        long oldLength = kwm();
+        long oldStart = GetSelectionStart();
+        long oldLength = GetSelectionLength();
         long oldCaret = caret;
         caret = Math.Max(0, Math.Min(position, DataLength()));
         if (!extend)
@@ -246,13 +246,13 @@ public sealed class HexEditorSurface : Control
             anchor = caret;
         }
         lowNibble = false;
-        ibu(caret);
+        ScrollToByte(caret);
         Invalidate();
-        if (oldStart != kwi())
+        if (oldStart != GetSelectionStart())
         {
             selectionStartChanged?.Invoke(this, EventArgs.Empty);
         }
-        if (oldLength != kwm())
+        if (oldLength != GetSelectionLength())
         {
             selectionLengthChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -333,8 +333,8 @@ public sealed class HexEditorSurface : Control
         }
         long length = DataLength();
         IOffsetValidator changes = changesVisible ? byteProvider as IOffsetValidator : null;
-        long selStart = kwi();
-        long selEnd = selStart + kwm();
+        long selStart = GetSelectionStart();
+        long selEnd = selStart + GetSelectionLength();
         for (int row = 0; row <= VisibleLines(); row++)
         {
             long offset = (topLine + row) * bytesPerLine;
@@ -522,10 +522,10 @@ public sealed class HexEditorSurface : Control
             case Keys.Insert: insertMode = !insertMode; Invalidate(); break;
             case Keys.Delete: DeleteKey(false); break;
             case Keys.Back: DeleteKey(true); break;
-            case Keys.C when e.Control: ici(); break;
-            case Keys.X when e.Control: icj(); break;
-            case Keys.V when e.Control: ick(); break;
-            case Keys.A when e.Control: ica(); break;
+            case Keys.C when e.Control: CopySelection(); break;
+            case Keys.X when e.Control: CutSelection(); break;
+            case Keys.V when e.Control: PasteClipboard(); break;
+            case Keys.A when e.Control: SelectAll(); break;
             default: return;
         }
         e.Handled = true;
@@ -537,7 +537,7 @@ public sealed class HexEditorSurface : Control
         {
             return;
         }
-        if (kwm() > 0)
+        if (GetSelectionLength() > 0)
         {
             DeleteSelection();
             return;
@@ -568,9 +568,9 @@ public sealed class HexEditorSurface : Control
         {
             return;
         }
-        if (kwm() > 0)
+        if (GetSelectionLength() > 0)
         {
-            anchor = caret = kwi();
+            anchor = caret = GetSelectionStart();
         }
         bool insert = !lowNibble && (insertMode || caret == DataLength());
         if (insert ? !byteProvider.SupportsInsertBytes() : !byteProvider.SupportsWriteByte())
@@ -624,17 +624,17 @@ public sealed class HexEditorSurface : Control
 
         internal BuiltInContextMenu(HexEditorSurface owner)
         {
-            cut = new ToolStripMenuItem(string.Empty, null, (sender, e) => owner.icj());
-            copy = new ToolStripMenuItem(string.Empty, null, (sender, e) => owner.ici());
-            paste = new ToolStripMenuItem(string.Empty, null, (sender, e) => owner.ick());
-            selectAll = new ToolStripMenuItem(string.Empty, null, (sender, e) => owner.ica());
+            cut = new ToolStripMenuItem(string.Empty, null, (sender, e) => owner.CutSelection());
+            copy = new ToolStripMenuItem(string.Empty, null, (sender, e) => owner.CopySelection());
+            paste = new ToolStripMenuItem(string.Empty, null, (sender, e) => owner.PasteClipboard());
+            selectAll = new ToolStripMenuItem(string.Empty, null, (sender, e) => owner.SelectAll());
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.Items.AddRange(new ToolStripItem[] { cut, copy, paste, new ToolStripSeparator(), selectAll });
             menu.Opening += (sender, e) =>
             {
-                cut.Enabled = owner.kvx() && !owner.readOnly;
-                copy.Enabled = owner.kvx();
-                paste.Enabled = owner.kwl();
+                cut.Enabled = owner.HasSelection() && !owner.readOnly;
+                copy.Enabled = owner.HasSelection();
+                paste.Enabled = owner.CanPaste();
                 selectAll.Enabled = owner.DataLength() > 0;
             };
             owner.ContextMenuStrip = menu;

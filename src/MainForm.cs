@@ -1285,11 +1285,11 @@ public sealed class MainForm : Form
             switch (operation)
             {
                 case EditOperation.Cut:
-                    return hexEditor.CanPaste() && !hexEditor.IsCaretVisible();
+                    return hexEditor.CanCopy() && !hexEditor.IsReadOnly();
                 case EditOperation.Copy:
-                    return hexEditor.CanPaste();
+                    return hexEditor.CanCopy();
                 case EditOperation.Paste:
-                    return hexEditor.CanDeleteSelection();
+                    return hexEditor.CanPaste();
                 default:
                     return true;
             }
@@ -1380,13 +1380,13 @@ public sealed class MainForm : Form
             switch (operation)
             {
                 case EditOperation.Cut:
-                    hexEditor.PasteSelection();
-                    return;
-                case EditOperation.Copy:
                     hexEditor.CutSelection();
                     return;
+                case EditOperation.Copy:
+                    hexEditor.CopySelection();
+                    return;
                 case EditOperation.Paste:
-                    hexEditor.DeleteSelection();
+                    hexEditor.PasteClipboard();
                     return;
                 default:
                     hexEditor.SelectAllBytes();

@@ -1055,7 +1055,7 @@ public sealed class ResourceViewer : UserControl {
 		hexEditor.SetFont(AppSettings.CreateFont(settings.HexFontName, settings.HexFontSize, StringTable.epw(2071064257)));
 		hexEditor.SetBytesPerLine(settings.HexBytesPerLine);
 		hexEditor.SetGroupSize(settings.HexGroupSize);
-		hexEditor.SetUpperCase(settings.HexShowChanges);
+		hexEditor.SetChangesVisible(settings.HexShowChanges);
 		textView.Font = AppSettings.CreateFont(settings.EditorFontName, settings.EditorFontSize, StringTable.epw(2071064257));
 		if (textOverlay != null) textOverlay.GetTextBox().Font = textView.Font;
 		ApplyWordWrap();
@@ -1280,7 +1280,7 @@ public sealed class ResourceViewer : UserControl {
 		hexEditor.LoadData(resource == null ? new byte[0] : resource.GetData(), resource == null ? null : resource.GetCachedBytes());
 		// The caret is hidden for no resource, and for a locked resource whose project does not
 		// allow binary edits.
-		hexEditor.SetCaretVisible(resource == null || resource.IsLocked2() && !resource.GetProject().AllowsBinaryEdit());
+		hexEditor.SetReadOnly(resource == null || resource.IsLocked2() && !resource.GetProject().AllowsBinaryEdit());
 		UpdateHexToolbar();
 	}
 	void CloseEditor() {
@@ -1464,7 +1464,7 @@ public sealed class ResourceViewer : UserControl {
 		hexSaveButton.Enabled = writable && (modified || resource.GetProject().HasEntries());
 		hexUndoButton.Enabled = CanSaveResource();
 		hexRedoButton.Enabled = CanExportResource();
-		groupingButton.Enabled = resource != null && !hexEditor.IsCaretVisible();
+		groupingButton.Enabled = resource != null && !hexEditor.IsReadOnly();
 		hexStatusLabel.Text = resource == null ? string.Empty : hexEditor.GetStatusText();
 	}
 	public bool HasUnsavedChanges() {
@@ -1486,7 +1486,7 @@ public sealed class ResourceViewer : UserControl {
 		case 3:
 			return scriptLoaded && scriptEditor != null && scriptEditor.CanUndo;
 		case 2:
-			return hexLoaded && hexEditor.CanEditSelection();
+			return hexLoaded && hexEditor.CanUndo();
 		default:
 			return false;
 		}
@@ -1500,7 +1500,7 @@ public sealed class ResourceViewer : UserControl {
 		case 3:
 			return scriptLoaded && scriptEditor != null && scriptEditor.CanRedo;
 		case 2:
-			return hexLoaded && hexEditor.CanCopy();
+			return hexLoaded && hexEditor.CanRedo();
 		}
 		return false;
 	}

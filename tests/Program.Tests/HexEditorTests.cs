@@ -33,7 +33,7 @@ public class HexEditorTests
 
             Assert.Equal(new byte[] { 0x10, 0xAB, 0x30 }, editor.GetData());
             Assert.True(editor.HasChanges());
-            Assert.Equal(2, surface.kwi());
+            Assert.Equal(2, surface.GetSelectionStart());
             // Both digits went into one undo step.
             editor.Undo();
             Assert.Equal(original, editor.GetData());
@@ -86,7 +86,7 @@ public class HexEditorTests
         using (HexEditorControl editor = new HexEditorControl())
         {
             editor.LoadData(new byte[] { 5, 6 }, null);
-            editor.SetCaretVisible(true);
+            editor.SetReadOnly(true);
             HexEditorSurface surface = editor.GetEditor();
             Type(surface, "12");
             Press(surface, Keys.Delete);
