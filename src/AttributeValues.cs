@@ -16,7 +16,7 @@ internal static class AttributeValues
 	/// The kind becomes the smallest integer kind that holds the number, as the form writer
 	/// would store it; for example 100 is Int8 and 200 is Int16.
 	/// </summary>
-	public static void ffz(ValueDescriptor value, int number)
+	public static void SetValue(ValueDescriptor value, int number)
 	{
 		if (number >= sbyte.MinValue && number <= sbyte.MaxValue)
 		{
@@ -34,7 +34,7 @@ internal static class AttributeValues
 		value.IsEnabled = false;
 	}
 
-	public static void ffz(ValueDescriptor value, bool flag)
+	public static void SetValue(ValueDescriptor value, bool flag)
 	{
 		value.Kind = flag ? ValueTag.True : ValueTag.False;
 		value.IsEnabled = false;
@@ -43,13 +43,13 @@ internal static class AttributeValues
 	/// <summary>
 	/// The real keeps its own kind (Extended, Single, Currency, Date or Double).
 	/// </summary>
-	public static void ffz(ValueDescriptor value, double real)
+	public static void SetValue(ValueDescriptor value, double real)
 	{
 		value.Ratio = real;
 		value.IsEnabled = false;
 	}
 
-	public static void ffz(ValueDescriptor value, List<string> names)
+	public static void SetValue(ValueDescriptor value, List<string> names)
 	{
 		value.Kind = ValueTag.Set;
 		value.Names = names;
@@ -61,7 +61,7 @@ internal static class AttributeValues
 	/// a short string longer than 255 bytes becomes a long string, and text outside code page
 	/// 1252 becomes a wide string. Any other kind becomes a long string.
 	/// </summary>
-	public static void ffz(ValueDescriptor value, string text)
+	public static void SetValue(ValueDescriptor value, string text)
 	{
 		text = text ?? string.Empty;
 		if (value.Kind != ValueTag.Ident)

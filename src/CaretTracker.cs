@@ -201,6 +201,6 @@ public sealed class CaretTracker
  }
  public void PaintCaret(PaintContext context, Graphics graphics, Point location)
  {
- context.hgw(graphics, location.Y, singleLine);
+ context.DrawLineMark(graphics, location.Y, singleLine);
  }
 }

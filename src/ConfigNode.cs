@@ -116,7 +116,7 @@ public sealed class ConfigNode
 		}
 		else
 		{
-			AttributeValues.ffz(field.Value, y);
+			AttributeValues.SetValue(field.Value, y);
 		}
 		// Marked modified even when the value is unchanged.
 		IsModified = true;
@@ -140,7 +140,7 @@ public sealed class ConfigNode
 		else
 		{
 			// Null is stored as an empty string.
-			AttributeValues.ffz(field.Value, y ?? string.Empty);
+			AttributeValues.SetValue(field.Value, y ?? string.Empty);
 			IsModified = true;
 		}
 	}

@@ -1048,9 +1048,9 @@ public sealed class DibImage
             image = IntPtr.Zero;
             try
             {
-                desktopContext = GdiNative.jhz(IntPtr.Zero);
-                bits = GdiNative.jhz(desktopContext, header.biWidth, header.biHeight / 2);
-                image = GdiNative.jhz(desktopContext, bits);
+                desktopContext = GdiNative.CreateCompatibleDC(IntPtr.Zero);
+                bits = GdiNative.CreateCompatibleBitmap(desktopContext, header.biWidth, header.biHeight / 2);
+                image = GdiNative.SelectObject(desktopContext, bits);
 
                 // Builds a 1-bit header at half height with two palette entries: the first black
                 // (bytes 40..43 zero), the second white. The mask bytes are drawn through it.
@@ -1078,7 +1078,7 @@ public sealed class DibImage
                 result = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(GetMaskSize());
                 System.Runtime.InteropServices.Marshal.Copy(rawBytes, GetMaskOffset(), result, GetMaskSize());
 
-                if (GdiNative.jhz(desktopContext,
+                if (GdiNative.SetDIBitsToDevice(desktopContext,
                     0, 0, (uint)header.biWidth, (uint)header.biHeight / 2,
                     0, 0, 0,
                     (uint)header.biHeight / 2,
@@ -1106,17 +1106,17 @@ public sealed class DibImage
 
                 if (desktopContext != IntPtr.Zero)
                 {
-                    GdiNative.jhz(desktopContext, image);
+                    GdiNative.SelectObject(desktopContext, image);
                 }
 
                 if (desktopContext != IntPtr.Zero)
                 {
-                    GdiNative.lcq(desktopContext);
+                    GdiNative.DeleteDC(desktopContext);
                 }
 
                 if (bits != IntPtr.Zero)
                 {
-                    GdiNative.jia(bits);
+                    GdiNative.DeleteObject(bits);
                 }
             }
         }
@@ -1135,10 +1135,10 @@ public sealed class DibImage
             nint screenBitmap = IntPtr.Zero, accBits = IntPtr.Zero;
             try
             {
-                screenDC = NativeStructs.jij(IntPtr.Zero);
-                screenBitmap = GdiNative.jhz(screenDC);
-                xorBits = GdiNative.jhz(screenDC, header.biWidth, header.biHeight / 2);
-                accBits = GdiNative.jhz(screenBitmap, xorBits);
+                screenDC = NativeStructs.GetDC(IntPtr.Zero);
+                screenBitmap = GdiNative.CreateCompatibleDC(screenDC);
+                xorBits = GdiNative.CreateCompatibleBitmap(screenDC, header.biWidth, header.biHeight / 2);
+                accBits = GdiNative.SelectObject(screenBitmap, xorBits);
 
                 info = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(GetHeaderSize());
                 System.Runtime.InteropServices.Marshal.Copy(rawBytes, 0, info, GetHeaderSize());
@@ -1149,7 +1149,7 @@ public sealed class DibImage
                 andBits = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(GetColorSize());
                 System.Runtime.InteropServices.Marshal.Copy(rawBytes, GetHeaderSize(), andBits, GetColorSize());
 
-                if (GdiNative.jhz(screenBitmap,
+                if (GdiNative.SetDIBitsToDevice(screenBitmap,
                     0, 0, (uint)header.biWidth, (uint)header.biHeight / 2,
                     0, 0, 0,
                     (uint)(header.biHeight / 2),
@@ -1167,7 +1167,7 @@ public sealed class DibImage
             {
                 if (screenDC != IntPtr.Zero)
                 {
-                    GdiNative.jia(screenDC);
+                    GdiNative.DeleteObject(screenDC);
                 }
 
                 if (andBits != IntPtr.Zero)
@@ -1182,17 +1182,17 @@ public sealed class DibImage
 
                 if (screenBitmap != IntPtr.Zero)
                 {
-                    GdiNative.jhz(screenBitmap, accBits);
+                    GdiNative.SelectObject(screenBitmap, accBits);
                 }
 
                 if (screenBitmap != IntPtr.Zero)
                 {
-                    GdiNative.lcq(screenBitmap);
+                    GdiNative.DeleteDC(screenBitmap);
                 }
 
                 if (xorBits != IntPtr.Zero)
                 {
-                    GdiNative.jia(xorBits);
+                    GdiNative.DeleteObject(xorBits);
                 }
             }
         }

@@ -21,7 +21,7 @@ public class CursorDownAction : EditAction
  // The target Y is the top of the next line: text origin plus (lineIndex + 1) line heights minus
  // the scroll offset.
  Point location = new Point(context.GetColumnX(offset, position.Column), context.GetTextArea().Y + (lineIndex + 1) * context.GetLineHeight() - context.GetScrollPosition().Y);
- context.GetCaret().SetCaretPosition(context.jzn(location));
+ context.GetCaret().SetCaretPosition(context.GetLocationAtClientPoint(location));
  context.SetCaretToDesiredColumn();
  }
  }

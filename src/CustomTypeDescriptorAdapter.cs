@@ -4,13 +4,13 @@ using System.ComponentModel;
 
 internal sealed class CustomTypeDescriptorAdapter : ICustomTypeDescriptor
 {
-	private readonly DesignerForm gnf;
-	private readonly MatchCandidate gng;
+	private readonly DesignerForm designer;
+	private readonly MatchCandidate candidate;
 	
 	public CustomTypeDescriptorAdapter(DesignerForm designer, MatchCandidate candidate)
 	{
-		gnf = designer;
-		gng = candidate;
+		this.designer = designer;
+		this.candidate = candidate;
 	}
 	
 	public AttributeCollection GetAttributes()
@@ -20,16 +20,16 @@ internal sealed class CustomTypeDescriptorAdapter : ICustomTypeDescriptor
 	
 	public string GetClassName()
 	{
-		if (gng.Source!=null) {
-			return gng.Source.Name;
+		if (candidate.Source!=null) {
+			return candidate.Source.Name;
 		}
 		return string.Empty;
 	}
 	
 	public string GetComponentName()
 	{
-		if (gng.Source!=null) {
-			return gng.Source.Description;
+		if (candidate.Source!=null) {
+			return candidate.Source.Description;
 		}
 		return string.Empty;
 	}
@@ -74,16 +74,16 @@ internal sealed class CustomTypeDescriptorAdapter : ICustomTypeDescriptor
 		List<PropertyDescriptor> List = new List<PropertyDescriptor>();
 		// Priority order: a single indexed item of the target, then the pattern fields, then the
 		// source fields; an index out of range falls through to the next case.
-		if (gng.Index>=0 && gng.Target!=null && gng.Target.Value.Children!=null && gng.Index<gng.Target.Value.Children.Count) {
-			List.Add(new NodePropertyDescriptor(gnf, gng, gng.Target, gng.Target.Value.Children[gng.Index], StringTable.Get(2071050695)));
-		} else if (gng.Pattern!=null) {
-			for (int i = 0; i<gng.Pattern.Items.Count; i++) {
-				List.Add(new NodePropertyDescriptor(gnf, gng, gng.Pattern.Items[i], gng.Pattern.Items[i].Value, gng.Pattern.Items[i].Name));
+		if (candidate.Index>=0 && candidate.Target!=null && candidate.Target.Value.Children!=null && candidate.Index<candidate.Target.Value.Children.Count) {
+			List.Add(new NodePropertyDescriptor(designer, candidate, candidate.Target, candidate.Target.Value.Children[candidate.Index], StringTable.Get(2071050695)));
+		} else if (candidate.Pattern!=null) {
+			for (int i = 0; i<candidate.Pattern.Items.Count; i++) {
+				List.Add(new NodePropertyDescriptor(designer, candidate, candidate.Pattern.Items[i], candidate.Pattern.Items[i].Value, candidate.Pattern.Items[i].Name));
 			}
-		} else if (gng.Source!=null) {
-			for (int i = 0; i<gng.Source.Attributes.Count; i++) {
-				ComponentField field = gng.Source.Attributes[i];
-				List.Add(new NodePropertyDescriptor(gnf, gng, field, field.Value, field.Name));
+		} else if (candidate.Source!=null) {
+			for (int i = 0; i<candidate.Source.Attributes.Count; i++) {
+				ComponentField field = candidate.Source.Attributes[i];
+				List.Add(new NodePropertyDescriptor(designer, candidate, field, field.Value, field.Name));
 			}
 		}
 		return new PropertyDescriptorCollection(List.ToArray());

@@ -59,7 +59,7 @@ public sealed partial class DesignerForm
 			{
 				return;
 			}
-			Point point = jsk();
+			Point point = GetPreviewOrigin();
 			e.Graphics.DrawImage(previewSource.Image, point.X, point.Y);
 			if (showGrid && gridSize > 1)
 			{
@@ -91,7 +91,7 @@ public sealed partial class DesignerForm
 			int offsetY = ((dragMode == DragMode.Move) ? (dragBounds.Y - dragStartBounds.Y) : 0);
 			for (int k = 0; k < selectedNodes.Count; k++)
 			{
-				Rectangle rectangle2 = ((selectedNodes[k] == dragNode && dragMode != DragMode.None && dragMode != DragMode.Select) ? dragBounds : jsg(selectedNodes[k]));
+				Rectangle rectangle2 = ((selectedNodes[k] == dragNode && dragMode != DragMode.None && dragMode != DragMode.Select) ? dragBounds : GetNodeBounds(selectedNodes[k]));
 				if (rectangle2.IsEmpty)
 				{
 					continue;
@@ -108,7 +108,7 @@ public sealed partial class DesignerForm
 				// Resize handles show only on the primary selection when no drag is in progress.
 				if (dragMode == DragMode.None && selectedNodes[k] == primarySelection && IsMovable(primarySelection))
 				{
-					Rectangle[] array = jsl(rectangle2);
+					Rectangle[] array = GetHandleRectangles(rectangle2);
 					foreach (Rectangle rectangle3 in array)
 					{
 						e.Graphics.FillRectangle(Brushes.White, rectangle3);
@@ -129,19 +129,19 @@ public sealed partial class DesignerForm
 			}
 			// Hit tests use preview coordinates, while handle tests use client coordinates offset
 			// by the image origin.
-			Point point = dbt(e.Location);
+			Point point = ToPreviewPoint(e.Location);
 			if (primarySelection != null && IsMovable(primarySelection))
 			{
-				Rectangle rectangle = jsg(primarySelection);
-				rectangle.Offset(jsk());
-				DragMode mode = dbt(rectangle, e.Location);
+				Rectangle rectangle = GetNodeBounds(primarySelection);
+				rectangle.Offset(GetPreviewOrigin());
+				DragMode mode = GetHandleAt(rectangle, e.Location);
 				if (mode != DragMode.None)
 				{
-					dbt(primarySelection, mode, e.Location);
+					BeginDrag(primarySelection, mode, e.Location);
 					return;
 				}
 			}
-			ConfigNode hit = jsm(point);
+			ConfigNode hit = HitTestNode(point);
 			// Shift-click toggles membership. Removing the primary selection makes the last
 			// remaining node primary, or none if the list is empty.
 			if ((ModifierKeys & Keys.Shift) == Keys.Shift && hit != null && hit.Parent != null)
@@ -156,7 +156,7 @@ public sealed partial class DesignerForm
 					selectedNodes.Add(hit);
 					primarySelection = hit;
 				}
-				dbt();
+				RaiseSelectionChanged();
 			}
 			else if (hit != null && hit.Parent != null && IsMovable(hit))
 			{
@@ -168,8 +168,8 @@ public sealed partial class DesignerForm
 					selectedNodes.Add(hit);
 				}
 				primarySelection = hit;
-				dbt();
-				dbt(hit, DragMode.Move, e.Location);
+				RaiseSelectionChanged();
+				BeginDrag(hit, DragMode.Move, e.Location);
 			}
 			else
 			{
@@ -185,10 +185,10 @@ public sealed partial class DesignerForm
 			base.OnMouseMove(e);
 			if (dragMode == DragMode.None)
 			{
-				Cursor = jsn(e.Location);
+				Cursor = GetCursorAt(e.Location);
 				return;
 			}
-			Point point = dbt(e.Location);
+			Point point = ToPreviewPoint(e.Location);
 			if (dragMode == DragMode.Select)
 			{
 				int num = Math.Min(mouseDownPoint.X, point.X);
@@ -239,7 +239,7 @@ public sealed partial class DesignerForm
 					rectangle.Height = 8;
 				}
 			}
-			dragBounds = dbt(rectangle);
+			dragBounds = SnapDragBounds(rectangle);
 			Invalidate();
 		}
 
@@ -255,7 +255,7 @@ public sealed partial class DesignerForm
 				dragMode = DragMode.None;
 				if (!marqueeMoved)
 				{
-					ConfigNode hit = jsm(mouseDownPoint);
+					ConfigNode hit = HitTestNode(mouseDownPoint);
 					selectedNodes.Clear();
 					if (hit != null)
 					{
@@ -268,7 +268,7 @@ public sealed partial class DesignerForm
 					// A marquee selects every frame it touches except the root. If none are
 					// touched, the root becomes the selection.
 					selectedNodes.Clear();
-					ConfigNode root = jsj();
+					ConfigNode root = GetRootNode();
 					if (previewSource != null)
 					{
 						for (int i = 0; i < previewSource.Frames.Count; i++)
@@ -286,7 +286,7 @@ public sealed partial class DesignerForm
 						selectedNodes.Add(primarySelection);
 					}
 				}
-				dbt();
+				RaiseSelectionChanged();
 				return;
 			}
 			ConfigNode node = dragNode;
@@ -335,7 +335,7 @@ public sealed partial class DesignerForm
 			if (e.Data.GetDataPresent(StringTable.epw(2071052018)))
 			{
 				droppedType = e.Data.GetData(StringTable.epw(2071052018)) as string;
-				dropPoint = dbt(PointToClient(new Point(e.X, e.Y)));
+				dropPoint = ToPreviewPoint(PointToClient(new Point(e.X, e.Y)));
 				if (itemDropped != null)
 				{
 					itemDropped(this, EventArgs.Empty);
@@ -407,27 +407,27 @@ public sealed partial class DesignerForm
 			e.Handled = true;
 		}
 
-		public void dbt(EventHandler handler)
+		public void AddSelectionChangedHandler(EventHandler handler)
 		{
 			selectionChanged += handler;
 		}
 
-		public void dbv(EventHandler handler)
+		public void AddNodeMovedHandler(EventHandler handler)
 		{
 			nodeMoved += handler;
 		}
 
-		public void dbx(EventHandler handler)
+		public void AddNudgedHandler(EventHandler handler)
 		{
 			nudged += handler;
 		}
 
-		public void dbz(EventHandler handler)
+		public void AddDeleteRequestedHandler(EventHandler handler)
 		{
 			deleteRequested += handler;
 		}
 
-		public void dcb(EventHandler handler)
+		public void AddItemDroppedHandler(EventHandler handler)
 		{
 			itemDropped += handler;
 		}
@@ -435,7 +435,7 @@ public sealed partial class DesignerForm
 		/// <summary>
 		/// Selects one node (or none) from outside, without raising the selection event.
 		/// </summary>
-		public void dbt(ConfigNode node)
+		public void SelectNode(ConfigNode node)
 		{
 			selectedNodes.Clear();
 			if (node != null)
@@ -449,15 +449,15 @@ public sealed partial class DesignerForm
 		/// <summary>
 		/// Selects the nodes; the last one becomes the primary selection.
 		/// </summary>
-		public void dbt(List<ConfigNode> nodes)
+		public void SelectNodes(List<ConfigNode> nodes)
 		{
 			selectedNodes.Clear();
 			selectedNodes.AddRange(nodes);
 			primarySelection = (nodes.Count == 0) ? null : nodes[nodes.Count - 1];
-			dbt();
+			RaiseSelectionChanged();
 		}
 
-		private void dbt()
+		private void RaiseSelectionChanged()
 		{
 			if (selectionChanged != null)
 			{
@@ -469,7 +469,7 @@ public sealed partial class DesignerForm
 		/// <summary>
 		/// The preview is drawn inside a 12 px margin and scrolls with the panel.
 		/// </summary>
-		private Point jsk()
+		private Point GetPreviewOrigin()
 		{
 			return new Point(12 + AutoScrollPosition.X, 12 + AutoScrollPosition.Y);
 		}
@@ -477,16 +477,16 @@ public sealed partial class DesignerForm
 		/// <summary>
 		/// Client coordinates to preview coordinates.
 		/// </summary>
-		private Point dbt(Point point)
+		private Point ToPreviewPoint(Point point)
 		{
-			Point origin = jsk();
+			Point origin = GetPreviewOrigin();
 			return new Point(point.X - origin.X, point.Y - origin.Y);
 		}
 
 		/// <summary>
 		/// The node's frame in preview coordinates, or an empty rectangle when it is not drawn.
 		/// </summary>
-		public Rectangle jsg(ConfigNode node)
+		public Rectangle GetNodeBounds(ConfigNode node)
 		{
 			if (previewSource != null && node != null)
 			{
@@ -501,7 +501,7 @@ public sealed partial class DesignerForm
 			return Rectangle.Empty;
 		}
 
-		private ConfigNode jsj()
+		private ConfigNode GetRootNode()
 		{
 			return (previewSource == null || previewSource.Frames.Count == 0) ? null : previewSource.Frames[0].Source;
 		}
@@ -509,7 +509,7 @@ public sealed partial class DesignerForm
 		/// <summary>
 		/// The topmost node at a preview point: frames are in drawing order, so the last hit wins.
 		/// </summary>
-		private ConfigNode jsm(Point point)
+		private ConfigNode HitTestNode(Point point)
 		{
 			if (previewSource != null)
 			{
@@ -525,9 +525,9 @@ public sealed partial class DesignerForm
 		}
 
 		/// <summary>
-		/// The eight 6 x 6 handles, in the order of jslModes.
+		/// The eight 6 x 6 handles, in the order of handleModes.
 		/// </summary>
-		private static Rectangle[] jsl(Rectangle rectangle)
+		private static Rectangle[] GetHandleRectangles(Rectangle rectangle)
 		{
 			int left = rectangle.Left - 3;
 			int centerX = rectangle.Left + rectangle.Width / 2 - 3;
@@ -548,7 +548,7 @@ public sealed partial class DesignerForm
 			};
 		}
 
-		private static readonly DragMode[] jslModes = new DragMode[8]
+		private static readonly DragMode[] handleModes = new DragMode[8]
 		{
 			DragMode.TopLeft, DragMode.Top, DragMode.TopRight, DragMode.Right, DragMode.BottomRight, DragMode.Bottom, DragMode.BottomLeft, DragMode.Left
 		};
@@ -557,37 +557,37 @@ public sealed partial class DesignerForm
 		/// The resize handle under a client point, both in client coordinates; None when no handle
 		/// is hit.
 		/// </summary>
-		private static DragMode dbt(Rectangle rectangle, Point point)
+		private static DragMode GetHandleAt(Rectangle rectangle, Point point)
 		{
-			Rectangle[] handles = jsl(rectangle);
+			Rectangle[] handles = GetHandleRectangles(rectangle);
 			for (int i = 0; i < handles.Length; i++)
 			{
 				if (handles[i].Contains(point))
 				{
-					return jslModes[i];
+					return handleModes[i];
 				}
 			}
 			return DragMode.None;
 		}
 
-		private void dbt(ConfigNode node, DragMode mode, Point point)
+		private void BeginDrag(ConfigNode node, DragMode mode, Point point)
 		{
 			dragNode = node;
 			dragMode = mode;
-			mouseDownPoint = dbt(point);
-			dragStartBounds = jsg(node);
+			mouseDownPoint = ToPreviewPoint(point);
+			dragStartBounds = GetNodeBounds(node);
 			dragBounds = dragStartBounds;
 			guides.Clear();
 			Invalidate();
 		}
 
-		private Cursor jsn(Point point)
+		private Cursor GetCursorAt(Point point)
 		{
 			if (primarySelection != null && IsMovable(primarySelection))
 			{
-				Rectangle rectangle = jsg(primarySelection);
-				rectangle.Offset(jsk());
-				switch (dbt(rectangle, point))
+				Rectangle rectangle = GetNodeBounds(primarySelection);
+				rectangle.Offset(GetPreviewOrigin());
+				switch (GetHandleAt(rectangle, point))
 				{
 				case DragMode.Left:
 				case DragMode.Right:
@@ -603,7 +603,7 @@ public sealed partial class DesignerForm
 					return Cursors.SizeNESW;
 				}
 			}
-			ConfigNode hit = jsm(dbt(point));
+			ConfigNode hit = HitTestNode(ToPreviewPoint(point));
 			return (hit != null && hit.Parent != null && IsMovable(hit)) ? Cursors.SizeAll : Cursors.Default;
 		}
 
@@ -612,7 +612,7 @@ public sealed partial class DesignerForm
 		/// they started, then snap to the edges of the other components within 6 px, which gives the
 		/// guide lines to draw.
 		/// </summary>
-		private Rectangle dbt(Rectangle rectangle)
+		private Rectangle SnapDragBounds(Rectangle rectangle)
 		{
 			bool move = dragMode == DragMode.Move;
 			bool left = move || dragMode == DragMode.Left || dragMode == DragMode.TopLeft || dragMode == DragMode.BottomLeft;

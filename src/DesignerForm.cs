@@ -43,11 +43,11 @@ public sealed partial class DesignerForm : BinaryDocumentView
 
 		surface.Dock = DockStyle.Fill;
 		surface.AllowDrop = true;
-		surface.dbt(OnSurfaceSelectionChanged);
-		surface.dbv(OnSurfaceNodeMoved);
-		surface.dbx(OnSurfaceNudged);
-		surface.dbz(OnSurfaceDeleteRequested);
-		surface.dcb(OnSurfaceItemDropped);
+		surface.AddSelectionChangedHandler(OnSurfaceSelectionChanged);
+		surface.AddNodeMovedHandler(OnSurfaceNodeMoved);
+		surface.AddNudgedHandler(OnSurfaceNudged);
+		surface.AddDeleteRequestedHandler(OnSurfaceDeleteRequested);
+		surface.AddItemDroppedHandler(OnSurfaceItemDropped);
 
 		propertyGrid.Dock = DockStyle.Fill;
 		propertyGrid.ToolbarVisible = true;
@@ -556,7 +556,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		}
 		MatchCandidate candidate = e.Node.Tag as MatchCandidate;
 		ShowProperties(candidate);
-		surface.dbt((candidate == null) ? null : candidate.Source);
+		surface.SelectNode((candidate == null) ? null : candidate.Source);
 	}
 
 	/// <summary>
@@ -676,7 +676,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		int num2 = 8;
 		if (!useDefaultLocation)
 		{
-			Rectangle rectangle = surface.jsg(parent);
+			Rectangle rectangle = surface.GetNodeBounds(parent);
 			if (!rectangle.IsEmpty)
 			{
 				num = point.X - rectangle.X;
@@ -751,14 +751,14 @@ public sealed partial class DesignerForm : BinaryDocumentView
 
 	private static bool IsPageContainer(ConfigNode node)
 	{
-		return string.Equals(NameHelper.kyw(node.Name), StringTable.epw(2071052259), StringComparison.OrdinalIgnoreCase);
+		return string.Equals(NameHelper.StripUnitQualifier(node.Name), StringTable.epw(2071052259), StringComparison.OrdinalIgnoreCase);
 	}
 
 	private static ConfigNode FindFirstPage(ConfigNode container)
 	{
 		for (int i = 0; i < container.Children.Count; i++)
 		{
-			if (string.Equals(NameHelper.kyw(container.Children[i].Name), StringTable.epw(2071052275), StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(NameHelper.StripUnitQualifier(container.Children[i].Name), StringTable.epw(2071052275), StringComparison.OrdinalIgnoreCase))
 			{
 				return container.Children[i];
 			}
@@ -780,7 +780,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		{
 			return true;
 		}
-		string text = NameHelper.kyw(node.Name).ToLowerInvariant();
+		string text = NameHelper.StripUnitQualifier(node.Name).ToLowerInvariant();
 		return text == StringTable.epw(2071052104) || text == StringTable.epw(2071052083) || text == StringTable.epw(2071052153) || text == StringTable.epw(2071052035) || text == StringTable.epw(2071052125) || text == StringTable.epw(2071052062) || text == StringTable.epw(2071050397) || text == StringTable.epw(2071052136) || text == StringTable.epw(2071052077);
 	}
 
@@ -1032,7 +1032,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		if (list.Count != 0)
 		{
 			RebuildTree(list[list.Count - 1]);
-			surface.dbt(list);
+			surface.SelectNodes(list);
 			PushEdit();
 		}
 	}
@@ -1110,7 +1110,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 			{
 				throw new ArgumentException(LocalizedStrings.bqe());
 			}
-			AttributeValues.ffz(value, flag);
+			AttributeValues.SetValue(value, flag);
 			break;
 		}
 		case ValueTag.Int8:
@@ -1127,7 +1127,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 			{
 				throw new ArgumentException(LocalizedStrings.bqf());
 			}
-			AttributeValues.ffz(value, number);
+			AttributeValues.SetValue(value, number);
 			break;
 		}
 		case ValueTag.Extended:
@@ -1150,14 +1150,14 @@ public sealed partial class DesignerForm : BinaryDocumentView
 			{
 				throw new ArgumentException(LocalizedStrings.bqg());
 			}
-			AttributeValues.ffz(value, real);
+			AttributeValues.SetValue(value, real);
 			break;
 		}
 		case ValueTag.Set:
-			AttributeValues.ffz(value, ParseSet(text ?? Convert.ToString(input, CultureInfo.InvariantCulture)));
+			AttributeValues.SetValue(value, ParseSet(text ?? Convert.ToString(input, CultureInfo.InvariantCulture)));
 			break;
 		default:
-			AttributeValues.ffz(value, text ?? Convert.ToString(input, CultureInfo.InvariantCulture) ?? string.Empty);
+			AttributeValues.SetValue(value, text ?? Convert.ToString(input, CultureInfo.InvariantCulture) ?? string.Empty);
 			break;
 		}
 	}
@@ -1274,7 +1274,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		BitmapHolder holder = null;
 		try
 		{
-			holder = NameHelper.ijh(designRoot);
+			holder = NameHelper.RenderForm(designRoot);
 		}
 		catch (Exception)
 		{
@@ -1395,7 +1395,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 	/// </summary>
 	private static string GetIconKey(string typeName)
 	{
-		string text = NameHelper.kyw(typeName).ToLowerInvariant();
+		string text = NameHelper.StripUnitQualifier(typeName).ToLowerInvariant();
 		if (text == StringTable.epw(2071050431) || text == StringTable.epw(2071050355) || text == StringTable.epw(2071050337))
 		{
 			return StringTable.epw(2071050431);

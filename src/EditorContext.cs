@@ -142,7 +142,7 @@ public sealed class EditorContext : Control
 	/// <summary>
 	/// The document line shown at the top.
 	/// </summary>
-	public int eku() => GetDocument().GetLogicalLine(GetFirstVisibleLine());
+	public int GetFirstVisibleLogicalLine() => GetDocument().GetLogicalLine(GetFirstVisibleLine());
 
 	public int GetVisibleLines() => Math.Max(1, GetTextArea().Height / GetLineHeight());
 
@@ -194,7 +194,7 @@ public sealed class EditorContext : Control
 		return GetDocument().GetLogicalLine(visible);
 	}
 
-	public int jzg(int y) => GetLineAtY(y - GetTextArea().Y);
+	public int GetLineAtClientY(int y) => GetLineAtY(y - GetTextArea().Y);
 
 	/// <summary>
 	/// The text position nearest to a point given relative to the text area.
@@ -235,16 +235,16 @@ public sealed class EditorContext : Control
 	/// The position at a point in control coordinates, x taken relative to the text area as
 	/// GetColumnX gives it.
 	/// </summary>
-	public CellPosition jzn(Point location) => GetLocationAtPoint(location.X, location.Y - GetTextArea().Y);
+	public CellPosition GetLocationAtClientPoint(Point location) => GetLocationAtPoint(location.X, location.Y - GetTextArea().Y);
 
 	public Point GetMousePositionQuietly() => mousePosition;
 
-	public void eks(Point location)
+	public void SetMousePosition(Point location)
 	{
 		mousePosition = location;
 	}
 
-	public void eks(MouseEventArgs e)
+	public void RaiseMouseDown(MouseEventArgs e)
 	{
 		OnMouseDown(e);
 	}

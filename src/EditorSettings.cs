@@ -28,7 +28,7 @@ public sealed class EditorSettings {
       List<string> list = new List<string>();
       DirectoryInfo directoryInfo = new DirectoryInfo(directory);
       directoryInfo.Create();
-      SetProperties(TextEditorProperties.jhy(directory));
+      SetProperties(TextEditorProperties.Load(directory));
       list.AddRange(GetStore().LoadMappings(StringTable.LookupString(2070970669), Path.Combine(directory, StringTable.LookupString(2070970702), StringTable.LookupString(2070970749)), Directory.GetFiles(Path.Combine(directory, StringTable.LookupString(2070970729)), StringTable.LookupString(2070971039)).ToList()));
       // Runs after SetProperties so the base font follows the newly loaded Font.
       FontCache.SetBaseFont(GetProperties().Font);

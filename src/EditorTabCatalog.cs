@@ -21,12 +21,12 @@ internal static class EditorTabCatalog
             this.modes = modes;
         }
 
-        public string ddx()
+        public string GetDisplayName()
         {
             return displayName;
         }
 
-        public string ddw()
+        public string GetTypeKey()
         {
             return typeKey;
         }
@@ -34,13 +34,13 @@ internal static class EditorTabCatalog
         /// <summary>
         /// The tabs a user may pick for this type, Automatic not included.
         /// </summary>
-        public EditorTabPreference[] jsu()
+        public EditorTabPreference[] GetModes()
         {
             return modes;
         }
     }
 
-    public static IEnumerable<EditorTabInfo> ddp()
+    public static IEnumerable<EditorTabInfo> GetAll()
     {
         foreach (KeyValuePair<Win32Resources.ResourceTypes, string> type in ResourceNames.GetTypeNames())
         {

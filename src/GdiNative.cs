@@ -43,27 +43,27 @@ public static class GdiNative
 
     /// <summary>CreateCompatibleDC.</summary>
     [DllImport("gdi32.dll", EntryPoint = "CreateCompatibleDC", SetLastError = true)]
-    public static extern IntPtr jhz(IntPtr hdc);
+    public static extern IntPtr CreateCompatibleDC(IntPtr hdc);
 
     /// <summary>CreateCompatibleBitmap.</summary>
     [DllImport("gdi32.dll", EntryPoint = "CreateCompatibleBitmap", SetLastError = true)]
-    public static extern IntPtr jhz(IntPtr hdc, int cx, int cy);
+    public static extern IntPtr CreateCompatibleBitmap(IntPtr hdc, int cx, int cy);
 
     /// <summary>SelectObject.</summary>
     [DllImport("gdi32.dll", EntryPoint = "SelectObject", SetLastError = true)]
-    public static extern IntPtr jhz(IntPtr hdc, IntPtr h);
+    public static extern IntPtr SelectObject(IntPtr hdc, IntPtr h);
 
     /// <summary>SetDIBitsToDevice.</summary>
     [DllImport("gdi32.dll", EntryPoint = "SetDIBitsToDevice", SetLastError = true)]
-    public static extern int jhz(IntPtr hdc, int xDest, int yDest, uint w, uint h, int xSrc, int ySrc, uint startScan, uint cLines, IntPtr lpvBits, IntPtr lpbmi, uint colorUse);
+    public static extern int SetDIBitsToDevice(IntPtr hdc, int xDest, int yDest, uint w, uint h, int xSrc, int ySrc, uint startScan, uint cLines, IntPtr lpvBits, IntPtr lpbmi, uint colorUse);
 
     /// <summary>DeleteObject.</summary>
     [DllImport("gdi32.dll", EntryPoint = "DeleteObject", SetLastError = true)]
     [return: MarshalAs(UnmanagedType.Bool)]
-    public static extern bool jia(IntPtr ho);
+    public static extern bool DeleteObject(IntPtr ho);
 
     /// <summary>DeleteDC.</summary>
     [DllImport("gdi32.dll", EntryPoint = "DeleteDC", SetLastError = true)]
     [return: MarshalAs(UnmanagedType.Bool)]
-    public static extern bool lcq(IntPtr hdc);
+    public static extern bool DeleteDC(IntPtr hdc);
 }

@@ -277,8 +277,8 @@ public sealed partial class HexEditorControl : UserControl
         }
         state.CustomItem = new ToolStripMenuItem(LocalizedStrings.aym(), IconCache.GetDocumentIcon());
         state.CustomItem.Name = StringTable.epw(2071033462);
-        state.CustomItem.Click += state.eib;
-        contextMenuStrip.Opening += state.eib;
+        state.CustomItem.Click += state.OnCustomItemClick;
+        contextMenuStrip.Opening += state.OnMenuOpening;
         // Inserted at index 3, or at the end when the menu has fewer items.
         contextMenuStrip.Items.Insert(Math.Min(3, contextMenuStrip.Items.Count), state.CustomItem);
     }
@@ -630,7 +630,7 @@ public sealed partial class HexEditorControl : UserControl
         /// <summary>
         /// The custom item asks the owner's listeners to save the selection.
         /// </summary>
-        public void eib(object sender, EventArgs e)
+        public void OnCustomItemClick(object sender, EventArgs e)
         {
             Owner.resized?.Invoke(Owner, EventArgs.Empty);
         }
@@ -638,7 +638,7 @@ public sealed partial class HexEditorControl : UserControl
         /// <summary>
         /// The custom item is enabled only while bytes are selected.
         /// </summary>
-        public void eib(object sender, System.ComponentModel.CancelEventArgs e)
+        public void OnMenuOpening(object sender, System.ComponentModel.CancelEventArgs e)
         {
             CustomItem.Enabled = Owner.GetSelectionLength() > 0;
         }

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 
 public sealed class HexPanel:UserControl
 {
-    private System.ComponentModel.IContainer components;internal Label gpa;internal Label gpb;internal ComboBox gpc;internal Label gpd;internal ComboBox gpe;internal CheckBox gpf;
+    private System.ComponentModel.IContainer components;internal Label titleLabel;internal Label bytesPerLineLabel;internal ComboBox bytesPerLineComboBox;internal Label groupSizeLabel;internal ComboBox groupSizeComboBox;internal CheckBox showChangesCheckBox;
 
     public HexPanel(){InitializeComponent();}
 
@@ -15,16 +15,16 @@ public sealed class HexPanel:UserControl
 
     private void InitializeComponent()
     {
-        gpa=new Label();gpb=new Label();gpc=new ComboBox();gpd=new Label();gpe=new ComboBox();gpf=new CheckBox();
+        titleLabel=new Label();bytesPerLineLabel=new Label();bytesPerLineComboBox=new ComboBox();groupSizeLabel=new Label();groupSizeComboBox=new ComboBox();showChangesCheckBox=new CheckBox();
         SuspendLayout();
-        gpa.AutoSize=true;gpa.Font=new Font(StringTable.Get(2071024761),12F);gpa.ForeColor=Color.FromArgb(0,51,153);gpa.Location=new Point(8,8);gpa.Size=new Size(149,21);gpa.TabIndex=0;
-        gpb.AutoSize=true;gpb.Location=new Point(8,48);gpb.Size=new Size(80,13);gpb.TabIndex=1;
-        gpc.DropDownStyle=ComboBoxStyle.DropDownList;gpc.Location=new Point(168,44);gpc.Size=new Size(140,21);gpc.TabIndex=2;
-        gpd.AutoSize=true;gpd.Location=new Point(8,76);gpd.Size=new Size(80,13);gpd.TabIndex=3;
-        gpe.DropDownStyle=ComboBoxStyle.DropDownList;gpe.Location=new Point(168,72);gpe.Size=new Size(140,21);gpe.TabIndex=4;
-        gpf.AutoSize=true;gpf.Location=new Point(8,108);gpf.Size=new Size(101,17);gpf.TabIndex=5;
+        titleLabel.AutoSize=true;titleLabel.Font=new Font(StringTable.Get(2071024761),12F);titleLabel.ForeColor=Color.FromArgb(0,51,153);titleLabel.Location=new Point(8,8);titleLabel.Size=new Size(149,21);titleLabel.TabIndex=0;
+        bytesPerLineLabel.AutoSize=true;bytesPerLineLabel.Location=new Point(8,48);bytesPerLineLabel.Size=new Size(80,13);bytesPerLineLabel.TabIndex=1;
+        bytesPerLineComboBox.DropDownStyle=ComboBoxStyle.DropDownList;bytesPerLineComboBox.Location=new Point(168,44);bytesPerLineComboBox.Size=new Size(140,21);bytesPerLineComboBox.TabIndex=2;
+        groupSizeLabel.AutoSize=true;groupSizeLabel.Location=new Point(8,76);groupSizeLabel.Size=new Size(80,13);groupSizeLabel.TabIndex=3;
+        groupSizeComboBox.DropDownStyle=ComboBoxStyle.DropDownList;groupSizeComboBox.Location=new Point(168,72);groupSizeComboBox.Size=new Size(140,21);groupSizeComboBox.TabIndex=4;
+        showChangesCheckBox.AutoSize=true;showChangesCheckBox.Location=new Point(8,108);showChangesCheckBox.Size=new Size(101,17);showChangesCheckBox.TabIndex=5;
         AutoScaleDimensions=new SizeF(6F,13F);AutoScaleMode=AutoScaleMode.Font;AutoScroll=true;
-        Controls.Add(gpf);Controls.Add(gpe);Controls.Add(gpd);Controls.Add(gpc);Controls.Add(gpb);Controls.Add(gpa);
+        Controls.Add(showChangesCheckBox);Controls.Add(groupSizeComboBox);Controls.Add(groupSizeLabel);Controls.Add(bytesPerLineComboBox);Controls.Add(bytesPerLineLabel);Controls.Add(titleLabel);
         Size=new Size(520,460);
         ResumeLayout(false);PerformLayout();
     }

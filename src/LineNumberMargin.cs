@@ -191,7 +191,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       graphics.FillRectangle(backBrush, rect);
       // The visible row is mapped through the first shown line to a document line. Rows past the
       // last line only get the background.
-      int line = this.GetContext().GetDocument().GetLogicalLine(this.GetContext().GetDocument().GetVisibleLine(this.GetContext().eku()) + row);
+      int line = this.GetContext().GetDocument().GetLogicalLine(this.GetContext().GetDocument().GetVisibleLine(this.GetContext().GetFirstVisibleLogicalLine()) + row);
       if (line < this.GetContext().GetDocument().GetLineCount())
         graphics.DrawString((line + 1).ToString(), FontCache.GetFont(style.Bold, style.Italic), textBrush, (RectangleF) rect, this.stringFormat);
     }
@@ -206,7 +206,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       handler(this, location, buttons);
     this.GetContext().GetSelection().SetMode(EditorCommand.Lines);
     CellPosition anchor;
-    int row = this.GetContext().jzg(location.Y);
+    int row = this.GetContext().GetLineAtClientY(location.Y);
     bool altPressed = (Control.ModifierKeys & Keys.Alt) != 0;
     // Clicks outside the document's lines change no selection.
     if (row < 0 || row >= this.GetContext().GetDocument().GetLineCount())
@@ -247,7 +247,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
       else
       {
         MouseEventArgs args = new MouseEventArgs(buttons, 1, location.X, location.Y, 0);
-        this.GetContext().eks(args);
+        this.GetContext().RaiseMouseDown(args);
         return;
       }
     }
@@ -255,7 +255,7 @@ public sealed class LineNumberMargin : IEditorCanvas, IDisposable
     {
       // A plain click selects only the clicked line, from column 0 to the start of the following
       // line.
-      this.GetContext().eks(location);
+      this.GetContext().SetMousePosition(location);
       anchor = new CellPosition(0, row);
       if (row < this.GetContext().GetDocument().GetLineCount() - 1)
       {

@@ -16,7 +16,7 @@ internal static class NameHelper
 	/// Drops a unit qualifier, so a qualified class name compares equal to the plain one. Null
 	/// gives an empty string.
 	/// </summary>
-	public static string kyw(string className)
+	public static string StripUnitQualifier(string className)
 	{
 		if (className == null)
 		{
@@ -31,7 +31,7 @@ internal static class NameHelper
 	/// direct child. Frames[0] is the form itself; children follow their parents, so the last
 	/// frame that contains a point is the topmost component there.
 	/// </summary>
-	public static BitmapHolder ijh(ConfigNode form)
+	public static BitmapHolder RenderForm(ConfigNode form)
 	{
 		if (form == null)
 		{

@@ -8,7 +8,7 @@ public static class NativeStructs
 {
     /// <summary>GetDC.</summary>
     [DllImport("user32.dll", EntryPoint = "GetDC")]
-    public static extern IntPtr jij(IntPtr hWnd);
+    public static extern IntPtr GetDC(IntPtr hWnd);
 
     /// <summary>
     /// The fixed part of a normal menu item: its MF_ options. A command item's id follows it.
@@ -46,10 +46,10 @@ public static class NativeStructs
     /// The header of a normal menu (MENUITEMTEMPLATEHEADER): version and header size.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Pack = 2)]
-    public struct ajs
+    public struct MenuItemTemplateHeader
     {
-        public ushort jip;
-        public ushort jiq;
+        public ushort versionNumber;
+        public ushort offset;
     }
 
     /// <summary>

@@ -79,7 +79,7 @@ public static partial class NeSegmentRewriter
             new Interval(0, tableOffset + table.Length)
         };
         used.AddRange(segments);
-        if (!nonResident.jcc()) used.Add(RelocateInterval(output, neOffset, nonResident));
+        if (!nonResident.IsEmpty()) used.Add(RelocateInterval(output, neOffset, nonResident));
         System.Collections.Generic.List<Interval> previousData = new System.Collections.Generic.List<Interval>();
         Interval[] previous = new Interval[resources.Count];
         // The previous range of each resource comes from the size recorded for its old offset.
@@ -102,7 +102,7 @@ public static partial class NeSegmentRewriter
         {
             int size = AlignedSize(resources[i].GetPayload(), alignment);
             sizes[i] = size;
-            if (size != 0 && !previous[i].jcc() && (previous[i].Start & alignment - 1) == 0 && IsRangeAvailable(previous[i].Start, size, previous[i], used, previousData))
+            if (size != 0 && !previous[i].IsEmpty() && (previous[i].Start & alignment - 1) == 0 && IsRangeAvailable(previous[i].Start, size, previous[i], used, previousData))
             {
                 WritePadded(resources[i].GetPayload(), previous[i].Start, size, ref output);
                 offsets[i] = previous[i].Start;
@@ -345,7 +345,7 @@ public static partial class NeSegmentRewriter
         {
             int overlapStart = System.Math.Max(start, range.Start);
             int overlapEnd = System.Math.Min(end, range.End);
-            if (overlapStart < overlapEnd && (own.jcc() || overlapStart < own.Start || overlapEnd > own.End)) return true;
+            if (overlapStart < overlapEnd && (own.IsEmpty() || overlapStart < own.Start || overlapEnd > own.End)) return true;
         }
         return false;
     }
@@ -366,7 +366,7 @@ public static partial class NeSegmentRewriter
         int result = limit;
         result = LowestStartAfter(result, tableOffset, first);
         result = LowestStartAfter(result, tableOffset, second);
-        if (!extra.jcc() && extra.Start > tableOffset && extra.Start < result) result = extra.Start;
+        if (!extra.IsEmpty() && extra.Start > tableOffset && extra.Start < result) result = extra.Start;
         return result;
     }
 
@@ -393,7 +393,7 @@ public static partial class NeSegmentRewriter
         moveEnd = tableOffset;
         // A non-resident table that starts inside the limit but ends past it lowers the limit to
         // its start.
-        if (!nonResident.jcc() && nonResident.Start > tableOffset && nonResident.Start < limit && nonResident.End > limit) limit = nonResident.Start;
+        if (!nonResident.IsEmpty() && nonResident.Start > tableOffset && nonResident.Start < limit && nonResident.End > limit) limit = nonResident.Start;
         int moduleRefCount = ReadUInt16(image, neOffset + 30);
         int entryTable = neOffset + ReadUInt16(image, neOffset + 4);
         int entryEnd = entryTable + ReadUInt16(image, neOffset + 6);
@@ -404,7 +404,7 @@ public static partial class NeSegmentRewriter
         ClampLimit(moduleRefs, moduleRefs + moduleRefCount * 2, tableOffset, ref limit);
         ClampLimit(importedNames, importedNames < entryTable ? entryTable : importedNames, tableOffset, ref limit);
         ClampLimit(entryTable, entryEnd, tableOffset, ref limit);
-        if (!nonResident.jcc()) ClampLimit(nonResident.Start, nonResident.End, tableOffset, ref limit);
+        if (!nonResident.IsEmpty()) ClampLimit(nonResident.Start, nonResident.End, tableOffset, ref limit);
 
         if (residentNames > tableOffset && residentNames < limit)
         {
@@ -412,7 +412,7 @@ public static partial class NeSegmentRewriter
             nameLimit = ClampEnd(nameLimit, residentNames, moduleRefs);
             nameLimit = ClampEnd(nameLimit, residentNames, importedNames);
             nameLimit = ClampEnd(nameLimit, residentNames, entryTable);
-            if (!nonResident.jcc()) nameLimit = ClampEnd(nameLimit, residentNames, nonResident.Start);
+            if (!nonResident.IsEmpty()) nameLimit = ClampEnd(nameLimit, residentNames, nonResident.Start);
             // The resident name table has no stored length. It is scanned as length-prefixed
             // strings until a zero byte, stopping at the next known table.
             int residentEnd = FindNameTableEnd(image, residentNames, nameLimit);
@@ -421,7 +421,7 @@ public static partial class NeSegmentRewriter
         ExtendSpan(moduleRefs, moduleRefs + moduleRefCount * 2, tableOffset, limit, ref moveStart, ref moveEnd);
         ExtendSpan(importedNames, importedNames < entryTable ? entryTable : importedNames, tableOffset, limit, ref moveStart, ref moveEnd);
         ExtendSpan(entryTable, entryEnd, tableOffset, limit, ref moveStart, ref moveEnd);
-        if (!nonResident.jcc() && nonResident.Start > tableOffset && nonResident.End <= limit) ExtendSpan(nonResident.Start, nonResident.End, tableOffset, limit, ref moveStart, ref moveEnd);
+        if (!nonResident.IsEmpty() && nonResident.Start > tableOffset && nonResident.End <= limit) ExtendSpan(nonResident.Start, nonResident.End, tableOffset, limit, ref moveStart, ref moveEnd);
         // A span that runs past the limit cannot be moved, so it is reported as empty.
         if (moveStart != int.MaxValue && moveEnd > limit)
         {
@@ -471,7 +471,7 @@ public static partial class NeSegmentRewriter
         AdjustTableOffset(image, neOffset, 38, start, end, shift);
         AdjustTableOffset(image, neOffset, 40, start, end, shift);
         AdjustTableOffset(image, neOffset, 42, start, end, shift);
-        if (!nonResident.jcc() && nonResident.Start >= start && nonResident.Start < end) WriteUInt32(image, neOffset + 44, (uint)(nonResident.Start + shift));
+        if (!nonResident.IsEmpty() && nonResident.Start >= start && nonResident.Start < end) WriteUInt32(image, neOffset + 44, (uint)(nonResident.Start + shift));
         return image;
     }
 
@@ -539,6 +539,6 @@ public static partial class NeSegmentRewriter
     private static void WriteUInt32(byte[] buffer, int offset, uint value) { buffer[offset] = (byte)value; buffer[offset + 1] = (byte)(value >> 8); buffer[offset + 2] = (byte)(value >> 16); buffer[offset + 3] = (byte)(value >> 24); }
 
     private sealed class IndexedResource { public RecordBlock Resource; public int Index; }
-    private partial struct Interval { public int Start; public int End; public Interval(int start, int end) { Start = start; End = end; } public bool jcc() { return End <= Start; } }
+    private partial struct Interval { public int Start; public int End; public Interval(int start, int end) { Start = start; End = end; } public bool IsEmpty() { return End <= Start; } }
     private struct RelocationEntry { public int DataOffset; public int DataLength; public int ItemIndex; }
 }

@@ -331,10 +331,10 @@ public sealed partial class OptionsDialog : Form
         editorsPanel.firstColumn.Text = LocalizedStrings.atj();
         editorsPanel.secondColumn.Text = LocalizedStrings.atk();
         editorsPanel.thirdColumn.Text = LocalizedStrings.atl();
-        hexPanel.gpa.Text = LocalizedStrings.atp();
-        hexPanel.gpb.Text = LocalizedStrings.auk();
-        hexPanel.gpd.Text = LocalizedStrings.aul();
-        hexPanel.gpf.Text = LocalizedStrings.aup();
+        hexPanel.titleLabel.Text = LocalizedStrings.atp();
+        hexPanel.bytesPerLineLabel.Text = LocalizedStrings.auk();
+        hexPanel.groupSizeLabel.Text = LocalizedStrings.aul();
+        hexPanel.showChangesCheckBox.Text = LocalizedStrings.aup();
         thumbnailsPanel.titleLabel.Text = LocalizedStrings.atq();
         thumbnailsPanel.enableCheckBox.Text = LocalizedStrings.auq();
         thumbnailsPanel.modeLabel.Text = LocalizedStrings.aur();
@@ -348,11 +348,11 @@ public sealed partial class OptionsDialog : Form
         thumbnailsPanel.limitLabel.Text = LocalizedStrings.ava();
         thumbnailsPanel.hintLabel.Text = LocalizedStrings.ave();
         thumbnailsPanel.outputLabel.Text = LocalizedStrings.avf();
-        pixelPanel.fgs.Text = LocalizedStrings.atr();
-        pixelPanel.fgt.Text = LocalizedStrings.avg();
-        pixelPanel.fgv.Text = LocalizedStrings.avi();
-        pixelPanel.fgw.Text = LocalizedStrings.avj();
-        pixelPanel.fgz.Text = LocalizedStrings.avk();
+        pixelPanel.titleLabel.Text = LocalizedStrings.atr();
+        pixelPanel.zoomLabel.Text = LocalizedStrings.avg();
+        pixelPanel.showGridCheckBox.Text = LocalizedStrings.avi();
+        pixelPanel.colorsLabel.Text = LocalizedStrings.avj();
+        pixelPanel.resetColorsButton.Text = LocalizedStrings.avk();
         performancePanel.titleLabel.Text = LocalizedStrings.ats();
         performancePanel.formatLabel.Text = LocalizedStrings.avl();
         performancePanel.hintLabel.Text = LocalizedStrings.avn();
@@ -461,9 +461,9 @@ public sealed partial class OptionsDialog : Form
         ShowFont(fontsPanel.SecondValueLabel, settings.TreeFontName, settings.TreeFontSize, SystemFonts.MessageBoxFont.FontFamily.Name);
         ShowFont(fontsPanel.ThirdValueLabel, settings.HexFontName, settings.HexFontSize, StringTable.epw(2071064257));
         FillEditorTabs();
-        FillCombo(hexPanel.gpc, bytesPerLineOptions, DelegateCache.intLabelSelector ?? (DelegateCache.intLabelSelector = new Func<int, string>(DelegateCache.Shared.Format)), settings.HexBytesPerLine);
-        FillCombo(hexPanel.gpe, groupSizeOptions, FormatGroupSize, settings.HexGroupSize);
-        hexPanel.gpf.Checked = settings.HexShowChanges;
+        FillCombo(hexPanel.bytesPerLineComboBox, bytesPerLineOptions, DelegateCache.intLabelSelector ?? (DelegateCache.intLabelSelector = new Func<int, string>(DelegateCache.Shared.Format)), settings.HexBytesPerLine);
+        FillCombo(hexPanel.groupSizeComboBox, groupSizeOptions, FormatGroupSize, settings.HexGroupSize);
+        hexPanel.showChangesCheckBox.Checked = settings.HexShowChanges;
         FillCombo(thumbnailsPanel.modeComboBox, ResourceThumbnailView.ThumbnailSizes, FormatTileSize, settings.IconTileSize);
         FillCombo(thumbnailsPanel.sourceComboBox, ResourceThumbnailView.ThumbnailSizes, FormatTileSize, settings.CursorTileSize);
         FillCombo(thumbnailsPanel.formatComboBox, ResourceThumbnailView.ThumbnailSizes, FormatTileSize, settings.BitmapTileSize);
@@ -474,10 +474,10 @@ public sealed partial class OptionsDialog : Form
         FillCombo(thumbnailsPanel.optionComboBox, fitModes, FormatFitMode, settings.IconPreviewFit);
         FillCombo(thumbnailsPanel.limitComboBox, fitModes, FormatFitMode, settings.CursorPreviewFit);
         FillCombo(thumbnailsPanel.outputComboBox, exportFormats, DelegateCache.stringLabelSelector ?? (DelegateCache.stringLabelSelector = new Func<string, string>(DelegateCache.Shared.Format)), settings.ImageExportFormat);
-        FillCombo(pixelPanel.fgu, zoomOptions, FormatZoom, settings.PixelEditorZoom);
-        pixelPanel.fgv.Checked = settings.PixelEditorGrid;
-        pixelPanel.fgx.Invalidate();
-        pixelPanel.fgy.Invalidate();
+        FillCombo(pixelPanel.zoomComboBox, zoomOptions, FormatZoom, settings.PixelEditorZoom);
+        pixelPanel.showGridCheckBox.Checked = settings.PixelEditorGrid;
+        pixelPanel.firstColorButton.Invalidate();
+        pixelPanel.secondColorButton.Invalidate();
         // The thread choices are 0 followed by 1..ProcessorCount. With 8 processors that is
         // 0,1,...,8, nine entries.
         threadState.processorCount = Environment.ProcessorCount;
@@ -660,12 +660,12 @@ public sealed partial class OptionsDialog : Form
             if (index == 1)
             {
                 settings.CheckerColor1 = argb;
-                pixelPanel.fgx.Invalidate();
+                pixelPanel.firstColorButton.Invalidate();
             }
             else
             {
                 settings.CheckerColor2 = argb;
-                pixelPanel.fgy.Invalidate();
+                pixelPanel.secondColorButton.Invalidate();
             }
             MarkDirty();
         }
@@ -697,9 +697,9 @@ public sealed partial class OptionsDialog : Form
             editorsPanel.resultList.MouseUp += new MouseEventHandler(OnTabListMouseUp);
             editorsPanel.resultList.MouseDoubleClick += new MouseEventHandler(OnTabListDoubleClick);
             editorsPanel.resultList.env(new EventHandler(OnTabListChanged));
-            hexPanel.gpc.SelectedIndexChanged += new EventHandler(OnBytesPerLineChanged);
-            hexPanel.gpe.SelectedIndexChanged += new EventHandler(OnGroupSizeChanged);
-            hexPanel.gpf.CheckedChanged += new EventHandler(OnShowChangesChanged);
+            hexPanel.bytesPerLineComboBox.SelectedIndexChanged += new EventHandler(OnBytesPerLineChanged);
+            hexPanel.groupSizeComboBox.SelectedIndexChanged += new EventHandler(OnGroupSizeChanged);
+            hexPanel.showChangesCheckBox.CheckedChanged += new EventHandler(OnShowChangesChanged);
             thumbnailsPanel.enableCheckBox.CheckedChanged += new EventHandler(OnShowThumbnailsChanged);
             thumbnailsPanel.modeComboBox.SelectedIndexChanged += new EventHandler(OnIconTileSizeChanged);
             thumbnailsPanel.sourceComboBox.SelectedIndexChanged += new EventHandler(OnCursorTileSizeChanged);
@@ -710,13 +710,13 @@ public sealed partial class OptionsDialog : Form
             thumbnailsPanel.optionComboBox.SelectedIndexChanged += new EventHandler(OnIconFitChanged);
             thumbnailsPanel.limitComboBox.SelectedIndexChanged += new EventHandler(OnCursorFitChanged);
             thumbnailsPanel.outputComboBox.SelectedIndexChanged += new EventHandler(OnExportFormatChanged);
-            pixelPanel.fgu.SelectedIndexChanged += new EventHandler(OnZoomChanged);
-            pixelPanel.fgv.CheckedChanged += new EventHandler(OnGridChanged);
-            SetupSwatch(pixelPanel.fgx, 1);
-            SetupSwatch(pixelPanel.fgy, 2);
-            pixelPanel.fgx.Click += new EventHandler(OnFirstColorClick);
-            pixelPanel.fgy.Click += new EventHandler(OnSecondColorClick);
-            pixelPanel.fgz.Click += new EventHandler(OnResetColorsClick);
+            pixelPanel.zoomComboBox.SelectedIndexChanged += new EventHandler(OnZoomChanged);
+            pixelPanel.showGridCheckBox.CheckedChanged += new EventHandler(OnGridChanged);
+            SetupSwatch(pixelPanel.firstColorButton, 1);
+            SetupSwatch(pixelPanel.secondColorButton, 2);
+            pixelPanel.firstColorButton.Click += new EventHandler(OnFirstColorClick);
+            pixelPanel.secondColorButton.Click += new EventHandler(OnSecondColorClick);
+            pixelPanel.resetColorsButton.Click += new EventHandler(OnResetColorsClick);
             performancePanel.formatComboBox.SelectedIndexChanged += new EventHandler(OnThreadsChanged);
         }
     }
@@ -724,12 +724,12 @@ public sealed partial class OptionsDialog : Form
     private void FillEditorTabs()
     {
         editorsPanel.resultList.Items.Clear();
-        foreach (EditorTabCatalog.EditorTabInfo item in EditorTabCatalog.ddp())
+        foreach (EditorTabCatalog.EditorTabInfo item in EditorTabCatalog.GetAll())
         {
             // A stored mode the tab does not offer is shown as Automatic.
             EditorTabPreference editorTabPreference = GetEffectiveMode(item, settings);
-            ListViewItem listViewItem = new ListViewItem(item.ddx());
-            listViewItem.SubItems.Add(item.ddw());
+            ListViewItem listViewItem = new ListViewItem(item.GetDisplayName());
+            listViewItem.SubItems.Add(item.GetTypeKey());
             listViewItem.SubItems.Add(FormatMode(editorTabPreference));
             listViewItem.ForeColor = ThemeManager.GetTextColor();
             listViewItem.BackColor = ThemeManager.GetBackgroundColor();
@@ -764,9 +764,9 @@ public sealed partial class OptionsDialog : Form
 
     private EditorTabPreference GetEffectiveMode(EditorTabCatalog.EditorTabInfo tab, AppSettings source)
     {
-        EditorTabPreference result = source.DefaultEditorMode(tab.ddw());
+        EditorTabPreference result = source.DefaultEditorMode(tab.GetTypeKey());
         // A zero value is returned as is. Any other mode must appear in the tab's own list.
-        if (result != 0 && Array.IndexOf(tab.jsu(), result) < 0)
+        if (result != 0 && Array.IndexOf(tab.GetModes(), result) < 0)
         {
             return EditorTabPreference.Automatic;
         }
@@ -823,7 +823,7 @@ public sealed partial class OptionsDialog : Form
         };
         // Automatic is always the first choice, followed by the modes this tab supports.
         AddModeItem(comboBox, EditorTabPreference.Automatic);
-        EditorTabPreference[] modes = editState.tab.jsu();
+        EditorTabPreference[] modes = editState.tab.GetModes();
         foreach (EditorTabPreference mode in modes)
         {
             AddModeItem(comboBox, mode);
@@ -1259,18 +1259,18 @@ public sealed partial class OptionsDialog : Form
 
     private void OnBytesPerLineChanged(object sender, EventArgs e)
     {
-        if (!updating && hexPanel.gpc.SelectedIndex >= 0)
+        if (!updating && hexPanel.bytesPerLineComboBox.SelectedIndex >= 0)
         {
-            settings.HexBytesPerLine = bytesPerLineOptions[hexPanel.gpc.SelectedIndex];
+            settings.HexBytesPerLine = bytesPerLineOptions[hexPanel.bytesPerLineComboBox.SelectedIndex];
             MarkDirty();
         }
     }
 
     private void OnGroupSizeChanged(object sender, EventArgs e)
     {
-        if (!updating && hexPanel.gpe.SelectedIndex >= 0)
+        if (!updating && hexPanel.groupSizeComboBox.SelectedIndex >= 0)
         {
-            settings.HexGroupSize = groupSizeOptions[hexPanel.gpe.SelectedIndex];
+            settings.HexGroupSize = groupSizeOptions[hexPanel.groupSizeComboBox.SelectedIndex];
             MarkDirty();
         }
     }
@@ -1279,7 +1279,7 @@ public sealed partial class OptionsDialog : Form
     {
         if (!updating)
         {
-            settings.HexShowChanges = hexPanel.gpf.Checked;
+            settings.HexShowChanges = hexPanel.showChangesCheckBox.Checked;
             MarkDirty();
         }
     }
@@ -1376,9 +1376,9 @@ public sealed partial class OptionsDialog : Form
 
     private void OnZoomChanged(object sender, EventArgs e)
     {
-        if (!updating && pixelPanel.fgu.SelectedIndex >= 0)
+        if (!updating && pixelPanel.zoomComboBox.SelectedIndex >= 0)
         {
-            settings.PixelEditorZoom = zoomOptions[pixelPanel.fgu.SelectedIndex];
+            settings.PixelEditorZoom = zoomOptions[pixelPanel.zoomComboBox.SelectedIndex];
             MarkDirty();
         }
     }
@@ -1387,7 +1387,7 @@ public sealed partial class OptionsDialog : Form
     {
         if (!updating)
         {
-            settings.PixelEditorGrid = pixelPanel.fgv.Checked;
+            settings.PixelEditorGrid = pixelPanel.showGridCheckBox.Checked;
             MarkDirty();
         }
     }
@@ -1409,8 +1409,8 @@ public sealed partial class OptionsDialog : Form
         AppSettings appSettings = new AppSettings();
         settings.CheckerColor1 = appSettings.CheckerColor1;
         settings.CheckerColor2 = appSettings.CheckerColor2;
-        pixelPanel.fgx.Invalidate();
-        pixelPanel.fgy.Invalidate();
+        pixelPanel.firstColorButton.Invalidate();
+        pixelPanel.secondColorButton.Invalidate();
         MarkDirty();
     }
 
@@ -1494,7 +1494,7 @@ public sealed partial class OptionsDialog : Form
             {
                 return;
             }
-            owner.settings.SetDefaultEditorMode(tab.ddw(), selected.Mode);
+            owner.settings.SetDefaultEditorMode(tab.GetTypeKey(), selected.Mode);
             item.SubItems[2].Text = selected.Text;
             owner.MarkDirty();
         }

@@ -5,7 +5,7 @@ using System.Text;
 
 public sealed class PacketRecord : PointerSerializer
 {
-    private NativeStructs.ajs header;
+    private NativeStructs.MenuItemTemplateHeader header;
 
     private bool isSet;
 
@@ -36,32 +36,32 @@ public sealed class PacketRecord : PointerSerializer
     }
 
     /// <summary>
-    /// Marks the record as set, forces jip to zero and stores value in jiq.
+    /// Marks the record as set, forces versionNumber to zero and stores value in offset.
     /// </summary>
     internal void SetHeader(ushort value)
     {
         SetFlag(true);
-        header.jip = 0;
-        header.jiq = value;
+        header.versionNumber = 0;
+        header.offset = value;
     }
 
     internal override IntPtr Serialize(IntPtr pointer)
     {
         // The header is read from native memory and replaces any header set earlier.
-        header = (NativeStructs.ajs)Marshal.PtrToStructure(pointer, typeof(NativeStructs.ajs));
-        // The payload starts after the header plus jiq extra bytes, for example 8 after a 4-byte
-        // header with jiq 4.
-        IntPtr next = new IntPtr(pointer.ToInt64() + Marshal.SizeOf(header) + header.jiq);
+        header = (NativeStructs.MenuItemTemplateHeader)Marshal.PtrToStructure(pointer, typeof(NativeStructs.MenuItemTemplateHeader));
+        // The payload starts after the header plus offset extra bytes, for example 8 after a 4-byte
+        // header with offset 4.
+        IntPtr next = new IntPtr(pointer.ToInt64() + Marshal.SizeOf(header) + header.offset);
         return payload.ReadItems(next);
     }
 
     internal override void Serialize(BinaryWriter writer)
     {
-        writer.Write(header.jip);
-        writer.Write(header.jiq);
-        // Padding follows the two header fields and depends on jiq, matching the extra bytes
+        writer.Write(header.versionNumber);
+        writer.Write(header.offset);
+        // Padding follows the two header fields and depends on offset, matching the extra bytes
         // skipped on read.
-        BinaryHelpers.WritePadding(writer, header.jiq);
+        BinaryHelpers.WritePadding(writer, header.offset);
         // The set flag is passed to the payload before it is written, so it can shape the output.
         payload.SetIncludeHeader(IsSet());
         payload.WriteItems(writer);

@@ -17,7 +17,7 @@ public sealed class PaintContext
 	/// <summary>
 	/// Draws the mark of a line whose top is at y: filled when enabled, outlined otherwise.
 	/// </summary>
-	public void hgw(Graphics g, int y, bool enabled)
+	public void DrawLineMark(Graphics g, int y, bool enabled)
 	{
 		int size = Math.Max(4, editor.GetLineHeight() - 4);
 		Rectangle rect = new Rectangle(2, y + (editor.GetLineHeight() - size) / 2, size, size);

@@ -287,7 +287,7 @@ internal sealed partial class MappedBuffer : IDisposable
 
 		~BufferSlice()
 		{
-			this.jto();
+			this.ReleaseOwner();
 		}
 
 		/// <summary>
@@ -296,14 +296,14 @@ internal sealed partial class MappedBuffer : IDisposable
 		public byte[] ToArray()
 		{
 			byte[] result = this.owner.ReadBytes(this.offset, this.length);
-			this.jto();
+			this.ReleaseOwner();
 			return result;
 		}
 
 		/// <summary>
 		/// Releases the reference at most once, whether from ToArray or from the finalizer.
 		/// </summary>
-		private void jto()
+		private void ReleaseOwner()
 		{
 			MappedBuffer buffer = Interlocked.Exchange(ref this.owner, null);
 			if (buffer != null)

@@ -12,7 +12,7 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
         BraceOutlineProvider braces = new BraceOutlineProvider();
         System.Collections.Generic.List<TextRange> items = braces.GetOutlineItems(buffer);
         items.AddRange(FindRegionMarkers(buffer));
-        items.Sort(ComparisonHolder.SortComparison ?? (ComparisonHolder.SortComparison = new System.Comparison<TextRange>(ComparisonHolder.Instance.jcg)));
+        items.Sort(ComparisonHolder.SortComparison ?? (ComparisonHolder.SortComparison = new System.Comparison<TextRange>(ComparisonHolder.Instance.Compare)));
         return items;
     }
 
@@ -61,7 +61,7 @@ public sealed partial class RegionOutlineProvider : IOutlineSource
         public static System.Comparison<TextRange> SortComparison;
         public static readonly ComparisonHolder Instance = new ComparisonHolder();
 
-        public int jcg(TextRange x, TextRange y)
+        public int Compare(TextRange x, TextRange y)
         {
             return x.CompareTo(y);
         }

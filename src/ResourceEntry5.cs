@@ -219,7 +219,7 @@ public sealed class ResourceEntry5 {
 		} while (cchEventHandler!=cchEventHandler2);
 	}
 	/// <summary>An icon or cursor group, whose images are its member resources.</summary>
-	public bool kkj {
+	public bool IsIconOrCursorGroup {
 		get { return GetResourceType() == Win32Resources.ResourceTypes.RT_GROUP_ICON || GetResourceType() == Win32Resources.ResourceTypes.RT_GROUP_CURSOR; }
 	}
 	public Win32Resources.ResourceTypes GetResourceType() {

@@ -617,7 +617,7 @@ public static class ResourceExporter
                                  entry.GetCachedBytes() != null &&
                                  IconCodec.kal(entry.GetCachedBytes())) ||
                                 (entry.IsRenamed() &&
-                                 ResourceInfoCache.iyn(
+                                 ResourceInfoCache.GetWrittenImages(
                                      entry.GetOriginalLanguageId(),
                                      out _) != null))
                             {
@@ -638,7 +638,7 @@ public static class ResourceExporter
                                     continue;
                                 }
 
-                                var images = ResourceInfoCache.iyn(
+                                var images = ResourceInfoCache.GetWrittenImages(
                                     entry.GetOriginalLanguageId(),
                                     out _) ??
                                           new byte[][] { };
@@ -655,14 +655,14 @@ public static class ResourceExporter
                                 {
                                     imagePaths[i] = GetUniquePath(
                                         typeFolder, StringTable.epw(2071052415),
-                                        entry.kkj
+                                        entry.IsIconOrCursorGroup
                                             ? string.Format(
                                                 StringTable.epw(2071052444), i)
                                             : string.Empty,
                                         usedPaths);
                                 }
 
-                                ResourceInfoCache.iyp(
+                                ResourceInfoCache.WriteImages(
                                     GetUniquePath(typeFolder, StringTable.epw(2071052468),
                                         StringTable.epw(2071054540),
                                         usedPaths),
@@ -998,7 +998,7 @@ public static class ResourceExporter
 
                                     if (entry.IsRenamed())
                                     {
-                                        var images = ResourceInfoCache.iyn(
+                                        var images = ResourceInfoCache.GetWrittenImages(
                                             entry.GetOriginalLanguageId(),
                                             out _) ??
                                                  new byte[][] { };
@@ -1014,15 +1014,15 @@ public static class ResourceExporter
                                             new string[images.Length];
                                         for (var i = 0; i < images.Length; i++)
                                         {
-                                            // Unless kkj is set, only the image at index eil gets
-                                            // a path and the other slots stay null.
-                                            if (!entry.kkj && i != ResourceInfoCache.eil)
+                                            // Unless IsIconOrCursorGroup is set, only the image at index
+                                            // UnnumberedImageIndex gets a path and the other slots stay null.
+                                            if (!entry.IsIconOrCursorGroup && i != ResourceInfoCache.UnnumberedImageIndex)
                                             {
                                                 continue;
                                             }
 
                                             imagePaths[i] =
-                                                entry.kkj
+                                                entry.IsIconOrCursorGroup
                                                     ? GetUniquePath(
                                                         typeFolder,
                                                         StringTable.epw(2071052415),
@@ -1037,7 +1037,7 @@ public static class ResourceExporter
                                                         usedPaths);
                                         }
 
-                                        ResourceInfoCache.iyp(
+                                        ResourceInfoCache.WriteImages(
                                             GetUniquePath(
                                                 typeFolder,
                                                 StringTable.epw(2071052468),

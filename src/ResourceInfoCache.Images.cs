@@ -7,14 +7,14 @@ public static partial class ResourceInfoCache
 	/// <summary>
 	/// Index of the image that gets a path when an entry's images are not numbered: the first.
 	/// </summary>
-	public const int eil = 0;
+	public const int UnnumberedImageIndex = 0;
 
 	private static readonly ConcurrentDictionary<ushort, byte[][]> ImageCache = new ConcurrentDictionary<ushort, byte[][]>();
 
 	/// <summary>
-	/// The images last written for a language by <see cref="iyp"/>, or null when none were.
+	/// The images last written for a language by <see cref="WriteImages"/>, or null when none were.
 	/// </summary>
-	public static byte[][] iyn(ushort language, out int count)
+	public static byte[][] GetWrittenImages(ushort language, out int count)
 	{
 		byte[][] images;
 		if (!ImageCache.TryGetValue(language, out images))
@@ -31,7 +31,7 @@ public static partial class ResourceInfoCache
 	/// own data to <paramref name="path"/>, and remembers the images under the entry's language.
 	/// For an icon or cursor group the images are its member resources.
 	/// </summary>
-	public static void iyp(string path, ResourceEntry5 entry, string[] imagePaths)
+	public static void WriteImages(string path, ResourceEntry5 entry, string[] imagePaths)
 	{
 		byte[][] images = GetImages(entry);
 		for (int i = 0; i < imagePaths.Length && i < images.Length; i++)
@@ -47,7 +47,7 @@ public static partial class ResourceInfoCache
 
 	private static byte[][] GetImages(ResourceEntry5 entry)
 	{
-		if (!entry.kkj)
+		if (!entry.IsIconOrCursorGroup)
 		{
 			return new byte[][] { entry.GetData() };
 		}

@@ -629,7 +629,7 @@ public sealed class ResourceViewer : UserControl {
 		if (DelphiFormReader.IsFormResource(current)) {
 			try {
 				var form = DelphiFormReader.ReadFormWithAncestors(current);
-				var rendered = NameHelper.ijh(form);
+				var rendered = NameHelper.RenderForm(form);
 				string title = form.Name + (string.IsNullOrEmpty(form.Description)
 					? string.Empty
 					: StringTable.epw(2071040393) + form.Description);

@@ -74,7 +74,7 @@ public static partial class DialogBitmapCache
         SourceKey key = new SourceKey(request.Source.GetData(), request.Size);
         // GetOrAdd can create a Lazy that is discarded under a race, but only the stored one is
         // evaluated, so each key renders at most once per stored Lazy.
-        _ = renderCache.GetOrAdd(key, request.dvr).Value;
+        _ = renderCache.GetOrAdd(key, request.CreateLazy).Value;
     }
     /// <summary>
     /// Drops every cached render tied to the given data array from both caches. A null array is
@@ -89,14 +89,14 @@ public static partial class DialogBitmapCache
         }
         foreach (var key in renderCache.Keys)
         {
-            if (key.dwq(data))
+            if (key.HoldsData(data))
             {
                 renderCache.TryRemove(key, out _);
             }
         }
         foreach (WeakSourceKey documentKey in documentCache.Keys)
         {
-            if (documentKey.dwm(data))
+            if (documentKey.HoldsData(data))
             {
                 documentCache.TryRemove(documentKey, out _);
             }
@@ -111,13 +111,13 @@ public static partial class DialogBitmapCache
         LazyRequest request = new LazyRequest();
         request.Source = entry;
         request.Size = size;
-        WeakSourceKey key = WeakSourceKey.dwm(request.Source, request.Size);
+        WeakSourceKey key = WeakSourceKey.TryCreate(request.Source, request.Size);
         if (key == null)
         {
             // Uncached path: a new Lazy each call, so repeated calls render again.
-            return new Lazy<RenderResult>(new Func<RenderResult>(request.dvv), LazyThreadSafetyMode.ExecutionAndPublication);
+            return new Lazy<RenderResult>(new Func<RenderResult>(request.Render), LazyThreadSafetyMode.ExecutionAndPublication);
         }
-        return documentCache.GetOrAdd(key, request.dvv);
+        return documentCache.GetOrAdd(key, request.CreateLazy);
     }
     /// <summary>
     /// Produces either an image or a one-line text summary, never relying on both. Any exception
@@ -144,14 +144,14 @@ public static partial class DialogBitmapCache
                     // zero or negative size still yields a positive value; for example, size 48
                     // renders at 96.
                     state.Size = Math.Max(request.Size * 2, 1);
-                    IconRenderer.RunOnUiThread(new Action(state.dwc));
+                    IconRenderer.RunOnUiThread(new Action(state.RenderDialog));
                 }
             }
             // Delphi form rendering is only tried when the dialog path produced no image, so a
             // dialog result takes precedence.
             if (request.Image == null && DelphiFormReader.IsFormResource(request.Source))
             {
-                IconRenderer.RunOnUiThread(new Action(request.dwg));
+                IconRenderer.RunOnUiThread(new Action(request.RenderForm));
             }
             // Text is only computed as a fallback; a successful image leaves the summary empty.
             if (request.Image == null)
@@ -186,7 +186,7 @@ public static partial class DialogBitmapCache
         text = ResourceInfoCache.GetInfo(entry, out first, out second);
         if (text == null)
         {
-            return ResourceInfoCache.GetText(entry.GetData(), 4, 5000).Split('\n').Select(LineDelegates.TrimSelector ?? (LineDelegates.TrimSelector = LineDelegates.Instance.dvm)).FirstOrDefault(LineDelegates.NonEmptyFilter ?? (LineDelegates.NonEmptyFilter = LineDelegates.Instance.jut)) ?? string.Empty;
+            return ResourceInfoCache.GetText(entry.GetData(), 4, 5000).Split('\n').Select(LineDelegates.TrimSelector ?? (LineDelegates.TrimSelector = LineDelegates.Instance.TrimLine)).FirstOrDefault(LineDelegates.NonEmptyFilter ?? (LineDelegates.NonEmptyFilter = LineDelegates.Instance.IsNotEmpty)) ?? string.Empty;
         }
         ignored = new string[] { StringTable.epw(2071041477), StringTable.epw(2071041532), StringTable.epw(2071040385), StringTable.epw(2071040433), StringTable.epw(2071044473) };
         foreach (string rawLine in text.Split('\n'))
@@ -212,12 +212,12 @@ public static partial class DialogBitmapCache
         public static Func<string, bool> NonEmptyFilter;
         public static readonly LineDelegates Instance = new LineDelegates();
 
-        public string dvm(string line)
+        public string TrimLine(string line)
         {
             return line.Trim();
         }
 
-        public bool jut(string line)
+        public bool IsNotEmpty(string line)
         {
             return line.Length != 0;
         }
@@ -232,7 +232,7 @@ public static partial class DialogBitmapCache
         public ResourceEntry5 Source;
         public int Size;
 
-        public Lazy<RenderResult> dvr(SourceKey key)
+        public Lazy<RenderResult> CreateLazy(SourceKey key)
         {
             return new Lazy<RenderResult>(() => RenderEntry(Source, Size), LazyThreadSafetyMode.ExecutionAndPublication);
         }
@@ -244,14 +244,14 @@ public static partial class DialogBitmapCache
 
         public Func<RenderResult> Factory;
 
-        public RenderResult dvv()
+        public RenderResult Render()
         {
             return RenderEntry(Source, Size);
         }
 
-        public Lazy<RenderResult> dvv(WeakSourceKey key)
+        public Lazy<RenderResult> CreateLazy(WeakSourceKey key)
         {
-            return new Lazy<RenderResult>(Factory ?? (Factory = dvv), LazyThreadSafetyMode.ExecutionAndPublication);
+            return new Lazy<RenderResult>(Factory ?? (Factory = Render), LazyThreadSafetyMode.ExecutionAndPublication);
         }
     }
     private sealed partial class DialogRenderState
@@ -268,7 +268,7 @@ public static partial class DialogBitmapCache
         /// Runs on the UI thread: the dialog is laid out on a design surface, drawn to a bitmap and
         /// fitted into a square of the render size.
         /// </summary>
-        public void dwc()
+        public void RenderDialog()
         {
             using (DocumentCanvas canvas = new DocumentCanvas())
             {
@@ -292,9 +292,9 @@ public static partial class DialogBitmapCache
         /// Runs on the UI thread: the form, with its ancestors applied, is drawn and fitted into a
         /// square twice the requested size, like a dialog.
         /// </summary>
-        public void dwg()
+        public void RenderForm()
         {
-            using (BitmapHolder holder = NameHelper.ijh(DelphiFormReader.ReadFormWithAncestors(Source)))
+            using (BitmapHolder holder = NameHelper.RenderForm(DelphiFormReader.ReadFormWithAncestors(Source)))
             {
                 if (holder != null && holder.Image != null)
                 {
@@ -318,8 +318,8 @@ public static partial class DialogBitmapCache
             targetHash = RuntimeHelpers.GetHashCode(document);
             this.data = data;
             this.size = size;
-            // Operator precedence makes this (juu(data) * 31 + size) ^ targetHash.
-            hashCode = juu(data) * 31 + size ^ targetHash;
+            // Operator precedence makes this (ComputeContentHash(data) * 31 + size) ^ targetHash.
+            hashCode = ComputeContentHash(data) * 31 + size ^ targetHash;
         }
         public bool Equals(WeakSourceKey other)
         {
@@ -367,7 +367,7 @@ public static partial class DialogBitmapCache
         /// <summary>
         /// Null when the entry has no document or no data to key on.
         /// </summary>
-        public static WeakSourceKey dwm(ResourceEntry5 source, int size)
+        public static WeakSourceKey TryCreate(ResourceEntry5 source, int size)
         {
             if (source == null || source.GetProject() == null || source.GetData() == null)
             {
@@ -376,7 +376,7 @@ public static partial class DialogBitmapCache
             return new WeakSourceKey(source.GetProject(), source.GetData(), size);
         }
 
-        public bool dwm(byte[] array)
+        public bool HoldsData(byte[] array)
         {
             return data == array;
         }
@@ -384,7 +384,7 @@ public static partial class DialogBitmapCache
         /// <summary>
         /// Content hash, matching the content comparison in Equals.
         /// </summary>
-        private static int juu(byte[] array)
+        private static int ComputeContentHash(byte[] array)
         {
             int hash = array.Length;
             foreach (byte value in array)
@@ -411,7 +411,7 @@ public static partial class DialogBitmapCache
         {
             return other != null && other.size == size && other.data == data;
         }
-        public bool dwq(byte[] array)
+        public bool HoldsData(byte[] array)
         {
             return data == array;
         }
@@ -460,7 +460,7 @@ public sealed partial class HighlightEngine
     /// <summary>
     /// Rules opened and not yet closed at the current position, innermost on top.
     /// </summary>
-    private ItemStack dwu;
+    private ItemStack openRules;
     protected TextBlock currentLine;
     protected int currentLineIndex;
     protected bool inRange;
@@ -613,7 +613,7 @@ public sealed partial class HighlightEngine
     }
     public CellStyle RenderLineStyle(TextBuffer buffer, TextBlock line, int start, int length)
     {
-        return dxh(rootContext, buffer, line, start, length);
+        return GetKeywordStyle(rootContext, buffer, line, start, length);
     }
     public ElementRules FindContext(XmlPatternRule rule)
     {
@@ -653,18 +653,18 @@ public sealed partial class HighlightEngine
             }
             // The previous line's stack is copied so that popping here cannot change that line's
             // stored state.
-            dwu = ((previousLine != null && previousLine.GetFormatting() != null) ? previousLine.GetFormatting().CopyStack() : null);
-            if (dwu != null)
+            openRules = ((previousLine != null && previousLine.GetFormatting() != null) ? previousLine.GetFormatting().CopyStack() : null);
+            if (openRules != null)
             {
                 // Rules whose ReadCaseSensitive flag is set are closed at end of line and are not
                 // carried into the next line.
-                while (!dwu.IsEmpty() && dwu.Peek().ReadCaseSensitive())
+                while (!openRules.IsEmpty() && openRules.Peek().ReadCaseSensitive())
                 {
-                    dwu.Pop();
+                    openRules.Pop();
                 }
-                if (dwu.IsEmpty())
+                if (openRules.IsEmpty())
                 {
-                    dwu = null;
+                    openRules = null;
                 }
             }
             currentLine = buffer.GetBlocks()[index];
@@ -681,7 +681,7 @@ public sealed partial class HighlightEngine
             currentLine.SetRuns(list);
             // An empty stack is stored as null, so "no open rule" has a single representation that
             // the reference comparisons in HighlightLine rely on.
-            currentLine.SetFormatting((dwu != null && !dwu.IsEmpty()) ? dwu : null);
+            currentLine.SetFormatting((openRules != null && !openRules.IsEmpty()) ? openRules : null);
         }
         buffer.RequestUpdate(new EditRequest(RangeKind.WholeTextArea));
         buffer.CommitUpdate();
@@ -697,16 +697,16 @@ public sealed partial class HighlightEngine
         currentLineIndex = index;
         bool changed = false;
         TextBlock previousLine = (index > 0) ? buffer.GetLine(index - 1) : null;
-        dwu = ((previousLine != null && previousLine.GetFormatting() != null) ? previousLine.GetFormatting().CopyStack() : null);
-        if (dwu != null)
+        openRules = ((previousLine != null && previousLine.GetFormatting() != null) ? previousLine.GetFormatting().CopyStack() : null);
+        if (openRules != null)
         {
-            while (!dwu.IsEmpty() && dwu.Peek().ReadCaseSensitive())
+            while (!openRules.IsEmpty() && openRules.Peek().ReadCaseSensitive())
             {
-                dwu.Pop();
+                openRules.Pop();
             }
-            if (dwu.IsEmpty())
+            if (openRules.IsEmpty())
             {
-                dwu = null;
+                openRules = null;
             }
         }
         currentLine = buffer.GetBlocks()[index];
@@ -715,17 +715,17 @@ public sealed partial class HighlightEngine
             return false;
         }
         List<StyledSpan> list = BuildSpans(buffer);
-        if (dwu != null && dwu.IsEmpty())
+        if (openRules != null && openRules.IsEmpty())
         {
-            dwu = null;
+            openRules = null;
         }
         // Reference inequality alone does not mean a change; the branches below compare only the
         // rules that carry across lines, skipping those whose ReadCaseSensitive is set.
-        if (currentLine.GetFormatting() != dwu)
+        if (currentLine.GetFormatting() != openRules)
         {
             if (currentLine.GetFormatting() == null)
             {
-                ItemStack.ItemStackEnumerator enumerator = dwu.GetStackEnumerator();
+                ItemStack.ItemStackEnumerator enumerator = openRules.GetStackEnumerator();
                 try
                 {
                     while (enumerator.MoveNext())
@@ -743,7 +743,7 @@ public sealed partial class HighlightEngine
                     enumerator.Dispose();
                 }
             }
-            else if (dwu == null)
+            else if (openRules == null)
             {
                 ItemStack.ItemStackEnumerator enumerator = currentLine.GetFormatting().GetStackEnumerator();
                 try
@@ -765,7 +765,7 @@ public sealed partial class HighlightEngine
             }
             else
             {
-                ItemStack.ItemStackEnumerator enumerator = dwu.GetStackEnumerator();
+                ItemStack.ItemStackEnumerator enumerator = openRules.GetStackEnumerator();
                 ItemStack.ItemStackEnumerator enumerator2 = currentLine.GetFormatting().GetStackEnumerator();
                 bool done = false;
                 // Walks both stacks pairwise over their carried rules. It is a change if one stack
@@ -825,7 +825,7 @@ public sealed partial class HighlightEngine
             currentLine.GetRuns().Clear();
         }
         currentLine.SetRuns(list);
-        currentLine.SetFormatting((dwu != null && !dwu.IsEmpty()) ? dwu : null);
+        currentLine.SetFormatting((openRules != null && !openRules.IsEmpty()) ? openRules : null);
         return changed;
     }
     /// <summary>
@@ -879,8 +879,8 @@ public sealed partial class HighlightEngine
     }
     private void UpdateContext()
     {
-        inRange = (dwu != null && !dwu.IsEmpty());
-        currentRule = (inRange ? dwu.Peek() : null);
+        inRange = (openRules != null && !openRules.IsEmpty());
+        currentRule = (inRange ? openRules.Peek() : null);
         currentContext = FindContext(currentRule);
     }
     /// <summary>
@@ -905,7 +905,7 @@ public sealed partial class HighlightEngine
             {
                 case ' ':
                     {
-                        this.dxh(buffer, ref pendingStyle, list);
+                        this.EmitToken(buffer, ref pendingStyle, list);
                         if (currentRule != null && currentRule.GetRoot().HasBackground)
                         {
                             list.Add(new DefaultTextStyle(currentRule.GetRoot()));
@@ -919,7 +919,7 @@ public sealed partial class HighlightEngine
                     }
                 case '\t':
                     {
-                        this.dxh(buffer, ref pendingStyle, list);
+                        this.EmitToken(buffer, ref pendingStyle, list);
                         if (currentRule != null && currentRule.GetRoot().HasBackground)
                         {
                             list.Add(new HeaderItem(currentRule.GetRoot()));
@@ -934,7 +934,7 @@ public sealed partial class HighlightEngine
                 case '\n':
                 case '\r':
                     {
-                        this.dxh(buffer, ref pendingStyle, list);
+                        this.EmitToken(buffer, ref pendingStyle, list);
                         outputOffset++;
                         continue;
                     }
@@ -961,7 +961,7 @@ public sealed partial class HighlightEngine
                     if (i + 1 < length && buffer.CharAt(start + i + 1) == separator)
                     {
                         tokenLength += 2;
-                        this.dxh(buffer, ref pendingStyle, list);
+                        this.EmitToken(buffer, ref pendingStyle, list);
                         i++;
                         continue;
                     }
@@ -973,7 +973,7 @@ public sealed partial class HighlightEngine
                     {
                         tokenLength++;
                     }
-                    this.dxh(buffer, ref pendingStyle, list);
+                    this.EmitToken(buffer, ref pendingStyle, list);
                     i++;
                     continue;
                 }
@@ -1078,7 +1078,7 @@ public sealed partial class HighlightEngine
             // over nested openers at the same position.
             if (inRange && currentRule.GetEndChars() != null && currentRule.GetEndChars().Length != 0 && IsMatch(currentLine, currentRule.GetEndChars(), i, buffer, currentRule.IsActive()))
             {
-                this.dxh(buffer, ref pendingStyle, list);
+                this.EmitToken(buffer, ref pendingStyle, list);
                 string text = MatchText(currentLine, currentRule.GetEndChars(), i, buffer);
                 tokenLength += text.Length;
                 list.Add(new StyledSpan(buffer, currentLine, outputOffset, tokenLength, currentRule.GetEndPattern(), false));
@@ -1086,7 +1086,7 @@ public sealed partial class HighlightEngine
                 tokenLength = 0;
                 // Minus 1 because the loop's own increment moves past the last matched character.
                 i += text.Length - 1;
-                dwu.Pop();
+                openRules.Pop();
                 UpdateContext();
                 continue;
             }
@@ -1105,7 +1105,7 @@ public sealed partial class HighlightEngine
                     {
                         bool? strictValue = rule.GetStrictFlag();
                         bool expected = strictValue.GetValueOrDefault();
-                        bool atTokenStart = tokenLength == 0 && list.TrueForAll(PredicateHolder.PlainTokenTest ?? (PredicateHolder.PlainTokenTest = PredicateHolder.Instance.dxl));
+                        bool atTokenStart = tokenLength == 0 && list.TrueForAll(PredicateHolder.PlainTokenTest ?? (PredicateHolder.PlainTokenTest = PredicateHolder.Instance.ShouldKeepUnchanged));
                         if (expected != atTokenStart)
                         {
                             continue;
@@ -1113,7 +1113,7 @@ public sealed partial class HighlightEngine
                     }
                     if (IsMatch(currentLine, rule.GetStartChars(), i, buffer, currentContext.IsCaseSensitive))
                     {
-                        this.dxh(buffer, ref pendingStyle, list);
+                        this.EmitToken(buffer, ref pendingStyle, list);
                         string text2 = MatchText(currentLine, rule.GetStartChars(), i, buffer);
                         if (!this.TryHandleRule(text2, buffer, list, rule, ref i))
                         {
@@ -1122,11 +1122,11 @@ public sealed partial class HighlightEngine
                             outputOffset += tokenLength;
                             tokenLength = 0;
                             i += text2.Length - 1;
-                            if (dwu == null)
+                            if (openRules == null)
                             {
-                                dwu = new ItemStack();
+                                openRules = new ItemStack();
                             }
-                            dwu.Push(rule);
+                            openRules.Push(rule);
                             // The rule records whether the context is case sensitive; that flag is
                             // later passed as ignoreCase when the end pattern is tested.
                             rule.SetActive(currentContext.IsCaseSensitive);
@@ -1144,17 +1144,17 @@ public sealed partial class HighlightEngine
             // Chars of U+0100 and above skip the AllowedChars table lookup.
             if (currentContext != null && c < '\u0100' && currentContext.AllowedChars[c])
             {
-                this.dxh(buffer, ref pendingStyle, list);
+                this.EmitToken(buffer, ref pendingStyle, list);
                 if (outputOffset + tokenLength + 1 < currentLine.GetTextLength())
                 {
                     tokenLength++;
-                    this.dxh(buffer, ref pendingStyle, list);
+                    this.EmitToken(buffer, ref pendingStyle, list);
                     continue;
                 }
             }
             tokenLength++;
         }
-        this.dxh(buffer, ref pendingStyle, list);
+        this.EmitToken(buffer, ref pendingStyle, list);
         this.FinishLine(buffer, currentLine, list);
         return list;
     }
@@ -1162,7 +1162,7 @@ public sealed partial class HighlightEngine
     /// Returns the keyword style of the text at start/length of the line in the context, from the
     /// context's own engine when it was taken from another one; null when it is no keyword.
     /// </summary>
-    private CellStyle dxh(ElementRules context, TextBuffer buffer, TextBlock line, int start, int length)
+    private CellStyle GetKeywordStyle(ElementRules context, TextBuffer buffer, TextBlock line, int start, int length)
     {
         if (context == null)
         {
@@ -1180,7 +1180,7 @@ public sealed partial class HighlightEngine
     /// span without a style of its own is marked. A "previous" marker restyles the last marked word
     /// span before it; a "next" marker sets pendingStyle for the following token.
     /// </summary>
-    private void dxh(TextBuffer buffer, ref CellStyle pendingStyle, List<StyledSpan> list)
+    private void EmitToken(TextBuffer buffer, ref CellStyle pendingStyle, List<StyledSpan> list)
     {
         if (tokenLength == 0)
         {
@@ -1202,7 +1202,7 @@ public sealed partial class HighlightEngine
                 }
             }
         }
-        CellStyle style = pendingStyle ?? dxh(currentContext, buffer, currentLine, outputOffset, tokenLength);
+        CellStyle style = pendingStyle ?? GetKeywordStyle(currentContext, buffer, currentLine, outputOffset, tokenLength);
         bool marked = style == null;
         if (style == null)
         {
@@ -1421,7 +1421,7 @@ public sealed partial class HighlightEngine
         /// <summary>
         /// True for a blank (space or tab) span.
         /// </summary>
-        public bool dxl(StyledSpan span)
+        public bool ShouldKeepUnchanged(StyledSpan span)
         {
             return span.ShouldKeepUnchanged();
         }

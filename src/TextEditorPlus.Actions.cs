@@ -13,7 +13,7 @@ public class EditActionBase : TextEditorPlus.Actions.EditAction {
             // The caret column is kept. The pixel point is mapped back to a text index with the
             // scroll offset taken out.
             Point position = new Point(context.GetCharacterX(characterLine, caret.Column), context.GetTextArea().Y + (characterWidth - 1) * context.GetCharacterHeight() - context.GetAutoScrollPosition().Y);
-            context.GetCaret().SetPosition(context.jzn(position));
+            context.GetCaret().SetPosition(context.GetLocationAtClientPoint(position));
             context.ScrollToCaret();
         }
     }

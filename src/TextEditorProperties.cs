@@ -60,7 +60,7 @@ public sealed class TextEditorProperties
 	/// Reads the settings saved as JSON under the class name in the given directory; a directory
 	/// without that file gives the defaults.
 	/// </summary>
-	public static TextEditorProperties jhy(string directory)
+	public static TextEditorProperties Load(string directory)
 	{
 		TextEditorProperties properties = new TextEditorProperties();
 		string file = Path.Combine(directory, nameof(TextEditorProperties) + ".json");

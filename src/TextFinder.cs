@@ -707,7 +707,7 @@ public static partial class TextFinder
         int maxStart = data.Length - value.Length;
         int actualStart = Math.Max(0, Math.Min(startIndex, data.Length));
         for (int ctr = actualStart; ctr <= maxStart; ctr++)
-            if (EndsWith(data, ctr, value))
+            if (OccursAt(data, ctr, value))
                 return ctr;
         return -1;
     }
@@ -719,7 +719,7 @@ public static partial class TextFinder
 
         // Begins at the last start whose match ends at or before startIndex.
         for (int ctr = Math.Min(startIndex, data.Length) - value.Length; ctr >= 0; ctr--)
-            if (EndsWith(data, ctr, value))
+            if (OccursAt(data, ctr, value))
                 return ctr;
         return -1;
     }
@@ -728,7 +728,7 @@ public static partial class TextFinder
     /// Despite the name, this tests whether value occurs at data[start]; callers guarantee
     /// start+value.Length &lt;= data.Length.
     /// </summary>
-    static bool EndsWith(byte[] data, int start, byte[] value)
+    static bool OccursAt(byte[] data, int start, byte[] value)
     {
         for (int ctr = 0; ctr < value.Length; ctr++)
             if (data[start + ctr] != value[ctr])
