@@ -218,7 +218,7 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		}
 		if (candidate.Target != null)
 		{
-			return text + StringTable.epw(2071040393) + candidate.Target.ddg + StringTable.epw(2071040393) + GetValueSearchText(candidate.Target.ddi, candidate.Index, candidate.Pattern);
+			return text + StringTable.epw(2071040393) + candidate.Target.Name + StringTable.epw(2071040393) + GetValueSearchText(candidate.Target.Value, candidate.Index, candidate.Pattern);
 		}
 		if (candidate.Source == null)
 		{
@@ -226,12 +226,12 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		}
 		foreach (ComponentField field in candidate.Source.Attributes)
 		{
-			if (field.ddi != null && field.ddi.Kind != ValueTag.List && field.ddi.Kind != ValueTag.Collection)
+			if (field.Value != null && field.Value.Kind != ValueTag.List && field.Value.Kind != ValueTag.Collection)
 			{
-				string text2 = GetValueText(field.ddi);
+				string text2 = GetValueText(field.Value);
 				if (text2.Length > 0)
 				{
-					text = text + StringTable.epw(2071040393) + field.ddg + StringTable.epw(2071040393) + text2;
+					text = text + StringTable.epw(2071040393) + field.Name + StringTable.epw(2071040393) + text2;
 				}
 			}
 		}
@@ -259,10 +259,10 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		string text = string.Empty;
 		foreach (ComponentField field in group.Items)
 		{
-			string text2 = GetValueText(field.ddi);
+			string text2 = GetValueText(field.Value);
 			if (text2.Length > 0)
 			{
-				text = text + StringTable.epw(2071040393) + field.ddg + StringTable.epw(2071040393) + text2;
+				text = text + StringTable.epw(2071040393) + field.Name + StringTable.epw(2071040393) + text2;
 			}
 		}
 		return text;
@@ -491,13 +491,13 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		for (int i = 0; i < node.Attributes.Count; i++)
 		{
 			ComponentField field = node.Attributes[i];
-			if (field.ddi.Kind == ValueTag.List && field.ddi.Children != null)
+			if (field.Value.Kind == ValueTag.List && field.Value.Children != null)
 			{
-				for (int j = 0; j < field.ddi.Children.Count; j++)
+				for (int j = 0; j < field.Value.Children.Count; j++)
 				{
-					if (field.ddi.Children[j].IsStringKind())
+					if (field.Value.Children[j].IsStringKind())
 					{
-						treeNode.Nodes.Add(new TreeNode(field.ddg + StringTable.epw(2071051902) + j.ToString(CultureInfo.InvariantCulture) + StringTable.epw(2071051878))
+						treeNode.Nodes.Add(new TreeNode(field.Name + StringTable.epw(2071051902) + j.ToString(CultureInfo.InvariantCulture) + StringTable.epw(2071051878))
 						{
 							Tag = new MatchCandidate
 							{
@@ -509,17 +509,17 @@ public sealed partial class DesignerForm : BinaryDocumentView
 					}
 				}
 			}
-			else if (field.ddi.Kind == ValueTag.Collection && field.ddi.Attributes != null)
+			else if (field.Value.Kind == ValueTag.Collection && field.Value.Attributes != null)
 			{
-				for (int k = 0; k < field.ddi.Attributes.Count; k++)
+				for (int k = 0; k < field.Value.Attributes.Count; k++)
 				{
-					treeNode.Nodes.Add(new TreeNode(field.ddg + StringTable.epw(2071051902) + k.ToString(CultureInfo.InvariantCulture) + StringTable.epw(2071051878))
+					treeNode.Nodes.Add(new TreeNode(field.Name + StringTable.epw(2071051902) + k.ToString(CultureInfo.InvariantCulture) + StringTable.epw(2071051878))
 					{
 						Tag = new MatchCandidate
 						{
 							Source = node,
 							Target = field,
-							Pattern = field.ddi.Attributes[k],
+							Pattern = field.Value.Attributes[k],
 						},
 					});
 				}
@@ -698,8 +698,8 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		{
 			node.Attributes.Add(new ComponentField
 			{
-				ddg = StringTable.epw(2071051845),
-				ddi = new ValueDescriptor
+				Name = StringTable.epw(2071051845),
+				Value = new ValueDescriptor
 				{
 					Kind = ValueTag.Ident,
 					Label = spec.Note,
@@ -1069,10 +1069,10 @@ public sealed partial class DesignerForm : BinaryDocumentView
 		{
 			// AssignValue throws ArgumentException on unparseable input. The throw propagates to
 			// the caller before any state is marked modified.
-			AssignValue((candidate.Index < 0) ? field.ddi : field.ddi.Children[candidate.Index], value);
+			AssignValue((candidate.Index < 0) ? field.Value : field.Value.Children[candidate.Index], value);
 			if (candidate.Index >= 0 || candidate.Pattern != null)
 			{
-				candidate.Target.ddi.IsEnabled = false;
+				candidate.Target.Value.IsEnabled = false;
 			}
 			// Single-value edits propagate the field itself. Element and collection edits
 			// propagate the containing field.

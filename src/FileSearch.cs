@@ -190,14 +190,14 @@ public static partial class FileSearch
 			{
 				// From an icon file only the largest image is kept, with ties broken by the higher
 				// kju value.
-				return Enumerable.First<IconImage2>(FileSearch.OrderBySize(IconCodec.ReadIconFile(array, out flag))).fmz;
+				return Enumerable.First<IconImage2>(FileSearch.OrderBySize(IconCodec.ReadIconFile(array, out flag))).Data;
 			}
 			Bitmap bitmap = ResourceImageHelper.LoadImageFile(path);
 			try
 			{
 				// The image is made square at its longer side, capped at 256; a 300x120 image
 				// becomes one 256x256 entry.
-				result = FileSearch.CreateIconImage(bitmap, Math.Min(256, Math.Max(bitmap.Width, bitmap.Height))).fmz;
+				result = FileSearch.CreateIconImage(bitmap, Math.Min(256, Math.Max(bitmap.Width, bitmap.Height))).Data;
 			}
 			finally
 			{
@@ -279,7 +279,7 @@ public static partial class FileSearch
 			// Images 256 pixels or larger are encoded with the flag set; smaller ones without it.
 			result = new IconImage2
 			{
-				fmz = IconCodec.BitmapToImageBytes(bitmap, size >= 256)
+				Data = IconCodec.BitmapToImageBytes(bitmap, size >= 256)
 			};
 		}
 		finally
@@ -384,7 +384,7 @@ public static partial class FileSearch
 			// The id is taken after the previous entry has been added, so ids in one call never
 			// repeat.
 			ushort num = document.GetNextFreeId(type);
-			document.AddEntry(type, new ResourceId((uint)num), language, isCursor ? IconCodec.FormatCursorEntry(iconImage) : iconImage.fmz);
+			document.AddEntry(type, new ResourceId((uint)num), language, isCursor ? IconCodec.FormatCursorEntry(iconImage) : iconImage.Data);
 			list.Add(new KeyValuePair<ushort, IconImage2>(num, iconImage));
 		}
 		return list;
@@ -539,7 +539,7 @@ public static partial class FileSearch
 			{
 				item = new IconImage2
 				{
-					fmz = resourceData.GetData()
+					Data = resourceData.GetData()
 				};
 			}
 			else

@@ -395,8 +395,8 @@ public static class IconCodec
                 // and each image follows the previous one in list order.
                 int offset = 6 + 16 * images.Count;
                 foreach ( IconImage2 curIcon in images ) {
-                    Size size = GetImageSize( curIcon.fmz );
-                    int bits = GetBitsPerPixel( curIcon.fmz );
+                    Size size = GetImageSize( curIcon.Data );
+                    int bits = GetBitsPerPixel( curIcon.Data );
                     // A size of 256 or more is written as 0 because the directory field is one
                     // byte.
                     binaryWriter.Write( (byte)( size.Width >= 256 ? 0 : size.Width ) );
@@ -404,14 +404,14 @@ public static class IconCodec
                     binaryWriter.Write( (byte)( bits < 8 ? 1 << bits : 0 ) );
                     binaryWriter.Write( (byte)0 );
                     // For cursors, the planes and bit-count fields hold the hotspot instead.
-                    binaryWriter.Write( (ushort)( isCursor ? curIcon.fna : 1 ) );
-                    binaryWriter.Write( (ushort)( isCursor ? curIcon.fnb : bits ) );
-                    binaryWriter.Write( (uint)curIcon.fmz.Length );
+                    binaryWriter.Write( (ushort)( isCursor ? curIcon.Planes : 1 ) );
+                    binaryWriter.Write( (ushort)( isCursor ? curIcon.Flags : bits ) );
+                    binaryWriter.Write( (uint)curIcon.Data.Length );
                     binaryWriter.Write( (uint)offset );
-                    offset += curIcon.fmz.Length;
+                    offset += curIcon.Data.Length;
                 }
                 foreach ( IconImage2 curIcon2 in images ) {
-                    binaryWriter.Write( curIcon2.fmz );
+                    binaryWriter.Write( curIcon2.Data );
                 }
                 binaryWriter.Flush();
                 return memoryStream.ToArray();
@@ -456,11 +456,11 @@ public static class IconCodec
                 throw new ArgumentException( string.Format( StringTable.epw( 2071043118 ), num ) );
             }
             IconImage2 image = new IconImage2();
-            image.fmz = new byte[ size ];
-            Buffer.BlockCopy( data, offset, image.fmz, 0, size );
+            image.Data = new byte[ size ];
+            Buffer.BlockCopy( data, offset, image.Data, 0, size );
             if ( isCursor ) {
-                image.fna = BitConverter.ToUInt16( data, num2 + 4 );
-                image.fnb = BitConverter.ToUInt16( data, num2 + 6 );
+                image.Planes = BitConverter.ToUInt16( data, num2 + 4 );
+                image.Flags = BitConverter.ToUInt16( data, num2 + 6 );
             }
             list.Add( image );
         }
@@ -476,8 +476,8 @@ public static class IconCodec
                 binaryWriter.Write( (ushort)entries.Count );
                 foreach ( KeyValuePair<ushort, IconImage2> keyValuePair in entries ) {
                     IconImage2 value = keyValuePair.Value;
-                    Size size = GetImageSize( value.fmz );
-                    int num = GetBitsPerPixel( value.fmz );
+                    Size size = GetImageSize( value.Data );
+                    int num = GetBitsPerPixel( value.Data );
                     if ( isCursor ) {
                         binaryWriter.Write( (ushort)size.Width );
                         // In a resource cursor directory, width and height are 16-bit, and the
@@ -486,7 +486,7 @@ public static class IconCodec
                         binaryWriter.Write( (ushort)( size.Height * 2 ) );
                         binaryWriter.Write( (ushort)1 );
                         binaryWriter.Write( (ushort)num );
-                        binaryWriter.Write( (uint)( value.fmz.Length + 4 ) );
+                        binaryWriter.Write( (uint)( value.Data.Length + 4 ) );
                     } else {
                         binaryWriter.Write( (byte)( size.Width >= 256 ? 0 : size.Width ) );
                         binaryWriter.Write( (byte)( size.Height >= 256 ? 0 : size.Height ) );
@@ -494,7 +494,7 @@ public static class IconCodec
                         binaryWriter.Write( (byte)0 );
                         binaryWriter.Write( (ushort)1 );
                         binaryWriter.Write( (ushort)num );
-                        binaryWriter.Write( (uint)value.fmz.Length );
+                        binaryWriter.Write( (uint)value.Data.Length );
                     }
                     // A resource directory entry ends with a 16-bit resource ID instead of a file
                     // offset, so entries are 14 bytes, not 16.
@@ -532,19 +532,19 @@ public static class IconCodec
         }
         IconImage2 result = new IconImage2();
         // A resource cursor image starts with two 16-bit hotspot values ahead of the image bytes.
-        result.fna = BitConverter.ToUInt16( data, 0 );
-        result.fnb = BitConverter.ToUInt16( data, 2 );
-        result.fmz = new byte[ data.Length - 4 ];
-        Buffer.BlockCopy( data, 4, result.fmz, 0, result.fmz.Length );
+        result.Planes = BitConverter.ToUInt16( data, 0 );
+        result.Flags = BitConverter.ToUInt16( data, 2 );
+        result.Data = new byte[ data.Length - 4 ];
+        Buffer.BlockCopy( data, 4, result.Data, 0, result.Data.Length );
         return result;
     }
 
     public static byte[] FormatCursorEntry( IconImage2 image )
     {
-        byte[] dst = new byte[ image.fmz.Length + 4 ];
-        BitConverter.GetBytes( image.fna ).CopyTo( dst, 0 );
-        BitConverter.GetBytes( image.fnb ).CopyTo( dst, 2 );
-        Buffer.BlockCopy( image.fmz, 0, dst, 4, image.fmz.Length );
+        byte[] dst = new byte[ image.Data.Length + 4 ];
+        BitConverter.GetBytes( image.Planes ).CopyTo( dst, 0 );
+        BitConverter.GetBytes( image.Flags ).CopyTo( dst, 2 );
+        Buffer.BlockCopy( image.Data, 0, dst, 4, image.Data.Length );
         return dst;
     }
 

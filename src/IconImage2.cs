@@ -6,9 +6,6 @@ public sealed class IconImage2
     public ushort Planes;
     public ushort Flags;
 
-    public byte[] fmz { get => Data; set => Data = value; }
-    public ushort fna { get => Planes; set => Planes = value; }
-    public ushort fnb { get => Flags; set => Flags = value; }
     // A cursor's directory entry keeps the hotspot in the planes and bit-count fields.
     public ushort HotspotX { get => Planes; set => Planes = value; }
     public ushort HotspotY { get => Flags; set => Flags = value; }

@@ -26,15 +26,15 @@ public sealed class InsertTextCommand : IHistory
 
     public void Undo()
     {
-        m_oBuffer.GetUndoStack().hns = false;
+        m_oBuffer.GetUndoStack().Enabled = false;
         m_oBuffer.Insert(m_oOffset, m_oToInsert);
-        m_oBuffer.GetUndoStack().hns = true;
+        m_oBuffer.GetUndoStack().Enabled = true;
     }
 
     public void Redo()
     {
-        m_oBuffer.GetUndoStack().hns = false;
+        m_oBuffer.GetUndoStack().Enabled = false;
         m_oBuffer.Remove(m_oOffset, m_oToInsert.Length);
-        m_oBuffer.GetUndoStack().hns = true;
+        m_oBuffer.GetUndoStack().Enabled = true;
     }
 }

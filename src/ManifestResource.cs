@@ -13,11 +13,11 @@ public sealed class ManifestResource : ResourceEntry2
     {
     }
 
-    public ManifestResource() : this(Win32Resources.ajq.CreateProcess)
+    public ManifestResource() : this(Win32Resources.ManifestId.CreateProcess)
     {
     }
 
-    public ManifestResource(Win32Resources.ajq id) : base(IntPtr.Zero, IntPtr.Zero, new ResourceId(Win32Resources.ResourceTypes.RT_MANIFEST), new ResourceId((uint)id), 0, 0)
+    public ManifestResource(Win32Resources.ManifestId id) : base(IntPtr.Zero, IntPtr.Zero, new ResourceId(Win32Resources.ResourceTypes.RT_MANIFEST), new ResourceId((uint)id), 0, 0)
     {
         m_oXmlDocument = new XmlDocument();
         m_oXmlDocument.LoadXml(StringTable.epw(2071043501));
@@ -46,12 +46,12 @@ public sealed class ManifestResource : ResourceEntry2
         Size = System.Text.Encoding.UTF8.GetBytes(m_oXmlDocument.OuterXml).Length;
     }
 
-    public Win32Resources.ajq GetId()
+    public Win32Resources.ManifestId GetId()
     {
-        return (Win32Resources.ajq)(Int32)((IntPtr)ResourceName.GetHandle());
+        return (Win32Resources.ManifestId)(Int32)((IntPtr)ResourceName.GetHandle());
     }
 
-    public void SetId(Win32Resources.ajq id)
+    public void SetId(Win32Resources.ManifestId id)
     {
         ResourceName = new ResourceId((IntPtr)(Int32)id);
     }
@@ -79,7 +79,7 @@ public sealed class ManifestResource : ResourceEntry2
         }
     }
 
-    public void SetFromText(System.String lpFileName, Win32Resources.ajq id)
+    public void SetFromText(System.String lpFileName, Win32Resources.ManifestId id)
     {
         UpdateFileResource(lpFileName, new ResourceId(Win32Resources.ResourceTypes.RT_MANIFEST), new ResourceId((UInt32)id), 0);
     }

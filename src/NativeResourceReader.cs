@@ -1160,18 +1160,6 @@ public sealed class TreeItem
 	{
 	}
 
-	public List<TreeItem> hxx { get { return Children; } set { Children = value; } }
-
-	public bool hxu { get { return Negated; } set { Negated = value; } }
-
-	public string hxs { get { return Prefix; } set { Prefix = value; } }
-
-	public string hxt { get { return LocalName; } set { LocalName = value; } }
-
-	public string hxv { get { return Modifier; } set { Modifier = value; } }
-
-	public string hxw { get { return ModifierArgument; } set { ModifierArgument = value; } }
-
 	public string ToDisplayString()
 	{
 		string text = ((!string.IsNullOrEmpty(Prefix)) ? (Prefix + StringTable.LookupString(2071040393) + LocalName) : LocalName);

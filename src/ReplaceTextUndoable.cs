@@ -27,16 +27,16 @@ public sealed class ReplaceTextUndoable : IHistory {
 
    public void Undo() {
       // hns is cleared for the replace and set again afterwards.
-      buffer.GetUndoStack().hns = false;
+      buffer.GetUndoStack().Enabled = false;
       // Removes exactly newText.Length characters, so the buffer must hold newText at offset, as
       // it does after Redo.
       buffer.ReplaceText(offset, newText.Length, oldText);
-      buffer.GetUndoStack().hns = true;
+      buffer.GetUndoStack().Enabled = true;
    }
 
    public void Redo() {
-      buffer.GetUndoStack().hns = false;
+      buffer.GetUndoStack().Enabled = false;
       buffer.ReplaceText(offset, oldText.Length, newText);
-      buffer.GetUndoStack().hns = true;
+      buffer.GetUndoStack().Enabled = true;
    }
 }

@@ -636,7 +636,7 @@ state.PreviousMenuItem, state.NextMenuItem, new ToolStripSeparator(), tsmiProper
             .FirstOrDefault();
         if (best != null)
         {
-            return IconCodec.LoadIconAsBitmap(best.Definition.fmz);
+            return IconCodec.LoadIconAsBitmap(best.Definition.Data);
         }
         return null;
     }

@@ -216,7 +216,7 @@ public static class ResourceExporter
                 }
 
                 images.Add(!isCursor
-                    ? new IconImage2 { fmz = member.GetData() }
+                    ? new IconImage2 { Data = member.GetData() }
                     : IconCodec.ParseCursorEntry(member.GetData()));
             }
 
@@ -232,8 +232,8 @@ public static class ResourceExporter
 
             foreach (var image in images)
             {
-                var size = IconCodec.GetImageSize(image.fmz);
-                var bitsPerPixel = IconCodec.GetBitsPerPixel(image.fmz);
+                var size = IconCodec.GetImageSize(image.Data);
+                var bitsPerPixel = IconCodec.GetBitsPerPixel(image.Data);
                 // A width or height byte of 0 stands for 256. Sizes of 256 or more are written as
                 // 0 because they do not fit in a byte.
                 writer.Write((byte)(size.Width >= 256 ? 0 : size.Width));
@@ -244,8 +244,8 @@ public static class ResourceExporter
                 {
                     // Cursor entries carry the two hotspot values in the slots that icon entries
                     // use for planes and bit count.
-                    writer.Write(image.fna);
-                    writer.Write(image.fnb);
+                    writer.Write(image.Planes);
+                    writer.Write(image.Flags);
                 }
                 else
                 {
@@ -255,16 +255,16 @@ public static class ResourceExporter
 
                 // Size and offset are written as 4-byte ints, which makes each entry
                 // 1+1+1+1+2+2+4+4 = 16 bytes and matches the offset computed above.
-                writer.Write(image.fmz.Length);
+                writer.Write(image.Data.Length);
                 writer.Write(offset);
                 // Images are written back to back in the same order as their directory entries, so
                 // each offset is the previous one plus that image's length.
-                offset += image.fmz.Length;
+                offset += image.Data.Length;
             }
 
             foreach (var image in images)
             {
-                writer.Write(image.fmz);
+                writer.Write(image.Data);
             }
 
             writer.Flush();
@@ -1158,8 +1158,8 @@ public static class ResourceExporter
                 {
                     var hotspot = ResourceImageHelper.IsCursorResource(entry)
                         ? string.Format(
-                            StringTable.epw(2071035169), iconEntry.Definition.fna,
-                            iconEntry.Definition.fnb)
+                            StringTable.epw(2071035169), iconEntry.Definition.Planes,
+                            iconEntry.Definition.Flags)
                         : string.Empty;
                     text.AppendFormat(
                             StringTable.epw(2071035225), iconEntry.Code, iconEntry.Definition,

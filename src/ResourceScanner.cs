@@ -1248,7 +1248,7 @@ public static partial class ResourceTextWriter
                         this.nextItemId++;
                     }
                     ushort imageId = this.nextItemId++;
-                    this.AddRecord(records, imageType, new ResourceId((uint)imageId), language, isCursor ? IconCodec.FormatCursorEntry(image) : image.fmz);
+                    this.AddRecord(records, imageType, new ResourceId((uint)imageId), language, isCursor ? IconCodec.FormatCursorEntry(image) : image.Data);
                     entries.Add(new KeyValuePair<ushort, IconImage2>(imageId, image));
                 }
                 data = IconCodec.WriteIconFile(entries, isCursor);

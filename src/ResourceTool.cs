@@ -473,7 +473,7 @@ public static class ResourceTool
             // group whose images sit under another language still exports them; members found in
             // neither are left out of the file.
             ResourceEntry5 image = group.GetProject().FindEntry(imageType, new ResourceId((uint)imageId), group.GetLanguage()) ?? group.GetProject().FindEntry(imageType, new ResourceId((uint)imageId), null);
-            if (image != null) images.Add(isCursor ? IconCodec.ParseCursorEntry(image.GetData()) : new IconImage2 { fmz = image.GetData() });
+            if (image != null) images.Add(isCursor ? IconCodec.ParseCursorEntry(image.GetData()) : new IconImage2 { Data = image.GetData() });
         }
 
         using (MemoryStream stream = new MemoryStream())
@@ -488,8 +488,8 @@ public static class ResourceTool
             int offset = 6 + (16 * images.Count);
             foreach (IconImage2 image in images)
             {
-                Size size = IconCodec.GetImageSize(image.fmz);
-                int bitsPerPixel = IconCodec.GetBitsPerPixel(image.fmz);
+                Size size = IconCodec.GetImageSize(image.Data);
+                int bitsPerPixel = IconCodec.GetBitsPerPixel(image.Data);
                 // A width or height of 256 or more is stored as 0, since the directory field is
                 // one byte.
                 writer.Write((byte)(size.Width >= 256 ? 0 : size.Width));
@@ -498,15 +498,15 @@ public static class ResourceTool
                 writer.Write((byte)0);
                 // Cursor entries carry the two values parsed from the cursor resource in place of
                 // planes and bit count.
-                if (isCursor) { writer.Write(image.fna); writer.Write(image.fnb); }
+                if (isCursor) { writer.Write(image.Planes); writer.Write(image.Flags); }
                 else { writer.Write((ushort)1); writer.Write((ushort)bitsPerPixel); }
-                writer.Write(image.fmz.Length);
+                writer.Write(image.Data.Length);
                 writer.Write(offset);
-                offset += image.fmz.Length;
+                offset += image.Data.Length;
             }
             // Image data must follow the directory in the same order as the entries, or the stored
             // offsets would point at the wrong image.
-            foreach (IconImage2 image in images) writer.Write(image.fmz);
+            foreach (IconImage2 image in images) writer.Write(image.Data);
             writer.Flush();
             return stream.ToArray();
         }

@@ -44,7 +44,7 @@ public static class ResourceTypeMenu
         document.BeginBatch();
         try
         {
-            document.AddEntry(iconType, new ResourceId((uint)iconId), language, isCursor ? IconCodec.FormatCursorEntry(icon) : icon.fmz);
+            document.AddEntry(iconType, new ResourceId((uint)iconId), language, isCursor ? IconCodec.FormatCursorEntry(icon) : icon.Data);
 
             byte[] groupData = IconCodec.WriteIconFile(new KeyValuePair<ushort, IconImage2>[] { new KeyValuePair<ushort, IconImage2>(iconId, icon) }, isCursor);
             return document.AddEntry(new ResourceId(type), name, language, groupData);
@@ -83,7 +83,7 @@ public static class ResourceTypeMenu
             case Win32Resources.ResourceTypes.RT_CURSOR:
             case Win32Resources.ResourceTypes.RT_ICON:
                 IconImage2 icon = DefaultIcon(type == Win32Resources.ResourceTypes.RT_CURSOR);
-                return type != Win32Resources.ResourceTypes.RT_CURSOR ? icon.fmz : IconCodec.FormatCursorEntry(icon);
+                return type != Win32Resources.ResourceTypes.RT_CURSOR ? icon.Data : IconCodec.FormatCursorEntry(icon);
             case Win32Resources.ResourceTypes.RT_HTML:
                 return System.Text.Encoding.UTF8.GetBytes(StringTable.epw(2071034246));
             case Win32Resources.ResourceTypes.RT_MANIFEST:
@@ -114,9 +114,9 @@ public static class ResourceTypeMenu
         {
             return new IconImage2()
             {
-                fmz = IconCodec.BitmapToImageBytes(bitmap, false),
-                fna = 8,
-                fnb = 8
+                Data = IconCodec.BitmapToImageBytes(bitmap, false),
+                Planes = 8,
+                Flags = 8
             };
         }
     }

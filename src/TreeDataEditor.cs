@@ -246,7 +246,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 		{
 			string name = path + StringTable.epw(2071042825) + field.ToDisplayString();
 			map[name] = field;
-			CacheTree(field.hxx, name, map);
+			CacheTree(field.Children, name, map);
 		}
 	}
 
@@ -260,7 +260,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 	{
 		TreeNode node = new TreeNode(field.ToDisplayString()) { Tag = field };
 
-		foreach (TreeItem nested in field.hxx)
+		foreach (TreeItem nested in field.Children)
 		{
 			node.Nodes.Add(TreeNodeFromField(nested));
 		}
@@ -287,28 +287,28 @@ public sealed class TreeDataEditor : BinaryDocumentView
 		_inSetData = true;
 
 		// copy item data to the editors
-		_edName.Text = curData == null ? string.Empty : curData.hxt;
+		_edName.Text = curData == null ? string.Empty : curData.LocalName;
 		// An empty or unknown type falls back to index 0, the "none" entry.
-		_edFieldType.SelectedItem = (string.IsNullOrEmpty(curData == null ? null : curData.hxs) ? StringTable.epw(2071054717) : curData.hxs);
+		_edFieldType.SelectedItem = (string.IsNullOrEmpty(curData == null ? null : curData.Prefix) ? StringTable.epw(2071054717) : curData.Prefix);
 
 		if (_edFieldType.SelectedIndex < 0)
 		{
 			_edFieldType.SelectedIndex = 0;
 		}
 
-		_edDataType.SelectedItem = (string.IsNullOrEmpty(curData == null ? null : curData.hxv) ? StringTable.epw(2071054717) : curData.hxv);
+		_edDataType.SelectedItem = (string.IsNullOrEmpty(curData == null ? null : curData.Modifier) ? StringTable.epw(2071054717) : curData.Modifier);
 
 		if (_edDataType.SelectedIndex < 0)
 		{
 			_edDataType.SelectedIndex = 0;
 		}
 
-		_edData.Text = curData == null ? string.Empty : curData.hxw ?? string.Empty;
+		_edData.Text = curData == null ? string.Empty : curData.ModifierArgument ?? string.Empty;
 
 		bool enabled = curData != null && _valid;
 		_edName.Enabled = enabled;
 		// The field type cannot be changed on items created as structures.
-		_edFieldType.Enabled = enabled && !curData.hxu;
+		_edFieldType.Enabled = enabled && !curData.Negated;
 		_edDataType.Enabled = enabled;
 		// Data is editable only when a data type other than "none" is chosen.
 		_edData.Enabled = enabled && _edDataType.SelectedIndex > 0;
@@ -325,12 +325,12 @@ public sealed class TreeDataEditor : BinaryDocumentView
 
 		TreeItem field = (TreeItem)_dataTree.SelectedNode.Tag;
 
-		field.hxt = _edName.Text;
+		field.LocalName = _edName.Text;
 		// Index 0 means no type: field type becomes empty, data type null, and data null.
-		field.hxs = _edFieldType.SelectedIndex <= 0 ? string.Empty : _edFieldType.Text;
-		field.hxv = _edDataType.SelectedIndex <= 0 ? null : _edDataType.Text;
-		field.hxw = field.hxv == null ? null : _edData.Text;
-		_edData.Enabled = (field.hxv != null);
+		field.Prefix = _edFieldType.SelectedIndex <= 0 ? string.Empty : _edFieldType.Text;
+		field.Modifier = _edDataType.SelectedIndex <= 0 ? null : _edDataType.Text;
+		field.ModifierArgument = field.Modifier == null ? null : _edData.Text;
+		_edData.Enabled = (field.Modifier != null);
 
 		// The node text is refreshed because the item's display text depends on the edited values.
 		_dataTree.SelectedNode.Text = field.ToDisplayString();
@@ -360,19 +360,19 @@ public sealed class TreeDataEditor : BinaryDocumentView
 
 		TreeItem newField = new TreeItem()
 		{
-			hxt = resName.Trim(),
-			hxu = add
+			LocalName = resName.Trim(),
+			Negated = add
 		};
 
-		newField.hxv = add ? StringTable.epw(2071067263) : null;
-		newField.hxw = add ? string.Empty : null;
+		newField.Modifier = add ? StringTable.epw(2071067263) : null;
+		newField.ModifierArgument = add ? string.Empty : null;
 
 		TreeNode newTreeNode = TreeNodeFromField(newField);
 
 		TreeNode curNode = _dataTree.SelectedNode;
 		TreeItem curField = curNode == null ? null : curNode.Tag as TreeItem;
 
-		if (curField != null && curField.hxu)
+		if (curField != null && curField.Negated)
 		{
 			curNode = curNode.Parent;
 			curField = curNode == null ? null : curNode.Tag as TreeItem;
@@ -385,7 +385,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 		}
 		else
 		{
-			curField.hxx.Add(newField);
+			curField.Children.Add(newField);
 			curNode.Nodes.Add(newTreeNode);
 			curNode.Expand();
 		}
@@ -414,7 +414,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 		}
 		else
 		{
-			((TreeItem)node.Parent.Tag).hxx.Remove(field);
+			((TreeItem)node.Parent.Tag).Children.Remove(field);
 			node.Parent.Nodes.Remove(node);
 		}
 
@@ -432,7 +432,7 @@ public sealed class TreeDataEditor : BinaryDocumentView
 		foreach (TreeNode node in nodes)
 		{
 			TreeItem origfield = (TreeItem)node.Tag;
-			origfield.hxx = BuildStructFromNodes(node.Nodes);
+			origfield.Children = BuildStructFromNodes(node.Nodes);
 			fields.Add(origfield);
 		}
 

@@ -31,12 +31,6 @@ public sealed partial class UndoRedoStack
         set { RecordingEnabled = value; }
     }
 
-    public bool hns
-    {
-        get { return RecordingEnabled; }
-        set { RecordingEnabled = value; }
-    }
-
     public UndoRedoStack()
     {
         undoStack = new System.Collections.Generic.Stack<IHistory>();

@@ -88,7 +88,7 @@ public static class Win32Resources
     /// <summary>
     /// The manifest resource ids.
     /// </summary>
-    public enum ajq
+    public enum ManifestId
     {
         CreateProcess = 1
     }

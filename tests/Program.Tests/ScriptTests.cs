@@ -152,7 +152,7 @@ public class ScriptTests
             BitConverter.GetBytes(32).CopyTo(image, 8);
             BitConverter.GetBytes((ushort)1).CopyTo(image, 12);
             BitConverter.GetBytes((ushort)32).CopyTo(image, 14);
-            IconImage2 icon = new IconImage2 { fmz = image };
+            IconImage2 icon = new IconImage2 { Data = image };
             File.WriteAllBytes(Path.Combine(folder, "app.ico"), IconCodec.WriteIconFile(new List<IconImage2> { icon }, false));
             File.WriteAllBytes(Path.Combine(folder, "data.bin"), new byte[] { 1, 2, 3 });
             string script = K(2071029756) + " 9, 1\n"
