@@ -306,7 +306,12 @@ public sealed class ResourceViewer : UserControl {
 				}
 			}
 			// Pages are moved one at a time into their layout position; after the earlier add and
-			// remove loops every layout page is present, so IndexOf never returns -1 here.
+			// remove loops every layout page is present, so IndexOf never returns -1 here. Under
+			// Mono the selected index does not follow a moved page, and a change of selection
+			// hides the page at the old index, so the selection leaves the strip while pages move
+			// and comes back to the shown page, which the change to the target below then hides.
+			TabPage shown = tabs.SelectedTab;
+			tabs.SelectedIndex = -1;
 			for (int position = 0; position < layout.Length; position++) {
 				int i = tabs.TabPages.IndexOf(layout[position]);
 				if (i != position) {
@@ -314,6 +319,7 @@ public sealed class ResourceViewer : UserControl {
 					tabs.TabPages.Insert(position, layout[position]);
 				}
 			}
+			tabs.SelectedTab = shown;
 			TabPage target = selected;
 			if (defaultTab != null) {
 				target = defaultTab;

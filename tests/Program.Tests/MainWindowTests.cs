@@ -239,6 +239,33 @@ public class MainWindowTests : IDisposable
     }
 
     [Fact]
+    public void ViewerShowsTheNextResourcesPageAfterAStringTableGrid()
+    {
+        ResourceTreePanel panel = Show(ResourceDocument.CreateEmpty());
+        StringPage page = new StringPage((ushort)1);
+        page[1] = "first";
+        ResourceEntry5 strings = panel.GetDocument().AddEntry(new ResourceId(Win32Resources.ResourceTypes.RT_STRING), new ResourceId(1u), 1033, page.GetBytes());
+        ResourceEntry5 bitmap;
+        using (Bitmap image = new Bitmap(4, 2))
+        {
+            bitmap = panel.GetDocument().AddEntry(new ResourceId(Win32Resources.ResourceTypes.RT_BITMAP), new ResourceId(3u), 1033, IconCodec.BitmapToDib(image));
+        }
+        ResourceViewer viewer = panel.GetEditor();
+        TabControl tabs = (TabControl)typeof(ResourceViewer).GetField("tabs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(viewer);
+        panel.SelectResource(bitmap);
+        Application.DoEvents();
+        panel.SelectResource(strings);
+        Application.DoEvents();
+        // The string table's grid tab.
+        tabs.SelectedTab = (TabPage)typeof(ResourceViewer).GetField("editorPage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(viewer);
+        Application.DoEvents();
+
+        panel.SelectResource(bitmap);
+        Application.DoEvents();
+        Assert.Equal(new[] { tabs.SelectedTab }, tabs.TabPages.Cast<TabPage>().Where(shown => shown.Visible));
+    }
+
+    [Fact]
     public void ThumbnailIsSharedUntilItsDataIsInvalidated()
     {
         ResourceDocument document = ResourceDocument.CreateEmpty();
