@@ -244,9 +244,13 @@ public sealed class EditorContext : Control
 		mousePosition = location;
 	}
 
+	/// <summary>
+	/// A margin's click handled as a click in the text, without the margin check that would hand
+	/// it back to the margin.
+	/// </summary>
 	public void RaiseMouseDown(MouseEventArgs e)
 	{
-		OnMouseDown(e);
+		ProcessTextMouseDown(e);
 	}
 
 	/// <summary>
@@ -903,6 +907,11 @@ public sealed class EditorContext : Control
 			margin.ProcessMouse(e.Location, e.Button);
 			return;
 		}
+		ProcessTextMouseDown(e);
+	}
+
+	private void ProcessTextMouseDown(MouseEventArgs e)
+	{
 		if (e.Button != MouseButtons.Left)
 		{
 			return;

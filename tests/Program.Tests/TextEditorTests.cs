@@ -52,6 +52,24 @@ public class TextEditorTests
     }
 
     [Fact]
+    public void ClickThatTheLineNumberMarginPassesOnIsAClickInTheText()
+    {
+        DocumentHost host = Open("abc\ndef\nghi");
+        EditorContext editor = host.GetTextArea();
+        using (Form form = new Form())
+        {
+            host.Dock = DockStyle.Fill;
+            form.Controls.Add(host);
+            form.Show();
+            // What the margin does with a Shift+click made with a selection: the point is in the
+            // margin, on the second line.
+            editor.RaiseMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 1, editor.GetTextArea().Y + editor.GetLineHeight() * 3 / 2, 0));
+            Assert.Equal(new CellPosition(0, 1), editor.GetCaret().GetPosition());
+            Assert.False(editor.GetSelection().HasSelection());
+        }
+    }
+
+    [Fact]
     public void ShiftMovesExtendTheSelectionAndPlainMovesDropIt()
     {
         DocumentHost host = Open("hello world");
