@@ -12,6 +12,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
     private ToolStripButton removeButton;
     private ToolStripButton pasteButton;
     private ToolStripDropDownButton addStandardButton;
+    private List<ToolStripItem> groupItems;
     private byte[] originalData;
     private bool isGroup;
     private FileSystemWatcher watcher;
@@ -174,23 +175,25 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
         pasteButton = bar.AddButton(LocalizedStrings.PasteImage(), IconCache.GetPasteIcon(), PasteButton_Click, LocalizedStrings.PasteImageTooltip());
         bar.AddButton(LocalizedStrings.EditExternally(), IconCache.GetCopyIcon(), ExternalEditButton_Click, LocalizedStrings.EditExternallyTooltip());
 
-        if (GetCurrentEntry() != null && ResourceImageHelper.IsGroupResource(GetCurrentEntry()))
+        // The group's buttons are made before Open gives the entry; loading shows them for a
+        // group.
+        int firstGroupItem = bar.Items.Count;
+        bar.AddSeparator();
+        addStandardButton = new ToolStripDropDownButton(LocalizedStrings.AddSize(), IconCache.GetAddIcon()) { DisplayStyle = ToolStripItemDisplayStyle.ImageAndText, ToolTipText = LocalizedStrings.AddSizeTooltip() };
+        foreach (int size in StandardIconSizes)
         {
-            bar.AddSeparator();
-            addStandardButton = new ToolStripDropDownButton(LocalizedStrings.AddSize(), IconCache.GetAddIcon()) { DisplayStyle = ToolStripItemDisplayStyle.ImageAndText, ToolTipText = LocalizedStrings.AddSizeTooltip() };
-            foreach (int size in StandardIconSizes)
-            {
-                // Copy to a local so that each menu lambda captures its own size.
-                int localSize = size;
-                addStandardButton.DropDownItems.Add(string.Format(StringTable.Get(2071064077), size), null, (sender, e) => AddStandardSize(localSize));
-            }
-            addStandardButton.DropDownItems.Add(new ToolStripSeparator());
-            addStandardButton.DropDownItems.Add(LocalizedStrings.CustomSize(), null, CustomSize_Click);
-            bar.Items.Add(addStandardButton);
-
-            removeButton = bar.AddButton(LocalizedStrings.RemoveImage(), IconCache.GetRemoveIcon(), RemoveButton_Click, LocalizedStrings.RemoveImageTooltip());
-            bar.AddButton(LocalizedStrings.ReplaceAll(), IconCache.GetLinkIcon(), ReplaceAllButton_Click, LocalizedStrings.ReplaceAllTooltip());
+            // Copy to a local so that each menu lambda captures its own size.
+            int localSize = size;
+            addStandardButton.DropDownItems.Add(string.Format(StringTable.Get(2071064077), size), null, (sender, e) => AddStandardSize(localSize));
         }
+        addStandardButton.DropDownItems.Add(new ToolStripSeparator());
+        addStandardButton.DropDownItems.Add(LocalizedStrings.CustomSize(), null, CustomSize_Click);
+        bar.Items.Add(addStandardButton);
+
+        removeButton = bar.AddButton(LocalizedStrings.RemoveImage(), IconCache.GetRemoveIcon(), RemoveButton_Click, LocalizedStrings.RemoveImageTooltip());
+        bar.AddButton(LocalizedStrings.ReplaceAll(), IconCache.GetLinkIcon(), ReplaceAllButton_Click, LocalizedStrings.ReplaceAllTooltip());
+        groupItems = bar.Items.Cast<ToolStripItem>().Skip(firstGroupItem).ToList();
+        groupItems.ForEach(item => item.Visible = false);
     }
 
     public override bool CanNavigate(string path)
@@ -212,6 +215,7 @@ public sealed partial class ImageResourceEditor : BinaryDocumentView
     {
         originalData = data;
         isGroup = ResourceImageHelper.IsGroupResource(GetCurrentEntry());
+        groupItems?.ForEach(item => item.Visible = isGroup);
         hotspotLabel.Visible = cursorXNumericUpDown.Visible = cursorYNumericUpDown.Visible = IsCursor();
         // Index 3 is the separator label between the X and Y spinners. It is added fourth in the
         // constructor, so it hides along with the hotspot controls.

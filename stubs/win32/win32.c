@@ -14,7 +14,8 @@
  * - the resource update (BeginUpdateResource, UpdateResource, EndUpdateResource): keeps the file's
  *   resources, replaces, adds and removes them, and writes a new resource directory back, in the
  *   resource section when it fits in that section's address range (moving the file data after it
- *   on), otherwise in a new last section, with the headers made to agree;
+ *   on), otherwise in a new last section named .rsrc (the old one's name is cleared), with the
+ *   headers made to agree;
  * - window rectangles (GetClientRect, GetWindowRect, ClientToScreen) from the X11 windows behind
  *   Mono's window handles;
  * - no GDI renderer, dialog manager, type-library loader, media device or compression API exists
@@ -737,6 +738,9 @@ static BOOL write_resources(Update *u)
 			headers = align(end, fileAlign);
 			p32(p.file + p.opt + 60, headers);
 		}
+		/* The old resource section keeps its place but not its name, so a tool that finds the
+		   resources by section name reads the new one, as the data directory does. */
+		if (index >= 0) memset(section_header(&p, (uint32_t)index), 0, 8);
 		index = (int)count;
 		p16(p.file + p.pe + 6, count + 1);
 		s = section_header(&p, count);

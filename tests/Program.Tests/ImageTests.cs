@@ -184,6 +184,30 @@ public class ImageTests
     }
 
     [Fact]
+    public void IconGroupEditorAddsAStandardSizeFromItsToolbar()
+    {
+        ResourceDocument document = ResourceDocument.CreateEmpty();
+        IconImage2 image = ResourceImageHelper.CreateIconImage(Sample());
+        document.AddEntry(new ResourceId(Win32Resources.ResourceTypes.RT_ICON), new ResourceId(1u), 1033, image.Data);
+        ResourceEntry5 group = document.AddEntry(new ResourceId(Win32Resources.ResourceTypes.RT_GROUP_ICON), new ResourceId(1u), 1033, IconCodec.WriteIconFile(new[] { new KeyValuePair<ushort, IconImage2>(1, image) }, false));
+        using (Form form = new Form())
+        {
+            ResourceViewer viewer = new ResourceViewer { Dock = DockStyle.Fill };
+            form.Controls.Add(viewer);
+            form.Show();
+            viewer.LoadResource(group);
+            viewer.SelectTabKind(1);
+            Application.DoEvents();
+
+            ToolStrip toolbar = (ToolStrip)typeof(ResourceViewer).GetField("editorToolbar", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(viewer);
+            ToolStripDropDownButton addSize = toolbar.Items.OfType<ToolStripDropDownButton>().Single(item => item.Available);
+            addSize.DropDownItems[0].PerformClick();
+
+            Assert.Equal(2, IconCodec.ReadGroupIconIds(group.GetData()).Count());
+        }
+    }
+
+    [Fact]
     public void JpegFlattensTransparencyOntoWhite()
     {
         string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".jpg");
