@@ -197,6 +197,8 @@ public sealed class StringTableEditor : BinaryDocumentView
 		if (m_Grid.Rows.Count > 0)
 		{
 			m_Grid.CurrentCell = m_Grid.Rows[0].Cells[0];
+			// OnDetails skips the selection change made while the view is busy.
+			ShowDetails();
 		}
 	}
 
@@ -258,7 +260,11 @@ public sealed class StringTableEditor : BinaryDocumentView
 		{
 			return;
 		}
+		ShowDetails();
+	}
 
+	private void ShowDetails()
+	{
 		DataGridViewRow row = m_Grid.CurrentRow;
 		StringTableCodec.Entry entry = row == null ? null : row.Tag as StringTableCodec.Entry;
 		// Setting the text raises TextChanged; the flag stops SaveCell from treating the row

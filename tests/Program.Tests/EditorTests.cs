@@ -84,6 +84,28 @@ public class EditorTests
     }
 
     [Fact]
+    public void MessageTableEditorShowsTheCurrentMessageAfterASave()
+    {
+        ResourceEntry5 entry = AddEntry(Win32Resources.ResourceTypes.RT_MESSAGETABLE, 1, StringTableCodec.Build(new List<StringTableCodec.Entry>
+        {
+            new StringTableCodec.Entry { Id = 1, Flags = 1, Text = "one\r\n" },
+            new StringTableCodec.Entry { Id = 2, Flags = 1, Text = "two\r\n" },
+        }));
+        StringTableEditor editor = Open(new StringTableEditor(), entry);
+        TextBox text = Field<TextBox>(editor, "m_Text");
+        text.Text = "changed\r\n";
+
+        // What the viewer does with the modified editor once File > Save has stored its data.
+        entry.SetData(editor.GetModifiedData());
+        editor.Open(entry);
+        Assert.Equal("changed\r\n", text.Text);
+        text.Text = "again\r\n";
+
+        Assert.True(StringTableCodec.Parse(editor.GetModifiedData(), out List<StringTableCodec.Entry> saved, out string error), error);
+        Assert.Equal(new[] { "again\r\n", "two\r\n" }, saved.Select(e => e.Text));
+    }
+
+    [Fact]
     public void AcceleratorEditorSavesTheEditedKeyAndRejectsABadOne()
     {
         AcceleratorTable table = new AcceleratorTable();
