@@ -314,14 +314,12 @@ public sealed class Selection : IDisposable
 	public void ExtendTo(CellPosition end, bool acceptIfFreeTextMode)
 	{
 		EditorCommand currentMode = GetMode();
-		// In line mode both ends snap to column 0 of the target row.
+		// In line mode the target snaps to column 0 of its row before the end that it passes moves.
 		if (currentMode == EditorCommand.Lines)
 		{
 			end.Column = 0;
-			SetStart(end);
-			this.SetEnd(end);
 		}
-		else if (end > this.GetStart())
+		if (end > this.GetStart())
 		{
 			this.SetEnd(end);
 		}
@@ -380,11 +378,11 @@ public sealed class Selection : IDisposable
 			location.RowIndex = this.document.GetLineCount() - 1;
 			location.ColumnIndex = this.document.GetLine(this.document.GetLineCount() - 1).GetTextLength();
 		}
+		// ClearSelection runs before SetStart, so the start keeps the location and the end stays
+		// unset.
+		ClearSelection();
 		this.SetStart(location);
 		rectangle = false;
-		// ClearSelection runs after SetStart, so the location set above is reset to a new
-		// CellPosition along with the end.
-		ClearSelection();
 		document.Update();
 	}
 
@@ -498,7 +496,7 @@ public sealed class Selection : IDisposable
 			{
 				if (firstRow <= x && x <= lastRow)
 				{
-					result = new GridPosition(this.GetStart().Column, this.GetEnd().Column);
+					result = new GridPosition(Math.Min(this.GetStart().Column, this.GetEnd().Column), Math.Max(this.GetStart().Column, this.GetEnd().Column));
 				}
 			}
 			else

@@ -66,6 +66,15 @@ public class TextEditorTests
             editor.RaiseMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 1, editor.GetTextArea().Y + editor.GetLineHeight() * 3 / 2, 0));
             Assert.Equal(new CellPosition(0, 1), editor.GetCaret().GetPosition());
             Assert.False(editor.GetSelection().HasSelection());
+
+            // A click on the margin selects the second line; Shift+Up extends that line selection
+            // to the first line.
+            typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(editor, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 1, editor.GetTextArea().Y + editor.GetLineHeight() * 3 / 2, 0) });
+            Assert.Equal("def\n", editor.GetSelection().GetSelectedText());
+            editor.ExecuteKey(Keys.Up | Keys.Shift);
+            editor.ExecuteKey(Keys.Up | Keys.Shift);
+            Assert.Equal("abc\ndef\n", editor.GetSelection().GetSelectedText());
         }
     }
 
