@@ -353,21 +353,23 @@ public sealed class XmlEditor : BinaryDocumentView
             return;
         }
 
+        XmlNode next = null;
         // Walks backwards so that removing a child does not shift the indices still to be visited.
         for (int index = element.ChildNodes.Count - 1; index >= 0; index--)
         {
             XmlNode child = element.ChildNodes[index];
-            // All text, CDATA and whitespace children are replaced by one text node; a CDATA
-            // section therefore becomes escaped text.
-            if (child.NodeType == XmlNodeType.Text || child.NodeType == XmlNodeType.CDATA || child.NodeType == XmlNodeType.Whitespace)
+            // The text and CDATA children that the box shows are replaced by one text node where
+            // the first of them stood; a CDATA section therefore becomes escaped text.
+            if (child.NodeType == XmlNodeType.Text || child.NodeType == XmlNodeType.CDATA)
             {
+                next = child.NextSibling;
                 element.RemoveChild(child);
             }
         }
         // An empty box leaves the element with no text children at all.
         if (txtContent.Text.Length > 0)
         {
-            element.AppendChild(currentDocument.CreateTextNode(txtContent.Text));
+            element.InsertBefore(currentDocument.CreateTextNode(txtContent.Text), next);
         }
 
         SyncTreeToRaw();

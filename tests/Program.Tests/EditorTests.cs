@@ -174,6 +174,13 @@ public class EditorTests
         grid.Rows[0].Cells[0].Value = "c";
         Assert.Equal("x b x", element.GetAttribute("c"));
         Assert.False(element.HasAttribute("b"));
+
+        // The content box replaces the text where it stood; the child elements and the whitespace
+        // between them stay.
+        editor = Open(new XmlEditor(), AddEntry(Win32Resources.ResourceTypes.RT_MANIFEST, 2, Encoding.UTF8.GetBytes("<a>one<b/>\n <c/></a>")));
+        typeof(XmlEditor).GetMethod("RefreshSelection", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(editor, null);
+        Field<TextBox>(editor, "txtContent").Text = "two";
+        Assert.Equal("<a>two<b />\n <c /></a>", Field<System.Xml.XmlDocument>(editor, "currentDocument").DocumentElement.OuterXml);
     }
 
     /// <summary>
