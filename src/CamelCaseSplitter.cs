@@ -10,7 +10,7 @@ public sealed class CamelCaseSplitter : SelectionEditAction
     {
         StringBuilder builder = new StringBuilder();
         string text = buffer.GetText(start, count);
-        char previous = text[0];
+        char previous = '\0';
         foreach (char current in text)
         {
             if (char.IsUpper(current) && char.IsLower(previous))

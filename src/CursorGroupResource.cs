@@ -24,8 +24,8 @@ public sealed class CursorGroupResource : IconGroup<CursorDirectoryEntry>
             CursorDirectoryEntry entry = new CursorDirectoryEntry(cursorFile.GetEntries()[index], new ResourceId((uint)index), Language);
             // Planes and bit count come from each image header instead of staying at their
             // defaults.
-            entry.SetPlanes(cursorFile.GetEntries()[index].GetEntry().wPlanes);
-            entry.SetBitCount(cursorFile.GetEntries()[index].GetEntry().wBitsPerPixel);
+            entry.SetPlanes(cursorFile.GetEntries()[index].GetImageData().GetInfoHeader().biPlanes);
+            entry.SetBitCount(cursorFile.GetEntries()[index].GetImageData().GetInfoHeader().biBitCount);
             GetEntries().Add(entry);
         }
     }

@@ -286,17 +286,18 @@ public sealed partial class SearchReplacer
     public int ReplaceAll(string text, string replacement)
     {
         int num = 0;
+        int shift = 0;
         Document.Buffer().GetUndoStack().BeginBatch();
         Document.BeginUpdate();
         try
         {
             regex = BuildRegex(text, Mode, MatchCase, WholeWord, true);
-            // The matches are found in one snapshot of the text taken before any edit, so offsets
-            // after the first replacement point at shifted text whenever the replacement differs
-            // in length from the match.
+            // The matches are found in one snapshot of the text taken before any edit, so each
+            // offset is moved by what the earlier replacements added or removed.
             foreach (Match item in regex.Matches(Document.Buffer().GetText()))
             {
-                Document.Buffer().ReplaceText(item.Index, item.Length, replacement);
+                Document.Buffer().ReplaceText(item.Index + shift, item.Length, replacement);
+                shift += replacement.Length - item.Length;
                 num++;
             }
 
@@ -317,6 +318,7 @@ public sealed partial class SearchReplacer
     public List<FileResult> FindFiles(string text, string directory, string filePatterns, bool forward)
     {
         List<FileResult> list = new List<FileResult>();
+        regex = BuildRegex(text, Mode, MatchCase, WholeWord, forward);
         DirectoryInfo directoryInfo = new DirectoryInfo(directory);
         string[] array = filePatterns.Split(
 new char[1]
@@ -328,8 +330,7 @@ new char[1]
             FileInfo[] files = directoryInfo.GetFiles(searchPattern.Trim(), SearchOption.AllDirectories);
             foreach (FileInfo file in files)
             {
-                // SearchFile uses the regex left by an earlier call on this instance; it is never
-                // built from text here.
+                // SearchFile uses the regex built from text above.
                 FileResult result = SearchFile(file);
                 list.Add(result);
             }

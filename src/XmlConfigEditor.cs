@@ -192,11 +192,13 @@ public sealed class XmlConfigEditor : BinaryDocumentView
   protected override void OnBytesLoaded(byte[] data)
   {
     string message;
-    // A parse failure throws, and neither the views nor the state change.
-    if (!XmlConfigDocument.TryParse(ResourceTypeResolver.Decode(data, out encoding), out xmlWork, out message))
+    XmlConfigDocument parsed;
+    // A parse failure throws, and neither the views nor the document change.
+    if (!XmlConfigDocument.TryParse(ResourceTypeResolver.Decode(data, out encoding), out parsed, out message))
     {
       throw new FormatException(message);
     }
+    xmlWork = parsed;
 
     ResetEditorTree();
     // Mutes the change handlers while the controls are being filled with values from the loaded
